@@ -1,0 +1,88 @@
+namespace RunMySqlScript
+{
+    using MySql.Data.MySqlClient;
+    using System;
+    using System.IO;
+    using System.Threading.Tasks;
+
+    public class RunSqlScript
+    {
+        public bool ExecuteMySqlScript(string sqlFile, xEngine.Framework.xParamDictionary m_qsparms, Action<AsyncTypes.State, string, long, long> progress_)
+        {
+            // Create a task completion source (in order to wait async stuff)
+            var tcs = new TaskCompletionSource<bool>();
+
+            int lineCount = 0;
+            // Create a line counter for progress purpose.
+            try
+            {
+
+                foreach (var line in File.ReadLines(sqlFile))
+                {
+                    if (!String.IsNullOrWhiteSpace(line))
+                    {
+                        // Only lines ending exactly in ";" count, so a statement followed by
+                        // trailing spaces or a comment on the same line is not counted and the
+                        // reported total can differ from the statements executed.
+                        if (line.Substring(line.Length - 1) == ";")
+                        {
+                            lineCount++;
+                        }
+                    }
+                }
+
+
+                // The file is read twice, once here to count and once in full for the script.
+                progress_?.Invoke(AsyncTypes.State.started, "Initializing", lineCount, 0);
+                int countLine = 0;
+
+                // Build the connection string
+                string connectionString = "server=" + m_qsparms.ParamString("url", null) + ";database=" + m_qsparms.ParamString("database", null) + ";port=" + m_qsparms.ParamString("port", null) + ";user=" + m_qsparms.ParamString("user", null) + ";password=" + m_qsparms.ParamString("password", null);
+
+                // Create the connection
+                using (MySqlConnection conn = new MySqlConnection(connectionString))
+                {
+                    //Create the MySqlScript
+                    MySqlScript script = new MySqlScript(conn, System.IO.File.ReadAllText(sqlFile));
+                    script.Delimiter = ";";
+
+                    script.Error += (object sender, MySqlScriptErrorEventArgs e) =>
+                    {
+                        progress_?.Invoke(AsyncTypes.State.aborted, e.Exception.ToString(), 0, 0);
+                        tcs.TrySetResult(false);
+                        return;
+                    };
+
+                    script.ScriptCompleted += (object sender, EventArgs e) =>
+                    {
+                        progress_?.Invoke(AsyncTypes.State.changed, "Script Complete", 0, 0);
+                    };
+
+                    script.StatementExecuted += (object sender, MySqlScriptEventArgs e) =>
+                    {
+                        // countLine is incremented before the call, so the first executed
+                        // statement reports 1 of lineCount.
+                        progress_?.Invoke(AsyncTypes.State.running, e.StatementText, lineCount, ++countLine);
+                    };
+
+                    // start the execution
+                    script.Execute();
+                }
+            }
+            catch (Exception e)
+            {
+                // Failures raised outside the script's Error event (missing file, connection
+                // failure) end here and return false.
+                progress_?.Invoke(AsyncTypes.State.aborted, e.Message, 0, 0);
+                return false;
+            }
+
+            // If the Error handler already set false, this call has no effect, so an error
+            // reported by the script makes the method return false; otherwise the result is true.
+            tcs.TrySetResult(true);
+
+            // return the result
+            return tcs.Task.Result;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows.Forms;
+
+
+namespace peldaBex
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class RulesHelper
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace peldaBex
+{
+    public class WebPortalLink
+    {
+        public const string Value = "999999";
+    }
+}

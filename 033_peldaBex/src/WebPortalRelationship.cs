@@ -1,0 +1,36 @@
+using Dapper.Contrib.Extensions;
+
+namespace peldaBex
+{
+    [Table("relationships")]
+    public class WebPortalRelationship
+    {
+        [Key]
+        public int idx { get; set; }
+
+        // Map Field
+        public string Code { get; set; }
+
+        // Map Field
+        public string Desc { get; set; }
+
+        // Not Mapped Field
+        [Write(false)]
+        public eStatus Status { get; set; }
+
+        [Write(false)]
+        public object this[string propertyName]
+        {
+            get
+            {
+                var type = this.GetType();
+                return type.GetProperty(propertyName).GetValue(this, null);
+            }
+            set
+            {
+                var type = GetType();
+                type.GetProperty(propertyName).SetValue(this, value, null);
+            }
+        }
+    }
+}
