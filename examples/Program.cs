@@ -1,0 +1,29 @@
+using System;
+
+namespace Examples
+{
+    /// <summary>
+    /// One short run per library job: mono bin/Examples.exe &lt;job&gt; &lt;args&gt;.
+    /// </summary>
+    class Program
+    {
+        static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("usage: Examples.exe <job> <args>");
+                return 1;
+            }
+            switch (args[0])
+            {
+                case "clone":
+                    return Jobs.Clone(args);
+                case "runscript":
+                    return Jobs.RunScript(args);
+                default:
+                    Console.WriteLine("unknown job " + args[0]);
+                    return 1;
+            }
+        }
+    }
+}

@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using MySql.Data.MySqlClient;
+
+namespace Enterprise.Tests
+{
+    /// <summary>
+    /// What a program run returned.
+    /// </summary>
+    public class RunResult
+    {
+        public int ExitCode;
+        public string Output;
+        public string Error;
+        public override string ToString() { return "exit " + ExitCode + "\n" + Output + "\n" + Error; }
+    }
+
+    /// <summary>
+    /// Runs the built programs as child processes under Mono, the way a user starts them.
+    /// </summary>
+    public static class TestUtil
+    {
+        public static readonly string Root = FindRoot();
+        public static readonly string Bin = Path.Combine(Root, "bin");
+        public static readonly string CommonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+
+        private static string FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (dir != null && !File.Exists(Path.Combine(dir, "Enterprise.sln")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            return dir;
+        }
+
+        public static string NewTempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ent-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>
+        /// Runs bin/&lt;exe&gt; under Mono with MONO_IOMAP=all and an empty stdin.
+        /// </summary>
+        public static RunResult Run(string exe, string[] args, IDictionary<string, string> env = null, string workDir = null, int timeoutMs = 120000)
+        {
+            var psi = new ProcessStartInfo("mono")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = workDir ?? Bin
+            };
+            psi.Arguments = Quote(Path.Combine(Bin, exe));
+            foreach (string a in args)
+                psi.Arguments += " " + Quote(a);
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (env != null)
+                foreach (var kv in env)
+                    psi.EnvironmentVariables[kv.Key] = kv.Value;
+            using (var p = Process.Start(psi))
+            {
+                p.StandardInput.Close();
+                var err = p.StandardError.ReadToEndAsync();
+                var output = p.StandardOutput.ReadToEndAsync();
+                if (!p.WaitForExit(timeoutMs))
+                {
+                    p.Kill();
+                    throw new TimeoutException(exe + " did not finish");
+                }
+                return new RunResult { ExitCode = p.ExitCode, Output = output.Result, Error = err.Result };
+            }
+        }
+
+        private static string Quote(string a)
+        {
+            return "\"" + a.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+        }
+    }
+
+    /// <summary>
+    /// A MariaDB database of a test's own on the server that .ci/run starts (user lis), dropped at the end.
+    /// </summary>
+    public sealed class TestDb : IDisposable
+    {
+        public const string Host = "127.0.0.1";
+        public const string User = "lis";
+        public const string Password = "lis";
+        public const int Port = 3306;
+        public readonly string Name;
+
+        public TestDb(string prefix_)
+        {
+            Name = (prefix_ + "_" + Guid.NewGuid().ToString("N").Substring(0, 8)).ToLowerInvariant();
+            Exec(ServerConnection, "CREATE DATABASE " + Name);
+        }
+
+        public static string ServerConnection
+        {
+            get { return string.Format("server={0};port={1};user={2};password={3};SslMode=Disabled", Host, Port, User, Password); }
+        }
+
+        public string Connection
+        {
+            get { return ServerConnection + ";database=" + Name + ";AllowUserVariables=true"; }
+        }
+
+        public void Exec(string sql_)
+        {
+            Exec(Connection, sql_);
+        }
+
+        public object Scalar(string sql_)
+        {
+            using (var cn = new MySqlConnection(Connection))
+            {
+                cn.Open();
+                return new MySqlCommand(sql_, cn).ExecuteScalar();
+            }
+        }
+
+        /// <summary>
+        /// Runs a script file (several statements) in this database.
+        /// </summary>
+        public void LoadScript(string path_)
+        {
+            using (var cn = new MySqlConnection(Connection))
+            {
+                cn.Open();
+                new MySqlScript(cn, File.ReadAllText(path_)).Execute();
+            }
+        }
+
+        private static void Exec(string connection_, string sql_)
+        {
+            using (var cn = new MySqlConnection(connection_))
+            {
+                cn.Open();
+                new MySqlCommand(sql_, cn).ExecuteNonQuery();
+            }
+        }
+
+        public void Dispose()
+        {
+            Exec(ServerConnection, "DROP DATABASE IF EXISTS " + Name);
+        }
+    }
+}
