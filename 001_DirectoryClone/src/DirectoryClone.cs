@@ -23,8 +23,7 @@ namespace DirectoryClone
         /// <returns>true if successful , false otherwise </returns>
         public bool CloneDir(string root, string dest, Action<AsyncTypes.State, string, long, long> progress_)
         {
-            // Both counters are reset on every call, including the recursive calls made for
-            // subfolders, because they are instance fields shared by the whole tree walk.
+            // Both counters are reset once per clone; the subfolders are walked by CloneTree.
             m_filesProcessed = 0;
             m_totalCount = 0;
 
@@ -50,6 +49,23 @@ namespace DirectoryClone
                 return false;
             }
 
+            if (!CloneTree(root, dest, progress_))
+                return false;
+
+            if (progress_ != null)
+                progress_(AsyncTypes.State.Completed, 
+                                "Completed", 
+                                m_totalCount, 
+                                m_filesProcessed);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Copies the subfolders, then the files, of one folder of the tree.
+        /// </summary>
+        private bool CloneTree(string root, string dest, Action<AsyncTypes.State, string, long, long> progress_)
+        {
             #region Process Directories
 
             try
@@ -60,15 +76,13 @@ namespace DirectoryClone
                 // stops the copy before this level's files are written.
                 foreach (var directory in directories)
                 {
-                    m_filesProcessed++;
-
                     var directoryName = Path.GetFileName(directory);
                     var destinationDir = Path.Combine(dest, directoryName);
 
                     if (Directory.Exists(destinationDir) == false)
                         Directory.CreateDirectory(destinationDir);
                     //Recursively process the sub-directories
-                    if (!CloneDir(directory, destinationDir, progress_))
+                    if (!CloneTree(directory, destinationDir, progress_))
                         return false;
                 }
             #endregion
@@ -101,33 +115,21 @@ namespace DirectoryClone
                 return false;
             }
 
-            if (progress_ != null)
-                progress_(AsyncTypes.State.Completed, 
-                                "Completed", 
-                                m_totalCount, 
-                                m_filesProcessed);
-
             return true;
         }
 
         #region Utilities
 
         /// <summary>
-        /// Counts all the files under the given root directory,
-        /// then adds the file count of each of its immediate sub-directories.
-        /// It sums up both the values and returns.
+        /// Counts all the files under the given root directory and its sub-directories.
         /// </summary>
         /// <param name="path">Root directory to start with</param>
-        /// <returns>Summed file count for the given root directory.</returns>
+        /// <returns>File count for the given root directory.</returns>
         private int TotalFileCount(string path)
         {
             int count = 0;
 
             count += GetFileCount(path);
-            foreach (var directory in Directory.EnumerateDirectories(path))
-            {
-                count += GetFileCount(directory);
-            }
 
             return count;
         }

@@ -135,7 +135,7 @@ namespace updateDBXML
                         db.Add(password);
                         root.Add(db);
 
-                        if (args[1] == "xLab" && args.Length > 8)
+                        if (args[1] == "xLab" && args.Length > 9)
                         {
                             m_log.log("Setting Up xLab params node Elements");
                             m_log.log("    dsurl" + args[8]);

@@ -21,10 +21,8 @@ namespace RunMySqlScript
                 {
                     if (!String.IsNullOrWhiteSpace(line))
                     {
-                        // Only lines ending exactly in ";" count, so a statement followed by
-                        // trailing spaces or a comment on the same line is not counted and the
-                        // reported total can differ from the statements executed.
-                        if (line.Substring(line.Length - 1) == ";")
+                        // Lines ending in ";" (trailing spaces aside) count as statements.
+                        if (line.TrimEnd().EndsWith(";"))
                         {
                             lineCount++;
                         }
