@@ -14,7 +14,20 @@ namespace xWidgets
         None = -4,
         Default = -3,
         Select = -2,
-        New = -1
+        New = -1,
+        Other = Select,
+        DefaultGEP = Select,
+        Disp_Select = Select,
+        DefaultFacility = Default,
+        AS_ALL_FACILITIES = All,
+        AS_NONE = None,
+        AS_DEFAULT_FACILITY = Default,
+        AS_SELECT = Select,
+        AS_NEW = New,
+        eNone = None,
+        eDefault = Default,
+        eSelect = Select,
+        eNew = New
     }
 
     /// <summary>
