@@ -1,0 +1,248 @@
+// Stand-in for C1.Win.C1FlexGrid.C1FlexGrid (ComponentOne FlexGrid for WinForms, not served): a
+// grid of cells addressed by row and column (index or column name), with the printing members
+// the code calls - PrintParameters (PrintDocument, Header, HeaderFont, Footer) and PrintGrid,
+// which prints the cells through the PrintDocument. Row 0 is the header row, as in the original.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.Windows.Forms;
+
+namespace C1.Win.C1FlexGrid
+{
+    [Flags]
+    public enum PrintGridFlags
+    {
+        None = 0,
+        ActualSize = 1,
+        FitToPageWidth = 2,
+        FitToPage = 4
+    }
+
+    public class Column
+    {
+        internal Column(C1FlexGrid grid_)
+        {
+            m_grid = grid_;
+        }
+
+        private readonly C1FlexGrid m_grid;
+
+        public string Name { get; set; }
+        public string Caption { get; set; }
+        public bool Visible { get; set; } = true;
+        public Type DataType { get; set; }
+        public int Index { get { return m_grid.Cols.IndexOf(this); } }
+    }
+
+    public class Row
+    {
+        internal Row(C1FlexGrid grid_)
+        {
+            m_grid = grid_;
+        }
+
+        private readonly C1FlexGrid m_grid;
+        private readonly Dictionary<Column, object> m_cells = new Dictionary<Column, object>();
+
+        public bool Visible { get; set; } = true;
+        public int Index { get { return m_grid.Rows.IndexOf(this); } }
+
+        public object this[int col_]
+        {
+            get { return this[m_grid.Cols[col_]]; }
+            set { this[m_grid.Cols[col_]] = value; }
+        }
+
+        public object this[string colName_]
+        {
+            get { return this[m_grid.Cols[colName_]]; }
+            set { this[m_grid.Cols[colName_]] = value; }
+        }
+
+        private object this[Column col_]
+        {
+            get
+            {
+                object value;
+                return m_cells.TryGetValue(col_, out value) ? value : null;
+            }
+            set { m_cells[col_] = value; }
+        }
+    }
+
+    public class RowCollection
+    {
+        internal RowCollection(C1FlexGrid grid_)
+        {
+            m_grid = grid_;
+        }
+
+        private readonly C1FlexGrid m_grid;
+        private readonly List<Row> m_rows = new List<Row>();
+
+        public Row this[int index_] { get { return m_rows[index_]; } }
+
+        public int Count
+        {
+            get { return m_rows.Count; }
+            set
+            {
+                while (m_rows.Count > value)
+                    m_rows.RemoveAt(m_rows.Count - 1);
+                while (m_rows.Count < value)
+                    m_rows.Add(new Row(m_grid));
+                m_grid.Invalidate();
+            }
+        }
+
+        public Row Add()
+        {
+            Count = Count + 1;
+            return m_rows[m_rows.Count - 1];
+        }
+
+        public int IndexOf(Row row_)
+        {
+            return m_rows.IndexOf(row_);
+        }
+    }
+
+    public class ColumnCollection
+    {
+        internal ColumnCollection(C1FlexGrid grid_)
+        {
+            m_grid = grid_;
+        }
+
+        private readonly C1FlexGrid m_grid;
+        private readonly List<Column> m_cols = new List<Column>();
+
+        public Column this[int index_] { get { return m_cols[index_]; } }
+
+        /// <summary>
+        /// The column of that name, ignoring case.
+        /// </summary>
+        public Column this[string name_]
+        {
+            get
+            {
+                Column col = m_cols.Find(c => string.Equals(c.Name, name_, StringComparison.OrdinalIgnoreCase));
+                if (col == null)
+                    throw new ArgumentException("Column not found: " + name_);
+                return col;
+            }
+        }
+
+        public int Count
+        {
+            get { return m_cols.Count; }
+            set
+            {
+                while (m_cols.Count > value)
+                    m_cols.RemoveAt(m_cols.Count - 1);
+                while (m_cols.Count < value)
+                    m_cols.Add(new Column(m_grid));
+                m_grid.Invalidate();
+            }
+        }
+
+        public int IndexOf(Column col_)
+        {
+            return m_cols.IndexOf(col_);
+        }
+    }
+
+    public class GridPrinter
+    {
+        public PrintDocument PrintDocument { get; } = new PrintDocument();
+        public string Header { get; set; }
+        public Font HeaderFont { get; set; }
+        public string Footer { get; set; }
+        public Font FooterFont { get; set; }
+    }
+
+    public class C1FlexGrid : Control
+    {
+        public C1FlexGrid()
+        {
+            Rows = new RowCollection(this);
+            Cols = new ColumnCollection(this);
+            PrintParameters = new GridPrinter();
+        }
+
+        public RowCollection Rows { get; }
+        public ColumnCollection Cols { get; }
+        public GridPrinter PrintParameters { get; }
+
+        /// <summary>
+        /// Cell text as shown: empty for an empty cell.
+        /// </summary>
+        public string GetDataDisplay(int row_, int col_)
+        {
+            return Convert.ToString(Rows[row_][col_]);
+        }
+
+        /// <summary>
+        /// Prints the visible rows and columns through PrintParameters.PrintDocument, the header
+        /// on top of the first page and the footer (with {0} the page number and {1} the page
+        /// count) at the bottom of each. FitToPageWidth shares the page width among the columns.
+        /// </summary>
+        public void PrintGrid(string docName_, PrintGridFlags flags_)
+        {
+            PrintDocument pd = PrintParameters.PrintDocument;
+            pd.DocumentName = docName_;
+            List<Column> cols = new List<Column>();
+            for (int c = 0; c < Cols.Count; c++)
+                if (Cols[c].Visible)
+                    cols.Add(Cols[c]);
+            List<Row> rows = new List<Row>();
+            for (int r = 0; r < Rows.Count; r++)
+                if (Rows[r].Visible)
+                    rows.Add(Rows[r]);
+            int next = 0;
+            int page = 0;
+            Font font = Font ?? SystemFonts.DefaultFont;
+            PrintPageEventHandler handler = (s, e) =>
+            {
+                page++;
+                float y = e.MarginBounds.Top;
+                if (page == 1 && !string.IsNullOrEmpty(PrintParameters.Header))
+                {
+                    Font hf = PrintParameters.HeaderFont ?? font;
+                    e.Graphics.DrawString(PrintParameters.Header, hf, Brushes.Black, e.MarginBounds.Left, y);
+                    y += hf.GetHeight(e.Graphics) * 1.5f;
+                }
+                float colWidth = cols.Count == 0 ? 0 : ((flags_ & PrintGridFlags.FitToPageWidth) != 0 ? e.MarginBounds.Width / (float)cols.Count : 100f);
+                float lineHeight = font.GetHeight(e.Graphics) + 2;
+                float bottom = e.MarginBounds.Bottom - lineHeight * 2;
+                while (next < rows.Count && y + lineHeight <= bottom)
+                {
+                    for (int c = 0; c < cols.Count; c++)
+                    {
+                        RectangleF cell = new RectangleF(e.MarginBounds.Left + c * colWidth, y, colWidth, lineHeight);
+                        e.Graphics.DrawString(Convert.ToString(rows[next][cols[c].Index]), font, Brushes.Black, cell);
+                    }
+                    y += lineHeight;
+                    next++;
+                }
+                e.HasMorePages = next < rows.Count;
+                if (!string.IsNullOrEmpty(PrintParameters.Footer))
+                {
+                    int pages = e.HasMorePages ? page + 1 : page;
+                    e.Graphics.DrawString(PrintParameters.Footer.Replace("{0}", page.ToString()).Replace("{1}", pages.ToString()).Replace('\t', ' '),
+                        PrintParameters.FooterFont ?? font, Brushes.Black, e.MarginBounds.Left, e.MarginBounds.Bottom - lineHeight);
+                }
+            };
+            pd.PrintPage += handler;
+            try
+            {
+                pd.Print();
+            }
+            finally
+            {
+                pd.PrintPage -= handler;
+            }
+        }
+    }
+}
