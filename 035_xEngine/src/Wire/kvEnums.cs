@@ -45,7 +45,14 @@ namespace xEngine.Framework
         xwmQueryServerRequest = 1,
         xwmQueryServerResponse = 2,
         xwmInfoResponse = 3,
-        Email = 4
+        Email = 4,
+        xwmWebPortalInit = 5,
+        xwmPrint = 6,
+        xwmOrder = 7,
+        xwmResults = 8,
+        xwmBilling = 9,
+        xwmADT = 10,
+        xwmPortalResults = 11
     }
 
     /// <summary>
