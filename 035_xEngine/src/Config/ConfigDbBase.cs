@@ -103,7 +103,6 @@ namespace xEngine.Framework
             {
                 conn.Execute("Update Info set value = ? Where name = ?", value_, name_);
             }
-            Info[name_] = value_.ToString();
         }
 
         string IProvideLoggerContext.CallerName => typeof(T).Name;
