@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using xEngine;
-using Evaluant.Calculator;
 
 
-using Reporting;
 using System.Windows.Forms;
 using MySql.Data.MySqlClient;
 

@@ -1,12 +1,10 @@
 using MySqlClient;
-using QSEnv;
-using ReportingDto;
+using static QSEnv;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using xEngine.Framework;
-using xLogger;
 using xWidgets;
 
 namespace peldaBex

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using QSEnv;
+using static QSEnv;
 using xEngine.Framework;
 using MySqlClient;
 

@@ -1,5 +1,4 @@
 using Dapper;
-using Dapper.Contrib.Extensions;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;

@@ -1,11 +1,9 @@
 using MySqlClient;
-using QSEnv;
+using static QSEnv;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using xEngine.Framework;
-using xEngine.Framework.Types;
-using xLogger;
 using xWidgets;
 
 namespace peldaBex

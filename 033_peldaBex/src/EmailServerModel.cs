@@ -4,7 +4,7 @@ using System.Data;
 using MySqlClient;
 using xEngine.Framework;
 using xWidgets;
-using QSEnv;
+using static QSEnv;
 
 namespace peldaBex
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using MySqlClient;
-using QSEnv;
+using static QSEnv;
 using xEngine.Framework;
 using xLogger = peldaBex.xLogger;
 

@@ -6,15 +6,6 @@ using System.Data;
 
 namespace peldaBex
 {
-    /// <summary>
-    /// This delegate is to be registered with a utility that is responsible for 
-    /// accessing the main holding control in the application.  This control allows 
-    /// all forms in the applicaiton to interact with a common format for the status 
-    /// and refresh information needed on the main.
-    /// </summary>
-    public delegate void Delegate_setstatus(System.DateTime timeStamp, string Operator, string Status, string statusStrip1);
-
-    public delegate void Delegate_refreshStatus(int instid);
 
     /// <summary>
     /// A class to hold system global data.

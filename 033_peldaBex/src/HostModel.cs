@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using xEngine.Framework;
 using MySqlClient;
-using QS_HL7Demo;
 
 namespace peldaBex
 {

@@ -3,7 +3,6 @@ using System.Data;
 using xEngine.Framework;
 using System.Collections.Generic;
 using System.Linq;
-using xReportLibrary;
 
 namespace peldaBex
 {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections.Generic;
 using MySqlClient;
 using xEngine.Framework;
-using PdfFileWriter;
 
 namespace peldaBex
 {

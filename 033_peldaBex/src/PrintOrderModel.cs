@@ -4,13 +4,10 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using MySqlClient;
-using xEngine.Connector.ServerSocket;
 using xEngine.Framework;
-using xLabServices;
 using xWidgets;
 using System.Data.SqlClient;
-using QSEnv;
-using xLogger;
+using static QSEnv;
 
 namespace peldaBex
 {

@@ -6,8 +6,7 @@ using xEngine.Framework;
 using System.Windows.Forms;
 using xWidgets;
 using MySqlClient;
-using QSEnv;
-using xLogger;
+using static QSEnv;
 
 namespace peldaBex
 {

@@ -4,15 +4,10 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using MySqlClient;
-using xEngine.Connector.ServerSocket;
 using xEngine.Framework;
-using xLabServices;
 using xWidgets;
 using System.Collections;
-using QSCrystalReports.reports;
-using QSCrystalReportsExtension;
-using QSEnv;
-using xLogger;
+using static QSEnv;
 
 namespace peldaBex
 {

@@ -4,8 +4,7 @@ using System.Data;
 using System.Linq;
 using xEngine.Framework;
 using MySqlClient;
-using QSEnv;
-using xLogger;
+using static QSEnv;
 
 
 namespace peldaBex

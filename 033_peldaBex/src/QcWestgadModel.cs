@@ -2,9 +2,8 @@ using xEngine.Framework;
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using QSEnv;
+using static QSEnv;
 using MySqlClient;
-using xLogger;
 using System.Windows.Forms;
 using xWidgets;
 

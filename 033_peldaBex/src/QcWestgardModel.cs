@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using xEngine.Framework;
-using QSEnv;
-using QSEnv.Globals;
+using static QSEnv;
 using MySqlClient;
 
 namespace peldaBex

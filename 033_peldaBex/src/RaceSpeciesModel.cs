@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Windows.Forms;
-using QSEnv;
+using static QSEnv;
 using MySqlClient;
 using xEngine.Framework;
-using QSEnv.Globals;
 using xWidgets;
 
 

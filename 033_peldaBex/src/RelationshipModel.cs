@@ -1,8 +1,7 @@
 using System;
 using System.Linq;
 using System.Data;
-using QSEnv;
-using QSEnv.Globals;
+using static QSEnv;
 using MySqlClient;
 using xEngine.Framework;
 using xWidgets;

@@ -5,10 +5,8 @@ using System.Linq;
 using xEngine.Framework;
 using MySqlClient;
 using System.Security.Cryptography.X509Certificates;
-using peldaBex.DataAccess.Administration;
 using System.Windows.Forms;
 using System.Threading;
-using peldaBex.Payload;
 
 namespace peldaBex
 {

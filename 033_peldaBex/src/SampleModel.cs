@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using MySqlClient;
-using Reporting;
 using xEngine.Framework;
 
 namespace peldaBex

@@ -1,5 +1,5 @@
 using MySqlClient;
-using QSEnv;
+using static QSEnv;
 using System;
 using System.Collections.Generic;
 using System.Data;

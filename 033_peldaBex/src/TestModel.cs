@@ -4,13 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 
 using xEngine;
-using xEngine.Database;
-using WSModel;
 using xEngine.Framework;
 using xWidgets;
 using MySqlClient;
-using Ghostscript.NET;
-using Applications;
 
 using System.ComponentModel.DataAnnotations;
 

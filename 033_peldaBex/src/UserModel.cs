@@ -1,4 +1,3 @@
-using Dapper.Contrib.Extensions;
 using Dapper.FluentMap.Mapping;
 using MySql.Data.MySqlClient;
 using System.Data;

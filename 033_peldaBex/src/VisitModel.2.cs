@@ -1,4 +1,3 @@
-using Evaluant.Calculator;
 using MySqlClient;
 using System;
 using System.Collections.Generic;

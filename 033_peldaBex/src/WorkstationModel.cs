@@ -5,9 +5,7 @@ using System.Collections.Generic;
 
 using MySqlClient;
 using xEngine.Framework;
-using Evaluant.Calculator;
 
-using static csParameter.csLab.csLabEnum;
 
 namespace peldaBex
 {

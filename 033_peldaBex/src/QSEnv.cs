@@ -1,0 +1,42 @@
+using System;
+using System.Globalization;
+using peldaBex;
+
+/// <summary>
+/// Session globals of the running application, read by the models: the logger and the current
+/// facility, user, instance GUID and date format, which are kept in GlobalData.
+/// </summary>
+public static class QSEnv
+{
+    private static xLogger m_xLog;
+
+    public static xLogger xLog
+    {
+        get { return m_xLog ?? xLogger.Instance; }
+        set { m_xLog = value; }
+    }
+
+    public static int? Facility
+    {
+        get { return GlobalData.Instance.Facility; }
+        set { GlobalData.Instance.Facility = value; }
+    }
+
+    public static int? mUID
+    {
+        get { return GlobalData.Instance.mUID; }
+        set { GlobalData.Instance.mUID = value ?? -1; }
+    }
+
+    public static string xLabGUID
+    {
+        get { return GlobalData.Instance.xLabGUID; }
+        set { GlobalData.Instance.xLabGUID = value; }
+    }
+
+    public static DateTimeFormatInfo DateTimeFormat
+    {
+        get { return GlobalData.Instance.DateTimeFormat; }
+        set { GlobalData.Instance.DateTimeFormat = value; }
+    }
+}
