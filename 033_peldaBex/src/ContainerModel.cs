@@ -66,7 +66,7 @@ namespace peldaBex
             }
             catch (Exception e)
             {
-                xLog.logEvnt(ErrorType.Database, "ContainerModel-Persistent", e.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "ContainerModel-Persistent", e.Message);
                 // Callers learn of the failure through Status, because the empty return value
                 // looks the same as an empty table.
                 Status.Status = eDbStatus.Error;
@@ -185,7 +185,7 @@ namespace peldaBex
             }
             catch (Exception e)
             {
-                xLog.logEvnt(ErrorType.Database, "DrugFamilyModel-Persistent", e.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "DrugFamilyModel-Persistent", e.Message);
                 Status.Status = eDbStatus.Error;
                 Status.Message = "DrugFamilyModel-Persistent, " + e.Message;
                 return false;

@@ -29,7 +29,7 @@ namespace peldaBex {
         /// The analyte result this drug is tied to; created empty so callers can set fields without
         /// a null check.
         /// </summary>
-        public Result analyte = new Result();
+        public ResultDto analyte = new ResultDto();
         /// <summary>
         /// Cut-off values for this drug; starts empty, never null.
         /// </summary>

@@ -4,7 +4,7 @@ namespace peldaBex
 {
     public class DContainer
     {
-        public Data.Enums.eStatus status;
+        public eStatus status;
         public string guid;
 
         public NullableInt32Container cont_idx = new NullableInt32Container();
@@ -22,7 +22,7 @@ namespace peldaBex
         public DContainer()
         {
             // Every new holder starts as New, which marks a record not yet saved.
-            this.status = Data.Enums.eStatus.New;
+            this.status = eStatus.New;
             // Collection time starts as DateTime.MinValue rather than unset, so readers must treat
             // MinValue as "not yet collected"; the other date field, cont_dtReceived, gets no such
             // value here.

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using MySqlClient;
 using System;
 using System.Data;
@@ -107,6 +109,106 @@ namespace peldaBex
         {
 
         }
-    }           
+    }
 
+    /// <summary>
+    /// Cache of the paramsys table.
+    /// </summary>
+    public class ParamSysModel
+    {
+        public static List<ParamSysDto> Persistent = new List<ParamSysDto>();
+        public static DataBaseStatus Status = new DataBaseStatus();
+
+        public ParamSysDto Dto { get; set; }
+        public List<ParamSysDto> lDto { get; set; } = new List<ParamSysDto>();
+
+        public static List<ParamSysDto> ReadPersistent()
+        {
+            try
+            {
+                Status = new DataBaseStatus();
+                using (MySqlClientProxy dbSQL = new MySqlClientProxy())
+                {
+                    ParamSysModel model = new ParamSysModel();
+                    model.Init(dbSQL.DtQuery("Select * From paramsys Order By `type`, `key`"));
+                    Persistent = model.lDto.ToList();
+                    return Persistent;
+                }
+            }
+            catch (Exception e)
+            {
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "ParamSysModel-Persistent", e.Message);
+                Status.Status = eDbStatus.Error;
+                Status.Message = "ParamSysModel-Persistent, " + e.Message;
+                return new List<ParamSysDto>();
+            }
+        }
+
+        public static List<ParamSysDto> Clone(List<ParamSysDto> other_)
+        {
+            return other_.Select(p => p.Clone(p)).ToList();
+        }
+
+        /// <summary>
+        /// Inserts the New entries and updates the Dirty ones; each one written is put in the cache.
+        /// </summary>
+        public static void InsertOrUpdate(List<ParamSysDto> ldto_)
+        {
+            try
+            {
+                Status = new DataBaseStatus();
+                using (MySqlClientProxy proxy = new MySqlClientProxy())
+                {
+                    foreach (ParamSysDto dto in ldto_)
+                    {
+                        proxy.ClearParameters();
+                        switch (dto.Status)
+                        {
+                            case eStatus.New:
+                                dto.lastmodified = DateTime.Now;
+                                dto.Idx = proxy.Insert(SetQuery(dto, proxy, "Insert Into paramsys ", true));
+                                if (dto.Idx > 0)
+                                {
+                                    dto.Status = eStatus.Existing;
+                                    Persistent.Add(dto);
+                                }
+                                break;
+                            case eStatus.Dirty:
+                                dto.lastmodified = DateTime.Now;
+                                if (proxy.Update(SetQuery(dto, proxy, "Update paramsys ", false)))
+                                {
+                                    dto.Status = eStatus.Existing;
+                                    Persistent.RemoveAll(p => p.Idx == dto.Idx);
+                                    Persistent.Add(dto);
+                                }
+                                break;
+                        }
+                    }
+                    PersistentBroadcast.Broadcast(kvPersistent.DbEntryTypes_Params);
+                }
+            }
+            catch (Exception e)
+            {
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "ParamSysModel-InsertOrUpdate", e.Message);
+                Status.Status = eDbStatus.Error;
+                Status.Message = "ParamSysModel-InsertOrUpdate, " + e.Message;
+            }
+        }
+
+        private static string SetQuery(ParamSysDto Dto_, MySqlClientProxy dbSQL, string sQuery, bool fNew)
+        {
+            sQuery += " Set `type` = " + dbSQL.SetAndAdd("@Type", Dto_.sType, dbSQL);
+            sQuery += " ,`key` = " + dbSQL.SetAndAdd("@Key", Dto_.sKey, dbSQL);
+            sQuery += " ,`value` = " + dbSQL.SetAndAdd("@Value", Dto_.sValue, dbSQL);
+            sQuery += " ,report = " + dbSQL.SetAndAdd("@Report", Dto_.sReport, dbSQL);
+            sQuery += " ,description = " + dbSQL.SetAndAdd("@Description", Dto_.sDescription, dbSQL);
+            sQuery += " ,facility = " + dbSQL.SetAndAdd("@Facility", Dto_.facility, dbSQL);
+            sQuery += " ,lastmodified = " + dbSQL.SetAndAdd("@DTlastmodified", Dto_.lastmodified, dbSQL);
+            if (!fNew)
+            {
+                sQuery += " Where idx = " + dbSQL.SetAndAdd("@IDX", Dto_.Idx, dbSQL);
+            }
+            return sQuery;
+        }
+    }
 }

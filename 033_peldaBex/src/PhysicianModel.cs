@@ -105,8 +105,8 @@ namespace peldaBex
                     {
                         object om = dt.Compute("MAX(lastModified)", null);
                         DbLastModified = (om == System.DBNull.Value) ? DateTime.Now : (DateTime)om;
-                        List<j<int?>> LPhysicians = (from r in dt.AsEnumerable() select new j<int?>(r.Field<int?>("Doc_id"))).Distinct().ToList();
-                        foreach (j<int?> itm in LPhysicians)
+                        var LPhysicians = (from r in dt.AsEnumerable() select new { Did = r.Field<int?>("Doc_id") }).Distinct().ToList();
+                        foreach (var itm in LPhysicians)
                         {
                             DataTable dtl = dt.AsEnumerable().Where(r => r.Field<int?>("Doc_id") == itm.Did).CopyToDataTable();
                             PhysicianDto o = modc.Init(dtl.Rows[0]);

@@ -106,7 +106,7 @@ ORDER BY po.po_id, tp.x_ptsorder,rp.x_rsord");
                         // One entry per distinct po_id; each order's rows are then filtered out
                         // and built separately.
                         var poIdList = (from t in dt.AsEnumerable()
-                                        select new k<int?>(t.Field<int?>("po_id"))).Distinct().ToList();
+                                        select new { poid = t.Field<int?>("po_id") }).Distinct().ToList();
 
                         foreach (var itm in poIdList)
                         {
@@ -121,7 +121,7 @@ ORDER BY po.po_id, tp.x_ptsorder,rp.x_rsord");
                             // A LEFT JOIN with no tests yields a single row with null x_pts, so
                             // one null test key is still processed.
                             var tsIdList = (from t in _dtFilter1.AsEnumerable()
-                                            select new z<int?>(t.Field<int?>("x_pts"))).Distinct().ToList();
+                                            select new { tsid = t.Field<int?>("x_pts") }).Distinct().ToList();
                             foreach (var ts in tsIdList)
                             {
                                 var _dtFilter2 =
@@ -146,7 +146,7 @@ ORDER BY po.po_id, tp.x_ptsorder,rp.x_rsord");
             }
             catch (Exception e_)
             {
-                QSEnv.xLog.logEvnt(ErrorType.Database, "PrintOrderModel-Persistent", e_.Message);
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "PrintOrderModel-Persistent", e_.Message);
                 Status.Status = eDbStatus.Error;
                 Status.Message = ("PrintOrderModel-Persistent, " + e_.Message);
             }
@@ -324,7 +324,7 @@ Set x_poid ={dbSQL.SetAndAdd("@Xpoid", dtoRsPok.x_poid, dbSQL)}
             }
             catch (Exception e_)
             {
-                QSEnv.xLog.logEvnt(ErrorType.Database, "PrintOrderModel-AddTest", e_.Message);
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "PrintOrderModel-AddTest", e_.Message);
                 Status.Status = eDbStatus.Error;
                 Status.Message = ("PrintOrderModel-AddTest, " + e_.Message);
             }
@@ -458,7 +458,7 @@ Set x_poid ={dbSQL.SetAndAdd("@Xpoid", dtoRsPok.x_poid, dbSQL)}
             }
             catch (Exception e_)
             {
-                QSEnv.xLog.logEvnt(ErrorType.Database, "PrintOrderModel-InsertOrUpdate", e_.Message);
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "PrintOrderModel-InsertOrUpdate", e_.Message);
                 Status.Status = eDbStatus.Error;
                 Status.Message = ("PrintOrderModel-InsertOrUpdate, " + e_.Message);
             }

@@ -84,7 +84,7 @@ namespace peldaBex
             }
             catch (Exception err)
             {
-                xLog.logEvnt(ErrorType.Database, "QcDef-Persistent", err.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "QcDef-Persistent", err.Message);
                 return new List<QcDefDto>();
             }
         }
@@ -219,7 +219,7 @@ namespace peldaBex
             }
             catch (Exception err)
             {
-                xLog.logEvnt(ErrorType.Database, "qcmaterialModel-InsertOrUpdate", err.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "qcmaterialModel-InsertOrUpdate", err.Message);
                 return false;
             }
         }

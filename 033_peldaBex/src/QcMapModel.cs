@@ -110,7 +110,7 @@ namespace peldaBex
             }
             catch (Exception err)
             {
-                xLog.logEvnt(ErrorType.Database, "QcMaterial-Persistent", err.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "QcMaterial-Persistent", err.Message);
                 return new List<QcMapDto>();
             }
         }
@@ -174,7 +174,7 @@ namespace peldaBex
             }
             catch (Exception err)
             {
-                xLog.logEvnt(ErrorType.Database, "qcmaterialModel-InsertOrUpdate", err.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "qcmaterialModel-InsertOrUpdate", err.Message);
                 return false;
             }
         }

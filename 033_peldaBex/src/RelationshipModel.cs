@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.Data;
@@ -40,6 +41,40 @@ namespace peldaBex
 					lastmodified = dr_.DbToDateTime("lastmodified"),
 					Status = eStatus.Existing
                 });
+            }
+        }
+    }
+
+    /// <summary>
+    /// Cache of the relationships table.
+    /// </summary>
+    public class RelationshipModel
+    {
+        public static List<RelationshipDto> Persistent = new List<RelationshipDto>();
+        public static DataBaseStatus Status = new DataBaseStatus();
+
+        public RelationshipDto Dto { get; set; }
+        public List<RelationshipDto> lDto { get; set; } = new List<RelationshipDto>();
+
+        public static List<RelationshipDto> ReadPersistent()
+        {
+            try
+            {
+                Status = new DataBaseStatus();
+                using (MySqlClientProxy dbSQL = new MySqlClientProxy())
+                {
+                    RelationshipModel model = new RelationshipModel();
+                    model.Init(dbSQL.DtQuery("Select * From relationships Order By rel_code"));
+                    Persistent = model.lDto.ToList();
+                    return Persistent;
+                }
+            }
+            catch (Exception e)
+            {
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "RelationshipModel-Persistent", e.Message);
+                Status.Status = eDbStatus.Error;
+                Status.Message = "RelationshipModel-Persistent, " + e.Message;
+                return new List<RelationshipDto>();
             }
         }
     }

@@ -206,8 +206,7 @@ namespace peldaBex {
                                         dto.deltaRangeList.AddRange(ldeltaRangeDto);
                                 }
                                     break;
-                                case TestModel.eResultTypes.CutOff:
-                                case TestModel.eResultTypes.Limit: {
+                                case TestModel.eResultTypes.Threshold: {
                                         var lLimitCutoff = LimitsAndCutoffModel.FromRsid(dto.rs_id);
                                         dto.LimitCutoffValues.AddRange(lLimitCutoff);
                                 }

@@ -57,7 +57,7 @@ namespace peldaBex
     /// Stored or compared by numeric position, so new members belong at the end to keep existing
     /// values stable.
     /// </summary>
-    public enum DSQStatus { None, New, Started, Waiting, Processed, Error, Complete }
+    public enum DSQStatus { None, New, Started, Waiting, Processed, Error, Complete, Ready, Partial }
     /// <summary>
     /// Values follow declaration order; inserting a member in the middle shifts every later number.
     /// </summary>
