@@ -20,6 +20,8 @@ namespace Examples
                     return Jobs.Clone(args);
                 case "runscript":
                     return Jobs.RunScript(args);
+                case "persistent":
+                    return Jobs.Persistent(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;
