@@ -1,12 +1,10 @@
 using MySqlClient;
-using QSEnv;
-using ReportingDto;
+using static QSEnv;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using xEngine.Framework;
-using xLogger;
 using xWidgets;
 
 namespace peldaBex
@@ -68,7 +66,7 @@ namespace peldaBex
             }
             catch (Exception e)
             {
-                xLog.logEvnt(ErrorType.Database, "ContainerModel-Persistent", e.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "ContainerModel-Persistent", e.Message);
                 // Callers learn of the failure through Status, because the empty return value
                 // looks the same as an empty table.
                 Status.Status = eDbStatus.Error;
@@ -187,7 +185,7 @@ namespace peldaBex
             }
             catch (Exception e)
             {
-                xLog.logEvnt(ErrorType.Database, "DrugFamilyModel-Persistent", e.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "DrugFamilyModel-Persistent", e.Message);
                 Status.Status = eDbStatus.Error;
                 Status.Message = "DrugFamilyModel-Persistent, " + e.Message;
                 return false;
