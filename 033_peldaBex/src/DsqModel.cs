@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using xEngine.Framework;
 using MySqlClient;
-using static csParameter.csLab.csLabEnum;
 
 namespace peldaBex
 {

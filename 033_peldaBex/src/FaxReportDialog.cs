@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using xLaboratory;
 using xEngine.Framework;
 using System.Windows.Forms;
 using System.IO.Ports;

@@ -1,5 +1,4 @@
 using System.ServiceProcess;
-using Ghostscript.NET.Rasterizer;
 using Reporting;
 using xEngine.Connector.ServerSocket;
 using xEngine.Framework;

@@ -7,7 +7,7 @@ using System.Data;
 
 namespace peldaBex
 {
-    public class RenderReport
+    public partial class RenderReport
     {
         /// <summary>
         /// Builds every enabled report for sample sid, renders each to PDF, orders them by the

@@ -6,7 +6,6 @@ using System.Linq;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using CrystalDecisions.Shared;
-using Ghostscript.NET;
 using Evaluant.Calculator;
 using Reporting;
 using xEngine.Framework;

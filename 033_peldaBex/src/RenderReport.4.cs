@@ -7,8 +7,6 @@ using MySql.Data.MySqlClient;
 using Reporting;
 
 using xEngine.Framework;
-using Ghostscript.NET;
-using Ghostscript.NET.Processor;
 using System.Drawing;
 
 

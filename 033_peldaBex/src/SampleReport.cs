@@ -1,6 +1,5 @@
 using System;
 using xEngine.Framework;
-using xReportLibrary;
 
 namespace peldaBex
 { 

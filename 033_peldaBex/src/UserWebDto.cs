@@ -3,12 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using xEngine.Framework;
-using xEngine.Framework.Globals;
 
-using xEngine.Database;
-using xEngine.Connector.Tcp;
 
-using Newtonsoft.Json.Linq;
 
 using MySql.Data.MySqlClient;
 using Dapper;

@@ -1,7 +1,4 @@
 using xEngine.Framework;
-using xEngine.Framework.Globals;
-using xEngine.Database;
-using xEngine.Connector.Tcp;
 namespace peldaBex
 {
     public class WebStartup

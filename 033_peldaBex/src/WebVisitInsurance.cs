@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using xEngine.Framework;
-using peldaBex.xPrint;
 
 namespace peldaBex
 {

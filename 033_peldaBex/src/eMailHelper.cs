@@ -9,7 +9,6 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using xEngine.Framework;
 using xEngine.Connector.ServerSocket;
-using xEngine.Connector.MySQL;
 
 namespace peldaBex
 {
