@@ -15,7 +15,6 @@ namespace peldaBex
 
         private Host thisHost;
         private PatientHelper ph;
-        private InsuranceHelper ih;
         private FacilityHelper fh;
         private ABList<FACILITIES> facilities;
         private FACILITIES facility;
@@ -245,7 +244,7 @@ namespace peldaBex
         /// </summary>
         public xEngine.Framework.xHL7Insurance CreatePrimaryIN1(xEngine.Framework.xHL7Storage Storage, Visit visit, int f01_SequenceNr, Host host_)
         {
-            INSURANCE insP = ih.readInsurance(visit.insurance.vins_pinsurance.Get());
+            InsuranceCompanyDto insP = InsuranceCompanyModel.FromId(visit.insurance.vins_pinsurance.Get());
 
             if (insP == null)
                 return null;
@@ -253,19 +252,19 @@ namespace peldaBex
             return new xEngine.Framework.xHL7Insurance(Storage)
             {
                 f01_SequenceNr = f01_SequenceNr,
-                f03_CarrierCode = insP.ins_carriercode.Get(),
-                f04_CompanyName = insP.ins_name.Get(),
+                f03_CarrierCode = insP.ins_carriercode,
+                f04_CompanyName = insP.ins_name,
                 f05_CompanyAddress = new xEngine.Framework.xHL7AddressInfo(Storage)
                 {
-                    c01_Address = insP.ins_addr1.Get(),
-                    c02_Address2 = insP.ins_addr2.Get(),
-                    c03_City = insP.ins_city.Get(),
-                    c04_State = insP.ins_state.Get(),
-                    c05_Zip = insP.ins_zip.Get()
+                    c01_Address = insP.ins_addr1,
+                    c02_Address2 = insP.ins_addr2,
+                    c03_City = insP.ins_city,
+                    c04_State = insP.ins_state,
+                    c05_Zip = insP.ins_zip
                 },
                 f07_Phone = new xEngine.Framework.xHL7PhoneInfo(Storage)
                 {
-                    c01_PhoneNumber = insP.ins_phone.Get()
+                    c01_PhoneNumber = insP.ins_phone
                 },
                 f08_GroupNumber = visit.insurance.vins_pgroup.Get(),
                 f15_PlanType = visit.insurance.vins_pplancode.Get(),
@@ -282,7 +281,7 @@ namespace peldaBex
 
         public xEngine.Framework.xHL7Insurance CreateSecondaryIN1(xEngine.Framework.xHL7Storage Storage, Visit visit, int f01_SequenceNr, Host host_)
         {
-            INSURANCE insI = ih.readInsurance(visit.insurance.vins_sinsurance.Get());
+            InsuranceCompanyDto insI = InsuranceCompanyModel.FromId(visit.insurance.vins_sinsurance.Get());
 
             if (insI == null)
                 return null;
@@ -290,19 +289,19 @@ namespace peldaBex
             return new xEngine.Framework.xHL7Insurance(Storage)
             {
                 f01_SequenceNr = f01_SequenceNr,
-                f03_CarrierCode = insI.ins_carriercode.Get(),
-                f04_CompanyName = insI.ins_name.Get(),
+                f03_CarrierCode = insI.ins_carriercode,
+                f04_CompanyName = insI.ins_name,
                 f05_CompanyAddress = new xEngine.Framework.xHL7AddressInfo(Storage)
                 {
-                    c01_Address = insI.ins_addr1.Get(),
-                    c02_Address2 = insI.ins_addr2.Get(),
-                    c03_City = insI.ins_city.Get(),
-                    c04_State = insI.ins_state.Get(),
-                    c05_Zip = insI.ins_zip.Get()
+                    c01_Address = insI.ins_addr1,
+                    c02_Address2 = insI.ins_addr2,
+                    c03_City = insI.ins_city,
+                    c04_State = insI.ins_state,
+                    c05_Zip = insI.ins_zip
                 },
                 f07_Phone = new xEngine.Framework.xHL7PhoneInfo(Storage)
                 {
-                    c01_PhoneNumber = insI.ins_phone.Get()
+                    c01_PhoneNumber = insI.ins_phone
                 },
                 f08_GroupNumber = visit.insurance.vins_sgroup.Get(),
                 f15_PlanType = visit.insurance.vins_splancode.Get(),
@@ -357,7 +356,6 @@ namespace peldaBex
                 throw (new Exception("Host Error: Host Parameters Not Initialized"));
 
             ph = new PatientHelper();
-            ih = new InsuranceHelper();
             dth = new DateTimeHandler();
             uh = new UserHelper();
             fh = new FacilityHelper();
@@ -486,7 +484,6 @@ namespace peldaBex
                 throw (new Exception("Host Error: Host Parameters Not Initialized"));
 
             ph = new PatientHelper();
-            ih = new InsuranceHelper();
             dth = new DateTimeHandler();
             uh = new UserHelper();
             fh = new FacilityHelper();
@@ -524,7 +521,6 @@ namespace peldaBex
                 throw (new Exception("Host Error: Host Parameters Not Initialized"));
 
             ph = new PatientHelper();
-            ih = new InsuranceHelper();
             dth = new DateTimeHandler();
             uh = new UserHelper();
             fh = new FacilityHelper();
@@ -707,17 +703,16 @@ namespace peldaBex
 
         private string HL7BillType(int? id_)
         {
-            BillingHelper bh = new BillingHelper();
 
             if (id_ == null)
                 return string.Empty;
 
-            BillType temp = bh.readBillType(id_);
+            BillingTypeDto temp = BillingTypeModel.Persistent.Find(b => b.bt_id == id_);
 
             if (temp == null)
                 return string.Empty;
 
-            return temp.bt_code.Get();
+            return temp.bt_code;
         }
 
         /// <summary>
@@ -1521,7 +1516,7 @@ namespace peldaBex
                 return new xEngine.Framework.xHL7RelationshipInfo(storage_);
             }
 
-            Relationships rel = Relationships.Read((int)id_);
+            RelationshipDto rel = RelationshipModel.Persistent.Find(r => r.rel_id == id_);
 
             HxRelationship hxr = host_.x_relationship.Find(r => { return (r.hxrel_relid.Get() == id_); });
 
