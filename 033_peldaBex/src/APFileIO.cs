@@ -72,7 +72,7 @@ namespace peldaBex
         /// Up to count_ bytes from offset_; bufferLength_ is the number read, 0 at the end of the
         /// stream.
         /// </summary>
-        public byte[] StreamToByte(Stream stream_, int offset_, int count_, out int bufferLength_)
+        public byte[] StreamToByte(Stream stream_, long offset_, int count_, out int bufferLength_)
         {
             byte[] buffer = new byte[count_];
             stream_.Position = offset_;

@@ -10,6 +10,7 @@ namespace peldaBex
         fxPrimaryPhysician = xOutPutFlags.xPrimaryPhysician,
         fxCopiedPhysician = xOutPutFlags.xCopyToPhysician,
         fxOrderingLocation = xOutPutFlags.xDrawLocation,
-        fxPrimaryLocation = xOutPutFlags.xPatientLocation
+        fxPrimaryLocation = xOutPutFlags.xPatientLocation,
+        fxChartReport = xOutPutFlags.xCum
     }
 }
