@@ -280,7 +280,7 @@ namespace peldaBex
 
             List<Varg> vList = new List<Varg>();
             string expression = RemoveComments(evalText, out args);
-            if (!string.IsNullOrEmpty(args.ErrorTxt))
+            if (!string.IsNullOrEmpty(args.ErrorTxt as string))
                 return vList;
 
             string whitesp = string.Empty;
@@ -313,7 +313,7 @@ namespace peldaBex
                             return vList;
                         }
                         testCode = testCode.Replace("'", "");
-                        TestData td= helper.readTestData(testCode);
+                        TestsDto td= helper.readTestData(testCode);
                         if (td == null)
                         {
                             args.ErrorTxt = string.Format("Test Code does not exist {0}", testCode);
@@ -335,7 +335,7 @@ namespace peldaBex
                             return vList;
                         }
                         testCode = testCode.Replace("'", "");
-                        TestData td = helper.readTestData(testCode);
+                        TestsDto td = helper.readTestData(testCode);
                         if (td == null)
                         {
                             args.ErrorTxt = string.Format("Test Code does not exist {0}", testCode);
@@ -355,7 +355,7 @@ namespace peldaBex
                             return vList;
                         }
                         testCode = testCode.Replace("'", "");
-                        TestData td = helper.readTestData(testCode);
+                        TestsDto td = helper.readTestData(testCode);
                         if (td == null)
                         {
                             args.ErrorTxt = string.Format("Test Code does not exist {0}", testCode);
@@ -375,7 +375,7 @@ namespace peldaBex
                             return vList;
                         }
                         testCode = testCode.Replace("'", "");
-                        TestData td = helper.readTestData(testCode);
+                        TestsDto td = helper.readTestData(testCode);
                         if (td == null)
                         {
                             args.ErrorTxt = string.Format("Test Code does not exist {0}", testCode);
@@ -400,7 +400,7 @@ namespace peldaBex
                             args.ErrorTxt = "You cannot use the result of this Calculation within the Calculation";
                             return vList;
                         }
-                        Result thisResult = helper.getResultByCode(resultCode);
+                        ResultDto thisResult = helper.getResultByCode(resultCode);
                         if (thisResult == null)
                         {
                             args.ErrorTxt = string.Format("{0} is not a valid result code", resultCode);
@@ -612,7 +612,7 @@ namespace peldaBex
                 // The first reflex error stops processing. Actions gathered from the reflexes
                 // before it are still returned, together with hasError. The error is shown in a
                 // message box or written to the log, depending on fMsgBox.
-                if (!string.IsNullOrEmpty(Args.ErrorTxt))
+                if (!string.IsNullOrEmpty(Args.ErrorTxt as string))
                 {
                     if (fMsgBox)
                         MessageBox.Show("A Reflex error occured\n" + Args.ErrorTxt, "Error");
@@ -814,17 +814,17 @@ namespace peldaBex
         /// condition that fails or evaluates to anything other than FALSE discards the whole output
         /// and returns an empty string.
         /// </summary>
-        public string makeIntCmt(List<InterpComments> list_, out vFunctionArgs Args)
+        public string makeIntCmt(List<InterpCommentDto> list_, out vFunctionArgs Args)
         {
 
             Args = new vFunctionArgs();
             string buildString = string.Empty;
 
-            foreach(InterpComments thisEntry in list_)
+            foreach(InterpCommentDto thisEntry in list_)
             {
-                if (IntCmtCondition(thisEntry.ic_script.Get(), null, out Args, false))
+                if (IntCmtCondition(thisEntry.ic_script, null, out Args, false))
                 {
-                    string nentry = thisEntry.ic_text.Get();
+                    string nentry = thisEntry.ic_text;
                     // A leading line break, two characters as Environment.NewLine is on Windows,
                     // is dropped so each comment starts on its own line without a blank line.
                     if (nentry.IndexOf(Environment.NewLine) == 0) nentry = nentry.Substring(2);
@@ -1105,7 +1105,7 @@ namespace peldaBex
                         break;
                     }
 
-                    Result rsResult = tHelper.resurnResultName(n);
+                    ResultDto rsResult = tHelper.resurnResultName(n);
                     string resultType = tHelper.returnResultType(Convert.ToInt32(rsResult.rs_type));
 
                     // N and C results are given as decimals. A results use their display text. TH
@@ -1152,7 +1152,7 @@ namespace peldaBex
                     break;
 
                 case "Order":
-                    TestData tData = tHelper.readTestData((string)Args.Parameters[0]);
+                    TestsDto tData = tHelper.readTestData((string)Args.Parameters[0]);
                     // An unknown test code is thrown as EvaluationException. evaluateExpression
                     // catches it and reports it as the script's error.
                     if (tData == null)
@@ -1167,7 +1167,7 @@ namespace peldaBex
                     break;
 
                 case "Delete":
-                    TestData tData1 = tHelper.readTestData((string)Args.Parameters[0]);
+                    TestsDto tData1 = tHelper.readTestData((string)Args.Parameters[0]);
                     if (tData1 == null)
                         throw new EvaluationException("Cannot find Test");
                     Actions thisAction1 = new Actions();

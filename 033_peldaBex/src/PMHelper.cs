@@ -1112,7 +1112,7 @@ WHERE
                     sv.status = eStatus.Existing;
                     // Each validity row also looks up its result through TestHelper, which manages
                     // its own database access.
-                    Result r = th.readResultByID(sv.dsv_rsid.Get());
+                    ResultDto r = th.readResultByID(sv.dsv_rsid.Get());
                     sv.resultCode.Set(r.rs_code);
                     sv.resultName.Set(r.rs_name);
                     // Interpretation ranges are read on this method's open connection, one query

@@ -50,7 +50,7 @@ namespace peldaBex {
         /// Each insert opens its own connection, so a failure part way leaves earlier rows in
         /// place.
         /// </summary>
-        public void AddTest(TestData test_, bool fIncludeResults = false) {
+        public void AddTest(TestsDto test_, bool fIncludeResults = false) {
             MySQLHelper dbSQL = null;
             try {
                 dbSQL = new MySQLHelper();
@@ -65,9 +65,9 @@ namespace peldaBex {
                     newTestPO.x_ptsorder.Set(this.nextOrder(string.Format("Select MAX(x_ptsorder) From xtspo Where x_pid={0}", p.po_id.Get())) + 1);
                     insertTestPO(newTestPO);
                     if (fIncludeResults) {
-                        foreach (Results r in test_.resultsList) {
+                        foreach (ResultsDto r in test_.resultsList) {
                             ResultPo newResult = new ResultPo();
-                            newResult.x_rs.Set(r.res.rs_id);
+                            newResult.x_rs.Set(r.rs_id);
                             newResult.x_poid.Set(p.po_id.Get());
                             // MAX is read again for each result so they land one after another,
                             // e.g. 4, 5, 6.
@@ -88,7 +88,7 @@ namespace peldaBex {
         /// <summary>
         /// Appends one result to the end of every print order.
         /// </summary>
-        public void AddResult(TestData test_, Result result_) {
+        public void AddResult(TestsDto test_, ResultDto result_) {
             MySQLHelper dbSQL = null;
             try {
                 dbSQL = new MySQLHelper();
@@ -113,7 +113,7 @@ namespace peldaBex {
         /// Removes the result from every print order. It reads matching rows first and then deletes
         /// each one by x_idx, so duplicate rows all go.
         /// </summary>
-        public void RemoveResult(TestData test_, Result result_) {
+        public void RemoveResult(TestsDto test_, ResultDto result_) {
             MySQLHelper dbSQL = null;
             try {
                 dbSQL = new MySQLHelper();
@@ -138,7 +138,7 @@ namespace peldaBex {
         /// Same as AddTest without results, but it has no try block, so readAllPrintOrder and the
         /// inserts handle their own errors.
         /// </summary>
-        public void addNewPoTest(TestData thisTest)
+        public void addNewPoTest(TestsDto thisTest)
         {
             List<PrintOrder> printOrderList = readAllPrintOrder();
             foreach (PrintOrder p in printOrderList) {
@@ -153,12 +153,12 @@ namespace peldaBex {
         /// Adds the result only to print orders that do not yet have it for this test, so repeated
         /// calls create no duplicates.
         /// </summary>
-        public void addNewPoResult(Results thisResult, int? testId) {
+        public void addNewPoResult(ResultsDto thisResult, int? testId) {
             List<PrintOrder> printOrderList = readAllPrintOrder();
             foreach (PrintOrder p in printOrderList) {
-                if (!poResultExists(p.po_id.Get(), thisResult.res.rs_id, testId)) {
+                if (!poResultExists(p.po_id.Get(), thisResult.rs_id.Value, testId)) {
                     ResultPo newResult = new ResultPo();
-                    newResult.x_rs.Set(thisResult.res.rs_id);
+                    newResult.x_rs.Set(thisResult.rs_id);
                     newResult.x_poid.Set(p.po_id.Get());
                     newResult.x_rsorder.Set(this.nextOrder(string.Format("SELECT MAX(x_rsord) FROM xrspr Where x_poid={0}", p.po_id.Get())) + 1);
                     newResult.x_tspid.Set(testId);
