@@ -20,6 +20,10 @@ namespace Examples
                     return Jobs.Clone(args);
                 case "runscript":
                     return Jobs.RunScript(args);
+                case "reflag":
+                    return Jobs.Reflag(args);
+                case "calc":
+                    return Jobs.Calc(args);
                 case "persistent":
                     return Jobs.Persistent(args);
                 default:

@@ -594,7 +594,8 @@ namespace peldaBex
 
         #region saves
         /// <summary>
-        /// Saves the sample row and its orders, and with fWriteResults its results too.
+        /// Saves the sample row and its orders. The results are written with fWriteResults, and
+        /// also when an order was added or removed, since the results follow their orders.
         /// </summary>
         public void updateSample(Sample thisSample, bool fWriteResults)
         {
@@ -604,10 +605,11 @@ namespace peldaBex
             try
             {
                 dbSQL = new MySQLHelper();
+                bool ordersChanged = thisSample.orders.Exists(o => o.status == eStatus.New || o.status == eStatus.Delete);
                 foreach (Order ord in thisSample.orders.ToArray())
                     writeOrder(ord, thisSample, dbSQL);
                 thisSample.orders.RemoveAll(o => o.status == eStatus.Delete);
-                if (fWriteResults)
+                if (fWriteResults || ordersChanged)
                 {
                     foreach (DResult r in thisSample.resultList)
                     {

@@ -39,6 +39,8 @@ namespace peldaBex
                 {
                     return false;
                 }
+                // readPatientLock reads the patient row only; the samples come with getPatient.
+                patObj = ph.getPatient(mrn);
             }
             else
             {

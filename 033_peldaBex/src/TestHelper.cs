@@ -249,16 +249,16 @@ namespace peldaBex
             {
                 dbSQL = new MySQLHelper();
                 dbSQL.command.Parameters.AddWithValue("@Code", code_);
-                DataTable dt = dbSQL.dtQuery("Select * From teststatic Where ts_code = @Code");
+                DataTable dt = dbSQL.dtQuery("Select ts.*, cs.cs_type, cs.cs_notes From teststatic ts Left Join containerstatic cs On cs.cs_id = ts.ts_primarycontainer Where ts.ts_code = @Code");
                 if (dt.Rows.Count == 0)
                     return null;
                 test = new TestModel().Init(dt.Rows[0]);
                 MySQLHelper.clearParameters(dbSQL);
                 dbSQL.command.Parameters.AddWithValue("@Ts", test.ts_id);
-                DataTable dr = dbSQL.dtQuery("Select rs.*, rts_id, rts_code, rts_name From xtsrs Inner Join resultstatic rs On rs.rs_id = x_rs " +
+                DataTable dtr = dbSQL.dtQuery("Select rs.*, rts_id, rts_code, rts_name From xtsrs Inner Join resultstatic rs On rs.rs_id = x_rs " +
                     "Left Join resulttypesstatic On rts_id = rs.rs_type Where x_ts = @Ts");
                 ResultsModel results = new ResultsModel();
-                results.Init(dr);
+                results.Init(dtr);
                 test.resultsList = results.lDto;
             }
             catch (Exception e)
