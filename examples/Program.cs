@@ -20,6 +20,8 @@ namespace Examples
                     return Jobs.Clone(args);
                 case "runscript":
                     return Jobs.RunScript(args);
+                case "query":
+                    return Jobs.Query(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;
