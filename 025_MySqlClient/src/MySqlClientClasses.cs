@@ -511,7 +511,7 @@ namespace MySqlClient
 
             lock (m_pool.SyncRoot)
             {
-                for (int i = 0; i < m_pool.Count; i++)
+                for (int i = m_pool.Count - 1; i >= 0; i--)
                 {
                     if (m_pool[i].Disconnected)
                         m_pool.Remove(m_pool[i]);
