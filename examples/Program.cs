@@ -22,6 +22,8 @@ namespace Examples
                     return Jobs.RunScript(args);
                 case "query":
                     return Jobs.Query(args);
+                case "persistent":
+                    return Jobs.Persistent(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;
