@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using System.Diagnostics;
+using System.Threading.Tasks;
 using MySqlClient;
 using xEngine.Framework;
 using Xunit;
@@ -160,12 +160,12 @@ namespace QueryPath.Tests
         [Fact]
         public void TestMySqlConnectionReportsAClosedPort()
         {
-            var watch = Stopwatch.StartNew();
-            bool ok;
-            var test = TestConnection(QueryServerFixture.FreePort(), out ok);
+            bool ok = true;
+            TestMySqlConnection.TestMySqlConnection test = null;
+            // TestConnection waits without a limit: a refused connect must end its wait.
+            Assert.True(Task.Run(() => test = TestConnection(QueryServerFixture.FreePort(), out ok)).Wait(5000));
             Assert.False(ok);
             Assert.NotEqual("", test.m_response.message);
-            Assert.True(watch.ElapsedMilliseconds < 5000);
         }
     }
 }
