@@ -24,6 +24,8 @@ namespace ProductRegistration
                 // ShowDialog blocks until the dialog closes, so success is read only after the
                 // user finishes.
                 reg.ShowDialog();
+                // A form shown with ShowDialog stays alive after it closes until it is disposed.
+                reg.Dispose();
                 if (!reg.success)
                 {
                   Environment.Exit(2);
