@@ -20,6 +20,7 @@ namespace Registration.Tests
     public class ProductRegistrationTests
     {
         private readonly string m_company = "RegTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
+        private string m_dir;
 
         [Fact]
         public void WrongArgumentCountExits1()
@@ -120,7 +121,7 @@ namespace Registration.Tests
 
         private Process StartDialog(bool online_, int proxyPort_)
         {
-            string dir = TestUtil.NewTempDir();
+            string dir = m_dir = TestUtil.NewTempDir();
             File.WriteAllText(Path.Combine(dir, "hosts"), "127.0.0.1 localhost\n" + (online_ ? "127.0.0.1 www.google.com\n" : ""));
             File.WriteAllText(Path.Combine(dir, "resolv.conf"), "nameserver 127.0.0.1\n");
             string script = string.Format("mount --bind {0}/hosts /etc/hosts && mount --bind {0}/resolv.conf /etc/resolv.conf && exec mono {1}/ProductRegistration.exe \"$@\"", dir, TestUtil.Bin);
@@ -138,13 +139,15 @@ namespace Registration.Tests
             return p;
         }
 
-        private static void Stop(Process p_)
+        private void Stop(Process p_)
         {
             if (!p_.HasExited)
             {
                 p_.Kill();
+                p_.WaitForExit();
             }
             p_.Dispose();
+            Directory.Delete(m_dir, true);
         }
 
         private static RunResult Finish(Process p_)
