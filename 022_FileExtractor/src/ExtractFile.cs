@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace FileExtractor
 {
-    public class ExtractFile
+    public class Extractor
     {
         public enum State { None, Extracting, Cancelled, Complete };
         private State state;
@@ -16,7 +16,7 @@ namespace FileExtractor
         private int totalFiles;
         private int filesExtracted;
 
-        public Task<bool> ExtractAsync(string from_, string saveTo_, Action<State, int> progress_)
+        public Task<bool> ExtractAsync(string from_, string saveTo_, Action<AsyncTypes.State, string, long, long> progress_)
         {
             state = State.Extracting;
 
@@ -30,21 +30,22 @@ namespace FileExtractor
                         // runs.
                         totalFiles = zip.Count();
                         filesExtracted = 0;
+                        progress_.Invoke(AsyncTypes.State.Start, "Extracting " + totalFiles + " files", totalFiles, 0);
 
                         zip.ExtractProgress += (object sender, ExtractProgressEventArgs args) =>
                         {
                             if (args.EventType == ZipProgressEventType.Extracting_AfterExtractAll)
                             {
                                 state = State.Complete;
+                                progress_.Invoke(AsyncTypes.State.Stop, string.Empty, totalFiles, filesExtracted);
                             }
                             else if (args.EventType == ZipProgressEventType.Extracting_BeforeExtractEntry)
                             {
                                 filesExtracted++;
 
-                                // The count rises before each entry is written, so 100 is reported
-                                // while the last file is still being unpacked. Integer division
-                                // truncates, so 3 of 8 reports 37.
-                                progress_.Invoke(State.Extracting, (100 * filesExtracted) / totalFiles);
+                                // The count rises before each entry is written, so the last count
+                                // is reported while the last file is still being unpacked.
+                                progress_.Invoke(AsyncTypes.State.Work, string.Empty, totalFiles, filesExtracted);
                             }
                         };
 
@@ -55,16 +56,17 @@ namespace FileExtractor
                         return true;
                     }
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
-                    // Any failure, including a rejected entry path, becomes false instead of an
-                    // exception.
+                    // Any failure, including a rejected entry path, is reported and becomes false
+                    // instead of an exception.
+                    progress_.Invoke(AsyncTypes.State.Error, ex.Message, totalFiles, filesExtracted);
                     return false;
                 }
             });
         }
 		
-        public async Task<bool> ExtractAsync2(string from_, string saveTo_, Action<State, int> progress_)
+        public async Task<bool> ExtractAsync2(string from_, string saveTo_, Action<AsyncTypes.State, string, long, long> progress_)
         {
             state = State.Extracting;
 
@@ -74,19 +76,19 @@ namespace FileExtractor
                 zip = ZipFile.Read(from_);
                 totalFiles = zip.Count;
                 filesExtracted = 0;
+                progress_.Invoke(AsyncTypes.State.Start, "Extracting " + totalFiles + " files", totalFiles, 0);
 
                 zip.ExtractProgress += (object sender, ExtractProgressEventArgs args) =>
                 {
                     if (args.EventType == ZipProgressEventType.Extracting_AfterExtractAll)
                     {
                         state = State.Complete;
+                        progress_.Invoke(AsyncTypes.State.Stop, string.Empty, totalFiles, filesExtracted);
                     }
                     else if (args.EventType == ZipProgressEventType.Extracting_BeforeExtractEntry)
                     {
                         filesExtracted++;
-
-                        // The float division is truncated by the cast, so 2 of 3 reports 66.
-                        progress_.Invoke(State.Extracting, (int)((100f * filesExtracted) / totalFiles));
+                        progress_.Invoke(AsyncTypes.State.Work, string.Empty, totalFiles, filesExtracted);
                     }
                 };
 

@@ -489,7 +489,7 @@ namespace MigrateToxLab20
                         }
                         this.InvokeIfRequired(code =>
                         rtbAdd("Extracting: " + dlItem.dstPath + " to " + dlItem.UnzipPath, false));
-                        var extractor = new ExtractFile();
+                        var extractor = new Extractor();
                         m_cts = new CancellationTokenSource();
                         ResetProgress(100);
                         await extractor.ExtractAsync(dlItem.dstPath, dlItem.UnzipPath, (state, msg, totalFiles, filesExtracted) =>

@@ -5,15 +5,6 @@ using peldaBex;
 namespace MigrateToxLab20
 {
 
-    public enum DownloadState
-    {
-        None,
-        Downloading,
-        Complete,
-        Error,
-        Finishing
-    };
-
     public partial class MigrateTo20 : Form
     {
        

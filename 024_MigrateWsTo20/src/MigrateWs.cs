@@ -572,7 +572,7 @@ namespace MigrateWsTo20
                         this.InvokeIfRequired(code =>
                            rtbAdd("Extracting: " + dlItem.dstPath + " to " + dlItem.UnzipPath));
 
-                        var extractor = new ExtractFile();
+                        var extractor = new Extractor();
                         m_cts = new CancellationTokenSource();
                         ResetProgress(100);
                         await extractor.ExtractAsync(dlItem.dstPath, dlItem.UnzipPath, (state, msg, totalFiles, filesExtracted) =>
