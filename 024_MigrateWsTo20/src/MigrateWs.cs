@@ -95,7 +95,7 @@ namespace MigrateWsTo20
             #region paths-and-files-for-migration
 
             //xml migration paths
-            m_ProgramDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrameNias");
+            m_ProgramDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TorsaLor");
 
             m_xQueryServerXmlPath = Path.Combine(m_ProgramDataPath, "xQueryServer");
             m_xQueryClientXmlPath = Path.Combine(m_ProgramDataPath, "xQueryClient");
@@ -622,7 +622,8 @@ namespace MigrateWsTo20
         }
         public static long DriveFreeSpace(string d)
         {
-            DriveInfo drive = new DriveInfo(d);
+            // Where drives have no letters, the space is that of the root file system.
+            DriveInfo drive = new DriveInfo(Path.DirectorySeparatorChar == '\\' ? d : "/");
             return drive.TotalFreeSpace;
         }
         public static long DirSize(DirectoryInfo d)
@@ -682,7 +683,7 @@ namespace MigrateWsTo20
             rtbAdd("Connected to xLab Server");
 
             m_QsUrl = tb_Url.Text;
-            m_QsPortNumber = this.ntb_DbPort.Text;
+            m_MySqlPort = this.ntb_DbPort.Text;
             m_DsPort = this.ntb_DsPort.Text;
 
             btn_ServerNext.Enabled = false;
