@@ -6,8 +6,7 @@ using xEngine.Framework;
 using System.Windows.Forms;
 using xWidgets;
 using MySqlClient;
-using QSEnv;
-using xLogger;
+using static QSEnv;
 
 namespace peldaBex
 {
@@ -85,7 +84,7 @@ namespace peldaBex
             }
             catch (Exception err)
             {
-                xLog.logEvnt(ErrorType.Database, "QcDef-Persistent", err.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "QcDef-Persistent", err.Message);
                 return new List<QcDefDto>();
             }
         }
@@ -220,7 +219,7 @@ namespace peldaBex
             }
             catch (Exception err)
             {
-                xLog.logEvnt(ErrorType.Database, "qcmaterialModel-InsertOrUpdate", err.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "qcmaterialModel-InsertOrUpdate", err.Message);
                 return false;
             }
         }

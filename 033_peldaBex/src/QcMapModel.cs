@@ -4,8 +4,7 @@ using System.Data;
 using System.Linq;
 using xEngine.Framework;
 using MySqlClient;
-using QSEnv;
-using xLogger;
+using static QSEnv;
 
 
 namespace peldaBex
@@ -111,7 +110,7 @@ namespace peldaBex
             }
             catch (Exception err)
             {
-                xLog.logEvnt(ErrorType.Database, "QcMaterial-Persistent", err.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "QcMaterial-Persistent", err.Message);
                 return new List<QcMapDto>();
             }
         }
@@ -175,7 +174,7 @@ namespace peldaBex
             }
             catch (Exception err)
             {
-                xLog.logEvnt(ErrorType.Database, "qcmaterialModel-InsertOrUpdate", err.Message);
+                xLog.logEvnt(xLogger.ErrorType.Database, "qcmaterialModel-InsertOrUpdate", err.Message);
                 return false;
             }
         }
