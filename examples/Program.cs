@@ -22,6 +22,8 @@ namespace Examples
                     return Jobs.RunScript(args);
                 case "persistent":
                     return Jobs.Persistent(args);
+                case "qsparams":
+                    return Jobs.QsParams(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;
