@@ -66,7 +66,7 @@ namespace FileExtractor
             });
         }
 		
-        public async Task<bool> ExtractAsync2(string from_, string saveTo_, Action<AsyncTypes.State, string, long, long> progress_)
+        public async Task<bool> ExtractAsync2(string from_, string saveTo_, Action<State, int> progress_)
         {
             state = State.Extracting;
 
@@ -76,19 +76,19 @@ namespace FileExtractor
                 zip = ZipFile.Read(from_);
                 totalFiles = zip.Count;
                 filesExtracted = 0;
-                progress_.Invoke(AsyncTypes.State.Start, "Extracting " + totalFiles + " files", totalFiles, 0);
 
                 zip.ExtractProgress += (object sender, ExtractProgressEventArgs args) =>
                 {
                     if (args.EventType == ZipProgressEventType.Extracting_AfterExtractAll)
                     {
                         state = State.Complete;
-                        progress_.Invoke(AsyncTypes.State.Stop, string.Empty, totalFiles, filesExtracted);
                     }
                     else if (args.EventType == ZipProgressEventType.Extracting_BeforeExtractEntry)
                     {
                         filesExtracted++;
-                        progress_.Invoke(AsyncTypes.State.Work, string.Empty, totalFiles, filesExtracted);
+
+                        // The float division is truncated by the cast, so 2 of 3 reports 66.
+                        progress_.Invoke(State.Extracting, (int)((100f * filesExtracted) / totalFiles));
                     }
                 };
 
