@@ -24,6 +24,8 @@ namespace Examples
                     return Jobs.Query(args);
                 case "persistent":
                     return Jobs.Persistent(args);
+                case "qsparams":
+                    return Jobs.QsParams(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;
