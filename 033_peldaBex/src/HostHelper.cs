@@ -20,6 +20,20 @@ namespace peldaBex
         }
 
         /// <summary>
+        /// The orders host of the interface the device's host belongs to: the host of type Orders
+        /// in the same host group. Null when there is none.
+        /// </summary>
+        public Host ReadHostOrderingHostOf(int? devid)
+        {
+            Host thisHost = readHostByDevid(devid);
+            if (thisHost == null || string.IsNullOrEmpty(thisHost.host_group.Get()))
+                return null;
+            if (thisHost.host_type == HostType.Orders)
+                return thisHost;
+            return readHost("host_group=@Value And host_type=" + (int)HostType.Orders, thisHost.host_group.Get());
+        }
+
+        /// <summary>
         /// The host whose device has this guid; null when there is none.
         /// </summary>
         public Host readHostByGUID(string guid)

@@ -487,6 +487,242 @@ namespace peldaBex
         }
         #endregion
 
+        #region report and interface reads
+        /// <summary>
+        /// The medications recorded on the sample (sampledrug).
+        /// </summary>
+        public List<SampleDrugs> readSampleMeds(int? sid)
+        {
+            List<SampleDrugs> list = new List<SampleDrugs>();
+            MySQLHelper dbSQL = null;
+            try
+            {
+                dbSQL = new MySQLHelper();
+                dbSQL.command.Parameters.AddWithValue("@Sid", sid);
+                foreach (DataRow row in dbSQL.dtQuery("Select * From sampledrug Where sd_sid=@Sid").Rows)
+                {
+                    SampleDrugs sd = new SampleDrugs();
+                    sd.sd_idx.Set(row["sd_idx"]);
+                    sd.sd_sid.Set(row["sd_sid"]);
+                    sd.sd_mid.Set(row["sd_mid"]);
+                    sd.sd_hrs.Set(row["sd_hrs"]);
+                    sd.status = eStatus.Existing;
+                    list.Add(sd);
+                }
+            }
+            catch (Exception eek)
+            {
+                logger.logEvnt(xLogger.ErrorType.Database, "PatientHelper-readSampleMeds", eek.Message.ToString());
+            }
+            finally
+            {
+                if (dbSQL != null)
+                    dbSQL.Disconnect();
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// The ids of the sample's orders whose test holds the result rid (of result type rsid).
+        /// </summary>
+        public List<int> GetOrderList4Result(int rsid, int rid, int sid)
+        {
+            List<int> list = new List<int>();
+            MySQLHelper dbSQL = null;
+            try
+            {
+                dbSQL = new MySQLHelper();
+                dbSQL.command.Parameters.AddWithValue("@Rsid", rsid);
+                dbSQL.command.Parameters.AddWithValue("@Rid", rid);
+                dbSQL.command.Parameters.AddWithValue("@Sid", sid);
+                DataTable dt = dbSQL.dtQuery("Select o_id From results Inner Join xtsrs On x_rs = r_rsid Inner Join orders On o_testid = x_ts And o_sid = r_sid " +
+                    "Where r_id=@Rid And r_rsid=@Rsid And r_sid=@Sid And o_status != 'D' Group By o_id");
+                foreach (DataRow row in dt.Rows)
+                    list.Add(Convert.ToInt32(row["o_id"]));
+            }
+            catch (Exception eek)
+            {
+                logger.logEvnt(xLogger.ErrorType.Database, "PatientHelper-GetOrderList4Result", eek.Message.ToString());
+            }
+            finally
+            {
+                if (dbSQL != null)
+                    dbSQL.Disconnect();
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Sets the visit's insurance from its visitins row; left null when the visit has none.
+        /// </summary>
+        public void ReadVisitInsurance(Visit thisVisit)
+        {
+            MySQLHelper dbSQL = null;
+            try
+            {
+                dbSQL = new MySQLHelper();
+                dbSQL.command.Parameters.AddWithValue("@Vid", thisVisit.v_id.Get());
+                DataTable dt = dbSQL.dtQuery("Select * From visitins Where vins_vid=@Vid");
+                if (dt.Rows.Count != 0)
+                {
+                    DataRow row = dt.Rows[0];
+                    VisitInsurance ins = new VisitInsurance();
+                    ins.vins_id.Set(row["vins_id"]);
+                    ins.vins_vid.Set(row["vins_vid"]);
+                    ins.vins_glname.Set(row["vins_glname"]);
+                    ins.vins_gfname.Set(row["vins_gfname"]);
+                    ins.vins_gmi.Set(row["vins_gmi"]);
+                    ins.vins_gaddr1.Set(row["vins_gaddr1"]);
+                    ins.vins_gaddr2.Set(row["vins_gaddr2"]);
+                    ins.vins_gcity.Set(row["vins_gcity"]);
+                    ins.vins_gcity2.Set(row["vins_gcity2"]);
+                    ins.vins_gstate.Set(row["vins_gstate"]);
+                    ins.vins_gcountry.Set(row["vins_gcountry"]);
+                    ins.vins_gzip.Set(row["vins_gzip"]);
+                    ins.vins_grelationship.Set(row["vins_grelationship"]);
+                    ins.vins_workmanscomp.Set(row["vins_workmanscomp"]);
+                    ins.vins_pinsurance.Set(row["vins_pinsurance"]);
+                    ins.vins_pgroup.Set(row["vins_pgroup"]);
+                    ins.vins_pplancode.Set(row["vins_pplancode"]);
+                    ins.vins_ppolicy.Set(row["vins_ppolicy"]);
+                    ins.vins_plname.Set(row["vins_plname"]);
+                    ins.vins_pfname.Set(row["vins_pfname"]);
+                    ins.vins_pmi.Set(row["vins_pmi"]);
+                    ins.vins_prelationship.Set(row["vins_prelationship"]);
+                    ins.vins_sinsurance.Set(row["vins_sinsurance"]);
+                    ins.vins_sgroup.Set(row["vins_sgroup"]);
+                    ins.vins_splancode.Set(row["vins_splancode"]);
+                    ins.vins_spolocy.Set(row["vins_spolocy"]);
+                    ins.vins_slname.Set(row["vins_slname"]);
+                    ins.vins_sfname.Set(row["vins_sfname"]);
+                    ins.vins_smi.Set(row["vins_smi"]);
+                    ins.vins_srelationship.Set(row["vins_srelationship"]);
+                    ins.status = eStatus.Existing;
+                    thisVisit.insurance = ins;
+                }
+            }
+            catch (Exception eek)
+            {
+                logger.logEvnt(xLogger.ErrorType.Database, "PatientHelper-ReadVisitInsurance", eek.Message.ToString());
+            }
+            finally
+            {
+                if (dbSQL != null)
+                    dbSQL.Disconnect();
+            }
+        }
+        #endregion
+
+        #region cups
+        /// <summary>
+        /// Inserts (status New) or updates (Dirty) a cresults row; with fWriteResult the result it
+        /// carries is written too. Returns false when a write fails.
+        /// </summary>
+        public bool writeCResult(cresults cr, bool fWriteResult)
+        {
+            MySQLHelper dbSQL = null;
+            try
+            {
+                dbSQL = new MySQLHelper();
+                if (fWriteResult && !writeDresult(cr.resultdata, dbSQL))
+                    return false;
+                if (cr.status != eStatus.New && cr.status != eStatus.Dirty)
+                    return true;
+                string query = "cresults Set cr_cup=@Cup, cr_rid=@Rid, cr_status=@Status, cr_dwn=@Dwn, cr_rsid=@Rsid, cr_rstatus=@Rstatus, cr_wid=@Wid, " +
+                    "cr_comment=@Comment, cr_refrng=@Refrng, cr_resflag=@Resflag, cr_units=@Units, cr_ctest=@Ctest, cr_raw=@Raw, cr_dtdwn=@Dtdwn, cr_resultsrequired=@Required";
+                dbSQL.command.Parameters.AddWithValue("@Cup", cr.cr_cup.Get());
+                dbSQL.command.Parameters.AddWithValue("@Rid", cr.cr_rid.Get());
+                dbSQL.command.Parameters.AddWithValue("@Status", cr.cr_status.Get());
+                dbSQL.command.Parameters.AddWithValue("@Dwn", cr.cr_dwn.Get());
+                dbSQL.command.Parameters.AddWithValue("@Rsid", cr.cr_rsid.Get());
+                dbSQL.command.Parameters.AddWithValue("@Rstatus", cr.cr_rstatus.Get());
+                dbSQL.command.Parameters.AddWithValue("@Wid", cr.cr_wid.Get());
+                dbSQL.command.Parameters.AddWithValue("@Comment", cr.cr_comment.Get());
+                dbSQL.command.Parameters.AddWithValue("@Refrng", cr.cr_refrng.Get());
+                dbSQL.command.Parameters.AddWithValue("@Resflag", cr.cr_resflag.Get());
+                dbSQL.command.Parameters.AddWithValue("@Units", cr.cr_units.Get());
+                dbSQL.command.Parameters.AddWithValue("@Ctest", cr.cr_ctest.Get());
+                dbSQL.command.Parameters.AddWithValue("@Raw", cr.cr_raw.Get());
+                dbSQL.command.Parameters.AddWithValue("@Dtdwn", dbDate(cr.cr_dtdwn.Get()));
+                dbSQL.command.Parameters.AddWithValue("@Required", cr.cr_resultsrequired.Get());
+                bool rc;
+                if (cr.status == eStatus.New)
+                {
+                    int id = dbSQL.InsertQuery("Insert Into " + query);
+                    rc = id != -1;
+                    if (rc)
+                        cr.cr_idx.Set(id);
+                }
+                else
+                {
+                    dbSQL.command.Parameters.AddWithValue("@Idx", cr.cr_idx.Get());
+                    rc = dbSQL.NonQuery("Update " + query + " Where cr_idx=@Idx");
+                }
+                if (rc)
+                    cr.status = eStatus.Existing;
+                return rc;
+            }
+            catch (Exception eek)
+            {
+                logger.logEvnt(xLogger.ErrorType.Database, "PatientHelper-writeCResult", eek.Message.ToString());
+                return false;
+            }
+            finally
+            {
+                if (dbSQL != null)
+                    dbSQL.Disconnect();
+            }
+        }
+
+        /// <summary>
+        /// Inserts (status New) or updates (Dirty) a ctests row. Returns false when the write fails.
+        /// </summary>
+        public bool writeCtest(ctests ct)
+        {
+            if (ct.status != eStatus.New && ct.status != eStatus.Dirty)
+                return true;
+            MySQLHelper dbSQL = null;
+            try
+            {
+                dbSQL = new MySQLHelper();
+                string query = "ctests Set ct_tsid=@Tsid, ct_oid=@Oid, ct_cup=@Cup, ct_dwn=@Dwn, ct_status=@Status, ct_wid=@Wid, ct_dtdwn=@Dtdwn";
+                dbSQL.command.Parameters.AddWithValue("@Tsid", ct.ct_tsid.Get());
+                dbSQL.command.Parameters.AddWithValue("@Oid", ct.ct_oid.Get());
+                dbSQL.command.Parameters.AddWithValue("@Cup", ct.ct_cup.Get());
+                dbSQL.command.Parameters.AddWithValue("@Dwn", ct.ct_dwn.Get());
+                dbSQL.command.Parameters.AddWithValue("@Status", ct.ct_status.Get());
+                dbSQL.command.Parameters.AddWithValue("@Wid", ct.ct_wid.Get());
+                dbSQL.command.Parameters.AddWithValue("@Dtdwn", dbDate(ct.ct_dtdwn.Get()));
+                bool rc;
+                if (ct.status == eStatus.New)
+                {
+                    int id = dbSQL.InsertQuery("Insert Into " + query);
+                    rc = id != -1;
+                    if (rc)
+                        ct.ct_idx.Set(id);
+                }
+                else
+                {
+                    dbSQL.command.Parameters.AddWithValue("@Idx", ct.ct_idx.Get());
+                    rc = dbSQL.NonQuery("Update " + query + " Where ct_idx=@Idx");
+                }
+                if (rc)
+                    ct.status = eStatus.Existing;
+                return rc;
+            }
+            catch (Exception eek)
+            {
+                logger.logEvnt(xLogger.ErrorType.Database, "PatientHelper-writeCtest", eek.Message.ToString());
+                return false;
+            }
+            finally
+            {
+                if (dbSQL != null)
+                    dbSQL.Disconnect();
+            }
+        }
+        #endregion
+
         #region orders
         /// <summary>
         /// Adds an order for the test and, for each result of the test, a new result in status O

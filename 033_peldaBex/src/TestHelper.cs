@@ -61,6 +61,30 @@ namespace peldaBex
             nres.sResult = returnRefRange(dvalue, dp_);
             return nres;
         }
+
+        /// <summary>
+        /// A span of hours as text: "0" for none, else whole hours, days, months or years
+        /// ("5 Hours", "2 Days", "3 Months", "1 Years"), with " ago" when fAgo is set. A null span
+        /// gives an empty string.
+        /// </summary>
+        public static string returnAge(int? hours_, bool fAgo_)
+        {
+            if (hours_ == null)
+                return string.Empty;
+            int hours = Math.Abs(hours_.Value);
+            if (hours == 0)
+                return "0";
+            string age;
+            if (hours < 24)
+                age = hours + " Hours";
+            else if (hours < 24 * 30)
+                age = (hours / 24) + " Days";
+            else if (hours < 24 * 365)
+                age = (hours / (24 * 30)) + " Months";
+            else
+                age = (hours / (24 * 365)) + " Years";
+            return fAgo_ ? age + " ago" : age;
+        }
         #endregion
 
         #region result definitions
@@ -164,6 +188,34 @@ namespace peldaBex
         }
 
         /// <summary>
+        /// The flag code (flagstatic.rfs_code) of a displayed flag; a flag with no entry is taken as
+        /// its own code.
+        /// </summary>
+        public string returnCode4DispFlag(string disp_)
+        {
+            if (string.IsNullOrEmpty(disp_))
+                return string.Empty;
+            string code = scalarString("Select rfs_code From flagstatic Where rfs_disp = @P", disp_);
+            return string.IsNullOrEmpty(code) ? disp_ : code;
+        }
+
+        public string returnResultNameById(int rsid_)
+        {
+            return scalarString("Select rs_name From resultstatic Where rs_id = @P", rsid_);
+        }
+
+        /// <summary>
+        /// The sample type code of the test's primary container; empty when it has none.
+        /// </summary>
+        public string GetSampleType(int tsid_)
+        {
+            int container = scalarInt("Select ts_primarycontainer From teststatic Where ts_id = @P", tsid_);
+            if (container == -1)
+                return string.Empty;
+            return new ContainerHelper().readContainerSampleTypeStr(container);
+        }
+
+        /// <summary>
         /// Decimal places of a result; 0 when the result is unknown.
         /// </summary>
         public int returnDP(int? rsid_)
@@ -236,6 +288,14 @@ namespace peldaBex
             if (cols.Contains("rs_dp") && dr["rs_dp"] != DBNull.Value) res.rs_dp = Convert.ToInt32(dr["rs_dp"]);
             res.Status = res.rs_id == null ? eStatus.New : eStatus.Existing;
             return res;
+        }
+
+        /// <summary>
+        /// The test with this id and its results; null when the id is unknown.
+        /// </summary>
+        public TestsDto readTest(int? tsid_)
+        {
+            return readTestData(scalarString("Select ts_code From teststatic Where ts_id = @P", tsid_));
         }
 
         /// <summary>
