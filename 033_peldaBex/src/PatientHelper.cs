@@ -229,7 +229,7 @@ namespace peldaBex
 
                             }
                         }
-                        else if (!row["refrng_high"].Equals(DBNull.Value) && RangeCompare(dvalue, row["refrng_high"] as decimal?, rangeparams.ParamString("critical_high", ">=")))
+                        else if (!row["refrng_high"].Equals(DBNull.Value) && RangeCompare(dvalue, row["refrng_high"] as decimal?, rangeparams.ParamString("high", ">=")))
                         {
                             this.rflag = tHelper.returnDispFlag4Code("H");
                             this.rlow = TestHelper.returnRefRange(row["refrng_low"] as decimal?, Convert.ToInt32(row["rs_dp"]));
