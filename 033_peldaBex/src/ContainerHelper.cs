@@ -212,7 +212,7 @@ namespace peldaBex
                         query = "Update containerstatic ";
                         query = setupContainerQuery(query, false);
                         setupContainerParameters(thisContainer, dbSQL);
-                        if (dbSQL.NonQuery(query))
+                        if (!dbSQL.NonQuery(query))
                             result = false;
                         thisContainer.status = eStatus.Existing;
                         break;
@@ -452,7 +452,7 @@ namespace peldaBex
                         query = "Update container ";
                         query = setupDContainerQuery(query, false);
                         setupDContainerParameters(thisDContainer, dbSQL);
-                        if (dbSQL.NonQuery(query))
+                        if (!dbSQL.NonQuery(query))
                             result = false;
                         thisDContainer.status = eStatus.Existing;
                         break;
