@@ -1,15 +1,14 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 
 namespace peldaBex
 {
     /// <summary>
-    /// A physicians row, old-style: every column in a container read with Get().
+    /// One physicians row, read by PhysicianHelper.
     /// </summary>
     public class PHYSICIANS
     {
-        public eStatus status = eStatus.New;
+        public eStatus status;
 
         public NullableInt32Container doc_id = new NullableInt32Container();
         public StringContainer doc_code = new StringContainer();
@@ -29,6 +28,11 @@ namespace peldaBex
         public StringContainer doc_upin = new StringContainer();
         public StringContainer doc_password = new StringContainer();
         public StringContainer doc_practice = new StringContainer();
+
+        public PHYSICIANS()
+        {
+            status = eStatus.New;
+        }
     }
 
     /// <summary>
@@ -40,65 +44,82 @@ namespace peldaBex
         private xLogger logger = xLogger.Instance;
 
         /// <summary>
-        /// The physician with this doc_id; null when id is null, nothing is found or the query fails.
+        /// Returns null when no physician has this id or the read fails.
         /// </summary>
         public PHYSICIANS readPhysician(int? id)
         {
-            if (!id.HasValue)
+            if (id == null)
                 return null;
-            return readOne("Select * From physicians Where doc_id=@docId", "@docId", id.Value);
+            return readPhysician("doc_id", id);
         }
 
         /// <summary>
-        /// The physician with this doc_code; null when nothing is found or the query fails.
+        /// Looks up by doc_code; null when nothing is found.
         /// </summary>
         public PHYSICIANS readPhysician(string code)
         {
-            return readOne("Select * From physicians Where doc_code=@docCode", "@docCode", code);
+            return readPhysician("doc_code", code);
         }
 
         /// <summary>
-        /// Prefix, first, middle and last name and suffix, the empty ones left out; empty when id is
-        /// null or no row is found.
+        /// "Last, First" of the physician; an empty string when there is none.
         /// </summary>
         public string makePhysicianName(int? id)
         {
             PHYSICIANS doc = readPhysician(id);
             if (doc == null)
                 return string.Empty;
-
-            List<string> parts = new List<string>();
-            foreach (string part in new[] { doc.doc_prefix.Get(), doc.doc_fname.Get(), doc.doc_middlename.Get(), doc.doc_lname.Get(), doc.doc_suffix.Get() })
-            {
-                if (!string.IsNullOrWhiteSpace(part))
-                    parts.Add(part.Trim());
-            }
-            return string.Join(" ", parts);
+            if (string.IsNullOrEmpty(doc.doc_fname.Get()))
+                return doc.doc_lname.Get();
+            return doc.doc_lname.Get() + ", " + doc.doc_fname.Get();
         }
 
         /// <summary>
-        /// The physician's practice: its name and the physician's address. Null when id is null or
-        /// no row is found. City line example: "Springfield", "IL" and "62701" give
-        /// "Springfield, IL  62701".
+        /// The practice name and address of the physician; blank lines when there is none.
         /// </summary>
         public Practice makePhyPracticeInfo(int? id)
         {
+            Practice prac = new Practice();
             PHYSICIANS doc = readPhysician(id);
             if (doc == null)
-                return null;
-
-            Practice thisPractice = new Practice();
-            thisPractice.practice_Name = doc.doc_practice.Get();
-            thisPractice.practice_address = doc.doc_addr1.Get();
-            thisPractice.practice_addr2 = doc.doc_addr2.Get();
-            thisPractice.practice_CityStZip = doc.doc_city.Get() + ", " + doc.doc_state.Get() + "  " + doc.doc_zip.Get();
-            return thisPractice;
+                return prac;
+            prac.practice_Name = doc.doc_practice.Get() ?? string.Empty;
+            prac.practice_address = doc.doc_addr1.Get() ?? string.Empty;
+            prac.practice_addr2 = doc.doc_addr2.Get() ?? string.Empty;
+            prac.practice_CityStZip = string.Format("{0}, {1} {2}", doc.doc_city.Get(), doc.doc_state.Get(), doc.doc_zip.Get()).Trim(' ', ',');
+            return prac;
         }
 
-        /// <summary>
-        /// Maps a physicians row; the result is marked Existing.
-        /// </summary>
-        public static PHYSICIANS setPhysician(DataRow dr, PHYSICIANS doc)
+        private PHYSICIANS readPhysician(string column_, object value_)
+        {
+            MySQLHelper dbSQL = null;
+            PHYSICIANS thisPhysician = null;
+            try
+            {
+                dbSQL = new MySQLHelper();
+                dbSQL.command.Parameters.AddWithValue("@Value", value_);
+                DataTable dt = dbSQL.dtQuery(string.Format("Select * From physicians Where {0}=@Value", column_));
+                if (dt.Rows.Count > 0)
+                {
+                    thisPhysician = new PHYSICIANS();
+                    setPhysician(dt.Rows[0], thisPhysician);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.logEvnt(xLogger.ErrorType.Database, "PhysicianHelper", ex.Message.ToString());
+            }
+            finally
+            {
+                if (dbSQL != null)
+                {
+                    dbSQL.Disconnect();
+                }
+            }
+            return thisPhysician;
+        }
+
+        private void setPhysician(DataRow dr, PHYSICIANS doc)
         {
             doc.doc_id.Set(dr["doc_id"]);
             doc.doc_code.Set(dr["doc_code"]);
@@ -119,33 +140,6 @@ namespace peldaBex
             doc.doc_password.Set(dr["doc_password"]);
             doc.doc_practice.Set(dr["doc_practice"]);
             doc.status = eStatus.Existing;
-            return doc;
-        }
-
-        private PHYSICIANS readOne(string query, string param, object value)
-        {
-            MySQLHelper dbSQL = null;
-            PHYSICIANS doc = null;
-            try
-            {
-                dbSQL = new MySQLHelper();
-                dbSQL.command.Parameters.AddWithValue(param, value);
-                DataTable dt = dbSQL.dtQuery(query);
-                if (dt.Rows.Count > 0)
-                    doc = setPhysician(dt.Rows[0], new PHYSICIANS());
-            }
-            catch (Exception ex)
-            {
-                logger.logEvnt(xLogger.ErrorType.Database, "PhysicianHelper", ex.Message.ToString());
-            }
-            finally
-            {
-                if (dbSQL != null)
-                {
-                    dbSQL.Disconnect();
-                }
-            }
-            return doc;
         }
     }
 }
