@@ -363,7 +363,7 @@ namespace peldaBex
         /// for every container identifier, and the instrument reference is forced to Accession.
         /// Returns the first error text and stops there. cs_labels must have a value.
         /// </summary>
-        public String PrintSampleLabels(List<TestData> tests_
+        public String PrintSampleLabels(List<TestsDto> tests_
                                     , String accession_)
         {
             List<LabelsToPrint> listOfLabels = new List<LabelsToPrint>();
@@ -380,16 +380,17 @@ namespace peldaBex
             }
 
             ftestlist = new List<string>();
-            foreach (TestData ordTest in tests_)
+            foreach (TestsDto ordTest in tests_)
             {
+                ContainerDto container = ContainerModel.FromId(ordTest.ts_primarycontainer);
                 ContainerLabels cLabel = new ContainerLabels();
-                cLabel.cont_id = ordTest.container.cs_id.Get().ToString();
-                cLabel.cs_code = ordTest.container.cs_code.Get();
+                cLabel.cont_id = container.Id.ToString();
+                cLabel.cs_code = container.Code;
                 cLabel.cup_id = accession_;
                 cLabel.cup_idx = -1;
                 cLabel.cup_instrument = -1;
                 cLabel.w_name = String.Empty;
-                cLabel.num = ordTest.container.cs_labels.Get().Value;
+                cLabel.num = container.NoOfLabels.Value;
                 cLabel.cup_seq = accession_;
                 cLabel.cup_trayCup = accession_;
                 ftestlist.Clear();

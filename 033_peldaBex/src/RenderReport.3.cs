@@ -86,7 +86,7 @@ namespace peldaBex
             {
                 // Each validity entry is matched to report rows by result name, not by id, so only
                 // the first Result row with that name is removed per entry.
-                Result res = th.readResultByID(item.dsv_rsid.Get());
+                ResultDto res = th.readResultByID(item.dsv_rsid.Get());
 
                 DataRow found = table.FirstOrDefault(
                     row => res.rs_name == row.Field<string>("rs_name"));

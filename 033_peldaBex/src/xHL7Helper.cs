@@ -765,7 +765,7 @@ namespace peldaBex
                 sqlProvider = new MySQLHelper();
                 PatientHelper ph = new PatientHelper();
                 TestHelper testHelper = new TestHelper();
-                TestData thisTest = new TestData();
+                TestsDto thisTest = new TestsDto();
 
                 getOrders = string.Empty;
 
@@ -1209,7 +1209,7 @@ namespace peldaBex
         /// This returns null when the host has no order code for the test. The caller then skips
         /// building the OBR.
         /// </summary>
-        private xEngine.Framework.xHL7TestInfo getTestInfo(xEngine.Framework.xHL7Storage storage_, TestData test_, Host host_)
+        private xEngine.Framework.xHL7TestInfo getTestInfo(xEngine.Framework.xHL7Storage storage_, TestsDto test_, Host host_)
         {
             xEngine.Framework.xHL7TestInfo temp = new xEngine.Framework.xHL7TestInfo(storage_);
             HxOrder order = host_.x_order.Find(xo => { return (xo.hxo_tsid.Get() == test_.ts_id); });
@@ -1545,7 +1545,7 @@ namespace peldaBex
             }
 
             TestHelper t = new TestHelper();
-            TestData test = t.ReadTest(order_.o_testid.Get().Value);
+            TestsDto test = t.readTest(order_.o_testid.Get().Value);
 
             if (test == null)
             {
