@@ -190,6 +190,7 @@ namespace peldaBex {
                         DeltaRangeModel.ReadPersistent();
                         LimitsAndCutoffModel.ReadPersistent();
                         AlphaResultsModel.ReadPersistent();
+                        CalculatedModel.ReadPersistent();
                         // Init appends to lDto, which may already hold the copied cached entries.
                         // A changed result is then added again rather than replaced, and the loop
                         // below adds children to every entry in the list, the old ones included.
