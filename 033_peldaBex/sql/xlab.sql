@@ -861,3 +861,293 @@ CREATE TABLE qcwestgard (
     qcw_qcmid int,
     lastmodified datetime
 );
+
+-- Patients, visits, samples and what hangs on them: read by PatientModel.Read and SampleModel.Read
+-- (one join over all of these) and written by their InsertOrUpdate.
+CREATE TABLE patient (
+    pt_mrn varchar(32) NOT NULL PRIMARY KEY,
+    pt_ssn varchar(16),
+    pt_emrmrn varchar(32),
+    pt_fname varchar(64),
+    pt_lname varchar(64),
+    pt_mi varchar(8),
+    pt_sex varchar(8),
+    pt_dob datetime,
+    pt_tob datetime,
+    pt_dtcreate datetime,
+    pt_createby int,
+    pt_addr1 varchar(64),
+    pt_addr2 varchar(64),
+    pt_city varchar(32),
+    pt_city2 varchar(32),
+    pt_state varchar(16),
+    pt_zip varchar(16),
+    pt_country varchar(32),
+    pt_hphone varchar(32),
+    pt_wphone varchar(32),
+    pt_email varchar(64),
+    pt_cell varchar(32),
+    pt_race int,
+    pt_species int,
+    pt_comments text,
+    pt_maidenname varchar(64),
+    pt_primaryphysician int,
+    pt_primarylocation int,
+    pt_placermrn varchar(32),
+    pt_fillermrn varchar(32),
+    pt_facility int
+);
+
+CREATE TABLE visit (
+    v_id varchar(32) NOT NULL PRIMARY KEY,
+    v_ptmrn varchar(32),
+    v_type int,
+    v_dtadmit datetime,
+    v_emr varchar(32),
+    v_ward varchar(32),
+    v_room varchar(32),
+    v_heightunits varchar(8),
+    v_height decimal(12,4),
+    v_weightunits varchar(8),
+    v_weight decimal(12,4),
+    v_billtype int,
+    v_placerVisit varchar(32)
+);
+
+-- Guarantor (g), primary (p) and secondary (s) insurance of a visit.
+CREATE TABLE visitins (
+    vins_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    vins_vid varchar(32),
+    vins_glname varchar(64),
+    vins_gfname varchar(64),
+    vins_gmi varchar(8),
+    vins_gaddr1 varchar(64),
+    vins_gaddr2 varchar(64),
+    vins_gcity varchar(32),
+    vins_gcity2 varchar(32),
+    vins_gstate varchar(16),
+    vins_gcountry varchar(32),
+    vins_gzip varchar(16),
+    vins_grelationship int,
+    vins_workmanscomp tinyint(1),
+    vins_pinsurance int,
+    vins_pgroup varchar(32),
+    vins_pplancode varchar(32),
+    vins_ppolicy varchar(32),
+    vins_plname varchar(64),
+    vins_pfname varchar(64),
+    vins_pmi varchar(8),
+    vins_prelationship int,
+    vins_sinsurance int,
+    vins_sgroup varchar(32),
+    vins_splancode varchar(32),
+    vins_spolicy varchar(32),
+    vins_slname varchar(64),
+    vins_sfname varchar(64),
+    vins_smi varchar(8),
+    vins_srelationship int
+);
+
+CREATE TABLE samples (
+    s_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    s_accno varchar(32),
+    s_visit varchar(32),
+    s_dtcreate datetime,
+    s_bycreated int,
+    s_dtordered datetime,
+    s_byordered int,
+    s_dtcollected datetime,
+    s_bycollected int,
+    s_collected tinyint(1),
+    s_dtreceived datetime,
+    s_byreceived int,
+    s_fasting tinyint(1),
+    s_fastinghrs decimal(8,2),
+    s_orderphysician int,
+    s_orderlocation int,
+    s_vol decimal(12,4),
+    s_volunit varchar(8),
+    s_comments text,
+    s_status varchar(8),
+    s_billed tinyint(1),
+    s_dtbilled datetime,
+    s_placersample varchar(32),
+    s_fillersample varchar(32),
+    s_hostid int,
+    s_clientUid varchar(64),
+    s_reviewed tinyint(1),
+    s_dtreviewed datetime,
+    s_reviewedby int
+);
+
+-- Copies of a sample's report go to these physicians.
+CREATE TABLE xsamptodoc (
+    x_idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    x_sid int,
+    x_docid int
+);
+
+-- Output (report) lists of samples and of orders, per device.
+CREATE TABLE soutlist (
+    so_idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    so_sid int,
+    so_devid int,
+    so_dt datetime,
+    so_outtype int,
+    so_rpttype int
+);
+
+CREATE TABLE orders (
+    o_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    o_sid int,
+    o_vid varchar(32),
+    o_testid int,
+    o_containerid int,
+    o_status varchar(8),
+    o_dtordered datetime,
+    o_orderedby int,
+    o_collected tinyint(1),
+    o_dtcollected datetime,
+    o_collectedby int,
+    o_dtstarted datetime,
+    o_startedby int,
+    o_dtverified datetime,
+    o_verifiedby int,
+    o_dtedited datetime,
+    o_editby int,
+    o_billed tinyint(1),
+    o_dtbilled datetime,
+    o_reviewed tinyint(1),
+    o_dtreviewed datetime,
+    o_reviewedby int
+);
+
+CREATE TABLE ooutlist (
+    oo_idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    oo_oid int,
+    oo_devid int,
+    oo_dt datetime,
+    oo_outtype int,
+    oo_rpttype int
+);
+
+CREATE TABLE container (
+    cont_idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    cont_id varchar(32),
+    cont_sid int,
+    cont_contid int,
+    cont_dtordered datetime,
+    cont_orderedby int,
+    cont_dtcollected datetime,
+    cont_collected tinyint(1),
+    cont_bycollected int,
+    cont_dtreceived datetime,
+    cont_receivedby int,
+    cont_vol decimal(12,4),
+    cont_usedvol decimal(12,4)
+);
+
+CREATE TABLE results (
+    r_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    r_sid int,
+    r_rsid int,
+    r_ctests int,
+    r_status varchar(8),
+    r_type int,
+    r_raw varchar(255),
+    r_fltres double,
+    r_units varchar(32),
+    r_refflag varchar(8),
+    r_range varchar(64),
+    r_deltaflag varchar(8),
+    r_deltarange varchar(64),
+    r_comment text,
+    r_ancil int,
+    r_resultrequired tinyint(1),
+    r_cutoff decimal(18,4),
+    r_limit decimal(18,4),
+    r_deviceid int,
+    r_resultinfrom varchar(64),
+    r_resultinby int,
+    r_dtresultin datetime,
+    r_dtverified datetime,
+    r_verifiedby int
+);
+
+-- Medications taken (hours before collection) and panels ordered for a sample.
+CREATE TABLE sampledrug (
+    sd_idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    sd_sid int,
+    sd_mid int,
+    sd_hrs int
+);
+
+CREATE TABLE xpantosid (
+    xpan_id int,
+    xpan_sid int
+);
+
+-- Instrument cups of a sample, their tests (ctests) and results (cresults).
+CREATE TABLE cups (
+    cup_idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    cup_sid int,
+    cup_container int,
+    cup_id varchar(32),
+    cup_seq varchar(16),
+    cup_traycup varchar(16),
+    cup_wid int,
+    cup_instrument int,
+    cup_referenceby int,
+    cup_stype int,
+    cup_status varchar(8),
+    cup_collected tinyint(1),
+    cup_dtcollected datetime
+);
+
+CREATE TABLE ctests (
+    ct_idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ct_cup int,
+    ct_oid int,
+    ct_tsid int,
+    ct_wid int,
+    ct_dwn varchar(8),
+    ct_status varchar(8),
+    ct_dtdwn datetime
+);
+
+CREATE TABLE cresults (
+    cr_idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    cr_cup int,
+    cr_ctest int,
+    cr_rid int,
+    cr_rsid int NOT NULL,
+    cr_wid int,
+    cr_dwn varchar(8),
+    cr_status varchar(8),
+    cr_rstatus varchar(8),
+    cr_raw varchar(255),
+    cr_units varchar(32),
+    cr_refrng varchar(64),
+    cr_resflag varchar(8),
+    cr_comment text,
+    cr_resultrequired tinyint(1),
+    cr_dtdwn datetime
+);
+
+-- ICD codes of an order (OrderIcdModel).
+CREATE TABLE xordtoicd (
+    x_idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    x_oid int,
+    x_icd varchar(16)
+);
+
+-- Record locks (LockingModel; taken through the query server's CheckOut).
+CREATE TABLE locking (
+    lockid int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    lockrectype int,
+    lockrecno int,
+    lockrecid varchar(50),
+    lockedby int,
+    lockdt datetime,
+    lockguid varchar(40)
+);

@@ -52,7 +52,7 @@ INSERT INTO xgrptomenu (x_grp,x_menu) VALUES (1,1);
 INSERT INTO mainmenu (m_Item,m_Text,m_Tag,m_Parent,m_FormID,m_Type,lastmodified) VALUES ('mi','Menu','t',0,1,'W',NOW());
 INSERT INTO printorder (po_name,facility,lastmodified) VALUES ('PO',1,NOW());
 INSERT INTO xtspo (x_pid,x_pts,x_ptsorder) VALUES (1,1,1);
-INSERT INTO xrspr (x_poid,x_tspid,x_rs,x_rsord) VALUES (1,1,1,1);
+INSERT INTO xrspr (x_poid,x_tspid,x_rs,x_rsord) VALUES (1,1,1,1),(1,1,3,2);
 INSERT INTO workstations (w_code,w_name,w_instrument,w_type,w_status,w_facility,w_download,w_sampletype,w_referenceby,lastmodified) VALUES ('W1','Chem',1,1,1,1,1,1,0,NOW());
 INSERT INTO xref_wstotest (x_wid,x_testid) VALUES (1,1);
 INSERT INTO xwsres (x_wid,x_rsid) VALUES (1,1);

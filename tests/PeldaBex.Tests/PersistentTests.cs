@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Enterprise.Tests;
 using peldaBex;
 using QueryPath.Tests;
@@ -11,27 +10,34 @@ using Xunit;
 namespace PeldaBex.Tests
 {
     /// <summary>
-    /// The reference-data caches of peldaBex through the query-server stand-in, on a database
-    /// made from 033_peldaBex/sql/xlab.sql.
+    /// peldaBex's models through the query-server stand-in, on a database made from
+    /// 033_peldaBex/sql/xlab.sql and the rows of PersistentRows.sql.
     /// </summary>
     public class PersistentTests : IClassFixture<QueryServerFixture>
     {
+        private static readonly object s_sync = new object();
         private readonly QueryServerFixture m_fx;
 
         public PersistentTests(QueryServerFixture fx_)
         {
             m_fx = fx_;
-            if (m_fx.Db.Scalar("SHOW TABLES LIKE 'billingtype'") == null)
+            lock (s_sync)
+            {
+                if (m_fx.Db.Scalar("SHOW TABLES LIKE 'billingtype'") != null)
+                    return;
+                // The schema brings its own locking table, the one the query server checks records out in.
+                m_fx.Db.Exec("DROP TABLE locking");
                 m_fx.Db.LoadScript(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
+                m_fx.Db.LoadScript(Path.Combine(TestUtil.Root, "tests", "PeldaBex.Tests", "PersistentRows.sql"));
+                // Loaded once per process, as the application does at start: a second call would
+                // append the rows again.
+                BuildPersistent.ReadAllPersistent();
+            }
         }
 
         [Fact]
         public void ReadAllPersistentLoadsEveryCache()
         {
-            m_fx.Db.LoadScript(Path.Combine(TestUtil.Root, "tests", "PeldaBex.Tests", "PersistentRows.sql"));
-            BuildPersistent.m_ModelDict.Clear();
-            BuildPersistent.ReadAllPersistent();
-
             Assert.Equal(50, BuildPersistent.m_ModelDict.Count);
             foreach (var entry in BuildPersistent.m_ModelDict)
             {
@@ -44,7 +50,7 @@ namespace PeldaBex.Tests
             }
 
             // The caches are joined up: a test with its results and their ranges, a host with its
-            // parameters, maps and device, a physician with the location linked to it.
+            // parameters, maps and device.
             TestsDto test = TestModel.Persistent.Find(t => t.ts_code == "GLU");
             Assert.Equal(new[] { "CAL", "GLU" }, test.resultsList.Select(r => r.rs_code).OrderBy(c => c));
             ResultsDto glu = ResultsModel.Persistent.Find(r => r.rs_code == "GLU");
@@ -77,6 +83,36 @@ namespace PeldaBex.Tests
             Assert.True(BillingTypeModel.InsertOrUpdate(dto), BillingTypeModel.Status.Message);
             Assert.Null(m_fx.Db.Scalar("SELECT bt_id FROM billingtype WHERE bt_id = " + dto.bt_id));
             Assert.Null(BillingTypeModel.FromCode("RT"));
+        }
+
+        [Fact]
+        public void LockAndReadSampleLocksOnceAndReadsThePatient()
+        {
+            m_fx.Db.Exec("INSERT INTO patient (pt_mrn, pt_lname, pt_fname, pt_facility) VALUES ('M1', 'Doe', 'Jane', 1);"
+                + "INSERT INTO visit (v_id, v_ptmrn) VALUES ('V1', 'M1');"
+                + "INSERT INTO samples (s_id, s_accno, s_visit, s_status) VALUES (41, 'A1', 'V1', 'O'), (42, 'A2', 'V1', 'O');"
+                + "INSERT INTO soutlist (so_sid, so_devid, so_outtype, so_rpttype) VALUES (41, 1, 0, 0), (42, 1, 0, 0);"
+                + "INSERT INTO orders (o_id, o_sid, o_vid, o_testid, o_status) VALUES (51, 41, 'V1', 1, 'O');"
+                + "INSERT INTO results (r_id, r_sid, r_rsid, r_type, r_raw) VALUES (61, 41, 1, 1, '95'), (62, 41, 3, 3, '190');");
+            // The default print order is looked up from the facility's settings, as at sign-in.
+            SysParamsModel.BuildFacilityPersistent(1);
+
+            Assert.True(LockingModel.LockAndReadSample("A1", new UserDto { UID = 7 }, out PatientDto patient, out SampleDto sample, out LockingDto held));
+            Assert.Equal("Doe", patient.pt_lname);
+            Assert.Equal("V1", Assert.Single(patient.Visits).v_id);
+            Assert.Equal("A1", sample.s_accno);
+            OrderDto order = Assert.Single(sample.orders);
+            Assert.Equal("GLU", order.TestCode);
+            Assert.Equal(new[] { "95", "190" }, order.Results.Select(r => r.r_raw).OrderBy(r => r.Length));
+            Assert.Equal("Doe", PatientModel.Read("M1", ePatientRead.Mrn).pt_lname);
+            Assert.Equal(2, PatientModel.Read("M1", ePatientRead.Mrn).Visits[0].Samples.Count);
+
+            Assert.True(LockingModel.IsLocked("A1", LockType.LSample));
+            Assert.False(LockingModel.LockAndReadSample("A1", new UserDto { UID = 8 }, out patient, out sample, out LockingDto refused));
+            Assert.Equal(7, refused.Lockedby);
+            LockingModel.releaseLock(held);
+            Assert.False(LockingModel.IsLocked("A1", LockType.LSample));
+            Assert.True(LockingModel.LockAndReadSample("A1", new UserDto { UID = 8 }, out patient, out sample, out held));
         }
     }
 }
