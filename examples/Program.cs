@@ -30,6 +30,8 @@ namespace Examples
                     return Jobs.Persistent(args);
                 case "qsparams":
                     return Jobs.QsParams(args);
+                case "compendium":
+                    return Jobs.Compendium(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;

@@ -1151,3 +1151,47 @@ CREATE TABLE locking (
     lockdt datetime,
     lockguid varchar(40)
 );
+
+-- Web portal clients and what each is offered: tests, physicians and ICD codes (xPortalHelper, BuildCompendium).
+CREATE TABLE xPortalClient (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ClientId varchar(64),
+    ServerUid varchar(64),
+    ClientUid varchar(64),
+    Name varchar(128),
+    Addr1 varchar(64),
+    Addr2 varchar(64),
+    City varchar(32),
+    State varchar(16),
+    Zip varchar(16),
+    InstDT datetime,
+    License varchar(255),
+    LicenseExp datetime,
+    Physician int NOT NULL DEFAULT -1,
+    Attributes int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE xPortalClientCompendium (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    clientUid varchar(64),
+    testid int,
+    `order` int
+);
+
+CREATE TABLE xportalphysicians (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    clientUid varchar(64),
+    PhysicianId int,
+    PhysicianCode varchar(16),
+    PhysicianNPI varchar(32),
+    PhysicianLastName varchar(64),
+    PhysicianFirstName varchar(64),
+    PhysicianMiddle varchar(64)
+);
+
+CREATE TABLE xportalicd (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ClientUid varchar(64),
+    Code varchar(16),
+    Description varchar(255)
+);

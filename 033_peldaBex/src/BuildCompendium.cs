@@ -104,7 +104,7 @@ namespace peldaBex
                 medications.Add(row["pmed_name"].ToString());
             }
             // ClientUid is escaped because it sits inside a quoted SQL literal.
-            var icdTable = ph.genericDtQuery($"SELECT Code, Description FROM xPortalicd Where ClientUid = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ClientUid ?? string.Empty)}'");
+            var icdTable = ph.genericDtQuery($"SELECT Code, Description FROM xportalicd Where ClientUid = '{MySql.Data.MySqlClient.MySqlHelper.EscapeString(ClientUid ?? string.Empty)}'");
             foreach (System.Data.DataRow row in icdTable.Rows)
             {
                 Icd.Add(getIcdInfo(row));
