@@ -373,9 +373,9 @@ namespace peldaBex
             ord.o_dtstarted.Set(row["o_dtstarted"]);
             ord.o_startedby.Set(row["o_startedby"]);
             ord.o_dtverified.Set(row["o_dtverified"]);
-            ord.o_verifyedby.Set(row["o_verifyedby"]);
+            ord.o_verifyedby.Set(row["o_verifiedby"]);
             ord.o_dtedited.Set(row["o_dtedited"]);
-            ord.o_editedby.Set(row["o_editedby"]);
+            ord.o_editedby.Set(row["o_editby"]);
             ord.o_sid.Set(row["o_sid"]);
             ord.o_testid.Set(row["o_testid"]);
             ord.o_vid.Set(row["o_vid"]);

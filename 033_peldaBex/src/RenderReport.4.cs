@@ -421,7 +421,7 @@ namespace peldaBex
                                             "INNER JOIN xlab.teststatic ON (orders.o_testid = teststatic.ts_id) " +
                                             "INNER JOIN xlab.resultstatic ON (xtsrs.x_rs = resultstatic.rs_id) " +
                                             "INNER JOIN xlab.results ON (results.r_rsid = resultstatic.rs_id) " +
-                                            "LEFT JOIN xLab.xtspo ON x_pts = ts_id " +
+                                            "LEFT JOIN xlab.xtspo ON x_pts = ts_id " +
                                             "Left JOIN resulttypesstatic ON rts_id = rs_type " +
                                             "WHERE (results.r_sid ={0}  AND results.r_status = 'V') " +
                                             "AND rts_code NOT IN ('D','TH')AND ts_noreport IS FALSE " +
@@ -758,7 +758,7 @@ namespace peldaBex
                                         "INNER JOIN xlab.teststatic ON (orders.o_testid = teststatic.ts_id) " +
                                         "INNER JOIN xlab.resultstatic ON (xtsrs.x_rs = resultstatic.rs_id) " +
                                         "INNER JOIN xlab.results ON (results.r_rsid = resultstatic.rs_id) " +
-                                        "LEFT JOIN xLab.xtspo ON x_pts = ts_id " +
+                                        "LEFT JOIN xlab.xtspo ON x_pts = ts_id " +
                                         "Left JOIN resulttypesstatic ON rts_id = rs_type " +
                                         "WHERE (results.r_sid ={0}  AND results.r_status = 'V') " +
                                         "AND rts_code IN ('D','TH') AND ts_noreport IS FALSE " +

@@ -177,7 +177,7 @@ INNER JOIN xlab.orders ON (xtsrs.x_ts = orders.o_testid AND o_sid={0})
  INNER JOIN xlab.teststatic ON (orders.o_testid = teststatic.ts_id)
  INNER JOIN xlab.resultstatic ON (xtsrs.x_rs = resultstatic.rs_id)
  INNER JOIN xlab.results ON (results.r_rsid = resultstatic.rs_id)
- LEFT JOIN xLab.xtspo ON x_pts = ts_id
+ LEFT JOIN xlab.xtspo ON x_pts = ts_id
  Left JOIN resulttypesstatic ON rts_id = rs_type
  WHERE (results.r_sid ={1}  AND results.r_status = 'V')
  AND rts_code NOT IN ('D')

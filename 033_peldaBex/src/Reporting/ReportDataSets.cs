@@ -33,6 +33,17 @@ namespace Reporting
             new[] { "Results", "testcode", "ResultCode", "ResultName" }
         };
 
+        /// <summary>
+        /// Numbered columns, 1 to the count, per table: the header and footer slots, and the
+        /// columns of the cumulative reports (up to 7 samples side by side).
+        /// </summary>
+        private static readonly string[][] s_numbered =
+        {
+            new[] { "HeaderFooter", "3", "HF{0}Font", "HF{0}FontSize", "H{0}Text", "H{0}Supress", "F{0}Text", "F{0}Supress" },
+            new[] { "HeadAcc", "7", "acc{0}", "Cdate{0}", "Ctime{0}" },
+            new[] { "ResultCol", "7", "Flag{0}", "Value{0}" }
+        };
+
         public ReportDataSet()
         {
             foreach (string[] table in s_tables)
@@ -40,6 +51,13 @@ namespace Reporting
                 DataTable dt = Tables.Add(table[0]);
                 for (int i = 1; i < table.Length; i++)
                     dt.Columns.Add(table[i], typeof(object));
+            }
+            foreach (string[] numbered in s_numbered)
+            {
+                DataTable dt = Tables[numbered[0]];
+                for (int n = 1; n <= int.Parse(numbered[1]); n++)
+                    for (int i = 2; i < numbered.Length; i++)
+                        dt.Columns.Add(string.Format(numbered[i], n), typeof(object));
             }
         }
     }
