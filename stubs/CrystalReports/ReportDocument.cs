@@ -1,9 +1,10 @@
 // Stand-in for CrystalDecisions.CrystalReports.Engine (Crystal Reports runtime, not served; it
 // has no Mono/Linux build). A plain renderer: ReportDocument loads a report file, takes a data
 // set and parameter values, and exports them as a simple PDF - the report name, each parameter
-// with its value, then every table of its data source and of each subreport's data source, row
-// by row. The .rpt layout is not read. A report file that is plain text may name the report's
-// parameter fields and subreports, one per line: "parameter <name>" or "subreport <name>".
+// with its value, then every table of its data source and of each subreport's data source, each
+// row as column names and values. The .rpt layout is not read. A report file that is plain text
+// may name the report's parameter fields and subreports, one per line: "parameter <name>" or
+// "subreport <name>".
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -195,22 +196,27 @@ namespace CrystalDecisions.CrystalReports.Engine
                 sub.Render(doc_, 11);
         }
 
+        /// <summary>
+        /// The table's name and row count, then each row as a two-column table of column name and
+        /// value.
+        /// </summary>
         private static void RenderTable(Document doc_, DataTable table_)
         {
             Font small = FontFactory.GetFont(FontFactory.HELVETICA, 7);
-            Font bold = FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 7);
             doc_.Add(new Paragraph(table_.TableName + " (" + table_.Rows.Count + " rows)", FontFactory.GetFont(FontFactory.HELVETICA_BOLD, 9)));
-            if (table_.Columns.Count == 0)
-                return;
-            PdfPTable pt = new PdfPTable(table_.Columns.Count) { WidthPercentage = 100, HeaderRows = 1 };
-            foreach (DataColumn col in table_.Columns)
-                pt.AddCell(new Phrase(col.ColumnName, bold));
             foreach (DataRow row in table_.Rows)
             {
+                PdfPTable pt = new PdfPTable(new float[] { 1, 3 }) { WidthPercentage = 100, SpacingBefore = 4 };
                 foreach (DataColumn col in table_.Columns)
+                {
+                    if (row.IsNull(col) || row[col] is byte[])
+                        continue;
+                    pt.AddCell(new Phrase(col.ColumnName, small));
                     pt.AddCell(new Phrase(Convert.ToString(row[col]), small));
+                }
+                if (pt.Rows.Count > 0)
+                    doc_.Add(pt);
             }
-            doc_.Add(pt);
         }
     }
 }
