@@ -32,6 +32,8 @@ namespace Examples
                     return Jobs.QsParams(args);
                 case "compendium":
                     return Jobs.Compendium(args);
+                case "report":
+                    return Jobs.Report(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;

@@ -977,7 +977,8 @@ CREATE TABLE samples (
     s_clientUid varchar(64),
     s_reviewed tinyint(1),
     s_dtreviewed datetime,
-    s_reviewedby int
+    s_reviewedby int,
+    s_msh4 varchar(64)
 );
 
 -- Copies of a sample's report go to these physicians.

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using System.Text.RegularExpressions;
+using Enterprise.Tests;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+namespace Reports.Tests
+{
+    /// <summary>
+    /// The final report of a sample, rendered by RenderReport through the Crystal Reports stand-in.
+    /// The report queries name their tables as xlab.*, so the database is named xlab.
+    /// </summary>
+    public class ReportTests : IDisposable
+    {
+        private readonly string m_connection = TestDb.ServerConnection + ";database=xlab";
+        private readonly string m_template;
+
+        public ReportTests()
+        {
+            Exec(TestDb.ServerConnection, "CREATE DATABASE xlab");
+            using (var cn = new MySqlConnection(m_connection))
+            {
+                cn.Open();
+                new MySqlScript(cn, File.ReadAllText(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"))).Execute();
+            }
+            // The report file the lab keeps for ds_sample: the stand-in renders the data it is given,
+            // here with the Sample.rpt subreport.
+            string cache = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache");
+            Directory.CreateDirectory(cache);
+            m_template = "ds_sample_" + Guid.NewGuid().ToString("N") + ".rpt";
+            File.WriteAllText(Path.Combine(cache, m_template), "subreport Sample.rpt\n");
+            Exec(m_connection,
+                "INSERT INTO sysparms (sys_key, sys_string) VALUES ('DateFormat', 'MM/dd/yyyy'), ('TimeFormat', '24 hour'), ('ReportOption', '0~1|1|0~0~0|0~L~C|1'), ('DefaultPO', NULL);" +
+                "INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('Drug_Screen', 'Drug_Screen', 'True', NULL), ('report_type', 'ds_sample', 'True', '" + m_template + "'), ('report_order', 'ds_sample', '1', NULL);" +
+                "INSERT INTO facilities (fid, fcode, fname, fcity, fstate, fzip) VALUES (1, 'LAB', 'Main Lab', 'Springfield', 'IL', '62701');" +
+                "INSERT INTO patient (pt_mrn, pt_fname, pt_lname, pt_sex, pt_dob) VALUES ('M1', 'Jo', 'Doe', 'F', '1980-05-06');" +
+                "INSERT INTO visit (v_id, v_ptmrn, v_dtadmit) VALUES ('V1', 'M1', NOW());" +
+                "INSERT INTO samples (s_id, s_accno, s_visit, s_dtordered, s_dtcollected, s_dtreceived, s_status) VALUES (1, 'A100', 'V1', NOW(), NOW(), NOW(), 'V');" +
+                "INSERT INTO teststatic (ts_id, ts_code, ts_name, ts_noreport) VALUES (1, 'GLU', 'Glucose', 0);" +
+                "INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (1, 'N');" +
+                "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_units, rs_type, rs_dp) VALUES (1, 'GLU', 'Glucose', 'mg/dL', 1, 0);" +
+                "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 1);" +
+                "INSERT INTO orders (o_id, o_sid, o_vid, o_testid, o_status, o_dtordered, o_dtverified) VALUES (1, 1, 'V1', 1, 'V', NOW(), NOW());" +
+                "INSERT INTO results (r_id, r_sid, r_rsid, r_status, r_type, r_raw, r_units, r_refflag, r_range, r_dtverified) VALUES (1, 1, 1, 'V', 0, '105', 'mg/dL', 'H', '70-100', NOW());");
+        }
+
+        [Fact]
+        public void ReportJobRendersTheVerifiedResultsOfASample()
+        {
+            string pdf = Path.Combine(TestUtil.NewTempDir(), "A100.pdf");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", pdf, m_connection });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            string text = PdfText(File.ReadAllBytes(pdf));
+            Assert.Contains("Doe,Jo", text);
+            Assert.Contains("A100", text);
+            Assert.Matches("rs_name Glucose rs_units mg/dL rs_resAbn 105 .*rs_flag H rs_range 70-100", text);
+        }
+
+        [Fact]
+        public void NoReportWhileTheResultIsNotVerified()
+        {
+            Exec(m_connection, "UPDATE results SET r_status = 'P'");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", Path.Combine(TestUtil.NewTempDir(), "A100.pdf"), m_connection });
+
+            Assert.True(r.ExitCode == 2, r.ToString());
+        }
+
+        /// <summary>
+        /// The text shown by a PDF's compressed content streams, one space between strings.
+        /// </summary>
+        private static string PdfText(byte[] pdf_)
+        {
+            var parts = new List<string>();
+            string raw = Encoding.GetEncoding(28591).GetString(pdf_);
+            foreach (Match m in Regex.Matches(raw, "stream\r?\n(.*?)\r?\nendstream", RegexOptions.Singleline))
+            {
+                byte[] data = Encoding.GetEncoding(28591).GetBytes(m.Groups[1].Value);
+                try
+                {
+                    using (var z = new DeflateStream(new MemoryStream(data, 2, data.Length - 2), CompressionMode.Decompress))
+                    using (var sr = new StreamReader(z, Encoding.GetEncoding(28591)))
+                    {
+                        foreach (Match t in Regex.Matches(sr.ReadToEnd(), @"\((.*?)\)\s*Tj"))
+                            parts.Add(t.Groups[1].Value);
+                    }
+                }
+                catch (InvalidDataException)
+                {
+                }
+            }
+            return string.Join(" ", parts);
+        }
+
+        private static void Exec(string connection_, string sql_)
+        {
+            using (var cn = new MySqlConnection(connection_))
+            {
+                cn.Open();
+                new MySqlCommand(sql_, cn).ExecuteNonQuery();
+            }
+        }
+
+        public void Dispose()
+        {
+            Exec(TestDb.ServerConnection, "DROP DATABASE IF EXISTS xlab");
+            File.Delete(Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache", m_template));
+        }
+    }
+}
