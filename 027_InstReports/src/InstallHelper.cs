@@ -22,6 +22,8 @@ namespace InstReports {
             // logged.
             String rootPath = (String)args[0];
             log("Path to Report files = " + rootPath, LogFile);
+            // MySQLHelper connects with the settings of xLab.xml, as in 028 and 029.
+            readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml");
 
             String errmsg = String.Empty;
             // All four items run even if an earlier one fails. The exit code is 1 if any of them

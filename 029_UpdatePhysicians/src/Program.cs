@@ -40,31 +40,31 @@ namespace UpdatePhysicians
                         // link per location read.
                         if ((int)row["doc_location"] == -1)
                         {
-                            List<peldaBex.PhyToLoc> p2LList = new List<peldaBex.PhyToLoc>();
-                            peldaBex.PhyToLoc p2l = null;
+                            List<peldaBex.PhyToLocDto> p2LList = new List<peldaBex.PhyToLocDto>();
+                            peldaBex.PhyToLocDto p2l = null;
                             
                             foreach (peldaBex.LOCATIONS l in locs)
                             {
-                                p2l = new peldaBex.PhyToLoc();
+                                p2l = new peldaBex.PhyToLocDto();
                                 p2l.docId = (int)row["doc_id"];
                                 p2l.locId = l.LocationId;
                                 p2LList.Add(p2l);
                             }
                             // The new instance only carries the Write call; the links are in
                             // p2LList.
-                            p2l = new peldaBex.PhyToLoc();
+                            p2l = new peldaBex.PhyToLocDto();
                             p2l.Write(p2LList);
                         }
                         else
                         {
-                            List<peldaBex.PhyToLoc> p2LList = new List<peldaBex.PhyToLoc>();
-                            peldaBex.PhyToLoc p2l = null;
+                            List<peldaBex.PhyToLocDto> p2LList = new List<peldaBex.PhyToLocDto>();
+                            peldaBex.PhyToLocDto p2l = null;
                             peldaBex.LOCATIONS l = locs.Find(delegate (peldaBex.LOCATIONS lfp) { return lfp.LocationId == (int)row["doc_location"]; });
                             // Physicians whose location is not among the read locations get no
                             // link and no log entry.
                             if (l != null)
                             {
-                                p2l = new peldaBex.PhyToLoc();
+                                p2l = new peldaBex.PhyToLocDto();
                                 p2l.docId = (int)row["doc_id"];
                                 p2l.locId = l.LocationId;
                                 p2LList.Add(p2l);

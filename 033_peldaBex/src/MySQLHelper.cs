@@ -210,7 +210,7 @@ namespace peldaBex
         /// This overload doesn't log and doesn't touch dbError; the single-argument overload does
         /// both.
         /// </summary>
-        public bool NonQuery(string strQuery, out string sDbError)
+        public bool NonQuery(string strQuery, ref string sDbError)
         {
             command.CommandText = strQuery;
             sDbError = string.Empty;
@@ -232,7 +232,7 @@ namespace peldaBex
             dbError = false;
             string psDbError = string.Empty;
 
-            if (NonQuery(strQuery, out psDbError) == false)
+            if (NonQuery(strQuery, ref psDbError) == false)
             {
                 logger.logEvnt(xLogger.ErrorType.Database, "NonQuery", psDbError);
                 dbError = true;
@@ -371,7 +371,7 @@ namespace peldaBex
             return s;
         }
 
-        public int GetScalarInt(string strQuery, out string sDbError)
+        public int GetScalarInt(string strQuery, ref string sDbError)
         {
 
             dbError = false;
@@ -408,7 +408,7 @@ namespace peldaBex
             dbError = false;
             int i = -1;
             string psDbError = string.Empty;
-            i = GetScalarInt(strQuery, out psDbError);
+            i = GetScalarInt(strQuery, ref psDbError);
             if (!string.IsNullOrEmpty(psDbError))
             {
                 logger.logEvnt(xLogger.ErrorType.Database, "getScalarInt", psDbError);
