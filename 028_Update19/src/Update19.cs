@@ -347,8 +347,8 @@ namespace Update19
             string errMsg = String.Empty;
             string[] args = row[1].Split(' ');
 
-            // Expects the "INSERT INTO tbl ..." word order, so the table name is the fourth word.
-            string tbl = args[3].Trim();
+            // Expects the "INSERT INTO tbl ..." word order, so the table name is the third word.
+            string tbl = args[2].Trim();
 
             if (dbSQL.NonQuery(row[1]))
             {
@@ -564,9 +564,9 @@ namespace Update19
             }
 
             // Counts child rows whose value has no match in the referenced table. Rows where the
-            // child column is NULL are counted too, since the join cannot match them.
+            // child column is NULL need no match and are not counted.
             query = "Select Count(*) From `" + itm.table_name + "` p0 Left Join `" + itm.reference_table_name + "` p1 ON " +
-                "p0.`" + itm.tableColumn + "` = p1.`" + itm.refcol + "` Where p1.`" + itm.refcol + "` IS NULL";
+                "p0.`" + itm.tableColumn + "` = p1.`" + itm.refcol + "` Where p1.`" + itm.refcol + "` IS NULL And p0.`" + itm.tableColumn + "` IS NOT NULL";
 
             iRes = dbSQL.GetScalarInt(query, ref errMsg);
             if(!String.IsNullOrEmpty(errMsg))
@@ -576,13 +576,14 @@ namespace Update19
             }
             if (iRes > 0)
             {
-                // Rebuilds the table with only the rows that have a match, because the foreign key
-                // cannot be added while orphans exist. Example: 10 rows with 3 orphans leaves 7.
+                // Rebuilds the table with only the rows that have a match or a NULL key, because the
+                // foreign key cannot be added while orphans exist. Example: 10 rows with 3 orphans
+                // leaves 7.
                 // CREATE TABLE LIKE copies columns and indexes but not foreign keys, so keys
                 // already on the table are lost. The table named tmp is replaced on every call.
                 query = "DROP TABLE IF EXISTS tmp;CREATE TABLE tmp LIKE `" + itm.table_name + "`;" +
                         "INSERT tmp(Select p0.* From `" + itm.table_name + "` p0 Left Join `" + itm.reference_table_name +
-                        "` p1 ON p1.`" + itm.refcol + "` = p0.`" + itm.tableColumn + "` Where p1.`" + itm.refcol + "` IS NOT NULL);" +
+                        "` p1 ON p1.`" + itm.refcol + "` = p0.`" + itm.tableColumn + "` Where p1.`" + itm.refcol + "` IS NOT NULL Or p0.`" + itm.tableColumn + "` IS NULL);" +
                         "Drop Table `" + itm.table_name + "`; Rename Table tmp To `" + itm.table_name + "`;";
 
                 if(!dbSQL.NonQuery(query, ref errMsg))
@@ -591,10 +592,10 @@ namespace Update19
                     return false;
                 }
             }
-            // Only the column names are given. Any update or delete rules read from the CSV are
-            // not included, so the server defaults apply.
+            // The update and delete rules come from the CSV.
             query = "ALTER TABLE `" + itm.table_name + "` ADD CONSTRAINT `" + itm.constraint_name + "` FOREIGN KEY(`"
-                + itm.tableColumn + "`) REFERENCES `" + itm.reference_table_name + "` (`" + itm.refcol + "`)";
+                + itm.tableColumn + "`) REFERENCES `" + itm.reference_table_name + "` (`" + itm.refcol + "`)"
+                + " ON UPDATE " + itm.update_rule + " ON DELETE " + itm.delete_rule;
 
             if(!dbSQL.NonQuery(query, ref errMsg))
             {
