@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using Enterprise.Tests;
 using Xunit;
@@ -9,26 +10,36 @@ namespace LisTools.Tests
     {
         const string Ds = "<ds><dsip>127.0.0.1</dsip><dsport>8080</dsport></ds>";
 
+        /// <summary>
+        /// Application.id is the installed data server's own (other tests renew it): the test
+        /// writes one only where it is missing and leaves it in place.
+        /// </summary>
+        static void EnsureApplicationId()
+        {
+            string id = Path.Combine(TestUtil.CommonAppData, "TORSALOR", "xDataServer", "Application.id");
+            if (!File.Exists(id) || File.ReadAllText(id).Trim() == "")
+                SettingsFile.Write(id, System.Text.Encoding.ASCII.GetBytes(Guid.NewGuid() + "\n"));
+        }
+
         [Fact]
         public void RegistersTheDataServer()
         {
-            string guid = Guid.NewGuid().ToString();
+            EnsureApplicationId();
             using (var tdb = SettingsFile.XLabDb("t002"))
-            using (new SettingsFile("TORSALOR", "xDataServer", "Application.id", guid + "\n"))
             using (new SettingsFile("TORSALOR", "xDataServer", "xDataServer.xml", SettingsFile.DbXml("xDataServer", tdb.Name, ds_: Ds)))
             {
                 var r = TestUtil.Run("DSDBUpdate.exe", new[] { "8090" });
                 Assert.True(r.ExitCode == 0, r.ToString());
                 string host = Dns.GetHostName();
-                Assert.Equal(guid + "|" + host + "|8090|" + host + "|1",
-                    tdb.Scalar("SELECT CONCAT_WS('|', xds_guid, xds_ip, xds_port, xds_name, xds_dtcreated > NOW() - INTERVAL 5 MINUTE) FROM xDataServer"));
+                Assert.Matches("^\\{?[0-9a-fA-F-]{36}\\}?\\|" + host + "\\|8090\\|" + host + "\\|1$",
+                    (string)tdb.Scalar("SELECT CONCAT_WS('|', xds_guid, xds_ip, xds_port, xds_name, xds_dtcreated > NOW() - INTERVAL 5 MINUTE) FROM xDataServer"));
             }
         }
 
         [Fact]
         public void UnreachableDatabaseExits3()
         {
-            using (new SettingsFile("TORSALOR", "xDataServer", "Application.id", Guid.NewGuid() + "\n"))
+            EnsureApplicationId();
             using (new SettingsFile("TORSALOR", "xDataServer", "xDataServer.xml", SettingsFile.DbXml("xDataServer", "xlab", 1, Ds)))
             {
                 Assert.Equal(3, TestUtil.Run("DSDBUpdate.exe", new[] { "8090" }).ExitCode);

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Enterprise.Tests;
 
 namespace LisTools.Tests
@@ -16,12 +18,30 @@ namespace LisTools.Tests
         public SettingsFile(string company_, string product_, string file_, string text_)
         {
             Path = System.IO.Path.Combine(TestUtil.CommonAppData, company_, product_, file_);
-            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Path));
             m_old = File.Exists(Path) ? File.ReadAllBytes(Path) : null;
-            if (text_ == null)
-                File.Delete(Path);
-            else
-                File.WriteAllText(Path, text_);
+            Write(Path, text_ == null ? null : Encoding.UTF8.GetBytes(text_));
+        }
+
+        /// <summary>
+        /// Writes the file at exactly this path, making its folders, or removes it for null. Under
+        /// MONO_IOMAP=all Mono writes a file into the first folder whose name matches in any case
+        /// (TORSALOR for TorsaLor), so the shell does it.
+        /// </summary>
+        public static void Write(string path_, byte[] bytes_)
+        {
+            Sh(bytes_ == null ? "rm -f $0" : "mkdir -p ${0%/*} && cat > $0", path_, bytes_);
+        }
+
+        public static void Sh(string command_, string path_, byte[] input_ = null)
+        {
+            var psi = new ProcessStartInfo("/bin/sh", "-c \"" + command_ + "\" " + path_) { UseShellExecute = false, RedirectStandardInput = true };
+            using (var p = Process.Start(psi))
+            {
+                if (input_ != null)
+                    p.StandardInput.BaseStream.Write(input_, 0, input_.Length);
+                p.StandardInput.Close();
+                p.WaitForExit();
+            }
         }
 
         /// <summary>
@@ -45,10 +65,7 @@ namespace LisTools.Tests
 
         public void Dispose()
         {
-            if (m_old == null)
-                File.Delete(Path);
-            else
-                File.WriteAllBytes(Path, m_old);
+            Write(Path, m_old);
         }
     }
 }

@@ -15,8 +15,11 @@ namespace LisTools.Tests
                 tdb.Exec("INSERT INTO locations (loc_id, loc_code, loc_name) VALUES (1, 'A', 'Alpha'), (2, 'B', 'Beta'), (3, 'C', 'Gamma')");
                 // 10 works everywhere, 11 at location 2, 12 at a location that does not exist.
                 tdb.Exec("INSERT INTO physicians (doc_id, doc_location) VALUES (10, -1), (11, 2), (12, 99)");
-                Assert.Equal(0, TestUtil.Run("UpdatePhysicians.exe", new string[0]).ExitCode);
-                Assert.Equal(0, TestUtil.Run("UpdatePhysicians.exe", new string[0]).ExitCode);
+                for (int i = 0; i < 2; i++)
+                {
+                    var r = TestUtil.Run("UpdatePhysicians.exe", new string[0]);
+                    Assert.True(r.ExitCode == 0, r.ToString());
+                }
 
                 Assert.Equal("10-1,10-2,10-3,11-2",
                     tdb.Scalar("SELECT GROUP_CONCAT(docId, '-', locId ORDER BY docId, locId) FROM phytolocs"));
