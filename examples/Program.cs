@@ -20,8 +20,16 @@ namespace Examples
                     return Jobs.Clone(args);
                 case "runscript":
                     return Jobs.RunScript(args);
+                case "query":
+                    return Jobs.Query(args);
+                case "reflag":
+                    return Jobs.Reflag(args);
+                case "calc":
+                    return Jobs.Calc(args);
                 case "persistent":
                     return Jobs.Persistent(args);
+                case "qsparams":
+                    return Jobs.QsParams(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;
