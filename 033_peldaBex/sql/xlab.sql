@@ -1153,6 +1153,36 @@ CREATE TABLE locking (
     lockguid varchar(40)
 );
 
+-- LIS database tools (002 DSDBUpdate, 027 InstReports, 029 UpdatePhysicians: locations, physicians and
+-- phytolocs stand above) and the error log that peldaBex's xLogger writes.
+
+-- Data servers registered by DSDBUpdate.
+CREATE TABLE xDataServer (
+    xds_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    xds_guid varchar(64),
+    xds_ip varchar(64),
+    xds_port varchar(16),
+    xds_dtcreated datetime,
+    xds_name varchar(64)
+);
+
+-- Report templates and images stored by InstReports, one row per itemType (ReportDataType).
+CREATE TABLE reports (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    itemType int,
+    item longblob
+);
+
+-- Errors recorded by xLogger.
+CREATE TABLE errorlog (
+    err_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    err_dtlogged datetime(3),
+    err_type varchar(32),
+    err_name varchar(64),
+    err_msg text,
+    err_statline varchar(64)
+);
+
 -- Web portal clients and what each is offered: tests, physicians and ICD codes (xPortalHelper, BuildCompendium).
 CREATE TABLE xPortalClient (
     idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
