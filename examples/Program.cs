@@ -34,6 +34,8 @@ namespace Examples
                     return Jobs.Compendium(args);
                 case "report":
                     return Jobs.Report(args);
+                case "email":
+                    return Jobs.Email(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;

@@ -509,7 +509,11 @@ CREATE TABLE email (
     email_to varchar(255),
     email_status int,
     email_message text,
-    email_facility int
+    email_facility int,
+    email_devid int,
+    email_attributes int,
+    email_auto tinyint(1),
+    email_dt datetime
 );
 
 -- InstrumentModel: instruments and their test and result codes (equates).
@@ -1225,4 +1229,24 @@ CREATE TABLE xportalicd (
     ClientUid varchar(64),
     Code varchar(16),
     Description varchar(255)
+);
+
+-- The data server's queue of outbound and inbound messages (DSQueueHelper, DsqModel): e-mails,
+-- prints, faxes and host messages, dsq_data holding the wire message.
+CREATE TABLE dsqueue (
+    dsq_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    dsq_status int,
+    dsq_type int,
+    dsq_typeid int,
+    dsq_dtadd datetime,
+    dsq_dtdstry datetime,
+    dsq_dtcomplete datetime,
+    dsq_destdevice varchar(64),
+    dsq_sourcedevice varchar(64),
+    dsq_datatype int,
+    dsq_messagetype int,
+    dsq_exceptions text,
+    dsq_sourceUID varchar(64),
+    dsq_data longblob,
+    dsq_facility int
 );

@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Diagnostics;
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Enterprise.Tests;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -11,8 +15,9 @@ using Xunit;
 namespace Reports.Tests
 {
     /// <summary>
-    /// The final report of a sample, rendered by RenderReport through the Crystal Reports stand-in.
-    /// The report queries name their tables as xlab.*, so the database is named xlab.
+    /// The final report of a sample, rendered by RenderReport through the Crystal Reports stand-in,
+    /// and sent by e-mail. The report queries name their tables as xlab.*, so the database is
+    /// named xlab.
     /// </summary>
     public class ReportTests : IDisposable
     {
@@ -39,7 +44,8 @@ namespace Reports.Tests
                 "INSERT INTO facilities (fid, fcode, fname, fcity, fstate, fzip) VALUES (1, 'LAB', 'Main Lab', 'Springfield', 'IL', '62701');" +
                 "INSERT INTO patient (pt_mrn, pt_fname, pt_lname, pt_sex, pt_dob) VALUES ('M1', 'Jo', 'Doe', 'F', '1980-05-06');" +
                 "INSERT INTO visit (v_id, v_ptmrn, v_dtadmit) VALUES ('V1', 'M1', NOW());" +
-                "INSERT INTO samples (s_id, s_accno, s_visit, s_dtordered, s_dtcollected, s_dtreceived, s_status) VALUES (1, 'A100', 'V1', NOW(), NOW(), NOW(), 'V');" +
+                "INSERT INTO physicians (doc_id, doc_code, doc_fname, doc_lname, doc_email, doc_password) VALUES (3, 'D3', 'Ann', 'Smith', 'ann@clinic.test', 'pw1');" +
+                "INSERT INTO samples (s_id, s_accno, s_visit, s_dtordered, s_dtcollected, s_dtreceived, s_status, s_orderphysician) VALUES (1, 'A100', 'V1', NOW(), NOW(), NOW(), 'V', 3);" +
                 "INSERT INTO teststatic (ts_id, ts_code, ts_name, ts_noreport) VALUES (1, 'GLU', 'Glucose', 0);" +
                 "INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (1, 'N');" +
                 "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_units, rs_type, rs_dp) VALUES (1, 'GLU', 'Glucose', 'mg/dL', 1, 0);" +
@@ -70,6 +76,74 @@ namespace Reports.Tests
             RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", Path.Combine(TestUtil.NewTempDir(), "A100.pdf"), m_connection });
 
             Assert.True(r.ExitCode == 2, r.ToString());
+        }
+
+        [Fact]
+        public void EmailJobSendsTheReportEncryptedForTheOrderingPhysician()
+        {
+            string mailbox = Path.Combine(TestUtil.NewTempDir(), "box");
+            int port = FreePort();
+            // The e-mail device sends to the ordering physician (attribute 1) through the SMTP sink.
+            Exec(m_connection,
+                "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (9, '{9d4c1b2a-0000-4000-8000-000000000009}', 'Mailer', 17, 0);" +
+                "INSERT INTO email (email_devid, email_attributes, email_auto) VALUES (9, 1, 1);" +
+                "INSERT INTO emailserver (device_id, name, emailaddress, server, port, username, password, `ssl`) VALUES (9, 'Mailer', 'lab@lab.test', '127.0.0.1', " + port + ", 'u', 'p', 0);");
+            using (Process sink = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + mailbox) { UseShellExecute = false }))
+            {
+                try
+                {
+                    WaitForPort(port);
+                    RunResult r = TestUtil.Run("Examples.exe", new[] { "email", "A100", m_connection });
+
+                    Assert.True(r.ExitCode == 0, r.ToString());
+                    Assert.Equal(6L, Convert.ToInt64(Scalar("SELECT dsq_status FROM dsqueue")));
+                    string message = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(mailbox, "new"))));
+                    Assert.Contains("Cc: ann@clinic.test", message);
+                    Assert.Contains("filename=A100.pdf", message);
+                    string pdf = Encoding.GetEncoding(28591).GetString(Convert.FromBase64String(
+                        Regex.Match(message, "filename=A100.pdf\\s+(.*?)\\s+--", RegexOptions.Singleline).Groups[1].Value.Replace("\n", "").Replace("\r", "")));
+                    Assert.StartsWith("%PDF", pdf);
+                    Assert.Contains("/Encrypt", pdf);
+                }
+                finally
+                {
+                    sink.Kill();
+                }
+            }
+        }
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        private static void WaitForPort(int port_)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port_))
+                        return;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        private object Scalar(string sql_)
+        {
+            using (var cn = new MySqlConnection(m_connection))
+            {
+                cn.Open();
+                return new MySqlCommand(sql_, cn).ExecuteScalar();
+            }
         }
 
         /// <summary>
