@@ -9,7 +9,7 @@ namespace Examples
     static partial class Jobs
     {
         /// <summary>
-        /// Log context of the e-mail job: Examples-email.log under TorsaLor/Logs, errors only.
+        /// Log context of the output jobs (email, hl7): Examples-email.log under TorsaLor/Logs, errors only.
         /// </summary>
         private class EmailLogContext : IProvideLoggerContext
         {

@@ -36,6 +36,8 @@ namespace Examples
                     return Jobs.Report(args);
                 case "email":
                     return Jobs.Email(args);
+                case "hl7":
+                    return Jobs.Hl7(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Reflection;
+using xEngine.Framework;
 
 namespace peldaBex
 {
@@ -162,6 +165,22 @@ namespace peldaBex
                 DataTable dp = dbSQL.dtQuery("Select * From hostparameters Where hostparmhostid=@Host");
                 if (dp.Rows.Count != 0)
                     thisHost.parms = setHostParameters(dp.Rows[0]);
+
+                // The host's defaults, device and code maps, which the HL7 and output code read.
+                thisHost.hostDefaults = new xParamDictionary();
+                foreach (DataRow d in dbSQL.dtQuery("Select * From hostparam Where param_host=@Host").Rows)
+                    thisHost.hostDefaults[d["param_key"].ToString()] = d["param_Value"].ToString();
+                thisHost.x_order = readMap<HxOrder>(dbSQL, "hxorder", "hxo_host");
+                thisHost.x_panel = readMap<HxPanel>(dbSQL, "hxpanel", "hxp_host");
+                thisHost.x_result = readMap<hxResult>(dbSQL, "hxresults", "hxr_host");
+                thisHost.x_doctor = readMap<hxDoctor>(dbSQL, "hxdoctors", "hxd_host");
+                thisHost.x_location = readMap<hxLocation>(dbSQL, "hxlocations", "host");
+                thisHost.x_race = readMap<hxRace>(dbSQL, "hxraces", "host");
+                thisHost.x_techcode = readMap<HxTechCode>(dbSQL, "hxtech", "hxt_host");
+                thisHost.x_relationship = readMap<HxRelationship>(dbSQL, "hxrelationship", "hxrel_host");
+                thisHost.device = new xDeviceHelper().readDeviceBy(thisHost.host_devid.Get());
+                if (thisHost.device != null)
+                    thisHost.dev_location = thisHost.device.dev_location;
             }
             catch (Exception ex)
             {
@@ -173,6 +192,29 @@ namespace peldaBex
                     dbSQL.Disconnect();
             }
             return thisHost;
+        }
+
+        /// <summary>
+        /// The rows of one code-map table for the host in @Host; each column goes to the record's
+        /// container field of the same name.
+        /// </summary>
+        private List<T> readMap<T>(MySQLHelper dbSQL, string table_, string hostColumn_) where T : new()
+        {
+            List<T> list = new List<T>();
+            DataTable dt = dbSQL.dtQuery("Select * From " + table_ + " Where " + hostColumn_ + "=@Host");
+            foreach (DataRow dr in dt.Rows)
+            {
+                T item = new T();
+                foreach (DataColumn col in dt.Columns)
+                {
+                    FieldInfo field = typeof(T).GetField(col.ColumnName);
+                    MethodInfo set = field == null ? null : field.FieldType.GetMethod("Set", new[] { typeof(object) });
+                    if (set != null)
+                        set.Invoke(field.GetValue(item), new[] { dr[col] });
+                }
+                list.Add(item);
+            }
+            return list;
         }
 
         private HostParameters setHostParameters(DataRow dr)

@@ -80,7 +80,7 @@ namespace peldaBex
             // Set the format before Serialize so the buffer carries timestamps with fractional
             // seconds and a UTC offset; setting it afterwards would leave the serialized message
             // in the default format.
-            results.DateTimeFormat = "yyyyMMddhhmmss.ffffzzzz"; //For interfacce it needs more specifciy. I assume it will be converted by l level
+            results.DateTimeFormat = "yyyyMMddHHmmss.ffffzzzz"; //For interfacce it needs more specifciy. I assume it will be converted by l level
             results.Serialize(buffer);
             DSQStatus status = DSQStatus.New;
             string exceptions = string.Empty;

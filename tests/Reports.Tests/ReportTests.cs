@@ -16,22 +16,19 @@ namespace Reports.Tests
 {
     /// <summary>
     /// The final report of a sample, rendered by RenderReport through the Crystal Reports stand-in,
-    /// and sent by e-mail. The report queries name their tables as xlab.*, so the database is
-    /// named xlab.
+    /// sent by e-mail and to an HL7 host. The lab reports in the order of a print-order profile
+    /// (DefaultPO).
     /// </summary>
     public class ReportTests : IDisposable
     {
-        private readonly string m_connection = TestDb.ServerConnection + ";database=xlab";
+        private readonly TestDb m_db = new TestDb("reports");
+        private readonly string m_connection;
         private readonly string m_template;
 
         public ReportTests()
         {
-            Exec(TestDb.ServerConnection, "CREATE DATABASE xlab");
-            using (var cn = new MySqlConnection(m_connection))
-            {
-                cn.Open();
-                new MySqlScript(cn, File.ReadAllText(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"))).Execute();
-            }
+            m_connection = m_db.Connection;
+            m_db.LoadScript(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
             // The report file the lab keeps for ds_sample: the stand-in renders the data it is given,
             // here with the Sample.rpt subreport.
             string cache = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache");
@@ -39,10 +36,11 @@ namespace Reports.Tests
             m_template = "ds_sample_" + Guid.NewGuid().ToString("N") + ".rpt";
             File.WriteAllText(Path.Combine(cache, m_template), "subreport Sample.rpt\n");
             Exec(m_connection,
-                "INSERT INTO sysparms (sys_key, sys_string) VALUES ('DateFormat', 'MM/dd/yyyy'), ('TimeFormat', '24 hour'), ('ReportOption', '0~1|1|0~0~0|0~L~C|1'), ('DefaultPO', NULL);" +
+                "INSERT INTO sysparms (sys_key, sys_string, sys_int) VALUES ('DateFormat', 'MM/dd/yyyy', NULL), ('TimeFormat', '24 hour', NULL), ('ReportOption', '0~1|1|0~0~0|0~L~C|1', NULL), ('DefaultPO', NULL, 1);" +
+                "INSERT INTO printorder (po_id, po_name) VALUES (1, 'Default'); INSERT INTO xtspo (x_pid, x_pts, x_ptsorder) VALUES (1, 1, 1); INSERT INTO xrspr (x_poid, x_tspid, x_rs, x_rsord) VALUES (1, 1, 1, 1);" +
                 "INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('Drug_Screen', 'Drug_Screen', 'True', NULL), ('report_type', 'ds_sample', 'True', '" + m_template + "'), ('report_order', 'ds_sample', '1', NULL);" +
-                "INSERT INTO facilities (fid, fcode, fname, fcity, fstate, fzip) VALUES (1, 'LAB', 'Main Lab', 'Springfield', 'IL', '62701');" +
-                "INSERT INTO patient (pt_mrn, pt_fname, pt_lname, pt_sex, pt_dob) VALUES ('M1', 'Jo', 'Doe', 'F', '1980-05-06');" +
+                "INSERT INTO facilities (fid, fcode, fname, fcity, fstate, fzip, ftype, fobs) VALUES (1, 'LAB', 'Main Lab', 'Springfield', 'IL', '62701', 0, 0);" +
+                "INSERT INTO patient (pt_mrn, pt_emrmrn, pt_fname, pt_lname, pt_sex, pt_dob) VALUES ('M1', 'E1', 'Jo', 'Doe', 'F', '1980-05-06');" +
                 "INSERT INTO visit (v_id, v_ptmrn, v_dtadmit) VALUES ('V1', 'M1', NOW());" +
                 "INSERT INTO physicians (doc_id, doc_code, doc_fname, doc_lname, doc_email, doc_password) VALUES (3, 'D3', 'Ann', 'Smith', 'ann@clinic.test', 'pw1');" +
                 "INSERT INTO samples (s_id, s_accno, s_visit, s_dtordered, s_dtcollected, s_dtreceived, s_status, s_orderphysician) VALUES (1, 'A100', 'V1', NOW(), NOW(), NOW(), 'V', 3);" +
@@ -50,7 +48,7 @@ namespace Reports.Tests
                 "INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (1, 'N');" +
                 "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_units, rs_type, rs_dp) VALUES (1, 'GLU', 'Glucose', 'mg/dL', 1, 0);" +
                 "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 1);" +
-                "INSERT INTO orders (o_id, o_sid, o_vid, o_testid, o_status, o_dtordered, o_dtverified) VALUES (1, 1, 'V1', 1, 'V', NOW(), NOW());" +
+                "INSERT INTO orders (o_id, o_sid, o_vid, o_testid, o_status, o_dtordered, o_dtverified, o_dtcollected) VALUES (1, 1, 'V1', 1, 'V', NOW(), NOW(), NOW());" +
                 "INSERT INTO results (r_id, r_sid, r_rsid, r_status, r_type, r_raw, r_units, r_refflag, r_range, r_dtverified) VALUES (1, 1, 1, 'V', 0, '105', 'mg/dL', 'H', '70-100', NOW());");
         }
 
@@ -146,6 +144,27 @@ namespace Reports.Tests
             }
         }
 
+        [Fact]
+        public void Hl7JobQueuesTheResultsForAResultsHost()
+        {
+            // A results host (device type HL7) with its parameters, defaults and code maps.
+            Exec(m_connection,
+                "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (11, '{0b0b0b0b-0000-4000-8000-00000000000b}', 'EMR', 5, 2);" +
+                "INSERT INTO hosts (host_id, host_devid, host_type, host_dir, host_attributes, host_auto) VALUES (1, 11, 0, 0, 0, 1);" +
+                "INSERT INTO hostparameters (hostparmhostid, hostparmencoding, hostparmsendapp, hostparmsendfacility, hostparmrecapp, hostparmrecfacility, hostparmtest, hostparmack, hostparmAttrib) VALUES (1, '|^~\\\\&', 'xLab', 'LAB', 'EMR', 'CLINIC', 'P', 1, 0);" +
+                "INSERT INTO hostparam (param_host, param_key, param_Value) VALUES (1, 'account_num', 'ACC9');" +
+                "INSERT INTO hxorder (hxo_host, hxo_tsid, hxo_code) VALUES (1, 1, 'G100'); INSERT INTO hxresults (hxr_host, hxr_rsid, hxr_code) VALUES (1, 1, 'R100');");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "hl7", "A100", "11", m_connection });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Contains("xwmResults New to {0b0b0b0b-0000-4000-8000-00000000000b}", r.Output);
+            Assert.Matches(@"(?m)^MSH\|\^~\\&\|xLab\|LAB\|EMR\|CLINIC\|\d{14}.*\|\|ORU\^R01\|", r.Output);
+            Assert.Matches(@"(?m)^PID\|1\|E1\|M1\|\|Doe\^Jo\|\|19800506000000.*\|ACC9$", r.Output);
+            Assert.Matches(@"(?m)^OBR\|1\|\|A100\|G100\^Glucose\^L\|", r.Output);
+            Assert.Matches(@"(?m)^OBX\|1\|NM\|R100\^Glucose\^L\^\^\^LN\|\|105\|mg/dL\|70-100\|H\|", r.Output);
+        }
+
         /// <summary>
         /// The text shown by a PDF's compressed content streams, one space between strings.
         /// </summary>
@@ -183,7 +202,7 @@ namespace Reports.Tests
 
         public void Dispose()
         {
-            Exec(TestDb.ServerConnection, "DROP DATABASE IF EXISTS xlab");
+            m_db.Dispose();
             File.Delete(Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache", m_template));
         }
     }
