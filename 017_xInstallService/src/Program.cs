@@ -7,6 +7,7 @@ using System.Security.Principal;
 using System.IO;
 using Microsoft.Win32;
 using xEngine.Framework;
+using ServiceInstaller = xEngine.Framework.ServiceInstaller;
 
 namespace xInstallService
 {
