@@ -26,8 +26,6 @@ namespace FileExtractor
                 {
                     using (var zip = ZipFile.Read(from_))
                     {
-                        // With zero entries, BeforeExtractEntry never fires, so the division never
-                        // runs.
                         totalFiles = zip.Count();
                         filesExtracted = 0;
                         progress_.Invoke(AsyncTypes.State.Start, "Extracting " + totalFiles + " files", totalFiles, 0);
