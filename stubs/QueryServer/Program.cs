@@ -7,36 +7,39 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Xml.Linq;
+using AsyncTypes;
 using MySql.Data.MySqlClient;
+using xEngine.Framework;
 
 namespace QueryServer
 {
     /// <summary>
-    /// mono bin/QueryServer.exe [settings.xml]: the settings file has the shape of xQueryServer.xml
-    /// (qs/qsport; db/url, db/port, db/database, db/user, db/password), by default
-    /// &lt;CommonAppData&gt;/TorsaLor/xQueryServer/xQueryServer.xml. Runs until it is stopped.
+    /// mono bin/QueryServer.exe [settings.xml]: the settings file is xQueryServer.xml as
+    /// ReadQueryServerParameters reads it (qs/qsport; db/url, db/port, db/database, db/user,
+    /// db/password), by default &lt;CommonAppData&gt;/TorsaLor/xQueryServer/xQueryServer.xml. Runs
+    /// until it is stopped.
     /// </summary>
     class Program
     {
         static int Main(string[] args)
         {
-            string xmlPath = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TorsaLor", "xQueryServer", "xQueryServer.xml");
+            string error = null;
+            xParamDictionary settings = new ReadQueryServerParameters.ReadQueryServerParameters().ReadParameters(args.Length > 0 ? args[0] : null,
+                (state_, message_, total_, done_) => { if (state_ == State.Error) error = message_; });
             int port;
             MySqlConnectionStringBuilder db;
             try
             {
-                XElement root = XElement.Load(xmlPath);
-                XElement qs = root.Element("qs") ?? new XElement("qs");
-                XElement dbx = root.Element("db") ?? new XElement("db");
-                port = int.Parse((string)qs.Element("qsport") ?? "10010");
+                if (error != null)
+                    throw new InvalidDataException(error);
+                port = int.Parse(settings.ParamString("qsport", "10010"));
                 db = new MySqlConnectionStringBuilder
                 {
-                    Server = (string)dbx.Element("url") ?? "127.0.0.1",
-                    Port = uint.Parse((string)dbx.Element("port") ?? "3306"),
-                    Database = (string)dbx.Element("database") ?? "",
-                    UserID = (string)dbx.Element("user") ?? "",
-                    Password = (string)dbx.Element("password") ?? "",
+                    Server = settings.ParamString("url", "127.0.0.1"),
+                    Port = uint.Parse(settings.ParamString("port", "3306")),
+                    Database = settings.ParamString("database", ""),
+                    UserID = settings.ParamString("user", ""),
+                    Password = settings.ParamString("password", ""),
                     SslMode = MySqlSslMode.Disabled,
                     AllowUserVariables = false,
                     ConvertZeroDateTime = true,
@@ -46,7 +49,7 @@ namespace QueryServer
             }
             catch (Exception ex)
             {
-                Console.Error.WriteLine("QueryServer: cannot read " + xmlPath + ": " + ex.Message);
+                Console.Error.WriteLine("QueryServer: cannot read the settings: " + ex.Message);
                 return 2;
             }
 
