@@ -14,9 +14,7 @@ namespace C1.Win.C1FlexGrid
     public enum PrintGridFlags
     {
         None = 0,
-        ActualSize = 1,
-        FitToPageWidth = 2,
-        FitToPage = 4
+        FitToPageWidth = 2
     }
 
     public class Column
@@ -29,7 +27,6 @@ namespace C1.Win.C1FlexGrid
         private readonly C1FlexGrid m_grid;
 
         public string Name { get; set; }
-        public string Caption { get; set; }
         public bool Visible { get; set; } = true;
         public Type DataType { get; set; }
         public int Index { get { return m_grid.Cols.IndexOf(this); } }
@@ -46,7 +43,6 @@ namespace C1.Win.C1FlexGrid
         private readonly Dictionary<Column, object> m_cells = new Dictionary<Column, object>();
 
         public bool Visible { get; set; } = true;
-        public int Index { get { return m_grid.Rows.IndexOf(this); } }
 
         public object this[int col_]
         {
@@ -101,11 +97,6 @@ namespace C1.Win.C1FlexGrid
             Count = Count + 1;
             return m_rows[m_rows.Count - 1];
         }
-
-        public int IndexOf(Row row_)
-        {
-            return m_rows.IndexOf(row_);
-        }
     }
 
     public class ColumnCollection
@@ -159,7 +150,6 @@ namespace C1.Win.C1FlexGrid
         public string Header { get; set; }
         public Font HeaderFont { get; set; }
         public string Footer { get; set; }
-        public Font FooterFont { get; set; }
     }
 
     public class C1FlexGrid : Control
@@ -231,7 +221,7 @@ namespace C1.Win.C1FlexGrid
                 {
                     int pages = e.HasMorePages ? page + 1 : page;
                     e.Graphics.DrawString(PrintParameters.Footer.Replace("{0}", page.ToString()).Replace("{1}", pages.ToString()).Replace('\t', ' '),
-                        PrintParameters.FooterFont ?? font, Brushes.Black, e.MarginBounds.Left, e.MarginBounds.Bottom - lineHeight);
+                        font, Brushes.Black, e.MarginBounds.Left, e.MarginBounds.Bottom - lineHeight);
                 }
             };
             pd.PrintPage += handler;
