@@ -18,14 +18,7 @@ namespace CrystalDecisions.CrystalReports.Engine
 {
     public class CrystalReportsException : Exception
     {
-        public CrystalReportsException(string message_, Exception inner_ = null) : base(message_, inner_)
-        {
-        }
-    }
-
-    public class LoadSaveReportException : CrystalReportsException
-    {
-        public LoadSaveReportException(string message_, Exception inner_ = null) : base(message_, inner_)
+        public CrystalReportsException(string message_) : base(message_)
         {
         }
     }
@@ -74,12 +67,11 @@ namespace CrystalDecisions.CrystalReports.Engine
     {
     }
 
-    public class ReportDocument : IDisposable
+    public class ReportDocument
     {
         private DataSet m_data;
 
         public string Name { get; private set; } = string.Empty;
-        public string FileName { get; private set; } = string.Empty;
         public bool IsLoaded { get; private set; }
         public DataDefinition DataDefinition { get; private set; } = new DataDefinition();
         public Subreports Subreports { get; private set; } = new Subreports();
@@ -87,9 +79,8 @@ namespace CrystalDecisions.CrystalReports.Engine
         public void Load(string filename_)
         {
             if (string.IsNullOrEmpty(filename_) || !File.Exists(filename_))
-                throw new LoadSaveReportException("Load report failed: " + filename_);
+                throw new CrystalReportsException("Load report failed: " + filename_);
             Close();
-            FileName = filename_;
             Name = Path.GetFileName(filename_);
             foreach (string line in ReadTemplateLines(filename_))
             {
@@ -119,13 +110,6 @@ namespace CrystalDecisions.CrystalReports.Engine
             m_data = dataSet_;
         }
 
-        public void SetDataSource(DataTable dataTable_)
-        {
-            DataSet ds = new DataSet();
-            ds.Tables.Add(dataTable_.Copy());
-            SetDataSource(ds);
-        }
-
         public Stream ExportToStream(ExportFormatType formatType_)
         {
             if (!IsLoaded)
@@ -140,13 +124,6 @@ namespace CrystalDecisions.CrystalReports.Engine
             doc.Close();
             ms.Position = 0;
             return ms;
-        }
-
-        public void ExportToDisk(ExportFormatType formatType_, string fileName_)
-        {
-            using (Stream s = ExportToStream(formatType_))
-            using (FileStream fs = new FileStream(fileName_, FileMode.Create, FileAccess.Write))
-                s.CopyTo(fs);
         }
 
         /// <summary>
@@ -171,11 +148,6 @@ namespace CrystalDecisions.CrystalReports.Engine
             IsLoaded = false;
             DataDefinition = new DataDefinition();
             Subreports = new Subreports();
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
 
         private void Render(Document doc_, float titleSize_)
