@@ -83,12 +83,7 @@ namespace xEngine.Framework
         /// </summary>
         internal override void Render(StringBuilder sb_)
         {
-            string[] values = Positions();
-            string fs = Storage.FieldDelimiter.ToString();
-            sb_.Append("H").Append(fs).Append(Storage.RepeatDelimiter).Append(Storage.ComponentDelimiter).Append(Storage.EscapeDelimiter)
-               .Append(fs).Append(string.Join(fs, values.Skip(2)).TrimEnd(Storage.FieldDelimiter)).Append('\r');
-            foreach (xHL7Segment child in Children())
-                child.Render(sb_);
+            RenderHeader(sb_, Storage.RepeatDelimiter, Storage.ComponentDelimiter, Storage.EscapeDelimiter);
         }
     }
 

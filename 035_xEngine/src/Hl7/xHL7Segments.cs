@@ -44,13 +44,7 @@ namespace xEngine.Framework
         /// </summary>
         internal override void Render(StringBuilder sb_)
         {
-            string[] values = Positions();
-            string fs = Storage.FieldDelimiter.ToString();
-            sb_.Append("MSH").Append(fs)
-               .Append(Storage.ComponentDelimiter).Append(Storage.RepeatDelimiter).Append(Storage.EscapeDelimiter).Append(Storage.SubComponentDelimiter)
-               .Append(fs).Append(string.Join(fs, values.Skip(2)).TrimEnd(Storage.FieldDelimiter)).Append('\r');
-            foreach (xHL7Segment child in Children())
-                child.Render(sb_);
+            RenderHeader(sb_, Storage.ComponentDelimiter, Storage.RepeatDelimiter, Storage.EscapeDelimiter, Storage.SubComponentDelimiter);
         }
     }
 

@@ -198,5 +198,18 @@ namespace xEngine.Framework
                     child.Render(sb_);
             }
         }
+
+        /// <summary>
+        /// A header record: its id, then the given delimiters as field 2 (field 1 is the field
+        /// delimiter itself), then the fields from 3 on; the records below it follow it.
+        /// </summary>
+        internal void RenderHeader(StringBuilder sb_, params char[] delimiters_)
+        {
+            string fs = Storage.FieldDelimiter.ToString();
+            sb_.Append(SegmentId).Append(fs).Append(delimiters_)
+               .Append(fs).Append(string.Join(fs, Positions().Skip(2)).TrimEnd(Storage.FieldDelimiter)).Append('\r');
+            foreach (xHL7Segment child in Children())
+                child.Render(sb_);
+        }
     }
 }
