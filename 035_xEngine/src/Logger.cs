@@ -69,8 +69,6 @@ namespace xEngine.Framework
         public void Info(string msg_) { Write(LL.Info, msg_); }
         public void Debug(string msg_) { Write(LL.Debug, msg_); }
         public void Debug(string msg_, int value_) { Write(LL.Debug, msg_ + value_); }
-        public void Debug1(string msg_) { Write(LL.Debug1, msg_); }
-        public void Debug2(string msg_) { Write(LL.Debug2, msg_); }
         public void Debug3(string msg_) { Write(LL.Debug3, msg_); }
         public void Debug4(string msg_) { Write(LL.Debug4, msg_); }
 

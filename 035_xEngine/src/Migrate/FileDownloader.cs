@@ -10,10 +10,8 @@ namespace FileDownloader
     public enum DownloadState
     {
         None,
-        Downloading,
         Complete,
-        Error,
-        Finishing
+        Error
     };
 
     /// <summary>

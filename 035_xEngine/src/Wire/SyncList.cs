@@ -11,10 +11,9 @@ namespace xEngine.Framework
     /// </summary>
     public class SyncList<T>
     {
+        private const int NextWaitMs = 60000;
         private readonly List<T> m_list = new List<T>();
         private readonly object m_syncRoot = new object();
-
-        public int NextWaitMs { get; set; } = 60000;
 
         public object SyncRoot
         {
