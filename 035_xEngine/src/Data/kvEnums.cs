@@ -119,12 +119,12 @@ namespace xEngine.Framework
         deviceNetWork,
         InputDevice,
         EMAILDEVICE,
+        wrkGroup,
         // The output hosts under the names the data server's output code uses: results, billing
         // and ADT, the kinds OutputHelper renders HL7 for.
         HOST_IMUTIL = HL7,
         HOST_BILLING = Billing,
-        HOST_ADT = ADT,
-        wrkGroup = EMAILDEVICE + 4
+        HOST_ADT = ADT
     }
 
     /// <summary>
