@@ -139,7 +139,7 @@ namespace peldaBex
                             dto_.Status = eStatus.Existing;
                             break;
                         case eStatus.Delete:
-                            if (!dbSQL.Delete($"Delete From defaults Where def_id = {dto_.def_id}"))
+                            if (!dbSQL.Delete("Delete From defaults Where def_id = " + dbSQL.SetAndAdd("@IDX", dto_.def_id, dbSQL)))
                             {
                                 return false;
                             }

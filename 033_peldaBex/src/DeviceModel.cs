@@ -183,7 +183,7 @@ namespace peldaBex
                 Status = new DataBaseStatus();
                 using (MySqlClientProxy dbSQL = new MySqlClientProxy())
                 {
-                    if (!dbSQL.Delete($"Delete From devices Where dev_id = {dto_.dev_id}"))
+                    if (!dbSQL.Delete("Delete From devices Where dev_id = " + dbSQL.SetAndAdd("@IDX", dto_.dev_id, dbSQL)))
                     {
                         return false;
                     }
