@@ -70,7 +70,6 @@ namespace peldaBex
         public static List<DefaultsDto> Persistent = new List<DefaultsDto>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public DefaultsDto Dto { get; set; }
         public List<DefaultsDto> lDto { get; set; } = new List<DefaultsDto>();
 
         public static List<DefaultsDto> ReadPersistent()

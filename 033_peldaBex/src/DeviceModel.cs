@@ -72,7 +72,6 @@ namespace peldaBex
         public static List<DeviceDto> Persistent = new List<DeviceDto>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public DeviceDto Dto { get; set; }
         public List<DeviceDto> lDto { get; set; } = new List<DeviceDto>();
 
         public static List<DeviceDto> ReadPersistent()

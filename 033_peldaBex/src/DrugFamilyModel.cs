@@ -32,7 +32,6 @@ namespace peldaBex
         public static List<DrugFamily> Persistent = new List<DrugFamily>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public DrugFamily Dto { get; set; }
         public List<DrugFamily> lDto { get; set; } = new List<DrugFamily>();
 
         public static List<DrugFamily> ReadPersistent()

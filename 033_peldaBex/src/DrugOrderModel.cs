@@ -45,7 +45,6 @@ namespace peldaBex
         public static List<DrugOrderDto> Persistent = new List<DrugOrderDto>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public DrugOrderDto Dto { get; set; }
         public List<DrugOrderDto> lDto { get; set; } = new List<DrugOrderDto>();
 
         public static List<DrugOrderDto> ReadPersistent()

@@ -52,7 +52,6 @@ namespace peldaBex
         public static List<EmailLogDto> Persistent = new List<EmailLogDto>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public EmailLogDto Dto { get; set; }
         public List<EmailLogDto> lDto { get; set; } = new List<EmailLogDto>();
 
         public static List<EmailLogDto> ReadPersistent()

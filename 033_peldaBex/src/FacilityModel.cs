@@ -16,7 +16,6 @@ namespace peldaBex
         public static List<FacilityDto> Persistent = new List<FacilityDto>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public FacilityDto Dto { get; set; }
         public List<FacilityDto> lDto { get; set; } = new List<FacilityDto>();
 
         public static List<FacilityDto> ReadPersistent()

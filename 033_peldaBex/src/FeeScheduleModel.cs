@@ -32,7 +32,6 @@ namespace peldaBex
         public static List<FeeScheduleDto> Persistent = new List<FeeScheduleDto>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public FeeScheduleDto Dto { get; set; }
         public List<FeeScheduleDto> lDto { get; set; } = new List<FeeScheduleDto>();
 
         public static List<FeeScheduleDto> ReadPersistent()

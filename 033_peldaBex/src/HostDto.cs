@@ -58,7 +58,6 @@ namespace peldaBex
         public string hostparmpath { get; set; } = string.Empty;
         public HostFileType hostparmnametype { get; set; }
         public HostFileType hostparmexttype { get; set; }
-        public string hostparmfilename { get; set; } = string.Empty;
         public string hostparmextname { get; set; } = string.Empty;
         public string hostparmip { get; set; } = string.Empty;
         public string hostparmport { get; set; } = string.Empty;

@@ -53,7 +53,6 @@ namespace peldaBex
         public static List<RelationshipDto> Persistent = new List<RelationshipDto>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public RelationshipDto Dto { get; set; }
         public List<RelationshipDto> lDto { get; set; } = new List<RelationshipDto>();
 
         public static List<RelationshipDto> ReadPersistent()
