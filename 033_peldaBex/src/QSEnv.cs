@@ -19,24 +19,20 @@ public static class QSEnv
     public static int? Facility
     {
         get { return GlobalData.Instance.Facility; }
-        set { GlobalData.Instance.Facility = value; }
     }
 
     public static int? mUID
     {
         get { return GlobalData.Instance.mUID; }
-        set { GlobalData.Instance.mUID = value ?? -1; }
     }
 
     public static string xLabGUID
     {
         get { return GlobalData.Instance.xLabGUID; }
-        set { GlobalData.Instance.xLabGUID = value; }
     }
 
     public static DateTimeFormatInfo DateTimeFormat
     {
         get { return GlobalData.Instance.DateTimeFormat; }
-        set { GlobalData.Instance.DateTimeFormat = value; }
     }
 }
