@@ -742,9 +742,7 @@ namespace peldaBex
             ord.status = eStatus.New;
             thisSample.orders.Add(ord);
 
-            TestHelper tHelper = new TestHelper();
-            string code = genericScalarString("Select ts_code From teststatic Where ts_id=@Id", testid);
-            TestsDto test = tHelper.readTestData(code);
+            TestsDto test = new TestHelper().readTest(testid);
             if (test == null)
                 return;
             foreach (ResultsDto res in test.resultsList)
