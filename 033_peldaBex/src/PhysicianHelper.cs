@@ -10,7 +10,6 @@ namespace peldaBex
     {
         public eStatus status;
 
-        public NullableInt32Container doc_id = new NullableInt32Container();
         public StringContainer doc_code = new StringContainer();
         public StringContainer doc_prefix = new StringContainer();
         public StringContainer doc_fname = new StringContainer();
@@ -121,7 +120,6 @@ namespace peldaBex
 
         private void setPhysician(DataRow dr, PHYSICIANS doc)
         {
-            doc.doc_id.Set(dr["doc_id"]);
             doc.doc_code.Set(dr["doc_code"]);
             doc.doc_prefix.Set(dr["doc_prefix"]);
             doc.doc_fname.Set(dr["doc_fname"]);
