@@ -70,7 +70,6 @@ namespace peldaBex
         public static List<DefaultsDto> Persistent = new List<DefaultsDto>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public DefaultsDto Dto { get; set; }
         public List<DefaultsDto> lDto { get; set; } = new List<DefaultsDto>();
 
         public static List<DefaultsDto> ReadPersistent()
@@ -139,7 +138,7 @@ namespace peldaBex
                             dto_.Status = eStatus.Existing;
                             break;
                         case eStatus.Delete:
-                            if (!dbSQL.Delete($"Delete From defaults Where def_id = {dto_.def_id}"))
+                            if (!dbSQL.Delete("Delete From defaults Where def_id = " + dbSQL.SetAndAdd("@IDX", dto_.def_id, dbSQL)))
                             {
                                 return false;
                             }

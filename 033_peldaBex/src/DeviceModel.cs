@@ -72,7 +72,6 @@ namespace peldaBex
         public static List<DeviceDto> Persistent = new List<DeviceDto>();
         public static DataBaseStatus Status = new DataBaseStatus();
 
-        public DeviceDto Dto { get; set; }
         public List<DeviceDto> lDto { get; set; } = new List<DeviceDto>();
 
         public static List<DeviceDto> ReadPersistent()
@@ -183,7 +182,7 @@ namespace peldaBex
                 Status = new DataBaseStatus();
                 using (MySqlClientProxy dbSQL = new MySqlClientProxy())
                 {
-                    if (!dbSQL.Delete($"Delete From devices Where dev_id = {dto_.dev_id}"))
+                    if (!dbSQL.Delete("Delete From devices Where dev_id = " + dbSQL.SetAndAdd("@IDX", dto_.dev_id, dbSQL)))
                     {
                         return false;
                     }
