@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using MySql.Data.MySqlClient;
 
 namespace Enterprise.Tests
@@ -73,6 +76,38 @@ namespace Enterprise.Tests
                 }
                 return new RunResult { ExitCode = p.ExitCode, Output = output.Result, Error = err.Result };
             }
+        }
+
+        /// <summary>
+        /// A loopback port that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Waits up to 20 s for a server process to listen on the loopback port; false if it did not.
+        /// </summary>
+        public static bool WaitForPort(int port_, Process server_)
+        {
+            for (int i = 0; i < 200 && !server_.HasExited; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port_))
+                        return true;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            return false;
         }
 
         private static string Quote(string a)

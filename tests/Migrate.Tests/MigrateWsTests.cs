@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Enterprise.Tests;
 using Xunit;
@@ -31,15 +29,6 @@ rc=$?
 mv 'C:\' C
 exit $rc
 ";
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         private static void Zip(string file_, string entry_, string text_)
         {
@@ -85,8 +74,8 @@ exit $rc
             Zip(Path.Combine(dl, "xLab", "Version20", "Release", "bin.zip"), "lib/xLab.exe", "xLab 20");
             Zip(Path.Combine(dl, "xLab", "Version20", "Release", "xUpdate.zip"), "xUpdate.exe", "updater 20");
             File.WriteAllText(Path.Combine(t, "run.sh"), Script);
-            int httpPort = FreePort();
-            int deadPort = FreePort();
+            int httpPort = TestUtil.FreePort();
+            int deadPort = TestUtil.FreePort();
 
             var http = Process.Start(new ProcessStartInfo("python3", "-m http.server " + httpPort + " --bind 127.0.0.1 --directory " + Path.Combine(t, "dl"))
                 { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Threading.Tasks;
+using Enterprise.Tests;
 using MySqlClient;
 using xEngine.Framework;
 using Xunit;
@@ -163,7 +164,7 @@ namespace QueryPath.Tests
             bool ok = true;
             TestMySqlConnection.TestMySqlConnection test = null;
             // TestConnection waits without a limit: a refused connect must end its wait.
-            Assert.True(Task.Run(() => test = TestConnection(QueryServerFixture.FreePort(), out ok)).Wait(5000));
+            Assert.True(Task.Run(() => test = TestConnection(TestUtil.FreePort(), out ok)).Wait(5000));
             Assert.False(ok);
             Assert.NotEqual("", test.m_response.message);
         }

@@ -1,10 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Enterprise.Tests;
 using MySqlClient;
 
@@ -17,7 +14,7 @@ namespace QueryPath.Tests
     public sealed class QueryServerFixture : IDisposable
     {
         public readonly TestDb Db = new TestDb("querypath");
-        public readonly int Port = FreePort();
+        public readonly int Port = TestUtil.FreePort();
         private readonly Process m_server;
         private readonly StringBuilder m_log = new StringBuilder();
 
@@ -41,7 +38,8 @@ namespace QueryPath.Tests
             m_server.ErrorDataReceived += (s, e) => { lock (m_log) m_log.AppendLine(e.Data); };
             m_server.BeginOutputReadLine();
             m_server.BeginErrorReadLine();
-            WaitForListener();
+            if (!TestUtil.WaitForPort(Port, m_server))
+                throw new InvalidOperationException("QueryServer did not start: " + m_log);
 
             WriteClientXml(Port);
             // The first proxy builds the process-wide socket pool from the file just written.
@@ -57,32 +55,6 @@ namespace QueryPath.Tests
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "xQueryClient.xml"),
                 "<xQueryClient><qs><qsip>127.0.0.1</qsip><qsport>" + port_ + "</qsport></qs></xQueryClient>");
-        }
-
-        public static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        private void WaitForListener()
-        {
-            for (int i = 0; i < 200 && !m_server.HasExited; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", Port))
-                        return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            throw new InvalidOperationException("QueryServer did not start: " + m_log);
         }
 
         public void Dispose()

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using System.IO.Compression;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Enterprise.Tests;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -80,7 +77,7 @@ namespace Reports.Tests
         public void EmailJobSendsTheReportEncryptedForTheOrderingPhysician()
         {
             string mailbox = Path.Combine(TestUtil.NewTempDir(), "box");
-            int port = FreePort();
+            int port = TestUtil.FreePort();
             // The e-mail device sends to the ordering physician (attribute 1) through the SMTP sink.
             Exec(m_connection,
                 "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (9, '{9d4c1b2a-0000-4000-8000-000000000009}', 'Mailer', 17, 0);" +
@@ -90,7 +87,7 @@ namespace Reports.Tests
             {
                 try
                 {
-                    WaitForPort(port);
+                    Assert.True(TestUtil.WaitForPort(port, sink), "the SMTP sink did not start");
                     RunResult r = TestUtil.Run("Examples.exe", new[] { "email", "A100", m_connection });
 
                     Assert.True(r.ExitCode == 0, r.ToString());
@@ -106,31 +103,6 @@ namespace Reports.Tests
                 finally
                 {
                     sink.Kill();
-                }
-            }
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        private static void WaitForPort(int port_)
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port_))
-                        return;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
                 }
             }
         }
