@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
 using Enterprise.Tests;
-using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace Reports.Tests
@@ -19,12 +18,10 @@ namespace Reports.Tests
     public class ReportTests : IDisposable
     {
         private readonly TestDb m_db = new TestDb("reports");
-        private readonly string m_connection;
         private readonly string m_template;
 
         public ReportTests()
         {
-            m_connection = m_db.Connection;
             m_db.LoadScript(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
             // The report file the lab keeps for ds_sample: the stand-in renders the data it is given,
             // here with the Sample.rpt subreport.
@@ -32,7 +29,7 @@ namespace Reports.Tests
             Directory.CreateDirectory(cache);
             m_template = "ds_sample_" + Guid.NewGuid().ToString("N") + ".rpt";
             File.WriteAllText(Path.Combine(cache, m_template), "subreport Sample.rpt\n");
-            Exec(m_connection,
+            m_db.Exec(
                 "INSERT INTO sysparms (sys_key, sys_string, sys_int) VALUES ('DateFormat', 'MM/dd/yyyy', NULL), ('TimeFormat', '24 hour', NULL), ('ReportOption', '0~1|1|0~0~0|0~L~C|1', NULL), ('DefaultPO', NULL, 1);" +
                 "INSERT INTO printorder (po_id, po_name) VALUES (1, 'Default'); INSERT INTO xtspo (x_pid, x_pts, x_ptsorder) VALUES (1, 1, 1); INSERT INTO xrspr (x_poid, x_tspid, x_rs, x_rsord) VALUES (1, 1, 1, 1);" +
                 "INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('Drug_Screen', 'Drug_Screen', 'True', NULL), ('report_type', 'ds_sample', 'True', '" + m_template + "'), ('report_order', 'ds_sample', '1', NULL);" +
@@ -54,7 +51,7 @@ namespace Reports.Tests
         {
             string pdf = Path.Combine(TestUtil.NewTempDir(), "A100.pdf");
 
-            RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", pdf, m_connection });
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", pdf, m_db.Connection });
 
             Assert.True(r.ExitCode == 0, r.ToString());
             string text = PdfText(File.ReadAllBytes(pdf));
@@ -66,9 +63,9 @@ namespace Reports.Tests
         [Fact]
         public void NoReportWhileTheResultIsNotVerified()
         {
-            Exec(m_connection, "UPDATE results SET r_status = 'P'");
+            m_db.Exec("UPDATE results SET r_status = 'P'");
 
-            RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", Path.Combine(TestUtil.NewTempDir(), "A100.pdf"), m_connection });
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", Path.Combine(TestUtil.NewTempDir(), "A100.pdf"), m_db.Connection });
 
             Assert.True(r.ExitCode == 2, r.ToString());
         }
@@ -79,7 +76,7 @@ namespace Reports.Tests
             string mailbox = Path.Combine(TestUtil.NewTempDir(), "box");
             int port = TestUtil.FreePort();
             // The e-mail device sends to the ordering physician (attribute 1) through the SMTP sink.
-            Exec(m_connection,
+            m_db.Exec(
                 "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (9, '{9d4c1b2a-0000-4000-8000-000000000009}', 'Mailer', 17, 0);" +
                 "INSERT INTO email (email_devid, email_attributes, email_auto) VALUES (9, 1, 1);" +
                 "INSERT INTO emailserver (device_id, name, emailaddress, server, port, username, password, `ssl`) VALUES (9, 'Mailer', 'lab@lab.test', '127.0.0.1', " + port + ", 'u', 'p', 0);");
@@ -88,10 +85,10 @@ namespace Reports.Tests
                 try
                 {
                     Assert.True(TestUtil.WaitForPort(port, sink), "the SMTP sink did not start");
-                    RunResult r = TestUtil.Run("Examples.exe", new[] { "email", "A100", m_connection });
+                    RunResult r = TestUtil.Run("Examples.exe", new[] { "email", "A100", m_db.Connection });
 
                     Assert.True(r.ExitCode == 0, r.ToString());
-                    Assert.Equal(6L, Convert.ToInt64(Scalar("SELECT dsq_status FROM dsqueue")));
+                    Assert.Equal(6L, Convert.ToInt64(m_db.Scalar("SELECT dsq_status FROM dsqueue")));
                     string message = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(mailbox, "new"))));
                     Assert.Contains("Cc: ann@clinic.test", message);
                     Assert.Contains("filename=A100.pdf", message);
@@ -107,27 +104,18 @@ namespace Reports.Tests
             }
         }
 
-        private object Scalar(string sql_)
-        {
-            using (var cn = new MySqlConnection(m_connection))
-            {
-                cn.Open();
-                return new MySqlCommand(sql_, cn).ExecuteScalar();
-            }
-        }
-
         [Fact]
         public void Hl7JobQueuesTheResultsForAResultsHost()
         {
             // A results host (device type HL7) with its parameters, defaults and code maps.
-            Exec(m_connection,
+            m_db.Exec(
                 "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (11, '{0b0b0b0b-0000-4000-8000-00000000000b}', 'EMR', 5, 2);" +
                 "INSERT INTO hosts (host_id, host_devid, host_type, host_dir, host_attributes, host_auto) VALUES (1, 11, 0, 0, 0, 1);" +
                 "INSERT INTO hostparameters (hostparmhostid, hostparmencoding, hostparmsendapp, hostparmsendfacility, hostparmrecapp, hostparmrecfacility, hostparmtest, hostparmack, hostparmAttrib) VALUES (1, '|^~\\\\&', 'xLab', 'LAB', 'EMR', 'CLINIC', 'P', 1, 0);" +
                 "INSERT INTO hostparam (param_host, param_key, param_Value) VALUES (1, 'account_num', 'ACC9');" +
                 "INSERT INTO hxorder (hxo_host, hxo_tsid, hxo_code) VALUES (1, 1, 'G100'); INSERT INTO hxresults (hxr_host, hxr_rsid, hxr_code) VALUES (1, 1, 'R100');");
 
-            RunResult r = TestUtil.Run("Examples.exe", new[] { "hl7", "A100", "11", m_connection });
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "hl7", "A100", "11", m_db.Connection });
 
             Assert.True(r.ExitCode == 0, r.ToString());
             Assert.Contains("xwmResults New to {0b0b0b0b-0000-4000-8000-00000000000b}", r.Output);
@@ -161,15 +149,6 @@ namespace Reports.Tests
                 }
             }
             return string.Join(" ", parts);
-        }
-
-        private static void Exec(string connection_, string sql_)
-        {
-            using (var cn = new MySqlConnection(connection_))
-            {
-                cn.Open();
-                new MySqlCommand(sql_, cn).ExecuteNonQuery();
-            }
         }
 
         public void Dispose()
