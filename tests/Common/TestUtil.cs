@@ -79,6 +79,32 @@ namespace Enterprise.Tests
         }
 
         /// <summary>
+        /// Runs a /bin/sh command with $0 set to arg_ and input_ on its stdin; returns what it printed.
+        /// </summary>
+        public static string Sh(string command_, string arg_ = "sh", byte[] input_ = null)
+        {
+            var psi = new ProcessStartInfo("/bin/sh", "-c " + Quote(command_) + " " + Quote(arg_))
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            using (var p = Process.Start(psi))
+            {
+                var err = p.StandardError.ReadToEndAsync();
+                var output = p.StandardOutput.ReadToEndAsync();
+                if (input_ != null)
+                    p.StandardInput.BaseStream.Write(input_, 0, input_.Length);
+                p.StandardInput.Close();
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                    throw new InvalidOperationException(command_ + ": exit " + p.ExitCode + "\n" + err.Result);
+                return output.Result;
+            }
+        }
+
+        /// <summary>
         /// A loopback port that nothing listens on.
         /// </summary>
         public static int FreePort()

@@ -1,6 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Enterprise.Tests;
 using Xunit;
 
@@ -28,23 +28,7 @@ namespace ConfigDb.Tests
 
         public static string Exec(string path_, string sql_)
         {
-            var psi = new ProcessStartInfo("sqlite3", "\"" + path_ + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            using (var p = Process.Start(psi))
-            {
-                p.StandardInput.Write(sql_);
-                p.StandardInput.Close();
-                string output = p.StandardOutput.ReadToEnd();
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, err);
-                return output.Trim();
-            }
+            return TestUtil.Sh("sqlite3 \"$0\"", path_, Encoding.UTF8.GetBytes(sql_)).Trim();
         }
 
         public static string Info(string path_, string name_)

@@ -11,7 +11,7 @@ namespace LisTools.Tests
         public void StoresTheReportFilesAndReplacesThemOnTheNextRun()
         {
             string dir = TestUtil.NewTempDir();
-            SettingsFile.Sh("mkdir -p $0", Path.Combine(TestUtil.CommonAppData, "TorsaLor", "InstallLog"));
+            TestUtil.Sh("mkdir -p $0", Path.Combine(TestUtil.CommonAppData, "TorsaLor", "InstallLog"));
             using (var tdb = SettingsFile.XLabDb("t027"))
             using (new SettingsFile("TorsaLor", "xLab", "xLab.xml", SettingsFile.DbXml("xLab", tdb.Name)))
             {
@@ -33,7 +33,7 @@ namespace LisTools.Tests
         {
             string dir = TestUtil.NewTempDir();
             File.WriteAllText(Path.Combine(dir, "logo.jpg"), "logo");
-            SettingsFile.Sh("mkdir -p $0", Path.Combine(TestUtil.CommonAppData, "TorsaLor", "InstallLog"));
+            TestUtil.Sh("mkdir -p $0", Path.Combine(TestUtil.CommonAppData, "TorsaLor", "InstallLog"));
             using (new SettingsFile("TorsaLor", "xLab", "xLab.xml", null))
             {
                 var r = TestUtil.Run("InstReports.exe", new[] { dir });

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Enterprise.Tests;
@@ -29,19 +28,7 @@ namespace LisTools.Tests
         /// </summary>
         public static void Write(string path_, byte[] bytes_)
         {
-            Sh(bytes_ == null ? "rm -f $0" : "mkdir -p ${0%/*} && cat > $0", path_, bytes_);
-        }
-
-        public static void Sh(string command_, string path_, byte[] input_ = null)
-        {
-            var psi = new ProcessStartInfo("/bin/sh", "-c \"" + command_ + "\" " + path_) { UseShellExecute = false, RedirectStandardInput = true };
-            using (var p = Process.Start(psi))
-            {
-                if (input_ != null)
-                    p.StandardInput.BaseStream.Write(input_, 0, input_.Length);
-                p.StandardInput.Close();
-                p.WaitForExit();
-            }
+            TestUtil.Sh(bytes_ == null ? "rm -f $0" : "mkdir -p ${0%/*} && cat > $0", path_, bytes_);
         }
 
         /// <summary>

@@ -16,12 +16,11 @@ namespace Tools.Tests
             Directory.CreateDirectory(Path.Combine(dir, "sqlite"));
             File.WriteAllText(Path.Combine(dir, "launch.bat"), "#!/bin/sh\n\"$(echo \"$1\" | tr '\\\\' /)\" \"$2\" \".read $3\"\n");
             File.WriteAllText(Path.Combine(dir, "init.sql"), "create table info(name text); insert into info values('v');");
-            Host.Sh("cd '" + dir + "' && chmod +x launch.bat && ln -s \"$(command -v sqlite3)\" sqlite/sqlite3.exe");
+            TestUtil.Sh("cd \"$0\" && chmod +x launch.bat && ln -s \"$(command -v sqlite3)\" sqlite/sqlite3.exe", dir);
             string[] args = { dir + "/out", "xEmr.db", dir + "/init.sql", dir + "/sqlite", dir + "/launch.bat" };
 
             Assert.Equal(0, TestUtil.Run("CreatexDB.exe", args).ExitCode);
-            Host.Sh("sqlite3 '" + dir + "/out/xEmr.db' 'select name from info' > '" + dir + "/r.txt'");
-            Assert.Equal("v\n", File.ReadAllText(Path.Combine(dir, "r.txt")));
+            Assert.Equal("v\n", TestUtil.Sh("sqlite3 \"$0\" 'select name from info'", dir + "/out/xEmr.db"));
 
             Assert.Equal(2, TestUtil.Run("CreatexDB.exe", args).ExitCode);
         }

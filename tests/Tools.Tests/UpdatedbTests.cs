@@ -17,7 +17,7 @@ namespace Tools.Tests
             foreach (string f in new[] { "Updatedb.exe", "Logging.dll", "xEngine.Framework.dll" })
                 File.Copy(Path.Combine(TestUtil.Bin, f), Path.Combine(app, f));
             File.WriteAllText(Path.Combine(app, "Update.bat"), "#!/bin/sh\n\"$1\" \"$2\" \".read $3\" 2>/dev/null\n");
-            Host.Sh("cd '" + app + "' && chmod +x Update.bat && ln -s \"$(command -v sqlite3)\" Sqlite3.exe");
+            TestUtil.Sh("cd \"$0\" && chmod +x Update.bat && ln -s \"$(command -v sqlite3)\" Sqlite3.exe", app);
             return Path.Combine(app, "Updatedb.exe");
         }
 
@@ -27,15 +27,14 @@ namespace Tools.Tests
             string dir = TestUtil.NewTempDir(), exe = MakeApp(dir);
             Directory.CreateDirectory(Path.Combine(dir, "db"));
             Directory.CreateDirectory(Path.Combine(dir, "sql"));
-            Host.Sh("sqlite3 '" + dir + "/db/xEmr.db' 'create table info(name text)'");
+            TestUtil.Sh("sqlite3 \"$0\" 'create table info(name text)'", dir + "/db/xEmr.db");
             File.WriteAllText(Path.Combine(dir, "sql", "a.sql"), "insert into info values('a');");
             File.WriteAllText(Path.Combine(dir, "sql", "b.sql"), "insert into info values('b');");
 
             var r = TestUtil.Run(exe, new[] { "db", "sql" }, workDir: dir);
 
             Assert.Equal(0, r.ExitCode);
-            Host.Sh("sqlite3 '" + dir + "/db/xEmr.db' 'select name from info order by name' > '" + dir + "/out.txt'");
-            Assert.Equal("a\nb\n", File.ReadAllText(Path.Combine(dir, "out.txt")));
+            Assert.Equal("a\nb\n", TestUtil.Sh("sqlite3 \"$0\" 'select name from info order by name'", dir + "/db/xEmr.db"));
         }
 
         [Fact]
