@@ -67,15 +67,23 @@ namespace Enterprise.Tests
             using (var p = Process.Start(psi))
             {
                 p.StandardInput.Close();
-                var err = p.StandardError.ReadToEndAsync();
-                var output = p.StandardOutput.ReadToEndAsync();
-                if (!p.WaitForExit(timeoutMs))
-                {
-                    p.Kill();
-                    throw new TimeoutException(exe + " did not finish");
-                }
-                return new RunResult { ExitCode = p.ExitCode, Output = output.Result, Error = err.Result };
+                return Finish(p, exe, timeoutMs);
             }
+        }
+
+        /// <summary>
+        /// Reads what a started program prints until it exits; kills it after timeoutMs_.
+        /// </summary>
+        public static RunResult Finish(Process p_, string name_, int timeoutMs_)
+        {
+            var err = p_.StandardError.ReadToEndAsync();
+            var output = p_.StandardOutput.ReadToEndAsync();
+            if (!p_.WaitForExit(timeoutMs_))
+            {
+                p_.Kill();
+                throw new TimeoutException(name_ + " did not finish");
+            }
+            return new RunResult { ExitCode = p_.ExitCode, Output = output.Result, Error = err.Result };
         }
 
         /// <summary>

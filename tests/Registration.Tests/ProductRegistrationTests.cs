@@ -38,7 +38,7 @@ namespace Registration.Tests
                 string w = WaitWindow("^Product Registration$", null);
                 Xdo("type", "--window", w, "b05q-1234-5678");
                 Xdo("key", "--window", w, "Tab");
-                var r = Finish(dlg);
+                var r = TestUtil.Finish(dlg, "the dialog", 30000);
                 Assert.Equal(2, r.ExitCode);
                 Assert.Contains("Cound not Register Product The method or operation is not implemented.", r.Output);
             }
@@ -94,7 +94,7 @@ namespace Registration.Tests
                         Assert.False(dlg.HasExited);
 
                         CloseWindow(w);
-                        var r = Finish(dlg);
+                        var r = TestUtil.Finish(dlg, "the dialog", 30000);
                         Assert.Equal(2, r.ExitCode);
                     }
                     finally
@@ -148,18 +148,6 @@ namespace Registration.Tests
             }
             p_.Dispose();
             Directory.Delete(m_dir, true);
-        }
-
-        private static RunResult Finish(Process p_)
-        {
-            var err = p_.StandardError.ReadToEndAsync();
-            var output = p_.StandardOutput.ReadToEndAsync();
-            if (!p_.WaitForExit(30000))
-            {
-                p_.Kill();
-                throw new TimeoutException("the dialog did not close");
-            }
-            return new RunResult { ExitCode = p_.ExitCode, Output = output.Result, Error = err.Result };
         }
 
         /// <summary>
