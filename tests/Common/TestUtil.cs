@@ -167,6 +167,16 @@ namespace Enterprise.Tests
             Exec(ServerConnection, "CREATE DATABASE " + Name);
         }
 
+        /// <summary>
+        /// A test database with the tables of 033_peldaBex/sql/xlab.sql.
+        /// </summary>
+        public static TestDb XLab(string prefix_)
+        {
+            var tdb = new TestDb(prefix_);
+            tdb.LoadScript(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
+            return tdb;
+        }
+
         public static string ServerConnection
         {
             get { return string.Format("server={0};port={1};user={2};password={3};SslMode=Disabled", Host, Port, User, Password); }

@@ -25,7 +25,7 @@ namespace LisTools.Tests
         public void RegistersTheDataServer()
         {
             EnsureApplicationId();
-            using (var tdb = SettingsFile.XLabDb("t002"))
+            using (var tdb = TestDb.XLab("t002"))
             using (new SettingsFile("TORSALOR", "xDataServer", "xDataServer.xml", SettingsFile.DbXml("xDataServer", tdb.Name, ds_: Ds)))
             {
                 var r = TestUtil.Run("DSDBUpdate.exe", new[] { "8090" });

@@ -12,7 +12,7 @@ namespace LisTools.Tests
         {
             string dir = TestUtil.NewTempDir();
             TestUtil.Sh("mkdir -p $0", Path.Combine(TestUtil.CommonAppData, "TorsaLor", "InstallLog"));
-            using (var tdb = SettingsFile.XLabDb("t027"))
+            using (var tdb = TestDb.XLab("t027"))
             using (new SettingsFile("TorsaLor", "xLab", "xLab.xml", SettingsFile.DbXml("xLab", tdb.Name)))
             {
                 File.WriteAllText(Path.Combine(dir, "samplereport.rpt"), "sample v1");

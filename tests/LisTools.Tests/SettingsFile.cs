@@ -40,16 +40,6 @@ namespace LisTools.Tests
                 "</database><port>" + port_ + "</port><password>" + TestDb.Password + ";SslMode=Disabled</password></db></" + root_ + ">";
         }
 
-        /// <summary>
-        /// A test database with the tables of 033_peldaBex/sql/xlab.sql.
-        /// </summary>
-        public static TestDb XLabDb(string prefix_)
-        {
-            var tdb = new TestDb(prefix_);
-            tdb.LoadScript(System.IO.Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
-            return tdb;
-        }
-
         public void Dispose()
         {
             Write(Path, m_old);

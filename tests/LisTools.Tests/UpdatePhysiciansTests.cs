@@ -9,7 +9,7 @@ namespace LisTools.Tests
         [Fact]
         public void LinksPhysiciansToTheirLocationsOnce()
         {
-            using (var tdb = SettingsFile.XLabDb("t029"))
+            using (var tdb = TestDb.XLab("t029"))
             using (new SettingsFile("TorsaLor", "xLab", "xLab.xml", SettingsFile.DbXml("xLab", tdb.Name)))
             {
                 tdb.Exec("INSERT INTO locations (loc_id, loc_code, loc_name) VALUES (1, 'A', 'Alpha'), (2, 'B', 'Beta'), (3, 'C', 'Gamma')");

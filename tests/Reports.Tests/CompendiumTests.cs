@@ -19,9 +19,8 @@ namespace Reports.Tests
         [Fact]
         public void CompendiumJobWritesWhatThePortalInstallerReads()
         {
-            using (var db = new TestDb("compendium"))
+            using (var db = TestDb.XLab("compendium"))
             {
-                db.LoadScript(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
                 db.Exec("INSERT INTO sysparms (sys_key, sys_string) VALUES ('DateFormat', 'MM/dd/yyyy'), ('TimeFormat', '24 hour');" +
                     "INSERT INTO containerstatic (cs_id, cs_name, cs_notes) VALUES (5, 'Red top', 'Clot 30 min');" +
                     "INSERT INTO teststatic (ts_id, ts_code, ts_name, ts_primarycontainer) VALUES (1, 'GLU', 'Glucose', 5), (2, 'NA', 'Sodium', NULL), (3, 'K', 'Potassium', NULL);" +

@@ -17,12 +17,11 @@ namespace Reports.Tests
     /// </summary>
     public class ReportTests : IDisposable
     {
-        private readonly TestDb m_db = new TestDb("reports");
+        private readonly TestDb m_db = TestDb.XLab("reports");
         private readonly string m_template;
 
         public ReportTests()
         {
-            m_db.LoadScript(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
             // The report file the lab keeps for ds_sample: the stand-in renders the data it is given,
             // here with the Sample.rpt subreport.
             string cache = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache");
