@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using MySql.Data.MySqlClient;
 
 namespace Enterprise.Tests
@@ -64,15 +67,81 @@ namespace Enterprise.Tests
             using (var p = Process.Start(psi))
             {
                 p.StandardInput.Close();
+                return Finish(p, exe, timeoutMs);
+            }
+        }
+
+        /// <summary>
+        /// Reads what a started program prints until it exits; kills it after timeoutMs_.
+        /// </summary>
+        public static RunResult Finish(Process p_, string name_, int timeoutMs_)
+        {
+            var err = p_.StandardError.ReadToEndAsync();
+            var output = p_.StandardOutput.ReadToEndAsync();
+            if (!p_.WaitForExit(timeoutMs_))
+            {
+                p_.Kill();
+                throw new TimeoutException(name_ + " did not finish");
+            }
+            return new RunResult { ExitCode = p_.ExitCode, Output = output.Result, Error = err.Result };
+        }
+
+        /// <summary>
+        /// Runs a /bin/sh command with $0 set to arg_ and input_ on its stdin; returns what it printed.
+        /// </summary>
+        public static string Sh(string command_, string arg_ = "sh", byte[] input_ = null)
+        {
+            var psi = new ProcessStartInfo("/bin/sh", "-c " + Quote(command_) + " " + Quote(arg_))
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            };
+            using (var p = Process.Start(psi))
+            {
                 var err = p.StandardError.ReadToEndAsync();
                 var output = p.StandardOutput.ReadToEndAsync();
-                if (!p.WaitForExit(timeoutMs))
-                {
-                    p.Kill();
-                    throw new TimeoutException(exe + " did not finish");
-                }
-                return new RunResult { ExitCode = p.ExitCode, Output = output.Result, Error = err.Result };
+                if (input_ != null)
+                    p.StandardInput.BaseStream.Write(input_, 0, input_.Length);
+                p.StandardInput.Close();
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                    throw new InvalidOperationException(command_ + ": exit " + p.ExitCode + "\n" + err.Result);
+                return output.Result;
             }
+        }
+
+        /// <summary>
+        /// A loopback port that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Waits up to 20 s for a server process to listen on the loopback port; false if it did not.
+        /// </summary>
+        public static bool WaitForPort(int port_, Process server_)
+        {
+            for (int i = 0; i < 200 && !server_.HasExited; i++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port_))
+                        return true;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            return false;
         }
 
         private static string Quote(string a)
@@ -96,6 +165,16 @@ namespace Enterprise.Tests
         {
             Name = (prefix_ + "_" + Guid.NewGuid().ToString("N").Substring(0, 8)).ToLowerInvariant();
             Exec(ServerConnection, "CREATE DATABASE " + Name);
+        }
+
+        /// <summary>
+        /// A test database with the tables of 033_peldaBex/sql/xlab.sql.
+        /// </summary>
+        public static TestDb XLab(string prefix_)
+        {
+            var tdb = new TestDb(prefix_);
+            tdb.LoadScript(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
+            return tdb;
         }
 
         public static string ServerConnection
