@@ -38,6 +38,10 @@ namespace Examples
                     return Jobs.Email(args);
                 case "hl7":
                     return Jobs.Hl7(args);
+                case "sample":
+                    return Jobs.Sample(args);
+                case "login":
+                    return Jobs.Login(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;

@@ -1250,3 +1250,14 @@ CREATE TABLE dsqueue (
     dsq_data longblob,
     dsq_facility int
 );
+
+-- sample, login
+-- Number counters of AutoNumberModel (ACCNO, MRN, VISIT, CONTAINER, CUP, UNMATCHED, <inst>_SEQ):
+-- an_num is the last number given, an_max the end of the range.
+CREATE TABLE autonum (
+    an_id varchar(16) NOT NULL PRIMARY KEY,
+    an_num varchar(16),
+    an_max varchar(16),
+    an_start varchar(16),
+    an_wrap tinyint(1)
+);

@@ -79,5 +79,93 @@ namespace peldaBex
                 return new PatientDto { status = eStatus.New };
             }
         }
+
+        /// <summary>
+        /// Writes the patient by its status; a new patient whose mrn is "&lt;AUTO&gt;" gets the next
+        /// MRN first. With fVisits_ its visits are then written too (VisitModel.InsertOrUpdate), under
+        /// the patient's mrn. Returns false on an error, with the error in Status.
+        /// </summary>
+        public static bool InsertOrUpdate(PatientDto dto_, bool fVisits_)
+        {
+            try
+            {
+                Status = new DataBaseStatus();
+                using (MySqlClientProxy dbSQL = new MySqlClientProxy())
+                {
+                    switch (dto_.status)
+                    {
+                        case eStatus.New:
+                            if (dto_.pt_mrn.ToUpper() == "<AUTO>")
+                                dto_.pt_mrn = AutoNumberModel.GetNextMRN();
+                            if (dto_.pt_mrn == string.Empty)
+                                throw new Exception(AutoNumberModel.Status.Message);
+                            dbSQL.Insert(SetQuery(dto_, dbSQL, "Insert Into patient ", true));
+                            dto_.status = eStatus.Existing;
+                            break;
+                        case eStatus.Dirty:
+                            if (!dbSQL.Update(SetQuery(dto_, dbSQL, "Update patient ", false)))
+                                return false;
+                            dto_.status = eStatus.Existing;
+                            break;
+                    }
+                }
+                if (fVisits_)
+                {
+                    foreach (VisitDto visit in dto_.Visits)
+                    {
+                        visit.v_ptmrn = dto_.pt_mrn;
+                        if (!VisitModel.InsertOrUpdate(visit))
+                            throw new Exception(VisitModel.Status.Message);
+                    }
+                }
+                return true;
+            }
+            catch (Exception Exc)
+            {
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "PatientModel-InsertOrUpdate", Exc.Message);
+                Status.Status = eDbStatus.Error;
+                Status.Message = "PatientModel-InsertOrUpdate, " + Exc.Message;
+                return false;
+            }
+        }
+
+        static string SetQuery(PatientDto Dto, MySqlClientProxy dbSQL, string sQuery, bool fNew)
+        {
+            sQuery += " Set pt_mrn = " + dbSQL.SetAndAdd("@Mrn", Dto.pt_mrn, dbSQL);
+            sQuery += " ,pt_ssn = " + dbSQL.SetAndAdd("@Ssn", Dto.pt_ssn, dbSQL);
+            sQuery += " ,pt_emrmrn = " + dbSQL.SetAndAdd("@Emrmrn", Dto.pt_emrmrn, dbSQL);
+            sQuery += " ,pt_fname = " + dbSQL.SetAndAdd("@Fname", Dto.pt_fname, dbSQL);
+            sQuery += " ,pt_lname = " + dbSQL.SetAndAdd("@Lname", Dto.pt_lname, dbSQL);
+            sQuery += " ,pt_mi = " + dbSQL.SetAndAdd("@Mi", Dto.pt_mi, dbSQL);
+            sQuery += " ,pt_sex = " + dbSQL.SetAndAdd("@Sex", Dto.pt_sex, dbSQL);
+            sQuery += " ,pt_dob = " + dbSQL.SetAndAdd("@Dob", Dto.pt_dob, dbSQL);
+            sQuery += " ,pt_tob = " + dbSQL.SetAndAdd("@Tob", Dto.pt_tob, dbSQL);
+            sQuery += " ,pt_dtcreate = " + dbSQL.SetAndAdd("@DTcreate", Dto.pt_dtcreate, dbSQL);
+            sQuery += " ,pt_createby = " + dbSQL.SetAndAdd("@Createby", Dto.pt_createby, dbSQL);
+            sQuery += " ,pt_addr1 = " + dbSQL.SetAndAdd("@Addr1", Dto.pt_addr1, dbSQL);
+            sQuery += " ,pt_addr2 = " + dbSQL.SetAndAdd("@Addr2", Dto.pt_addr2, dbSQL);
+            sQuery += " ,pt_city = " + dbSQL.SetAndAdd("@City", Dto.pt_city, dbSQL);
+            sQuery += " ,pt_city2 = " + dbSQL.SetAndAdd("@City2", Dto.pt_city2, dbSQL);
+            sQuery += " ,pt_state = " + dbSQL.SetAndAdd("@State", Dto.pt_state, dbSQL);
+            sQuery += " ,pt_zip = " + dbSQL.SetAndAdd("@Zip", Dto.pt_zip, dbSQL);
+            sQuery += " ,pt_country = " + dbSQL.SetAndAdd("@Country", Dto.pt_country, dbSQL);
+            sQuery += " ,pt_hphone = " + dbSQL.SetAndAdd("@Hphone", Dto.pt_hphone, dbSQL);
+            sQuery += " ,pt_wphone = " + dbSQL.SetAndAdd("@Wphone", Dto.pt_wphone, dbSQL);
+            sQuery += " ,pt_email = " + dbSQL.SetAndAdd("@Email", Dto.pt_email, dbSQL);
+            sQuery += " ,pt_cell = " + dbSQL.SetAndAdd("@Cell", Dto.pt_cell, dbSQL);
+            sQuery += " ,pt_race = " + dbSQL.SetAndAdd("@Race", Dto.pt_race, dbSQL);
+            sQuery += " ,pt_species = " + dbSQL.SetAndAdd("@Species", Dto.pt_species, dbSQL);
+            sQuery += " ,pt_comments = " + dbSQL.SetAndAdd("@Comments", Dto.pt_comments, dbSQL);
+            sQuery += " ,pt_maidenname = " + dbSQL.SetAndAdd("@Maidenname", Dto.pt_maidenname, dbSQL);
+            sQuery += " ,pt_primaryphysician = " + dbSQL.SetAndAdd("@Primaryphysician", Dto.pt_primaryphysician, dbSQL);
+            sQuery += " ,pt_primarylocation = " + dbSQL.SetAndAdd("@Primarylocation", Dto.pt_primarylocation, dbSQL);
+            sQuery += " ,pt_placermrn = " + dbSQL.SetAndAdd("@Placermrn", Dto.pt_placermrn, dbSQL);
+            sQuery += " ,pt_fillermrn = " + dbSQL.SetAndAdd("@Fillermrn", Dto.pt_fillermrn, dbSQL);
+            sQuery += " ,pt_facility = " + dbSQL.SetAndAdd("@Facility", Dto.pt_facility, dbSQL);
+            // The update filters on the same @Mrn it writes, as visits do on @Vid.
+            if (!fNew)
+                sQuery += " Where pt_mrn = @Mrn";
+            return sQuery;
+        }
     }
 }

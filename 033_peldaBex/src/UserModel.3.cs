@@ -106,7 +106,7 @@ namespace peldaBex
 
 			if (model_.Dto.UPassword.Length == 48)
 			{
-				model_.Dto.Password = Crypto.DecryptStringAES(model_.Dto.UPassword, "<password-decryption-key>");
+				model_.Dto.Password = Crypto.DecryptStringAES(model_.Dto.UPassword, "<AES-KEY-PLACEHOLDER>");
 			}
 			else
 			{
