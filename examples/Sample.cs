@@ -100,7 +100,8 @@ namespace Examples
                 PrintRows(dbSQL, "SELECT pt_mrn, pt_lname, pt_fname FROM patient WHERE pt_mrn = " + dbSQL.SetAndAdd("@Mrn", patient.pt_mrn, dbSQL));
                 PrintRows(dbSQL, "SELECT v_id, v_ptmrn FROM visit WHERE v_id = " + dbSQL.SetAndAdd("@Vid", visit.v_id, dbSQL));
                 PrintRows(dbSQL, "SELECT s_id, s_accno, s_visit, s_status FROM samples WHERE s_id = " + dbSQL.SetAndAdd("@Sid", sample.s_id, dbSQL));
-                PrintRows(dbSQL, "SELECT o_id, o_testid, o_containerid, o_status FROM orders WHERE o_sid = @Sid");
+                PrintRows(dbSQL, "SELECT so_devid, so_outtype, so_dt FROM soutlist WHERE so_sid = @Sid");
+                PrintRows(dbSQL, "SELECT o_id, o_vid, o_testid, o_containerid, o_status FROM orders WHERE o_sid = @Sid");
                 PrintRows(dbSQL, "SELECT cont_idx, cont_id, cont_contid FROM container WHERE cont_sid = @Sid");
                 PrintRows(dbSQL, "SELECT r_id, r_rsid, r_status FROM results WHERE r_sid = @Sid");
                 PrintRows(dbSQL, "SELECT cup_idx, cup_id, cup_wid, cup_status FROM cups WHERE cup_sid = @Sid");

@@ -243,12 +243,11 @@ namespace peldaBex
                     string inc = string.Empty;
                     string qQuery = "START TRANSACTION; Select * from autonum Where an_id='VISIT' For Update";
                     DataTable dt = dbSQL.DtQuery(qQuery);
-                    // The loop uses the same locked row every pass and an_num is not updated
-                    // inside it. Each pass therefore recomputes the same value, and if that value
-                    // is in use the loop keeps returning it.
+                    // Each pass counts on from the number the last pass found in use.
                     do
                     {
                         inc = incrementNextNum(dt.Rows[0]);
+                        dt.Rows[0]["an_num"] = inc;
                         if (inc == dt.Rows[0]["an_max"].ToString())
                         {
                             inc = string.Empty;
@@ -289,6 +288,7 @@ namespace peldaBex
                     do
                     {
                         inc = incrementNextNum(dt.Rows[0]);
+                        dt.Rows[0]["an_num"] = inc;
                         if (inc == dt.Rows[0]["an_max"].ToString())
                         {
                             inc = string.Empty;
@@ -298,9 +298,6 @@ namespace peldaBex
                         }
                     }
                     while (AutoNumberModel.ContainerExists(inc));
-                    // The number written and returned comes from a fresh increment after the
-                    // existence loop, not from the value the loop checked.
-                    inc = incrementNextNum(dt.Rows[0]);
                     qQuery = $"Update autonum set an_num = '{inc}' Where an_id='CONTAINER' ";
                     dbSQL.Update(qQuery);
                     qQuery = "COMMIT";
@@ -330,6 +327,7 @@ namespace peldaBex
                     do
                     {
                         inc = incrementNextNum(dt.Rows[0]);
+                        dt.Rows[0]["an_num"] = inc;
                         if (inc == dt.Rows[0]["an_max"].ToString())
                         {
                             inc = string.Empty;

@@ -224,9 +224,10 @@ namespace peldaBex
                         switch (itm.Status)
                         {
                             case eStatus.New:
-                                // New orders take the sample id here, so the sample must already
-                                // be saved and have its s_id.
+                                // New orders take the sample id and visit here, so the sample must
+                                // already be saved and have its s_id.
                                 itm.o_sid = sampledto.s_id;
+                                itm.o_vid = sampledto.s_visit;
                                 SampleContainerDto contdto = sampledto.containerList.Find(c => c.guid == itm.containerGUID);
 
                                 if (contdto != null)

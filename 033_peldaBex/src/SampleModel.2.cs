@@ -845,10 +845,11 @@ namespace peldaBex
 
             // VII. Read all the devices with an output type of  eSoutType 
             List<DeviceDto> outputDevs = DeviceModel.ReadAllOutputDevices();
-            // One unreported final queue entry is added per output device on every call, so
-            // repeated adds queue duplicates.
+            // One unreported final queue entry per output device, however many tests are added.
             foreach (DeviceDto thisDevice in outputDevs)
             {
+                if (sampleDto_.soutList.Exists(s => s.so_devid == thisDevice.dev_id && s.so_dt == DateTime.MinValue))
+                    continue;
                 SoutListDto sout = new SoutListDto()
                 {
                     so_devid = thisDevice.dev_id,

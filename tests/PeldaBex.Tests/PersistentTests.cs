@@ -25,8 +25,9 @@ namespace PeldaBex.Tests
             {
                 if (m_fx.Db.Scalar("SHOW TABLES LIKE 'billingtype'") != null)
                     return;
-                // The schema brings its own locking table, the one the query server checks records out in.
-                m_fx.Db.Exec("DROP TABLE locking");
+                // The schema brings its own locking table, the one the query server checks records out in,
+                // and its own autonum.
+                m_fx.Db.Exec("DROP TABLE locking, autonum");
                 m_fx.Db.LoadScript(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
                 m_fx.Db.LoadScript(Path.Combine(TestUtil.Root, "tests", "PeldaBex.Tests", "PersistentRows.sql"));
                 // Loaded once per process, as the application does at start: a second call would
