@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using xEngine.Framework;
-using static xEngine.Framework.psidekick;
 using static xEngine.Framework.ServiceInstaller;
 using static System.Windows.Forms.Cursor;
 using static System.Windows.Forms.DialogResult;
@@ -382,7 +381,7 @@ namespace MigrateToxLab20 {
 
         }
         public static long DriveFreeSpace(string d) {
-            DriveInfo di = new DriveInfo(d);
+            DriveInfo di = new DriveInfo(DirectorySeparatorChar == '\\' ? d : "/");
             return di.TotalFreeSpace;
         }
         /// <summary>

@@ -6,8 +6,6 @@ using xWidgets;
 using ReadQueryServerParameters;
 using System.Security.Cryptography;
 using C1.Win.C1FlexGrid;
-using CommandLineParser.Arguments;
-using CommandLineParser.Extensions.Validation;
 
 namespace MigrateToxLab20
 {
@@ -118,7 +116,7 @@ namespace MigrateToxLab20
                 // The edits only change the cached DTO and flag it Modified. Writing to storage is
                 // left to whatever later processes the Modified status.
                 device.dev_facility = fg_Devices.Rows[i]["FacilityId"].OtoInt();
-                device.Status = eStatus.Modified;
+                device.Status = eStatus.Dirty;
                 rtbAdd("Updating Facility for " + device.dev_name + " to " + fg_Devices.Rows[i]["Facility"].OtoString(), false);
             }
         }
@@ -213,7 +211,7 @@ namespace MigrateToxLab20
             for (int i = 1; i < fg_Users.Rows.Count; i++)
             {
                 UserDto user = (UserDto)fg_Users.Rows[i]["object"];
-                user.Status = eStatus.Modified;
+                user.Status = eStatus.Dirty;
                 // Status is set before the facility. UpdateDevices does it the other way round,
                 // and neither order matters because both set plain DTO fields.
                 user.facility = fg_Users.Rows[i]["FacilityId"].OtoInt();
@@ -311,7 +309,7 @@ namespace MigrateToxLab20
             for (int i = 1; i < fg_Locations.Rows.Count; i++)
             {
                 LocationDto location = (LocationDto)fg_Locations.Rows[i]["object"];
-                location.Status = eStatus.Modified;
+                location.Status = eStatus.Dirty;
                 location.loc_facility = fg_Locations.Rows[i]["FacilityId"].OtoInt();
                 // The log uses loc_name, while the grid shows LocationName.
                 rtbAdd("Location " + location.loc_name, false);
@@ -405,7 +403,7 @@ namespace MigrateToxLab20
             for (int i = 1; i < fg_Physicians.Rows.Count; i++)
             {
                 PhysicianDto physician = (PhysicianDto)fg_Physicians.Rows[i]["object"];
-                physician.Status = eStatus.Modified;
+                physician.Status = eStatus.Dirty;
                 // OtoInt turns the cell value into the int id that is stored. The Next check has
                 // already ruled out the DefaultGEP sentinel, so only chosen or defaulted ids reach
                 // this point.

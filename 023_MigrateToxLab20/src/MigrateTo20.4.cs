@@ -1,4 +1,5 @@
 using C1.Win.C1FlexGrid;
+using Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -105,7 +106,7 @@ namespace MigrateToxLab20
                 ClientDto client_ = (ClientDto)fg_Clients.Rows[i]["object"];
                 // Only marks the DTO as modified in memory; nothing is saved here.
                 client_.xclient_facility = fg_Clients.Rows[i]["FacilityId"].OtoInt();
-                client_.Status = eStatus.Modified;
+                client_.Status = eStatus.Dirty;
                 rtbAdd("Updating Client for " + client_.xclient_name, false);
             }
         }
@@ -168,7 +169,7 @@ namespace MigrateToxLab20
                     {
                         dev_guid = Guid.NewGuid().ToString(),
                         dev_type = kvDeviceType.InputDevice,
-                        dev_status = DeviceStatus.Offline,
+                        dev_status = DeviceStatus.OffLine,
                         dev_location = DeviceLocation.Remote,
                         dev_dir = DeviceDirection.Single,
                         dev_facility = facility.fid,

@@ -57,7 +57,7 @@ namespace MigrateToxLab20
 
                 // The group is marked Changed so the second InsertOrUpdate updates the same row
                 // with its menu links instead of inserting it again.
-                grp.Status = eStatus.Changed;
+                grp.Status = eStatus.Dirty;
                 foreach (var item in MenuModel.Persistent)
                 {
                     var gMnu = new GroupToMenuDto {x_menu = item.m_id, x_grp = grp.grp_id};
@@ -140,7 +140,7 @@ namespace MigrateToxLab20
                     {
                         rtbAdd("Updating Uers " + usr.UFname + " " + usr.ULname);
                         usr.facility = facility.fid;
-                        usr.Status = eStatus.Changed;
+                        usr.Status = eStatus.Dirty;
                         UserModel.InsertOrUpdate(usr);
                         ItemInc();
                     }
@@ -169,7 +169,7 @@ namespace MigrateToxLab20
                     {
                         rtbAdd("Updating Device " + dev.dev_name);
                         dev.dev_facility = facility.fid;
-                        dev.Status = eStatus.Changed;
+                        dev.Status = eStatus.Dirty;
                         DeviceModel.InsertOrUpdate(dev);
                         ItemInc();
                     }
@@ -195,7 +195,7 @@ namespace MigrateToxLab20
                     {
                         rtbAdd("Updating Location " + loc.loc_name);
                         loc.loc_facility = fid;
-                        loc.Status = eStatus.Changed;
+                        loc.Status = eStatus.Dirty;
                         LocationModel.InsertOrUpdate(loc);
                         ItemInc();
                     }
@@ -219,7 +219,7 @@ namespace MigrateToxLab20
                     {
                         rtbAdd("Updating Physician " + phys.doc_fname + " " + phys.doc_lname);
                         phys.doc_facility = fid;
-                        phys.Status = eStatus.Changed;
+                        phys.Status = eStatus.Dirty;
                         PhysicianModel.InsertOrUpdate(phys);
                         ItemInc();
                     }
@@ -244,7 +244,7 @@ namespace MigrateToxLab20
                 {
                     var dflt = DefaultsModel.Persistent[ic];
                     dflt.def_facility = -3;
-                    dflt.Status = eStatus.Changed;
+                    dflt.Status = eStatus.Dirty;
                     DefaultsModel.InsertOrUpdate(dflt);
                     ItemInc();
                 }
@@ -279,7 +279,7 @@ namespace MigrateToxLab20
                     // The existing test selections become the system-wide -3 set before they are
                     // cloned for each facility.
                     baseOrds[ic].xoe_facility = -3;
-                    baseOrds[ic].Status = eStatus.Changed;
+                    baseOrds[ic].Status = eStatus.Dirty;
                 }
                 OETestModel.InsertOrUpdate(baseOrds);
                 var ords = OETestModel.Clone(baseOrds);
@@ -326,7 +326,7 @@ namespace MigrateToxLab20
                 {
                     // A failure here is only logged. It does not appear in the progress text box,
                     // and the migration stops with no visible message.
-                    QSEnv.xLog.logEvnt(xLogger.ErrorType.Error, "PatientModel-MrnExists", ex.Message);
+                    QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "PatientModel-MrnExists", ex.Message);
                     return;
                 }
                 var pCount = ParamSysModel.Persistent.Count;
@@ -362,7 +362,7 @@ namespace MigrateToxLab20
                 {
                     var param = ResultFlagModel.Persistent[ic];
                     param.facility = -3;
-                    param.Status = eStatus.Changed;
+                    param.Status = eStatus.Dirty;
                 }
 
                 ResultFlagModel.InsertOrUpdate(ResultFlagModel.Persistent);
@@ -397,7 +397,7 @@ namespace MigrateToxLab20
                 {
                     var param = SysParamsModel.Persistent[ic];
                     param.facility = -3;
-                    param.Status = eStatus.Changed;
+                    param.Status = eStatus.Dirty;
                 }
                 SysParamsModel.InsertOrUpdate(SysParamsModel.Persistent);
                 ItemInc();
@@ -436,7 +436,7 @@ namespace MigrateToxLab20
                 var defaultPrintOrder = SysParamsModel.GetParam("DefaultPO", -3).sys_int;
                 PrintOrderDto po = PrintOrderModel.FromId(defaultPrintOrder);
                 po.facility = -3;
-                po.Status = eStatus.Changed;
+                po.Status = eStatus.Dirty;
                 PrintOrderModel.InsertOrUpdate(po);
                 int max = PrintOrderModel.Persistent.Count;
                 for (int ic = 0; ic < max; ic++)
@@ -447,7 +447,7 @@ namespace MigrateToxLab20
                     // same as the reset value of facilities + 1 only when exactly two print orders
                     // exist.
                     if (pOrder.po_id == defaultPrintOrder) continue;
-                    pOrder.Status = eStatus.Removed;
+                    pOrder.Status = eStatus.Delete;
                     PrintOrderModel.InsertOrUpdate(pOrder);
                     ItemInc();
                 }
@@ -465,7 +465,7 @@ namespace MigrateToxLab20
                     PrintOrderModel.InsertOrUpdate(pOrder);
                     var param = SysParamsModel.GetParam("DefaultPO",pOrder.facility);
                     param.sys_int = pOrder.po_id;
-                    param.Status = eStatus.Changed;
+                    param.Status = eStatus.Dirty;
                     SysParamsModel.InsertOrUpdate(param);
                     ItemInc();
 
@@ -484,9 +484,9 @@ namespace MigrateToxLab20
             // This stage has no try block. An exception here or in the label, fax and client
             // stages goes past this handler's catches.
             for (int id = 0; id < instruments.Count; id++)
-                if (instruments[id].instrument != null)
+                if (instruments[id] != null)
                 {
-                    InstrumentDto instDto = InstrumentModel.ReadInstrument(instruments[id].instrument.inst_id);
+                    InstrumentDto instDto = InstrumentModel.ReadInstrument(instruments[id].inst_id);
                     foreach (TestEquateDto test in instDto.TestEqu)
                     {
                         List<ResultsDto> testResults = TestModel.readAllResultsForTest(test.tsid);
@@ -498,8 +498,8 @@ namespace MigrateToxLab20
                                 testResults.Find(
                                     (ResultsDto r) => r.rs_id == teRes.rsid) != null)
                             {
-                                teRes.Status = eStatus.Removed;
-                                instDto.Status = eStatus.Changed;
+                                teRes.Status = eStatus.Delete;
+                                instDto.Status = eStatus.Dirty;
                             }
                         InstrumentModel.InsertOrUpdate(instDto, true);
                         ItemInc();
@@ -517,7 +517,7 @@ namespace MigrateToxLab20
                 {
                     InstrumentDto inst = InstrumentModel.ReadInstrument(LabelScriptModel.Persistent[id].lbl_inst);
                     LabelScriptModel.Persistent[id].lbl_facility = inst.dev_facility;
-                    LabelScriptModel.Persistent[id].Status = eStatus.Changed;
+                    LabelScriptModel.Persistent[id].Status = eStatus.Dirty;
                     LabelScriptModel.InsertOrUpdate(LabelScriptModel.Persistent[id]);
                     ItemInc();
                 }
@@ -551,7 +551,7 @@ namespace MigrateToxLab20
                 for (int id = 0; id < faxCount; id++)
                 {
                     faxque[id].fax_facility = fac;
-                    faxque[id].Status = eStatus.Changed;
+                    faxque[id].Status = eStatus.Dirty;
                     FaxQueueModel.InsertOrUpdate(faxque[id]);
                     ItemInc();
                 }
@@ -650,7 +650,7 @@ namespace MigrateToxLab20
                                 result.deltaRangeList.Add(dRng);
                             }
                         }
-                        result.Status = eStatus.Changed;
+                        result.Status = eStatus.Dirty;
                         TestModel.InsertOrUpdateDeltaRange(result.deltaRangeList);
                     }
                     ItemInc();
@@ -685,7 +685,7 @@ namespace MigrateToxLab20
                     foreach (var rRange in m_UpdateRrList)
                     {
                         session.ClearParameters();
-                        session.Update(SetReferenceRangeQuery(rRange, session, "Update refrngnum "));
+                        session.Update(SetReferenceRangeQuery(rRange, session, "Update refrngnum ", false));
                         ItemInc();
                     }
                     // The total assumes one step per row per instrument, but the steps are taken
@@ -765,7 +765,7 @@ namespace MigrateToxLab20
                 foreach (String item in mrns)
                 {
                     PatientDto pat = PatientModel.Read(item,
-                        ePatientRead.PatientMrn);
+                        ePatientRead.Mrn);
                     // Patients read back as New are skipped, which leaves records that
                     // PatientModel.Read did not find untouched.
                     if (pat.status != eStatus.New)
@@ -779,28 +779,28 @@ namespace MigrateToxLab20
                             if (loc.loc_facility != null)
                             {
                                 pat.pt_facility = loc.loc_facility;
-                                pat.status = eStatus.Changed;
+                                pat.status = eStatus.Dirty;
                             }
                         }
                         else
                         {
-                            if (pat.status == eStatus.Unchanged && pat.Visits.Count > 0 &&
+                            if (pat.status == eStatus.Existing && pat.Visits.Count > 0 &&
                                 pat.Visits[0].Samples.Count > 0)
                             {
                                 loc = LocationModel.FromId(pat.Visits[0].Samples[0].s_orderlocation);
                                 if (loc != null)
                                 {
                                     pat.pt_facility = loc.loc_facility;
-                                    pat.status = eStatus.Changed;
+                                    pat.status = eStatus.Dirty;
                                 }
                             }
                         }
                         // A patient still Unchanged gets the facility picked in the combo. This is
                         // the selection checked at the start of the run.
-                        if (pat.status == eStatus.Unchanged)
+                        if (pat.status == eStatus.Existing)
                         {
                             pat.pt_facility = gcb_DefaultFacility.GetSelected();
-                            pat.status = eStatus.Changed;
+                            pat.status = eStatus.Dirty;
                         }
                         rtbAdd("Patient: " + pat.pt_lname + "," + pat.pt_fname + ",  " + pat.pt_mrn);
                         PatientModel.InsertOrUpdate(pat, true);
@@ -855,7 +855,7 @@ namespace MigrateToxLab20
             {
                 // A failure in the patient or result stages is only logged, under a generic label,
                 // and the completion panel is not shown.
-                QSEnv.xLog.logEvnt(xLogger.ErrorType.Error, "PatientModel-MrnExists", xcp.Message);
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "PatientModel-MrnExists", xcp.Message);
                 return;
             }
             FinishInc();

@@ -16,18 +16,16 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 
 using AsyncTypes;
+using xZipStorer;
 using MySqlClient;
 using MySql.Data.MySqlClient;
 using xEngine.Framework;
 using Fx = xEngine.Framework.DataRowExtensions;
 using FileDownloader;
 using FileExtractor;
-using SysInfos;
-using XTables;
 using xWidgets;
 using peldaBex;
 using Fm = peldaBex.FacilityModel;
-using Al = peldaBex.AnalysisModel;
 using MySql19;
 using ReadQueryServerParameters;
 
@@ -64,7 +62,7 @@ namespace MigrateToxLab20
                     refrng_sex = dr.ToDbString("refrng_sex"),
                     refrng_species = dr.ToInt("refrng_species", true),
                     refrng_dev = -3,
-                    Status = eStatus.Display
+                    Status = eStatus.Existing
                 };
                 m_UpdateRrList.Add(reference);
 

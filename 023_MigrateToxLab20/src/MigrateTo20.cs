@@ -282,7 +282,7 @@ namespace MigrateToxLab20
             // query-server code logs through the same instance.
             m_xLog = xLogger.Instance;
             m_xLog.isXlab = true;
-            m_xLog.logTo = xLogger.logOutput.file;
+            m_xLog.logTo = xLogger.logOutput.File;
 
             QSEnv.xLog = m_xLog;
         }

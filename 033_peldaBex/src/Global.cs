@@ -229,6 +229,7 @@ namespace peldaBex
         None,
         TestBased,
         RunBased,
+        Generic,
     }
 
     public enum WorkstationStatus
@@ -254,6 +255,7 @@ namespace peldaBex
         Container,
         TrayCup,
         Sequence,
+        Worklist,
     }
 
     public enum eBaseReportType

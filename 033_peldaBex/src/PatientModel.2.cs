@@ -79,5 +79,92 @@ namespace peldaBex
                 return new PatientDto { status = eStatus.New };
             }
         }
+
+        /// <summary>
+        /// The mrn of every patient; empty on an error, with the error in Status.
+        /// </summary>
+        public static List<string> MrnList()
+        {
+            List<string> mrns = new List<string>();
+            try
+            {
+                Status = new DataBaseStatus();
+                using (MySqlClientProxy dbSQL = new MySqlClientProxy())
+                {
+                    foreach (DataRow dr in dbSQL.DtQuery("Select pt_mrn From patient Order By pt_mrn").Rows)
+                        mrns.Add(dr.ToDbString("pt_mrn"));
+                }
+            }
+            catch (Exception Exc)
+            {
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "PatientModel-MrnList", Exc.Message);
+                Status.Status = eDbStatus.Error;
+                Status.Message = "PatientModel-MrnList, " + Exc.Message;
+            }
+            return mrns;
+        }
+
+        /// <summary>
+        /// Writes the patient row: inserts a New patient, updates a Dirty one by its mrn, and
+        /// marks it Existing. Only the patient row is written (patientOnly_; callers pass true),
+        /// not its visits or samples. Returns false on an error, with the error in Status.
+        /// </summary>
+        public static bool InsertOrUpdate(PatientDto dto_, bool patientOnly_)
+        {
+            try
+            {
+                Status = new DataBaseStatus();
+                using (MySqlClientProxy dbSQL = new MySqlClientProxy())
+                {
+                    bool fNew = dto_.status == eStatus.New;
+                    if (!fNew && dto_.status != eStatus.Dirty)
+                        return true;
+                    string sQuery = fNew ? "Insert Into patient Set pt_mrn = " + dbSQL.SetAndAdd("@Mrn", dto_.pt_mrn, dbSQL) + "," : "Update patient Set";
+                    sQuery += " pt_ssn = " + dbSQL.SetAndAdd("@Ssn", dto_.pt_ssn, dbSQL);
+                    sQuery += " ,pt_emrmrn = " + dbSQL.SetAndAdd("@EmrMrn", dto_.pt_emrmrn, dbSQL);
+                    sQuery += " ,pt_fname = " + dbSQL.SetAndAdd("@Fname", dto_.pt_fname, dbSQL);
+                    sQuery += " ,pt_lname = " + dbSQL.SetAndAdd("@Lname", dto_.pt_lname, dbSQL);
+                    sQuery += " ,pt_mi = " + dbSQL.SetAndAdd("@Mi", dto_.pt_mi, dbSQL);
+                    sQuery += " ,pt_sex = " + dbSQL.SetAndAdd("@Sex", dto_.pt_sex, dbSQL);
+                    sQuery += " ,pt_dob = " + dbSQL.SetAndAdd("@DTDob", dto_.pt_dob, dbSQL);
+                    sQuery += " ,pt_tob = " + dbSQL.SetAndAdd("@DTTob", dto_.pt_tob, dbSQL);
+                    sQuery += " ,pt_dtcreate = " + dbSQL.SetAndAdd("@DTCreate", dto_.pt_dtcreate, dbSQL);
+                    sQuery += " ,pt_createby = " + dbSQL.SetAndAdd("@CreateBy", dto_.pt_createby, dbSQL);
+                    sQuery += " ,pt_addr1 = " + dbSQL.SetAndAdd("@Addr1", dto_.pt_addr1, dbSQL);
+                    sQuery += " ,pt_addr2 = " + dbSQL.SetAndAdd("@Addr2", dto_.pt_addr2, dbSQL);
+                    sQuery += " ,pt_city = " + dbSQL.SetAndAdd("@City", dto_.pt_city, dbSQL);
+                    sQuery += " ,pt_city2 = " + dbSQL.SetAndAdd("@City2", dto_.pt_city2, dbSQL);
+                    sQuery += " ,pt_state = " + dbSQL.SetAndAdd("@State", dto_.pt_state, dbSQL);
+                    sQuery += " ,pt_zip = " + dbSQL.SetAndAdd("@Zip", dto_.pt_zip, dbSQL);
+                    sQuery += " ,pt_country = " + dbSQL.SetAndAdd("@Country", dto_.pt_country, dbSQL);
+                    sQuery += " ,pt_hphone = " + dbSQL.SetAndAdd("@Hphone", dto_.pt_hphone, dbSQL);
+                    sQuery += " ,pt_wphone = " + dbSQL.SetAndAdd("@Wphone", dto_.pt_wphone, dbSQL);
+                    sQuery += " ,pt_email = " + dbSQL.SetAndAdd("@Email", dto_.pt_email, dbSQL);
+                    sQuery += " ,pt_cell = " + dbSQL.SetAndAdd("@Cell", dto_.pt_cell, dbSQL);
+                    sQuery += " ,pt_race = " + dbSQL.SetAndAdd("@Race", dto_.pt_race, dbSQL);
+                    sQuery += " ,pt_species = " + dbSQL.SetAndAdd("@Species", dto_.pt_species, dbSQL);
+                    sQuery += " ,pt_comments = " + dbSQL.SetAndAdd("@Comments", dto_.pt_comments, dbSQL);
+                    sQuery += " ,pt_maidenname = " + dbSQL.SetAndAdd("@MaidenName", dto_.pt_maidenname, dbSQL);
+                    sQuery += " ,pt_primaryphysician = " + dbSQL.SetAndAdd("@PrimaryPhysician", dto_.pt_primaryphysician, dbSQL);
+                    sQuery += " ,pt_primarylocation = " + dbSQL.SetAndAdd("@PrimaryLocation", dto_.pt_primarylocation, dbSQL);
+                    sQuery += " ,pt_placermrn = " + dbSQL.SetAndAdd("@PlacerMrn", dto_.pt_placermrn, dbSQL);
+                    sQuery += " ,pt_fillermrn = " + dbSQL.SetAndAdd("@FillerMrn", dto_.pt_fillermrn, dbSQL);
+                    sQuery += " ,pt_facility = " + dbSQL.SetAndAdd("@Facility", dto_.pt_facility, dbSQL);
+                    if (!fNew)
+                        sQuery += " Where pt_mrn = " + dbSQL.SetAndAdd("@Mrn", dto_.pt_mrn, dbSQL);
+                    if (fNew ? !dbSQL.NonQuery(sQuery) : !dbSQL.Update(sQuery))
+                        return false;
+                    dto_.status = eStatus.Existing;
+                    return true;
+                }
+            }
+            catch (Exception Exc)
+            {
+                QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "PatientModel-InsertOrUpdate", Exc.Message);
+                Status.Status = eDbStatus.Error;
+                Status.Message = "PatientModel-InsertOrUpdate, " + Exc.Message;
+                return false;
+            }
+        }
     }
 }

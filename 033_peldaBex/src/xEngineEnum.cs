@@ -8,9 +8,9 @@ namespace peldaBex
    public enum HostType : int {None,Results,Orders,ADT,Charges,Xportal}
     
    public enum DeviceStatus : int { None,OnLine,OffLine}
-   public enum DeviceDirection :int{None,Inbound,Outbound,Both}
+   public enum DeviceDirection :int{None,Inbound,Outbound,Both,Single}
    public enum DeviceLocation :int{None,Local,Remote,NotUsed,NotFound}
-   public enum InstrumentType : int { None, Manual, Online }
+   public enum InstrumentType : int { None, Manual, Online, tox }
  
    public enum CommType :int{None,all,Patient,Sample,PatientAndSample,Result,QC,NoList}
    public enum LockType :int {None ,LPatient,Lvisit,LSample,LTest,LOrderOutListList,LSampleOutList}

@@ -1,7 +1,8 @@
 // Stand-in for C1.Win.C1FlexGrid.C1FlexGrid (ComponentOne FlexGrid for WinForms, not served): a
 // grid of cells addressed by row and column (index or column name), with the printing members
 // the code calls - PrintParameters (PrintDocument, Header, HeaderFont, Footer) and PrintGrid,
-// which prints the cells through the PrintDocument. Row 0 is the header row, as in the original.
+// which prints the cells through the PrintDocument - and the editing members 023 calls (column
+// Editor/AllowEditing, AfterEdit, CellChecked, MouseRow, AutoSizeCols, ExtendLastCol). Row 0 is the header row, as in the original.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -17,6 +18,20 @@ namespace C1.Win.C1FlexGrid
         FitToPageWidth = 2
     }
 
+    public class RowColEventArgs : EventArgs
+    {
+        public RowColEventArgs(int row_, int col_)
+        {
+            Row = row_;
+            Col = col_;
+        }
+
+        public int Row { get; }
+        public int Col { get; }
+    }
+
+    public delegate void RowColEventHandler(object sender, RowColEventArgs e);
+
     public class Column
     {
         internal Column(C1FlexGrid grid_)
@@ -29,6 +44,8 @@ namespace C1.Win.C1FlexGrid
         public string Name { get; set; }
         public bool Visible { get; set; } = true;
         public Type DataType { get; set; }
+        public bool AllowEditing { get; set; } = true;
+        public Control Editor { get; set; }
         public int Index { get { return m_grid.Cols.IndexOf(this); } }
     }
 
@@ -164,6 +181,30 @@ namespace C1.Win.C1FlexGrid
         public RowCollection Rows { get; }
         public ColumnCollection Cols { get; }
         public GridPrinter PrintParameters { get; }
+        public bool ExtendLastCol { get; set; }
+
+        /// <summary>
+        /// The row under the mouse; the stand-in draws no rows, so -1 unless set.
+        /// </summary>
+        public int MouseRow { get; set; } = -1;
+
+        public event RowColEventHandler AfterEdit;
+        public event RowColEventHandler CellChecked;
+
+        public void AutoSizeCols()
+        {
+            Invalidate();
+        }
+
+        protected virtual void OnAfterEdit(RowColEventArgs e_)
+        {
+            AfterEdit?.Invoke(this, e_);
+        }
+
+        protected virtual void OnCellChecked(RowColEventArgs e_)
+        {
+            CellChecked?.Invoke(this, e_);
+        }
 
         /// <summary>
         /// Cell text as shown: empty for an empty cell.
