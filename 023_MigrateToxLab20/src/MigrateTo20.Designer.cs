@@ -586,8 +586,7 @@ namespace MigrateToxLab20
             // 
             // MigrateTo20
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(1010, 660);
             this.Controls.Add(this.gb_Migration);
             this.Controls.Add(this.rtb_Progress);
