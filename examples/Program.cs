@@ -38,6 +38,12 @@ namespace Examples
                     return Jobs.Email(args);
                 case "hl7":
                     return Jobs.Hl7(args);
+                case "qc":
+                    return Jobs.Qc(args);
+                case "labels":
+                    return Jobs.Labels(args);
+                case "astm":
+                    return Jobs.Astm(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;

@@ -1250,3 +1250,46 @@ CREATE TABLE dsqueue (
     dsq_data longblob,
     dsq_facility int
 );
+
+-- qc, labels, astm
+-- A QC cup on a workstation (QAHelper) and the results measured from it, and the QC history of a
+-- material on an instrument for one result, each run with its deviation from the target mean and
+-- the Westgard rules it broke.
+CREATE TABLE qccup (
+    qcc_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    qcc_qcmid int,
+    qcc_instid int,
+    qcc_cup varchar(32),
+    qcc_seq varchar(16),
+    qcc_traycup varchar(16),
+    qcc_wid int,
+    qcc_status varchar(8),
+    qcc_dtcreated datetime,
+    qcc_referenceby int NOT NULL DEFAULT 0
+);
+CREATE TABLE qccresults (
+    qccr_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    qccr_qccid int,
+    qccr_rsid int,
+    qccr_status varchar(8),
+    qccr_result varchar(32),
+    qccr_dtrun datetime,
+    qccr_sd varchar(32),
+    qccr_wg varchar(64),
+    qccr_comments text
+);
+CREATE TABLE qcresults (
+    qcr_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    qcr_qcmid int,
+    qcr_instid int,
+    qcr_rsid int,
+    qcr_dtrun datetime,
+    qcr_status varchar(8),
+    qcr_result varchar(32),
+    qcr_wgviol varchar(64),
+    qcr_sd varchar(32),
+    qcr_user int
+);
+-- A workstation's label printer, label script and label count (WorkstationHelper reads them with
+-- the workstation).
+ALTER TABLE workstations ADD COLUMN IF NOT EXISTS w_labelprinter int, ADD COLUMN IF NOT EXISTS w_labelscript int, ADD COLUMN IF NOT EXISTS w_labelscount int;

@@ -1572,9 +1572,10 @@ namespace peldaBex {
     }
 
     /// <summary>
-    /// Loads the stored results with their saved deviations, newest first. This ordering is what
-    /// the rule checks rely on when they treat index 0 as the latest. Rows where either column
-    /// fails to parse are dropped, which shifts later indexes.
+    /// Loads the stored results with their saved deviations, newest first (runs of one second
+    /// newest stored first). This ordering is what the rule checks rely on when they treat index 0
+    /// as the latest. Rows where either column fails to parse are dropped, which shifts later
+    /// indexes.
     /// </summary>
     private List<WGRESULTS> getQCResults(int? qcm, int? qcinst, int? qcrsid) {
       DataTable dt = new DataTable();
@@ -1583,7 +1584,7 @@ namespace peldaBex {
       double result, sd;
       try {
         dbSQL = new MySQLHelper();
-        string query = string.Format("Select qcr_result, qcr_sd From qcresults where qcr_qcmid={0} And qcr_instid = {1} and qcr_rsid={2} Order By qcr_dtrun DESC", qcm, qcinst, qcrsid);
+        string query = string.Format("Select qcr_result, qcr_sd From qcresults where qcr_qcmid={0} And qcr_instid = {1} and qcr_rsid={2} Order By qcr_dtrun DESC, qcr_id DESC", qcm, qcinst, qcrsid);
         dt = dbSQL.dtQuery(query);
       } catch (Exception excp) {
         logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
@@ -1694,15 +1695,14 @@ namespace peldaBex {
           values.Add(cval);
         }
       }
+      //add our current value
+      if ((value != string.Empty) && double.TryParse(value, out cval)) {
+        values.Add(cval);
+      }
       //calculate the mean.
       mean = values.Average();
       foreach (var i in values) {
         sum += i * i;
-      }
-
-      //add our current value
-      if ((value != string.Empty) && double.TryParse(value, out cval)) {
-        values.Add(cval);
       }
       mean2 = sum / values.Count;
       sd = Math.Sqrt(mean2 - mean * mean);
@@ -1737,15 +1737,14 @@ namespace peldaBex {
           values.Add(cval);
         }
       }
+      //add our current value
+      if ((value != string.Empty) && double.TryParse(value, out cval)) {
+        values.Add(cval);
+      }
       //calculate the mean.
       mean = values.Average();
       foreach (var i in values) {
         sum += i * i;
-      }
-
-      //add our current value
-      if ((value != string.Empty) && double.TryParse(value, out cval)) {
-        values.Add(cval);
       }
       mean2 = sum / values.Count;
       sd = Math.Sqrt(mean2 - mean * mean);
@@ -1898,9 +1897,8 @@ namespace peldaBex {
             // dirox is computed but not used by the condition below.
             string dirox = (Math.Sign(thissd) == 1 ? "+" : "-");
             double lastQC = sdList[0].qcr_sd;
-            // Only the latest stored result's side of the mean is checked, not its size. The size
-            // test applies to the current value alone.
-            if ((Math.Sign(lastQC) == Math.Sign(thissd)) && (Math.Abs(thissd) > Math.Abs(sdCalc * 2))) {
+            // The latest stored result and the current one both lie beyond 2 SD on the same side.
+            if ((Math.Sign(lastQC) == Math.Sign(thissd)) && (Math.Abs(lastQC) > Math.Abs(sdCalc * 2)) && (Math.Abs(thissd) > Math.Abs(sdCalc * 2))) {
               retVAL.Add("22S");
             }
 
@@ -1916,11 +1914,11 @@ namespace peldaBex {
             if (Math.Abs(thissd) < Math.Abs(sdCalc)) {
               continue;
             }
-            // Three stored results on the same side plus the current one make four. Only the sign
-            // of the stored results is tested here.
+            // Three stored results at least 1 SD away on the same side plus the current one make
+            // four.
             int cc = 3;
             foreach (var lw in sdList) {
-              if (Math.Sign(lw.qcr_sd) != Math.Sign(thissd)) {
+              if (Math.Sign(lw.qcr_sd) != Math.Sign(thissd) || Math.Abs(lw.qcr_sd) < Math.Abs(sdCalc)) {
                 break;
               }
               cc--;
@@ -1940,10 +1938,10 @@ namespace peldaBex {
             if (retVAL.Contains("41S") || Math.Abs(thissd) < Math.Abs(sdCalc)) {
               continue;
             }
-            // Two stored results plus the current one make three.
+            // Two stored results at least 1 SD away plus the current one make three.
             int cc2 = 2;
             foreach (var lw in sdList) {
-              if (Math.Sign(lw.qcr_sd) != Math.Sign(thissd)) {
+              if (Math.Sign(lw.qcr_sd) != Math.Sign(thissd) || Math.Abs(lw.qcr_sd) < Math.Abs(sdCalc)) {
                 break;
               }
               cc2--;
