@@ -1223,7 +1223,7 @@ WHERE ct.ct_cup = {0}
                             barcodeCommand = String.Format("^B1N,N,{0},Y", barcodeHight);
                             break;
                         case "BC128":
-                            barcodeCommand = String.Format("^^BCN,{0},Y,N,Y", barcodeHight);
+                            barcodeCommand = String.Format("^BCN,{0},Y,N,Y", barcodeHight);
                             break;
                         default:
                             throw new ArgumentException(String.Format("{0} Parameter two is not a valid Keyword", args.Parameters[1].ToString()));
