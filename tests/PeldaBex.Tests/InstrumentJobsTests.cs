@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Enterprise.Tests;
+using Xunit;
+
+namespace PeldaBex.Tests
+{
+    /// <summary>
+    /// The qc, labels and astm jobs of Examples.exe on a database of their own with the rows of
+    /// InstrumentJobsRows.sql.
+    /// </summary>
+    public class InstrumentJobsTests : IDisposable
+    {
+        private readonly TestDb m_db = TestDb.XLab("instjobs");
+
+        public InstrumentJobsTests()
+        {
+            m_db.LoadScript(Path.Combine(TestUtil.Root, "tests", "PeldaBex.Tests", "InstrumentJobsRows.sql"));
+        }
+
+        public void Dispose()
+        {
+            m_db.Dispose();
+        }
+
+        [Fact]
+        public void QcJobFlagsTheWestgardRulesARunBreaks()
+        {
+            // Mean 100, 1 SD 2: each value is judged against the runs stored before it.
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "qc", "1", "1", "101,107,105,95,97.5,97,97.6,99,99.5,98,98.4,99.2,99.4", m_db.Connection });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            string[] lines = r.Output.Replace("\r", "").Trim().Split('\n');
+            Assert.Equal("Chem Level 1 lot L123 on instrument 1, result 1: mean 100, 2 SD 4", lines[0]);
+            Assert.Matches(@"^101 .*\+1  cup SD -\s+in control$", lines[1]);
+            // The cup's SD counts the new value with the one stored before it (101, 107).
+            Assert.Matches(@"^107 .*cup SD 3\s+13S$", lines[2]);
+            Assert.EndsWith(" 12S 22S", lines[3]);
+            Assert.EndsWith(" 12S R4S", lines[4]);
+            Assert.EndsWith(" 41S", lines[7]);
+            // -2 SD after runs within 1 SD of the mean breaks no 4-1s rule.
+            Assert.Matches(@"^98 .*in control$", lines[10]);
+            Assert.EndsWith(" 10X", lines[13]);
+            Assert.Equal(13L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM qccresults WHERE qccr_qccid = 1 AND qccr_rsid = 1")));
+            Assert.Equal("12S,R4S", m_db.Scalar("SELECT qcr_wgviol FROM qcresults WHERE qcr_result = '95'"));
+        }
+
+        [Fact]
+        public void QcJobStoresNothingForAValueThatIsNotANumber()
+        {
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "qc", "1", "1", "high", m_db.Connection });
+
+            Assert.True(r.ExitCode == 2, r.ToString());
+            Assert.Contains("not a number: high", r.Output);
+            Assert.Equal(0L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM qcresults")));
+        }
+
+        [Fact]
+        public void LabelsJobPrintsTheCupLabelOnTheLocalPrinter()
+        {
+            string spool = TestUtil.NewTempDir();
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "labels", "A100", "LP1", m_db.Connection }, new Dictionary<string, string> { { "PRINTER_SPOOL", spool } });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            string label = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(spool, "Zebra1"))));
+            Assert.Contains(label, r.Output);
+            Assert.StartsWith("^XA", label);
+            Assert.Contains("^LH20,10", label);
+            Assert.Contains("^FDDoe,Jo^FS", label);
+            Assert.Matches(@"\^FDA100(\[NA\]\[GLU\]|\[GLU\]\[NA\])\^FS", label);
+            Assert.Contains("^BY2,3.0^BCN,50,Y,N,Y^FD100012^FS", label);
+        }
+
+        [Fact]
+        public void LabelsJobQueuesTheLabelForARemotePrinter()
+        {
+            m_db.Exec("UPDATE devices SET dev_location = 2 WHERE dev_id = 21");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "labels", "A100", "LP1", m_db.Connection });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Contains("xwmPrint New to {21212121-0000-4000-8000-000000000021}:", r.Output);
+            Assert.Contains("^BCN,50,Y,N,Y^FD100012^FS", r.Output);
+            Assert.Equal("{21212121-0000-4000-8000-000000000021}", m_db.Scalar("SELECT dsq_destdevice FROM dsqueue"));
+        }
+
+        [Fact]
+        public void LabelsJobReportsAScriptErrorAndPrintsNothing()
+        {
+            string spool = TestUtil.NewTempDir();
+            m_db.Exec("UPDATE lblscript SET lbl_script = 'PatName(20,''FULL'')'");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "labels", "A100", "LP1", m_db.Connection }, new Dictionary<string, string> { { "PRINTER_SPOOL", spool } });
+
+            Assert.True(r.ExitCode == 2, r.ToString());
+            Assert.Contains("FULL Parameter two is not a valid Keyword", r.Output);
+            Assert.False(Directory.Exists(Path.Combine(spool, "Zebra1")));
+        }
+
+        [Fact]
+        public void AstmJobQueuesTheWorkstationsCupOnceForItsInstrument()
+        {
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "astm", "1", m_db.Connection });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Contains("xwmOrder New for cup 1 to {20202020-0000-4000-8000-000000000020}:", r.Output);
+            Assert.Matches(@"(?m)^H\|\\\^&\|\|\|xLab\|\|\|\|\|\|\|P\|\|\d{14}\r?$", r.Output);
+            Assert.Matches(@"(?m)^P\|1\|M1\|M1\|\|Doe\^Jo\|\|19800506000000\|F\|\|\|\|\|U3\^Smith\^Ann\|", r.Output);
+            // Glucose goes as a test of the instrument, sodium as a result.
+            Assert.Matches(@"(?m)^O\|1\|100012\|\|\^\^\^GLU-A\\\^\^\^NA-A\|R\|20261201080000\|20261201083000\|\|\|\|N\|\|\|\|SER\|", r.Output);
+            Assert.Matches(@"(?m)^L\|1\r?$", r.Output);
+            Assert.Equal(0L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM ctests WHERE ct_dtdwn IS NULL")));
+
+            // The cup's tests and results are stamped as sent: a second run has nothing to send.
+            r = TestUtil.Run("Examples.exe", new[] { "astm", "1", m_db.Connection });
+            Assert.True(r.ExitCode == 2, r.ToString());
+            Assert.Contains("0 of 1 cups of workstation Chemistry queued", r.Output);
+            Assert.Equal(1L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM dsqueue")));
+        }
+    }
+}
