@@ -37,9 +37,10 @@ namespace Examples
                 return 2;
             }
             List<Cup> cups = new List<Cup>();
+            PatientHelper ph = new PatientHelper();
             MySQLHelper db = new MySQLHelper();
             foreach (DataRow row in wh.readWorkstationDT("Select * From cups Where cup_wid=" + ws.w_id.Get()).Rows)
-                cups.Add(new PatientHelper().setupCupClass(row, db));
+                cups.Add(ph.setupCupClass(row, db));
             db.Disconnect();
 
             DSQueueHelper dsq = new DSQueueHelper();
