@@ -38,6 +38,11 @@ namespace Examples
                     return Jobs.Email(args);
                 case "hl7":
                     return Jobs.Hl7(args);
+                case "fax":
+                case "print":
+                    return Jobs.Output(args);
+                case "portal":
+                    return Jobs.Portal(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;

@@ -1250,3 +1250,41 @@ CREATE TABLE dsqueue (
     dsq_data longblob,
     dsq_facility int
 );
+
+-- fax, print, portal
+-- The fax queue that FaxReportOut fills (class faxque) and FaxQueueModel reads: one row per fax
+-- number, fax_data holding the rendered PDF.
+CREATE TABLE faxque (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    fax_status varchar(16),
+    fax_priority int,
+    fax_dt datetime,
+    fax_phone varchar(32),
+    fax_sid int,
+    fax_destdevice varchar(64),
+    fax_message varchar(255),
+    fax_messageUid varchar(64),
+    fax_facility int,
+    fax_data longblob
+);
+
+-- The web portal's required fields (xPortalHelper): the defaults and each client's copy.
+CREATE TABLE xportalrequireddefault (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    clientUid varchar(64),
+    screen varchar(32),
+    field_description varchar(128),
+    field_tag varchar(64),
+    field_default varchar(128),
+    field_required tinyint(1)
+);
+
+CREATE TABLE xportalrequired (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    clientUid varchar(64),
+    screen varchar(32),
+    field_description varchar(128),
+    field_tag varchar(64),
+    field_default varchar(128),
+    field_required tinyint(1)
+);

@@ -660,10 +660,6 @@ namespace peldaBex
             };
             return phy;
         }
-        /// <summary>
-        /// PhysicianMiddle is not read here, so it stays at its default after a load even though
-        /// setPhysicianParams writes it.
-        /// </summary>
         public xPortalPhysicians setxPortalPhysicians(DataRow row)
         { 
             
@@ -675,7 +671,8 @@ namespace peldaBex
                 PhysicianCode = row["PhysicianCode"].ToString(),
                 PhysicianNPI = row["PhysicianNPI"].ToString(),
                 PhysicianLastName = row["PhysicianLastName"].ToString(),
-                PhysicianFirstName = row["PhysicianFirstName"].ToString()
+                PhysicianFirstName = row["PhysicianFirstName"].ToString(),
+                PhysicianMiddle = row["PhysicianMiddle"].ToString()
             };
             return phy;
 
