@@ -9,7 +9,7 @@ namespace Examples
     static partial class Jobs
     {
         /// <summary>
-        /// Log context of the fax and print jobs: Examples-output.log under TorsaLor/Logs, errors only.
+        /// Log context of the fax, print and portal jobs: Examples-output.log under TorsaLor/Logs, errors only.
         /// </summary>
         private class OutputLogContext : IProvideLoggerContext
         {

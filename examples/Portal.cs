@@ -9,16 +9,6 @@ namespace Examples
     static partial class Jobs
     {
         /// <summary>
-        /// Log context of the portal job: Examples-portal.log under TorsaLor/Logs, errors only.
-        /// </summary>
-        private class PortalLogContext : IProvideLoggerContext
-        {
-            public string CallerName { get { return "Examples-portal"; } }
-            public string LogDirectory { get { return "Logs"; } }
-            public LL MaxLogLevel { get { return LL.Error; } }
-        }
-
-        /// <summary>
         /// portal &lt;location code&gt; [connection string]: makes the location a web portal client
         /// with xPortalHelper (the client keyed by the location's GUID; its compendium of every
         /// test, the default required fields, the location's physicians), prints what reads back,
@@ -48,10 +38,8 @@ namespace Examples
             xPortalHelper ph = new xPortalHelper();
             xPortalClient client = ph.ReadxPortalClient(uid) ?? new xPortalClient { ClientId = loc.loc_code.Get(), ClientUid = uid };
             client.Name = loc.loc_name.Get();
-            client.Addr1 = loc.loc_addr1.Get();
             client.City = loc.loc_city.Get();
             client.State = loc.loc_state.Get();
-            client.Zip = loc.loc_zip.Get();
             ph.InsertOrUpdatexPortalClient(client);
 
             MySQLHelper db = new MySQLHelper();
@@ -88,7 +76,7 @@ namespace Examples
             foreach (xPortalPhysicians p in ph.readxPortalPhysicians(uid))
                 Console.WriteLine("physician {0} {1} {2} {3} {4}", p.PhysicianId, p.PhysicianCode, p.PhysicianLastName, p.PhysicianFirstName, p.PhysicianMiddle);
 
-            new WebStartup(new Logger(new PortalLogContext()));
+            new WebStartup(new Logger(new OutputLogContext()));
             ClientDbInfo info = WebStartup.Initialize() ? DatabaseXML.FromUid(uid) : null;
             if (info == null)
             {
