@@ -44,6 +44,11 @@ namespace Examples
                     return Jobs.Labels(args);
                 case "astm":
                     return Jobs.Astm(args);
+                case "fax":
+                case "print":
+                    return Jobs.Output(args);
+                case "portal":
+                    return Jobs.Portal(args);
                 default:
                     Console.WriteLine("unknown job " + args[0]);
                     return 1;
