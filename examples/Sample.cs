@@ -11,8 +11,8 @@ namespace Examples
         /// sample &lt;location code&gt; &lt;test code&gt;...: order entry through the query server named in
         /// xQueryClient.xml. After the caches load, a new patient with one visit and one sample
         /// collected at the location gets the tests as orders (SampleModel.AddOrderToSample: results,
-        /// containers, cups); PatientModel.InsertOrUpdate and SampleModel.UpdateSample write them,
-        /// taking the MRN, visit, accession, container and cup numbers from AutoNumberModel. Then the
+        /// containers, cups); PatientModel, VisitModel and SampleModel write them, taking the MRN,
+        /// visit, accession, container and cup numbers from AutoNumberModel. Then the
         /// sample is locked and read back by user 1 (LockingModel.LockAndReadSample), user 2's lock
         /// is refused, the lock is released, and the stored rows are printed.
         /// </summary>
@@ -35,7 +35,7 @@ namespace Examples
             GlobalData.Instance.Facility = location.loc_facility;
             SysParamsModel.BuildFacilityPersistent(location.loc_facility);
 
-            PatientDto patient = new PatientDto { pt_mrn = "<AUTO>", pt_lname = "Doe", pt_fname = "Jane", pt_sex = "F", pt_dob = new DateTime(1980, 5, 6), pt_dtcreate = DateTime.Now, pt_facility = location.loc_facility, status = eStatus.New };
+            PatientDto patient = new PatientDto { pt_lname = "Doe", pt_fname = "Jane", pt_sex = "F", pt_dob = new DateTime(1980, 5, 6), pt_dtcreate = DateTime.Now, pt_facility = location.loc_facility, status = eStatus.New };
             VisitDto visit = VisitModel.AddNewVisit(patient);
             visit.v_id = "<AUTO>";
             visit.v_dtadmit = DateTime.Now;
@@ -63,9 +63,21 @@ namespace Examples
                 }
             }
 
+            patient.pt_mrn = AutoNumberModel.GetNextMRN();
+            if (patient.pt_mrn == string.Empty)
+            {
+                Console.WriteLine(AutoNumberModel.Status.Message);
+                return 2;
+            }
             if (!PatientModel.InsertOrUpdate(patient, true))
             {
                 Console.WriteLine(PatientModel.Status.Message);
+                return 2;
+            }
+            visit.v_ptmrn = patient.pt_mrn;
+            if (!VisitModel.InsertOrUpdate(visit))
+            {
+                Console.WriteLine(VisitModel.Status.Message);
                 return 2;
             }
             SampleModel.UpdateSample(sample, true);
