@@ -64,6 +64,7 @@ namespace Updatedb
             {
                 //Process the .sql in the context of this executable rather than in the context of the calling application
                 string[] sqlfiles = Directory.GetFiles(sqlpath_, "*.sql", SearchOption.TopDirectoryOnly);
+                Array.Sort(sqlfiles, StringComparer.OrdinalIgnoreCase);
                 foreach (string script in sqlfiles)
                 {
                     // The exit code and the return value of the launch are not checked, so a
@@ -101,7 +102,7 @@ namespace Updatedb
             StartInfo.Arguments = arg;
             
             // Each script runs to completion before the next starts, so scripts apply one at a
-            // time in the order GetFiles returns them.
+            // time in name order.
             Process proc = Process.Start(StartInfo);
             try
             {

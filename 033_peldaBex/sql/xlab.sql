@@ -169,6 +169,12 @@ CREATE TABLE refrngnum (
     refrng_dev int
 );
 
+-- The numeric reference ranges of a result, as PatientHelper.calcRefRange reads them.
+CREATE TABLE xrsref (
+    x_rs int,
+    x_refrng int
+);
+
 CREATE TABLE deltarng (
     delta_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
     delta_rsid int,

@@ -411,7 +411,7 @@ namespace peldaBex
             r.r_type = (ResultTypes)Convert.ToInt32(res["r_type"]);
             r.r_comment.Set(res["r_comment"]);
             r.r_ancil.Set(res["r_ancil"]);
-            r.r_resultsrequired.Set(res["r_resultsrequired"]);
+            r.r_resultsrequired.Set(res["r_resultrequired"]);
             r.status = eStatus.Existing;
             return r;
         }
@@ -474,7 +474,7 @@ namespace peldaBex
                 c.cr_ctest.Set(cr["cr_ctest"]);
                 c.cr_raw.Set(cr["cr_raw"]);
                 c.cr_dtdwn.Set(cr["cr_dtdwn"]);
-                c.cr_resultsrequired.Set(cr["cr_resultsrequired"]);
+                c.cr_resultsrequired.Set(cr["cr_resultrequired"]);
                 c.rs_type.Set(cr["rs_type"]);
                 c.rs_name.Set(cr["rs_name"]);
                 c.rs_code.Set(cr["rs_code"]);
@@ -629,7 +629,7 @@ namespace peldaBex
                 if (cr.status != eStatus.New && cr.status != eStatus.Dirty)
                     return true;
                 string query = "cresults Set cr_cup=@Cup, cr_rid=@Rid, cr_status=@Status, cr_dwn=@Dwn, cr_rsid=@Rsid, cr_rstatus=@Rstatus, cr_wid=@Wid, " +
-                    "cr_comment=@Comment, cr_refrng=@Refrng, cr_resflag=@Resflag, cr_units=@Units, cr_ctest=@Ctest, cr_raw=@Raw, cr_dtdwn=@Dtdwn, cr_resultsrequired=@Required";
+                    "cr_comment=@Comment, cr_refrng=@Refrng, cr_resflag=@Resflag, cr_units=@Units, cr_ctest=@Ctest, cr_raw=@Raw, cr_dtdwn=@Dtdwn, cr_resultrequired=@Required";
                 dbSQL.command.Parameters.AddWithValue("@Cup", cr.cr_cup.Get());
                 dbSQL.command.Parameters.AddWithValue("@Rid", cr.cr_rid.Get());
                 dbSQL.command.Parameters.AddWithValue("@Status", cr.cr_status.Get());
@@ -989,7 +989,7 @@ namespace peldaBex
             MySQLHelper.clearParameters(dbSQL);
             string query = "results Set r_rsid=@Rsid, r_status=@Status, r_resultinfrom=@From, r_resultinby=@By, r_dtresultin=@Dtin, r_dtverified=@Dtver, " +
                 "r_verifiedby=@Verby, r_units=@Units, r_refflag=@Refflag, r_range=@Range, r_deltaflag=@Deltaflag, r_deltarange=@Deltarange, " +
-                "r_fltres=@Flt, r_raw=@Raw, r_sid=@Sid, r_ctests=@Ctests, r_type=@Type, r_comment=@Comment, r_ancil=@Ancil, r_resultsrequired=@Required";
+                "r_fltres=@Flt, r_raw=@Raw, r_sid=@Sid, r_ctests=@Ctests, r_type=@Type, r_comment=@Comment, r_ancil=@Ancil, r_resultrequired=@Required";
             dbSQL.command.Parameters.AddWithValue("@Rsid", r.r_rsid.Get());
             dbSQL.command.Parameters.AddWithValue("@Status", r.r_status.Get());
             dbSQL.command.Parameters.AddWithValue("@From", r.r_resultinfrom.Get());

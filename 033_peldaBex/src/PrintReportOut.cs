@@ -501,7 +501,7 @@ namespace peldaBex
                 email_ = new xEmail()
                 {
                     attachmentName = thisPatient.samplist[0].s_accno.Get() + ".pdf",
-                    subject = Enum.GetName(typeof(RReportType), type) + " Sample Report for " + thisPatient.pt_lname.Get() + ", " + thisPatient.pt_fname.Get(),
+                    subject = Enum.GetName(typeof(RReportType), rtype) + " Sample Report for " + thisPatient.pt_lname.Get() + ", " + thisPatient.pt_fname.Get(),
                     body = "Email Report for," + thisPatient.pt_lname.Get() + ", " + thisPatient.pt_fname.Get() + " " + thisPatient.pt_mi.Get()
                 };
 

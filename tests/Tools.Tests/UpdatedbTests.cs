@@ -22,19 +22,20 @@ namespace Tools.Tests
         }
 
         [Fact]
-        public void AppliesEveryScriptOfTheFolder()
+        public void AppliesEveryScriptOfTheFolderInNameOrder()
         {
             string dir = TestUtil.NewTempDir(), exe = MakeApp(dir);
             Directory.CreateDirectory(Path.Combine(dir, "db"));
             Directory.CreateDirectory(Path.Combine(dir, "sql"));
             TestUtil.Sh("sqlite3 \"$0\" 'create table info(name text)'", dir + "/db/xEmr.db");
-            File.WriteAllText(Path.Combine(dir, "sql", "a.sql"), "insert into info values('a');");
-            File.WriteAllText(Path.Combine(dir, "sql", "b.sql"), "insert into info values('b');");
+            // The folder lists these names in another order (here ext4 lists c, a, e, b, d).
+            foreach (string name in new[] { "a", "b", "c", "d", "e" })
+                File.WriteAllText(Path.Combine(dir, "sql", name + ".sql"), "insert into info values('" + name + "');");
 
             var r = TestUtil.Run(exe, new[] { "db", "sql" }, workDir: dir);
 
             Assert.Equal(0, r.ExitCode);
-            Assert.Equal("a\nb\n", TestUtil.Sh("sqlite3 \"$0\" 'select name from info order by name'", dir + "/db/xEmr.db"));
+            Assert.Equal("a\nb\nc\nd\ne\n", TestUtil.Sh("sqlite3 \"$0\" 'select name from info order by rowid'", dir + "/db/xEmr.db"));
         }
 
         [Fact]

@@ -78,7 +78,8 @@ namespace xEngine.Connector.ClientSocket
     /// <summary>
     /// One TCP connection (TLS when use_tls) driven through callbacks. ResolveHost and Connect run
     /// on a worker thread; a connect timeout is reported as Timeout alone (the caller may try
-    /// again), every other failure as an error followed by OnSocketClosed. A reader thread hands
+    /// again), every other failure as an error followed by OnSocketClosed (connect_try_wait later
+    /// when the connect failed). A reader thread hands
     /// each received chunk to OnDataReceived and reports the end of the stream with OnSocketClosed.
     /// </summary>
     public class ClientSocket
@@ -181,7 +182,7 @@ namespace xEngine.Connector.ClientSocket
             catch (Exception ex)
             {
                 Exception inner = ex is AggregateException ? ex.InnerException : ex;
-                fail(eTransportError.DnsUnknown, params_.HostName + ": " + inner.Message);
+                fail(eTransportError.DnsUnknown, params_.HostName + ": " + inner.Message, params_.ConnectTryWait);
                 return;
             }
             m_callback.OnDnsQueryComplete(params_);
@@ -211,7 +212,7 @@ namespace xEngine.Connector.ClientSocket
             catch (Exception ex)
             {
                 socket.Close();
-                fail(eTransportError.ConnectFailed, target + ": " + ex.Message);
+                fail(eTransportError.ConnectFailed, target + ": " + ex.Message, params_.ConnectTryWait);
                 return;
             }
 
@@ -226,7 +227,7 @@ namespace xEngine.Connector.ClientSocket
                 catch (Exception ex)
                 {
                     stream.Close();
-                    fail(eTransportError.SslException, target + ": " + ex.Message);
+                    fail(eTransportError.SslException, target + ": " + ex.Message, params_.ConnectTryWait);
                     return;
                 }
             }
@@ -262,11 +263,16 @@ namespace xEngine.Connector.ClientSocket
 
         #endregion
 
-        private void fail(eTransportError error_, string message_)
+        /// <summary>
+        /// Reports the error, then the close after closeWait_ ms: a failed connect leaves the
+        /// caller connect_try_wait to take the error before the close, which may overwrite it.
+        /// </summary>
+        private void fail(eTransportError error_, string message_, int closeWait_ = 0)
         {
             if (m_log != null)
                 m_log.Error(error_ + ": " + message_);
             m_callback.OnSocketError(error_, message_);
+            Thread.Sleep(closeWait_);
             m_callback.OnSocketClosed();
         }
 
