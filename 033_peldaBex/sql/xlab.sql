@@ -169,6 +169,12 @@ CREATE TABLE refrngnum (
     refrng_dev int
 );
 
+-- The numeric reference ranges of each result.
+CREATE TABLE xrsref (
+    x_refrng int,
+    x_rs int
+);
+
 CREATE TABLE deltarng (
     delta_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
     delta_rsid int,
@@ -1185,6 +1191,18 @@ CREATE TABLE errorlog (
     err_name varchar(64),
     err_msg text,
     err_statline varchar(64)
+);
+
+-- The database's versions, one row per upgrade (VersionModel; 023 reads the latest).
+CREATE TABLE versions (
+    ver_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ver_dt datetime(6),
+    ver_who varchar(64),
+    ver_major varchar(16),
+    ver_minor varchar(16),
+    ver_build varchar(16),
+    ver_revision varchar(16),
+    ver_type int
 );
 
 -- Web portal clients and what each is offered: tests, physicians and ICD codes (xPortalHelper, BuildCompendium).

@@ -1,0 +1,2 @@
+-- Upgrades a 7.5 database to 19.9: records version 19.9.
+INSERT INTO versions (ver_dt, ver_who, ver_major, ver_minor, ver_build, ver_revision, ver_type) VALUES (NOW(6), 'Migration', '19', '9', '0', '0', 0);
