@@ -387,7 +387,7 @@ namespace MigrateToxLab20
             rtb_Progress.Visible = true;
             btn_Step1Cancel.Visible = true;
 
-            if (ApplicationExists(Path.Combine(m_ProgramFilesPath, "bin"), "xLab.exe"))
+            if (ApplicationExists(Path.Combine(m_TorsaLorProgramPath, "xLab", "bin"), "xLab.exe"))
             {
                 rtbAdd("Verifying that xLab is not running ->");
 
@@ -418,7 +418,7 @@ namespace MigrateToxLab20
             // files are copied here.
             rtbConfirmationAdd("We will backup the current xLab Data and Programs to allow for a Roll Back");
             rtbConfirmationAdd("We will copy Data Directory From: " + m_ProgramDataPath + " To: " + m_ProgramDataBackup);
-            rtbConfirmationAdd("We will copy Program Directory From: " + m_ProgramFilesPath + " To: " + m_ProgramFilesBackup);
+            rtbConfirmationAdd("We will copy Program Directory From: " + m_TorsaLorProgramPath + " To: " + m_ProgramFilesBackup);
             rtbConfirmationAdd("We will Update the current xLab DataBase to Version 20");
             rtbConfirmationAdd("We will be installing Version 20 xLab Server");
             // The xEngine and DataServer lines appear only when those Windows services are
@@ -431,7 +431,7 @@ namespace MigrateToxLab20
             {
                 rtbConfirmationAdd("We will be updating the DataServer to Version 20");
             }
-            if (ApplicationExists(Path.Combine(m_ProgramFilesPath, "bin"), "xLab.exe"))
+            if (ApplicationExists(Path.Combine(m_TorsaLorProgramPath, "xLab", "bin"), "xLab.exe"))
             {
                 rtbConfirmationAdd("We will be installing Version 20 Workstation");
             }
