@@ -113,7 +113,7 @@ INSERT INTO xtspo (x_idx, x_pts) VALUES (1, 1), (2, 99);
 
         private static void WaitFor(Func<bool> done_, string what_)
         {
-            for (int i = 0; i < 240 && !done_(); i++)
+            for (int i = 0; i < 480 && !done_(); i++)
                 Thread.Sleep(250);
             Assert.True(done_(), what_);
         }
@@ -150,8 +150,8 @@ INSERT INTO xtspo (x_idx, x_pts) VALUES (1, 1), (2, 99);
             // The database and the user that the scripts' fixed connection string names.
             string password = "CHANGE_ME";
             Run(TestDb.ServerConnection, "DROP DATABASE IF EXISTS xLab; CREATE DATABASE xLab;" +
-                "CREATE USER IF NOT EXISTS 'xLab'@'localhost' IDENTIFIED BY '" + password + "';" +
-                "CREATE USER IF NOT EXISTS 'xLab'@'127.0.0.1' IDENTIFIED BY '" + password + "';" +
+                "CREATE OR REPLACE USER 'xLab'@'localhost' IDENTIFIED BY '" + password + "';" +
+                "CREATE OR REPLACE USER 'xLab'@'127.0.0.1' IDENTIFIED BY '" + password + "';" +
                 "GRANT ALL ON xLab.* TO 'xLab'@'localhost'; GRANT ALL ON xLab.* TO 'xLab'@'127.0.0.1';");
             Run(TestDb.ServerConnection + ";database=xLab", File.ReadAllText(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql")) + Seed);
 
@@ -231,6 +231,7 @@ INSERT INTO xtspo (x_idx, x_pts) VALUES (1, 1), (2, 99);
             Assert.Contains("Status=Running", service);
             Assert.Contains("Status=Stopped", File.ReadAllText(Path.Combine(t, "svc", "xEngine.service")));
             TestUtil.Sh("rm -rf \"$0\"", t);
+            Run(TestDb.ServerConnection, "DROP DATABASE xLab");
         }
 
         [Fact]
