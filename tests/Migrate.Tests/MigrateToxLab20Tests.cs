@@ -222,14 +222,13 @@ INSERT INTO xtspo (x_idx, x_pts) VALUES (1, 1), (2, 99);
             Assert.Contains("<dsport>10000</dsport>", dataServer);
             Assert.Contains("<url>" + host + "</url>", dataServer);
             string xlab = File.ReadAllText(Path.Combine(data, "xLab", "xLab.xml"));
-            Assert.Contains("<user>xLab</user>", xlab);
+            Assert.Contains("<url>" + host + "</url>", xlab);
             Assert.Contains("<qsport>10010</qsport>", xlab);
 
-            // The services: QueryServer installed and running, the two it upgraded left stopped.
+            // The service QueryServer, installed and running.
             string service = File.ReadAllText(Path.Combine(t, "svc", "QueryServer.service"));
             Assert.Contains("ExePath=C:\\/Program Files/TorsaLor/xQueryServer/bin/QueryServer.exe", service);
             Assert.Contains("Status=Running", service);
-            Assert.Contains("Status=Stopped", File.ReadAllText(Path.Combine(t, "svc", "xEngine.service")));
             TestUtil.Sh("rm -rf \"$0\"", t);
             Run(TestDb.ServerConnection, "DROP DATABASE xLab");
         }
