@@ -1193,6 +1193,18 @@ CREATE TABLE errorlog (
     err_statline varchar(64)
 );
 
+-- The database's versions, one row per upgrade (VersionModel; 023 reads the latest).
+CREATE TABLE versions (
+    ver_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ver_dt datetime(6),
+    ver_who varchar(64),
+    ver_major varchar(16),
+    ver_minor varchar(16),
+    ver_build varchar(16),
+    ver_revision varchar(16),
+    ver_type int
+);
+
 -- Web portal clients and what each is offered: tests, physicians and ICD codes (xPortalHelper, BuildCompendium).
 CREATE TABLE xPortalClient (
     idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
