@@ -37,7 +37,9 @@ namespace Examples
             QCDEF def = qa.getQCD(cup.qcc_qcmid.Get(), rsid, cup.qcc_instid.Get());
             Console.WriteLine("{0} lot {1} on instrument {2}, result {3}: mean {4}, 2 SD {5}", material.qcm_name.Get(), material.qcm_lotno.Get(), cup.qcc_instid.Get(), rsid, def.qcd_mean.Get(), def.qcd_2sd.Get());
 
-            foreach (string value in args[3].Split(','))
+            string[] values = args[3].Split(',');
+            DateTime first = DateTime.Now.AddSeconds(1 - values.Length);
+            foreach (string value in values)
             {
                 double deviation, cupSd;
                 if (!qa.getQCSD(cup.qcc_qcmid.Get(), cup.qcc_instid.Get(), rsid, value, out deviation, out def))
@@ -54,7 +56,8 @@ namespace Examples
                 run.qcr_qcmid.Set(cup.qcc_qcmid.Get());
                 run.qcr_instid.Set(cup.qcc_instid.Get());
                 run.qcr_rsid.Set(rsid);
-                run.qcr_dtrun.Set(DateTime.Now);
+                run.qcr_dtrun.Set(first);
+                first = first.AddSeconds(1);
                 run.qcr_status.Set("A");
                 run.qcr_result.Set(value);
                 run.qcr_sd.Set(deviation.ToString());

@@ -1359,3 +1359,6 @@ CREATE TABLE autonum (
     an_start varchar(16),
     an_wrap tinyint(1)
 );
+
+-- WorkstationHelper names the table Workstations, which a Windows server matches to workstations.
+CREATE VIEW Workstations AS SELECT * FROM workstations;

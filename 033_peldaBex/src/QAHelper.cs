@@ -1572,10 +1572,9 @@ namespace peldaBex {
     }
 
     /// <summary>
-    /// Loads the stored results with their saved deviations, newest first (runs of one second
-    /// newest stored first). This ordering is what the rule checks rely on when they treat index 0
-    /// as the latest. Rows where either column fails to parse are dropped, which shifts later
-    /// indexes.
+    /// Loads the stored results with their saved deviations, newest first. This ordering is what
+    /// the rule checks rely on when they treat index 0 as the latest. Rows where either column
+    /// fails to parse are dropped, which shifts later indexes.
     /// </summary>
     private List<WGRESULTS> getQCResults(int? qcm, int? qcinst, int? qcrsid) {
       DataTable dt = new DataTable();
@@ -1584,7 +1583,7 @@ namespace peldaBex {
       double result, sd;
       try {
         dbSQL = new MySQLHelper();
-        string query = string.Format("Select qcr_result, qcr_sd From qcresults where qcr_qcmid={0} And qcr_instid = {1} and qcr_rsid={2} Order By qcr_dtrun DESC, qcr_id DESC", qcm, qcinst, qcrsid);
+        string query = string.Format("Select qcr_result, qcr_sd From qcresults where qcr_qcmid={0} And qcr_instid = {1} and qcr_rsid={2} Order By qcr_dtrun DESC", qcm, qcinst, qcrsid);
         dt = dbSQL.dtQuery(query);
       } catch (Exception excp) {
         logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());

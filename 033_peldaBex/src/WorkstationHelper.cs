@@ -209,7 +209,7 @@ namespace peldaBex
         /// </summary>
         public Workstation readWorkstation(int wid)
         {
-            string query = string.Format("Select * from workstations Where w_id={0}", wid);
+            string query = string.Format("Select * from Workstations Where w_id={0}", wid);
             return readworkstation(query);
         }
         /// <summary>
