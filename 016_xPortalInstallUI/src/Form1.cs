@@ -136,6 +136,24 @@ namespace xPortalInstallUI
                             clientstate = xLines.SingleOrDefault((string l) => l.StartsWith("ClientState=")).Substring("ClientState=".Length),
                             clientzip = xLines.SingleOrDefault((string l) => l.StartsWith("ClientZip=")).Substring("ClientZip=".Length)
                         };
+                        // Set the clientuid in the database
+                        rtbAdd("Initializing Client Guid");
+                        Guid clientUid = Guid.Empty;
+                        // A missing ClientUID line throws and is caught below. Only a present but
+                        // unparsable value reaches the else branch.
+                        if (Guid.TryParse(xLines.SingleOrDefault((string l) => l.StartsWith("ClientUID=")).Substring("ClientUID=".Length), out clientUid))
+                        {
+                            m_db.updateInfoGuid(clientUid);
+                            rtbAdd("Client Guid =: " + clientUid.ToString());
+                        }
+                        else
+                        {
+                            rtbAdd("Valid Client Guid Not Found", true);
+                            lbl_Test.Text = "Valid Client GUID not found";
+                            lbl_Test.Visible = true;
+                            return;
+                        }
+
                         // Update the clientinfo in the database
 
                         rtbAdd("Updating Client Information");
@@ -155,26 +173,6 @@ namespace xPortalInstallUI
                         // clientparm has only been changed in memory; nothing reaches the database
                         // until this write.
                         m_db.InsertOrReplaceParams(clientparm, "xPortal");
-
-                        // Set the clientuid in the database
-                        rtbAdd("Initializing Client Guid");
-                        Guid clientUid = Guid.Empty;
-                        // A missing ClientUID line throws and is caught below. Only a present but
-                        // unparsable value reaches the else branch.
-                        if (Guid.TryParse(xLines.SingleOrDefault((string l) => l.StartsWith("ClientUID=")).Substring("ClientUID=".Length), out clientUid))
-                        {
-                            m_db.updateInfoGuid(clientUid);
-                            rtbAdd("Client Guid =: " + clientUid.ToString());
-                        }
-                        else
-                        {
-                            // This return does not undo the client info and xPortal parameters
-                            // written above.
-                            rtbAdd("Valid Client Guid Not Found", true);
-                            lbl_Test.Text = "Valid Client GUID not found";
-                            lbl_Test.Visible = true;
-                            return;
-                        }
 
                         rtbAdd($"Updating xEngine ClientUid {clientUid}");
 
