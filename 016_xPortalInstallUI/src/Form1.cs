@@ -42,6 +42,9 @@ namespace xPortalInstallUI
 
         public ILogger m_log;
         Form1 frmRef;
+        // xPortalConfig opens once per process; a Next after a cancelled folder dialog or a refused
+        // ini uses the database the first Next opened.
+        xPortalConfig m_openedDb;
 
         public Form1()
         {
@@ -86,7 +89,7 @@ namespace xPortalInstallUI
                 }
 
                 rtbAdd("Opening Database " + dbFilePath);
-                m_db = xPortalConfig.OpenInstance(dbFilePath);
+                m_db = m_openedDb ?? (m_openedDb = xPortalConfig.OpenInstance(dbFilePath));
 
                 rtbAdd("Reading Client Information from " + dbFilePath);
                 clientinfo = m_db.ReadClientInfo();

@@ -136,6 +136,10 @@ mono $ROOT/bin/xPortalInstallUI.exe
                 Click("^Next$");
                 PickFolder();
                 WaitFor(() => Log().Contains("Exception: "), "the ini's error");
+                // Next again reads the folder again.
+                Click("^Next$");
+                PickFolder();
+                WaitFor(() => Log().Split('\n').Count(l => l.EndsWith("Reading xPortalClient_Install.ini File")) == 2, "the ini read again");
                 Click("^Cancel$", true);
             });
 
