@@ -439,7 +439,8 @@ namespace MigrateToxLab20
                 po.Status = eStatus.Dirty;
                 PrintOrderModel.InsertOrUpdate(po);
                 int max = PrintOrderModel.Persistent.Count;
-                for (int ic = 0; ic < max; ic++)
+                // Walks from the end, as each delete takes the order out of Persistent.
+                for (int ic = max - 1; ic >= 0; ic--)
                 {
                     var pOrder = PrintOrderModel.Persistent[ic];
                     // Only removed print orders step the progress counter. Together with one step

@@ -1250,3 +1250,25 @@ CREATE TABLE dsqueue (
     dsq_data longblob,
     dsq_facility int
 );
+
+-- 023 facility split
+-- Links of results to their numeric reference ranges (read by 023's Finish).
+CREATE TABLE IF NOT EXISTS xrsref (
+    x_rs int,
+    x_refrng int
+);
+
+-- FaxQueueModel: the queue of faxes to send.
+CREATE TABLE IF NOT EXISTS faxque (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    fax_status varchar(16),
+    fax_priority int,
+    fax_dt datetime,
+    fax_phone varchar(32),
+    fax_sid int,
+    fax_destdevice varchar(64),
+    fax_message text,
+    fax_messageUid varchar(64),
+    fax_data longblob,
+    fax_facility int
+);

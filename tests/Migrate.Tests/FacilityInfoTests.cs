@@ -1,0 +1,256 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using C1.Win.C1FlexGrid;
+using Enterprise.Tests;
+using MigrateToxLab20;
+using MySqlClient;
+using xWidgets;
+using Xunit;
+
+namespace Migrate.Tests
+{
+    /// <summary>
+    /// The per-facility split of MigrateToxLab20 (--facilityinfo): the form runs in this process and
+    /// is driven through its controls, with grid cells set through the C1FlexGrid stand-in, on a
+    /// database made from xlab.sql and served by the query-server stand-in.
+    /// </summary>
+    [Collection("xLab.xml")]
+    public class FacilityInfoTests
+    {
+        private const string Data = @"
+INSERT INTO facilities (fid, fname, faddr1, fcity, fstate, ftype) VALUES (1,'North Lab','1 North St','Northtown','NY',1),(2,'South Lab','2 South St','Southtown','TX',2);
+INSERT INTO groups (grp_id, grp_name, grp_permissions) VALUES (1,'Administration',1);
+INSERT INTO mainmenu (m_id, m_Item, m_Text) VALUES (1,'cCompOrderEntry','Order Entry'),(2,'cCompResults','Results');
+INSERT INTO users (UID, ucode, UFname, ULname, ULogin, UPermission, UType, ugroup) VALUES (1,'ROOT','Root','User','root','0',4,1),(2,'TECH1','Tina','Tech','tina','1',1,1),(3,'TECH2','Sam','Second','sam','1',1,1);
+INSERT INTO devices (dev_id, dev_guid, dev_alias, dev_name, dev_status, dev_type, dev_location, dev_dir) VALUES (1,'g-an1','AN1','Analyzer One',0,1,1,0),(2,'g-an2','AN2','Analyzer Two',0,1,1,0),(3,'g-fax','FAX1','Fax Line',0,4,1,0);
+INSERT INTO instruments (inst_id, inst_devid, inst_type, inst_wstype, inst_referenceby, inst_attributes) VALUES (1,1,2,0,0,0),(2,2,2,0,0,0);
+INSERT INTO faxes (fax_id, fax_devid) VALUES (1,3);
+INSERT INTO locations (loc_id, loc_code, loc_name, loc_addr1, loc_city, loc_state) VALUES (1,'NCL','North Clinic','10 Elm','Northtown','NY'),(2,'SCL','South Clinic','20 Oak','Southtown','TX');
+INSERT INTO physicians (doc_id, doc_code, doc_fname, doc_lname, doc_city, doc_state) VALUES (1,'DRA','Ann','Able','Northtown','NY'),(2,'DRB','Bob','Baker','Southtown','TX');
+INSERT INTO xclient (xclient_id, xclient_guid, xclient_name) VALUES (1,'c-1','WS-NORTH'),(2,'c-2','WS-SOUTH');
+INSERT INTO resulttypesstatic (rts_id, rts_code, rts_name, rts_enabled) VALUES (1,'N','Numeric',1),(10,'D','Confirmation',1),(11,'TH','Screen',1);
+INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_type, rs_dp, rs_techrnglow, rs_techrnghigh) VALUES (1,'GLU','Glucose',1,0,0,500),(2,'THC','Cannabinoids',11,0,50,1000),(3,'COC','Cocaine',10,0,150,2000);
+INSERT INTO teststatic (ts_id, ts_code, ts_name) VALUES (1,'CHEM','Chemistry'),(2,'TOX','Tox Screen');
+INSERT INTO xtsrs (x_ts, x_rs) VALUES (1,1),(2,2),(2,3);
+INSERT INTO testequate (instid, tsid, icode) VALUES (1,1,'CH'),(2,2,'TX');
+INSERT INTO resultequate (instid, rsid, icode) VALUES (1,1,'G'),(2,2,'T'),(2,3,'C');
+INSERT INTO refrngnum (refrng_id, refrng_rsid, refrng_sex, refrng_low, refrng_high) VALUES (1,1,'M',70,110),(2,1,'F',65,105);
+INSERT INTO xrsref (x_rs, x_refrng) VALUES (1,1),(1,2);
+INSERT INTO alpharesultstatic (ars_id, ars_code, ars_desc) VALUES (1,'NEG','Negative');
+INSERT INTO xrsars (x_rsid, x_arsid, x_devid) VALUES (2,1,NULL);
+INSERT INTO deltarng (delta_rsid, delta_rnga, delta_typea) VALUES (1,20,'%');
+INSERT INTO xoets (xoe_tscode, xoe_order) VALUES ('CHEM',1),('TOX',2);
+INSERT INTO defaults (def_group, def_name, def_field, def_value) VALUES ('Patient','Sex','pt_sex','U');
+INSERT INTO paramsys (`type`, `key`, `value`) VALUES ('Report','Logo','logo.png');
+INSERT INTO flagstatic (rfs_code, rfs_description) VALUES ('H','High'),('L','Low');
+INSERT INTO printorder (po_id, po_name) VALUES (1,'Standard'),(2,'Old Order');
+INSERT INTO sysparms (sys_key, sys_int, sys_string) VALUES ('DefaultPO',1,NULL),('LabName',NULL,'Main Lab'),('Timeout',30,NULL),('Country',NULL,'US');
+INSERT INTO lblscript (lbl_name, lbl_model, lbl_inst, lbl_script) VALUES ('Tube','Zebra',1,'^XA'),('Generic','Zebra',NULL,'^XB');
+INSERT INTO faxque (fax_status, fax_dt, fax_phone, fax_destdevice) VALUES ('Q', NOW(), '5551234', 'g-fax');
+INSERT INTO patient (pt_mrn, pt_lname, pt_fname, pt_primarylocation) VALUES ('M1','North','Nina',1),('M2','South','Sid',NULL),('M3','Nowhere','Ned',NULL);
+INSERT INTO visit (v_id, v_ptmrn) VALUES ('V2','M2');
+INSERT INTO samples (s_id, s_accno, s_visit, s_orderlocation) VALUES (1,'A1','V2',2);
+INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
+";
+
+        private MigrateTo20 m_form;
+
+        private T Field<T>(string name_)
+        {
+            return (T)typeof(MigrateTo20).GetField(name_, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m_form);
+        }
+
+        private void Pump(Func<bool> done_, string what_)
+        {
+            var sw = Stopwatch.StartNew();
+            while (!done_() && sw.ElapsedMilliseconds < 60000)
+            {
+                Application.DoEvents();
+            }
+            Assert.True(done_(), what_);
+        }
+
+        private bool Shows(string groupBox_)
+        {
+            return Field<GroupBox>(groupBox_).Visible;
+        }
+
+        private static void Raise(Control control_, string method_, EventArgs e_)
+        {
+            control_.GetType().GetMethod(method_, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control_, new object[] { e_ });
+        }
+
+        /// <summary>
+        /// Picks the facility in the Facility column's combo for the row, as the grid's editor does,
+        /// and ends the edit.
+        /// </summary>
+        private static void Assign(C1FlexGrid grid_, int row_, int fid_)
+        {
+            var cb = (GenericComboBoxEx)grid_.Cols["Facility"].Editor;
+            cb.Set(fid_, eBsAdditions.Select);
+            grid_.Rows[row_]["Facility"] = cb.Text;
+            Raise(grid_, "OnAfterEdit", new RowColEventArgs(row_, grid_.Cols["Facility"].Index));
+        }
+
+        /// <summary>
+        /// Gives every row of the grid North (1), except those whose first visible text starts with
+        /// one of southNames_, which get South (2); then Next.
+        /// </summary>
+        private void AssignAll(string grid_, string nameCol_, string next_, params string[] southNames_)
+        {
+            var grid = Field<C1FlexGrid>(grid_);
+            for (int r = 1; r < grid.Rows.Count; r++)
+            {
+                string name = Convert.ToString(grid.Rows[r][nameCol_]);
+                Assign(grid, r, southNames_.Any(name.StartsWith) ? 2 : 1);
+            }
+            Field<Button>(next_).PerformClick();
+        }
+
+        [Fact]
+        public void SplitsTwoFacilities()
+        {
+            using (var db = TestDb.XLab("facility023"))
+            using (var env = new Env(db))
+            {
+                using (var cn = new MySql.Data.MySqlClient.MySqlConnection(db.Connection))
+                {
+                    cn.Open();
+                    new MySql.Data.MySqlClient.MySqlScript(cn, Data).Execute();
+                }
+                m_form = new MigrateTo20(new[] { "--facilityinfo" });
+                m_form.Show();
+                Pump(() => Shows("gb_FacilityInfo"), "facilities screen");
+
+                // Each facility's first administrator, entered after a click on its row.
+                var facilities = Field<C1FlexGrid>("fg_Facilities");
+                Assert.Equal(3, facilities.Rows.Count);
+                for (int r = 1; r < 3; r++)
+                {
+                    facilities.MouseRow = r;
+                    Raise(facilities, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+                    Assert.True(Field<GroupBox>("gb_FirstAdmin").Visible);
+                    string code = r == 1 ? "NADM" : "SADM";
+                    Field<TextBox>("tb_Ucode").Text = code;
+                    Field<TextBox>("tb_Lname").Text = code + "Last";
+                    Field<TextBox>("tb_Fname").Text = code + "First";
+                    Field<TextBox>("tb_User").Text = code.ToLower();
+                    Field<TextBox>("tb_Password").Text = "pw";
+                    Field<TextBox>("tb_ConfirmPW").Text = "pw";
+                    Field<Button>("btn_NewAdminDone").PerformClick();
+                }
+                Field<Button>("btn_FacilitySpecificNext").PerformClick();
+                Assert.True(Shows("gb_Devices"), "devices screen");
+
+                // A device left on "Select Facility" keeps the wizard on the devices screen.
+                Field<Button>("btn_DevicesNext").PerformClick();
+                Assert.True(Field<Label>("lbl_Error").Visible);
+                Assert.True(Shows("gb_Devices"));
+
+                AssignAll("fg_Devices", "Alias", "btn_DevicesNext", "AN2", "FAX");
+                Assert.True(Shows("gb_FacilityUsers"), "users screen");
+                AssignAll("fg_Users", "UFname", "btn_UserNext", "Sam");
+                Assert.True(Shows("gb_Locations"), "locations screen");
+                AssignAll("fg_Locations", "Name", "btn_LocationNext", "South");
+                Assert.True(Shows("gb_Physicians"), "physicians screen");
+                AssignAll("fg_Physicians", "fname", "btn_PhysicianNext", "Bob");
+                Assert.True(Shows("gb_UserStations"), "workstations screen");
+                AssignAll("fg_Clients", "Name", "btn_ClientNext", "WS-SOUTH");
+                Assert.True(Shows("gb_Finish"), "finish screen");
+
+                Field<GenericComboBoxEx>("gcb_DefaultFacility").Set(1, eBsAdditions.Select);
+                Field<Button>("btn_Finish").PerformClick();
+                Pump(() => Shows("gb_MigrationDone"), "done screen; log:\n" + File.ReadAllText(Field<string>("m_LogFile")));
+                m_form.Dispose();
+
+                Check(db);
+            }
+        }
+
+        private static string Rows(TestDb db_, string sql_)
+        {
+            var sb = new StringBuilder();
+            using (var cn = new MySql.Data.MySqlClient.MySqlConnection(db_.Connection))
+            {
+                cn.Open();
+                using (var rd = new MySql.Data.MySqlClient.MySqlCommand(sql_, cn).ExecuteReader())
+                {
+                    while (rd.Read())
+                    {
+                        var cells = new string[rd.FieldCount];
+                        for (int i = 0; i < rd.FieldCount; i++)
+                            cells[i] = rd.IsDBNull(i) ? "null" : Convert.ToString(rd.GetValue(i), System.Globalization.CultureInfo.InvariantCulture);
+                        sb.Append(string.Join(",", cells)).Append(';');
+                    }
+                }
+            }
+            return sb.ToString();
+        }
+
+        private static void Check(TestDb db_)
+        {
+            var sb = new StringBuilder();
+            foreach (var q in new[] { "SELECT UID,ucode,UPermission,UType,ugroup,ustartup,facility FROM users", "SELECT * FROM groups", "SELECT x_grp,x_menu FROM xgrptomenu",
+                "SELECT dev_id,dev_alias,dev_name,dev_type,dev_location,dev_status,dev_facility FROM devices", "SELECT inst_id,inst_devid,inst_type,inst_wstype,inst_referenceby FROM instruments",
+                "SELECT loc_id,loc_facility FROM locations", "SELECT doc_id,doc_facility FROM physicians", "SELECT xclient_id,xclient_facility FROM xclient",
+                "SELECT def_id,def_name,def_facility FROM defaults", "SELECT xoe_idx,xoe_tscode,xoe_facility FROM xoets", "SELECT idx,`key`,facility FROM paramsys",
+                "SELECT rfs_id,rfs_code,facility FROM flagstatic", "SELECT sys_id,sys_key,sys_int,sys_string,facility FROM sysparms", "SELECT po_id,po_name,facility FROM printorder",
+                "SELECT x_pid,x_pts FROM xtspo", "SELECT * FROM resultequate", "SELECT lbl_id,lbl_name,lbl_inst,lbl_facility FROM lblscript", "SELECT idx,fax_facility FROM faxque",
+                "SELECT * FROM limitcutoffvalues", "SELECT delta_id,delta_rsid,delta_facility FROM deltarng", "SELECT refrng_id,refrng_rsid,refrng_sex,refrng_dev FROM refrngnum",
+                "SELECT * FROM xrsars", "SELECT pt_mrn,pt_facility FROM patient", "SELECT r_id,r_type,r_cutoff,r_limit FROM results", "SHOW TABLES LIKE 'rrang'" })
+                sb.AppendLine(q).AppendLine("  " + Rows(db_, q));
+            File.WriteAllText("/tmp/f23/dump.txt", sb.ToString());
+            Assert.Equal("", Rows(db_, "SELECT 1"));
+        }
+
+        /// <summary>
+        /// What the form reads at start: xLab.xml (under CommonAppData, put back at Dispose), the
+        /// service MYSQL_TORSALOR in a service table of its own, and the query-server stand-in on a
+        /// free port, named by an xQueryClient.xml of its own.
+        /// </summary>
+        private sealed class Env : IDisposable
+        {
+            private readonly string m_xml = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "xLab", "xLab.xml");
+            private readonly byte[] m_old;
+            private readonly Process m_server;
+
+            public Env(TestDb db_)
+            {
+                string t = TestUtil.NewTempDir();
+                Directory.CreateDirectory(Path.Combine(t, "svc"));
+                File.WriteAllText(Path.Combine(t, "svc", "MYSQL_TORSALOR.service"), "Name=MYSQL_TORSALOR\n");
+                Environment.SetEnvironmentVariable("SERVICE_MANAGER_DIR", Path.Combine(t, "svc"));
+
+                m_old = File.Exists(m_xml) ? File.ReadAllBytes(m_xml) : null;
+                Write(m_xml, "<xLab><db><url>" + TestDb.Host + "</url><user>" + TestDb.User + "</user><database>" + db_.Name + "</database><port>" + TestDb.Port +
+                    "</port><password>" + TestDb.Password + ";SslMode=Disabled</password></db></xLab>");
+
+                int port = TestUtil.FreePort();
+                string qs = Path.Combine(t, "xQueryServer.xml");
+                File.WriteAllText(qs, string.Format("<xQueryServer><qs><qsport>{0}</qsport></qs><db><url>{1}</url><database>{2}</database><user>{3}</user><port>{4}</port><password>{5}</password></db></xQueryServer>",
+                    port, TestDb.Host, db_.Name, TestDb.User, TestDb.Port, TestDb.Password));
+                m_server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.Bin, "QueryServer.exe") + "\" \"" + qs + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+                Assert.True(TestUtil.WaitForPort(port, m_server), "QueryServer");
+                QueryClient.Xmlpath = Path.Combine(t, "xQueryClient.xml");
+                File.WriteAllText(QueryClient.Xmlpath, "<xQueryClient><qs><qsip>127.0.0.1</qsip><qsport>" + port + "</qsport></qs></xQueryClient>");
+            }
+
+            private static void Write(string path_, string text_)
+            {
+                TestUtil.Sh(text_ == null ? "rm -f $0" : "mkdir -p ${0%/*} && cat > $0", path_, text_ == null ? null : Encoding.UTF8.GetBytes(text_));
+            }
+
+            public void Dispose()
+            {
+                Write(m_xml, m_old == null ? null : Encoding.UTF8.GetString(m_old));
+                m_server.Kill();
+                m_server.WaitForExit(5000);
+            }
+        }
+    }
+}
