@@ -92,11 +92,6 @@ namespace MigrateToxLab20
             // result.
             m_dbInfo = getInfo(m_xLabXlm);
 
-            if (m_CmdParams.ParamBool("facilityinfo", "false"))
-            {
-                btn_NextToDetail_Click(this, EventArgs.Empty);
-            }
-
 
             rtb_Progress.Location = new Point(12, 352);
             rtb_Progress.Size = new Size(979, 292);

@@ -169,6 +169,13 @@ lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + "'";
 
 								AddPersistent(Dto_);
 								break;
+							case eStatus.Dirty:
+								Dto_.lastmodified = DateTime.Now;
+								if (!dbSQL.Update(SetQuery(Dto_, dbSQL, "Update xoets ", false)))
+									throw new Exception("Failed to update xoets");
+								Dto_.Status = eStatus.Existing;
+								UpdatePersistent(Dto_);
+								break;
 							case eStatus.Delete:
 								// Items with other statuses are ignored by this switch.
 								if (!dbSQL.Delete(string.Format($@"Delete from xoets Where xoe_idx = {Dto_.xoe_idx}")))

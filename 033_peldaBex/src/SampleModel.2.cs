@@ -122,9 +122,9 @@ namespace peldaBex
                 if (flags.HasFlag(eModelFlags.SoList))
                 {
                     // The output list uses every row in dtSamples, not just this sample's rows.
-                    // CopyToDataTable throws when there are no rows.
-                    DataTable dtSoutList = dtSamples.AsEnumerable().Distinct(new DataRowComparer("so_idx")).CopyToDataTable();
-                    l.soutList.AddRange(SoutListModel.FromDt(dtSoutList));
+                    var soData = dtSamples.AsEnumerable().Where(s => s.Field<int?>("so_idx") != null).Distinct(new DataRowComparer("so_idx"));
+                    if (soData.Any())
+                        l.soutList.AddRange(SoutListModel.FromDt(soData.CopyToDataTable()));
                 }
 
                 // V. Logic for processing results

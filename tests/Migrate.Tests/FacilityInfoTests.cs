@@ -26,7 +26,7 @@ namespace Migrate.Tests
 INSERT INTO facilities (fid, fname, faddr1, fcity, fstate, ftype) VALUES (1,'North Lab','1 North St','Northtown','NY',1),(2,'South Lab','2 South St','Southtown','TX',2);
 INSERT INTO groups (grp_id, grp_name, grp_permissions) VALUES (1,'Administration',1);
 INSERT INTO mainmenu (m_id, m_Item, m_Text) VALUES (1,'cCompOrderEntry','Order Entry'),(2,'cCompResults','Results');
-INSERT INTO users (UID, ucode, UFname, ULname, ULogin, UPermission, UType, ugroup) VALUES (1,'ROOT','Root','User','root','0',4,1),(2,'TECH1','Tina','Tech','tina','1',1,1),(3,'TECH2','Sam','Second','sam','1',1,1);
+INSERT INTO users (UID, ucode, UFname, ULname, ULogin, UPassword, UPermission, UType, ugroup) VALUES (1,'ROOT','Root','User','root','rootpw','0',4,1),(2,'TECH1','Tina','Tech','tina','tinapw','1',1,1),(3,'TECH2','Sam','Second','sam','sampw','1',1,1);
 INSERT INTO devices (dev_id, dev_guid, dev_alias, dev_name, dev_status, dev_type, dev_location, dev_dir) VALUES (1,'g-an1','AN1','Analyzer One',0,1,1,0),(2,'g-an2','AN2','Analyzer Two',0,1,1,0),(3,'g-fax','FAX1','Fax Line',0,4,1,0);
 INSERT INTO instruments (inst_id, inst_devid, inst_type, inst_wstype, inst_referenceby, inst_attributes) VALUES (1,1,2,0,0,0),(2,2,2,0,0,0);
 INSERT INTO faxes (fax_id, fax_devid) VALUES (1,3);
@@ -37,8 +37,8 @@ INSERT INTO resulttypesstatic (rts_id, rts_code, rts_name, rts_enabled) VALUES (
 INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_type, rs_dp, rs_techrnglow, rs_techrnghigh) VALUES (1,'GLU','Glucose',1,0,0,500),(2,'THC','Cannabinoids',11,0,50,1000),(3,'COC','Cocaine',10,0,150,2000);
 INSERT INTO teststatic (ts_id, ts_code, ts_name) VALUES (1,'CHEM','Chemistry'),(2,'TOX','Tox Screen');
 INSERT INTO xtsrs (x_ts, x_rs) VALUES (1,1),(2,2),(2,3);
-INSERT INTO testequate (instid, tsid, icode) VALUES (1,1,'CH'),(2,2,'TX');
-INSERT INTO resultequate (instid, rsid, icode) VALUES (1,1,'G'),(2,2,'T'),(2,3,'C');
+INSERT INTO testequate (instid, tsid, icode, download) VALUES (1,1,'CH',1),(2,2,'TX',1);
+INSERT INTO resultequate (instid, rsid, icode, download) VALUES (1,1,'G',1),(2,2,'T',1),(2,3,'C',1);
 INSERT INTO refrngnum (refrng_id, refrng_rsid, refrng_sex, refrng_low, refrng_high) VALUES (1,1,'M',70,110),(2,1,'F',65,105);
 INSERT INTO xrsref (x_rs, x_refrng) VALUES (1,1),(1,2);
 INSERT INTO alpharesultstatic (ars_id, ars_code, ars_desc) VALUES (1,'NEG','Negative');
@@ -49,12 +49,13 @@ INSERT INTO defaults (def_group, def_name, def_field, def_value) VALUES ('Patien
 INSERT INTO paramsys (`type`, `key`, `value`) VALUES ('Report','Logo','logo.png');
 INSERT INTO flagstatic (rfs_code, rfs_description) VALUES ('H','High'),('L','Low');
 INSERT INTO printorder (po_id, po_name) VALUES (1,'Standard'),(2,'Old Order');
+INSERT INTO xtspo (x_pid, x_pts, x_ptsorder) VALUES (1,1,1),(1,2,2),(2,1,1);
 INSERT INTO sysparms (sys_key, sys_int, sys_string) VALUES ('DefaultPO',1,NULL),('LabName',NULL,'Main Lab'),('Timeout',30,NULL),('Country',NULL,'US');
 INSERT INTO lblscript (lbl_name, lbl_model, lbl_inst, lbl_script) VALUES ('Tube','Zebra',1,'^XA'),('Generic','Zebra',NULL,'^XB');
 INSERT INTO faxque (fax_status, fax_dt, fax_phone, fax_destdevice) VALUES ('Q', NOW(), '5551234', 'g-fax');
 INSERT INTO patient (pt_mrn, pt_lname, pt_fname, pt_primarylocation) VALUES ('M1','North','Nina',1),('M2','South','Sid',NULL),('M3','Nowhere','Ned',NULL);
-INSERT INTO visit (v_id, v_ptmrn) VALUES ('V2','M2');
-INSERT INTO samples (s_id, s_accno, s_visit, s_orderlocation) VALUES (1,'A1','V2',2);
+INSERT INTO visit (v_id, v_ptmrn, v_dtadmit) VALUES ('V2','M2',NOW());
+INSERT INTO samples (s_id, s_accno, s_visit, s_orderlocation, s_dtcreate, s_dtordered, s_dtcollected, s_dtreceived, s_collected, s_fasting, s_billed, s_reviewed) VALUES (1,'A1','V2',2,NOW(),NOW(),NOW(),NOW(),1,0,0,0);
 INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
 ";
 
@@ -204,6 +205,8 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
                 "SELECT * FROM limitcutoffvalues", "SELECT delta_id,delta_rsid,delta_facility FROM deltarng", "SELECT refrng_id,refrng_rsid,refrng_sex,refrng_dev FROM refrngnum",
                 "SELECT * FROM xrsars", "SELECT pt_mrn,pt_facility FROM patient", "SELECT r_id,r_type,r_cutoff,r_limit FROM results", "SHOW TABLES LIKE 'rrang'" })
                 sb.AppendLine(q).AppendLine("  " + Rows(db_, q));
+            var pat = peldaBex.PatientModel.Read("M2", peldaBex.ePatientRead.Mrn);
+            sb.AppendLine("M2 " + pat.status + " " + peldaBex.PatientModel.Status.Message);
             File.WriteAllText("/tmp/f23/dump.txt", sb.ToString());
             Assert.Equal("", Rows(db_, "SELECT 1"));
         }
