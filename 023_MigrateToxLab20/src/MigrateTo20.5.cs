@@ -21,10 +21,6 @@ namespace MigrateToxLab20
         /// </summary>
         private void btn_Finish_Click(object sender, EventArgs e)
         {
-            // The button stays disabled for the rest of the run. This includes the early return
-            // for a missing default facility and every return after an exception, so a second
-            // click can never start a partial second run.
-            btn_Finish.Enabled = false;
             if (!m_DefaultFacility.HasValue)
             {
                 // The value -2 from the facility combo means nothing is selected. A default
@@ -40,6 +36,9 @@ namespace MigrateToxLab20
             {
                 var id = m_DefaultFacility.Value;
             }
+            // The button stays disabled for the rest of the run, including every return after an
+            // exception, so a second click can never start a partial second run.
+            btn_Finish.Enabled = false;
             
             //Setting up for migration
             FinishReset();
@@ -132,10 +131,8 @@ namespace MigrateToxLab20
                 rtbAdd("Updating Users");
                 for (var idx = 1; idx < fg_Users.Rows.Count; idx++)
                 {
-                    // The facility is matched by its display name in the grid's Facility column.
-                    // If no name matches, facility is null and reading fid throws, which ends the
-                    // migration at this row.
-                    var facility = FacilityModel.Persistent.Find(p => p.fname == fg_Users.Rows[idx]["Facility"].OtoString());
+                    // The facility is matched by the grid's hidden FacilityId column.
+                    var facility = FacilityModel.Persistent.Find(p => p.fid == fg_Users.Rows[idx]["FacilityId"].OtoInt());
                     var usr = (UserDto)fg_Users.Rows[idx]["object"];
                     {
                         rtbAdd("Updating Uers " + usr.UFname + " " + usr.ULname);
@@ -164,7 +161,7 @@ namespace MigrateToxLab20
                 rtbAdd("Updating Devices");
                 for (var idx = 1; idx < fg_Devices.Rows.Count; idx++)
                 {
-                    var facility = FacilityModel.Persistent.Find(p => p.fname == fg_Devices.Rows[idx]["Facility"].OtoString());
+                    var facility = FacilityModel.Persistent.Find(p => p.fid == fg_Devices.Rows[idx]["FacilityId"].OtoInt());
                     var dev = (DeviceDto)fg_Devices.Rows[idx]["object"];
                     {
                         rtbAdd("Updating Device " + dev.dev_name);
@@ -188,8 +185,6 @@ namespace MigrateToxLab20
                 rtbAdd("Updating Locations");
                 for (var idx = 1; idx < fg_Locations.Rows.Count; idx++)
                 {
-                    // Locations and physicians read a numeric FacilityId column, unlike users and
-                    // devices, which are matched by facility name.
                     var fid = fg_Locations.Rows[idx]["FacilityId"].OtoInt();
                     var loc = (LocationDto) fg_Locations.Rows[idx]["object"];
                     {
@@ -399,7 +394,7 @@ namespace MigrateToxLab20
                     param.facility = -3;
                     param.Status = eStatus.Dirty;
                 }
-                SysParamsModel.InsertOrUpdate(SysParamsModel.Persistent);
+                SysParamsModel.InsertOrUpdate(new List<SysParamDto>(SysParamsModel.Persistent));
                 ItemInc();
 
                 // Unlike the earlier stages, each facility gets a fresh clone of the template. The
@@ -508,18 +503,19 @@ namespace MigrateToxLab20
                 }
             //Label Scipts
             ItemReset(LabelScriptModel.Persistent.Count+1, "Update Lable Scripts");
-            int max1 = LabelScriptModel.Persistent.Count;
-            for (int id = 0; id < max1; id++)
+            // The scripts as they were before the copies, which the inserts add to Persistent.
+            var scripts = new List<LabelScriptDto>(LabelScriptModel.Persistent);
+            for (int id = 0; id < scripts.Count; id++)
             {
-                var bs = LabelScriptModel.Persistent[id].lbl_inst;
+                var bs = scripts[id].lbl_inst;
                 // A script bound to an instrument takes that instrument's facility. An unbound
                 // script is copied once per facility and the original is left unchanged.
                 if (bs != null)
                 {
-                    InstrumentDto inst = InstrumentModel.ReadInstrument(LabelScriptModel.Persistent[id].lbl_inst);
-                    LabelScriptModel.Persistent[id].lbl_facility = inst.dev_facility;
-                    LabelScriptModel.Persistent[id].Status = eStatus.Dirty;
-                    LabelScriptModel.InsertOrUpdate(LabelScriptModel.Persistent[id]);
+                    InstrumentDto inst = InstrumentModel.ReadInstrument(scripts[id].lbl_inst);
+                    scripts[id].lbl_facility = DeviceModel.Persistent.Find(d => d.dev_id == inst.inst_devid).dev_facility;
+                    scripts[id].Status = eStatus.Dirty;
+                    LabelScriptModel.InsertOrUpdate(scripts[id]);
                     ItemInc();
                 }
                 else
@@ -528,10 +524,10 @@ namespace MigrateToxLab20
                     {
                         LabelScriptModel.InsertOrUpdate(new LabelScriptDto
                         {
-                            lbl_name = LabelScriptModel.Persistent[id].lbl_name,
-                            lbl_model = LabelScriptModel.Persistent[id].lbl_model,
+                            lbl_name = scripts[id].lbl_name,
+                            lbl_model = scripts[id].lbl_model,
                             lbl_facility = facility.fid,
-                            lbl_script = LabelScriptModel.Persistent[id].lbl_script
+                            lbl_script = scripts[id].lbl_script
                         });
                         ItemInc();
                     }
@@ -543,7 +539,7 @@ namespace MigrateToxLab20
             {
                 // All queued faxes are given the facility of the first fax printer. No fax
                 // printers means the queue is left as it is.
-                int? fac = printers[0].dev_facility;
+                int? fac = printers[0].device.dev_facility;
                 int total = FaxQueueModel.FaxQueCount();
                 ItemReset(total, "Updating Fax Que");
                 var faxque = FaxQueueModel.Read();
@@ -696,12 +692,10 @@ namespace MigrateToxLab20
                     {
                         foreach (var re in inst.ResultEqu)
                         {
-                            // Only the first reference range found for a result is copied to an
-                            // instrument. Clearing refrng_id and setting New makes
-                            // SetReferenceRangeQuery build an insert rather than overwrite the
-                            // default.
-                            UpdateRR uRR = m_UpdateRrList.Find((UpdateRR r) => r.refrng_rsid == re.rsid);
-                            if (uRR != null)
+                            // Every reference range of the result is copied to the instrument.
+                            // Clearing refrng_id and setting New makes SetReferenceRangeQuery build
+                            // an insert rather than overwrite the default.
+                            foreach (UpdateRR uRR in m_UpdateRrList.FindAll((UpdateRR r) => r.refrng_rsid == re.rsid))
                             {
                                 uRR.refrng_dev = inst.inst_devid;
                                 uRR.refrng_id = null;
@@ -734,8 +728,8 @@ namespace MigrateToxLab20
 
                     foreach (DataRow row in axy.Rows)
                     {
-                        // Each xrsars row is first written for the -3 default. Then the first row
-                        // per equated result is written again for each instrument's device.
+                        // Each xrsars row is first written for the -3 default. Then the rows of each
+                        // equated result are copied for each instrument's device.
                         UpdateXrsars(row, session, -3);
                         ItemInc();
                     }
@@ -744,9 +738,8 @@ namespace MigrateToxLab20
                     {
                         foreach (var re in inst.ResultEqu)
                         {
-                            DataRow[] rows = axy.Select(String.Format("x_rsid = {0}", re.rsid));
-                            if (rows.Length > 0) 
-                                UpdateXrsars(rows[0], session, (int) inst.inst_devid);
+                            foreach (DataRow row in axy.Select(String.Format("x_rsid = {0}", re.rsid)))
+                                UpdateXrsars(row, session, (int) inst.inst_devid, true);
                             ItemInc();
                         }
                     }
@@ -796,11 +789,11 @@ namespace MigrateToxLab20
                                 }
                             }
                         }
-                        // A patient still Unchanged gets the facility picked in the combo. This is
-                        // the selection checked at the start of the run.
+                        // A patient still Unchanged gets the default facility, or else the one
+                        // picked in the combo, the selection checked at the start of the run.
                         if (pat.status == eStatus.Existing)
                         {
-                            pat.pt_facility = gcb_DefaultFacility.GetSelected();
+                            pat.pt_facility = m_DefaultFacility ?? gcb_DefaultFacility.GetSelected();
                             pat.status = eStatus.Dirty;
                         }
                         rtbAdd("Patient: " + pat.pt_lname + "," + pat.pt_fname + ",  " + pat.pt_mrn);
@@ -811,7 +804,7 @@ namespace MigrateToxLab20
                 }
                 // The four steps are two temp-table builds and two updates. The table `rrang` is
                 // dropped and rebuilt between them, so the confirmation and screen passes each see
-                // only their own result type.
+                // only their own result type, and dropped at the end.
                 ItemReset(4, "Updating Result Records for Cutoff and Limit");
                 var session = new MySqlClientProxy();
 // ReSharper disable once UsingStatementResourceInitialization
@@ -849,6 +842,7 @@ namespace MigrateToxLab20
                         "UPDATE results r\r\n" +
                         "INNER JOIN rrang t ON t.r_id = r.r_id\r\n" +
                         "SET r.r_cutoff = t.rs_techrnglow;");
+                    session.NonQuery("DROP TABLE `rrang`;");
                     ItemInc();
                 }
             }

@@ -36,10 +36,12 @@ namespace MigrateToxLab20
 
         #region Delcarations
 
-        public static void UpdateXrsars(DataRow dr, MySqlClientProxy dbSQL, int devid_)
+        public static void UpdateXrsars(DataRow dr, MySqlClientProxy dbSQL, int devid_, bool fNew_ = false)
         {
             dbSQL.ClearParameters();
-            var sUpdate = "Update xrsars Set x_devid = @Devid Where x_idx = @IDX;";
+            // fNew_ adds a copy of the row for the device instead of moving the row to it.
+            var sUpdate = fNew_ ? "Insert Into xrsars (x_rsid, x_arsid, x_flagid, x_devid) Select x_rsid, x_arsid, x_flagid, @Devid From xrsars Where x_idx = @IDX;"
+                : "Update xrsars Set x_devid = @Devid Where x_idx = @IDX;";
             dbSQL.SetAndAdd("@Devid", devid_, dbSQL);
             dbSQL.SetAndAdd("@IDX", dr.ToInt("x_idx", true), dbSQL);
             dbSQL.Update(sUpdate);

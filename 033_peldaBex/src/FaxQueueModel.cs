@@ -54,14 +54,12 @@ namespace peldaBex
                     device = DeviceModel.Persistent.Find(d => d.dev_guid == dr.ToDbString("fax_destdevice")),
                     dev_facility = DeviceModel.Persistent.Find(d => d.dev_guid == dr.ToDbString("fax_destdevice"))?.dev_facility
                 };
-                // fax_data is copied only when the query selected that column and the value is a
-                // byte array; otherwise it stays null.
+                // fax_data is read only when the query selected that column and the value is a
+                // byte array; otherwise it stays null. It is stored compressed (see SetQuery).
                 var blob = dt_.Columns.Contains("fax_data") ? dr["fax_data"] as byte[] : null;
                 if (blob != null)
                 {
-                    int len = blob.Length;
-                    item.fax_data = new byte[len];
-                    System.Buffer.BlockCopy(blob, 0, item.fax_data, 0, len);
+                    item.fax_data = Compression.Decompress(blob);
                 }
 
                 model_.lDto.Add(item);

@@ -41,8 +41,8 @@ INSERT INTO testequate (instid, tsid, icode, download) VALUES (1,1,'CH',1),(2,2,
 INSERT INTO resultequate (instid, rsid, icode, download) VALUES (1,1,'G',1),(2,2,'T',1),(2,3,'C',1);
 INSERT INTO refrngnum (refrng_id, refrng_rsid, refrng_sex, refrng_low, refrng_high) VALUES (1,1,'M',70,110),(2,1,'F',65,105);
 INSERT INTO xrsref (x_rs, x_refrng) VALUES (1,1),(1,2);
-INSERT INTO alpharesultstatic (ars_id, ars_code, ars_desc) VALUES (1,'NEG','Negative');
-INSERT INTO xrsars (x_rsid, x_arsid, x_devid) VALUES (2,1,NULL);
+INSERT INTO alpharesultstatic (ars_id, ars_code, ars_desc) VALUES (1,'NEG','Negative'),(2,'POS','Positive');
+INSERT INTO xrsars (x_rsid, x_arsid, x_devid) VALUES (2,1,NULL),(2,2,NULL);
 INSERT INTO deltarng (delta_rsid, delta_rnga, delta_typea) VALUES (1,20,'%');
 INSERT INTO xoets (xoe_tscode, xoe_order) VALUES ('CHEM',1),('TOX',2);
 INSERT INTO defaults (def_group, def_name, def_field, def_value) VALUES ('Patient','Sex','pt_sex','U');
@@ -52,7 +52,7 @@ INSERT INTO printorder (po_id, po_name) VALUES (1,'Standard'),(2,'Old Order');
 INSERT INTO xtspo (x_pid, x_pts, x_ptsorder) VALUES (1,1,1),(1,2,2),(2,1,1);
 INSERT INTO sysparms (sys_key, sys_int, sys_string) VALUES ('DefaultPO',1,NULL),('LabName',NULL,'Main Lab'),('Timeout',30,NULL),('Country',NULL,'US');
 INSERT INTO lblscript (lbl_name, lbl_model, lbl_inst, lbl_script) VALUES ('Tube','Zebra',1,'^XA'),('Generic','Zebra',NULL,'^XB');
-INSERT INTO faxque (fax_status, fax_dt, fax_phone, fax_destdevice) VALUES ('Q', NOW(), '5551234', 'g-fax');
+INSERT INTO faxque (fax_status, fax_dt, fax_phone, fax_destdevice, fax_data) VALUES ('Q', NOW(), '5551234', 'g-fax', @fax);
 INSERT INTO patient (pt_mrn, pt_lname, pt_fname, pt_primarylocation) VALUES ('M1','North','Nina',1),('M2','South','Sid',NULL),('M3','Nowhere','Ned',NULL);
 INSERT INTO visit (v_id, v_ptmrn, v_dtadmit) VALUES ('V2','M2',NOW());
 INSERT INTO samples (s_id, s_accno, s_visit, s_orderlocation, s_dtcreate, s_dtordered, s_dtcollected, s_dtreceived, s_collected, s_fasting, s_billed, s_reviewed) VALUES (1,'A1','V2',2,NOW(),NOW(),NOW(),NOW(),1,0,0,0);
@@ -121,8 +121,11 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
             {
                 using (var cn = new MySql.Data.MySqlClient.MySqlConnection(db.Connection))
                 {
+                    // The fax document is stored compressed, as FaxQueueModel writes it.
                     cn.Open();
-                    new MySql.Data.MySqlClient.MySqlScript(cn, Data).Execute();
+                    var script = new MySql.Data.MySqlClient.MySqlCommand(Data, cn);
+                    script.Parameters.AddWithValue("@fax", peldaBex.Compression.Compress(Encoding.UTF8.GetBytes("fax page")));
+                    script.ExecuteNonQuery();
                 }
                 m_form = new MigrateTo20(new[] { "--facilityinfo" });
                 m_form.Show();
@@ -164,6 +167,11 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
                 AssignAll("fg_Clients", "Name", "btn_ClientNext", "WS-SOUTH");
                 Assert.True(Shows("gb_Finish"), "finish screen");
 
+                // Finish asks for a default facility first, and stays usable.
+                Field<Button>("btn_Finish").PerformClick();
+                Assert.Equal("You must select a Default Facility", Field<ErrorProvider>("err").GetError(Field<GenericComboBoxEx>("gcb_DefaultFacility")));
+                Assert.True(Field<Button>("btn_Finish").Enabled);
+
                 Field<GenericComboBoxEx>("gcb_DefaultFacility").Set(1, eBsAdditions.Select);
                 Field<Button>("btn_Finish").PerformClick();
                 Pump(() => Shows("gb_MigrationDone"), "done screen; log:\n" + File.ReadAllText(Field<string>("m_LogFile")));
@@ -195,20 +203,48 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
 
         private static void Check(TestDb db_)
         {
-            var sb = new StringBuilder();
-            foreach (var q in new[] { "SELECT UID,ucode,UPermission,UType,ugroup,ustartup,facility FROM users", "SELECT * FROM groups", "SELECT x_grp,x_menu FROM xgrptomenu",
-                "SELECT dev_id,dev_alias,dev_name,dev_type,dev_location,dev_status,dev_facility FROM devices", "SELECT inst_id,inst_devid,inst_type,inst_wstype,inst_referenceby FROM instruments",
-                "SELECT loc_id,loc_facility FROM locations", "SELECT doc_id,doc_facility FROM physicians", "SELECT xclient_id,xclient_facility FROM xclient",
-                "SELECT def_id,def_name,def_facility FROM defaults", "SELECT xoe_idx,xoe_tscode,xoe_facility FROM xoets", "SELECT idx,`key`,facility FROM paramsys",
-                "SELECT rfs_id,rfs_code,facility FROM flagstatic", "SELECT sys_id,sys_key,sys_int,sys_string,facility FROM sysparms", "SELECT po_id,po_name,facility FROM printorder",
-                "SELECT x_pid,x_pts FROM xtspo", "SELECT * FROM resultequate", "SELECT lbl_id,lbl_name,lbl_inst,lbl_facility FROM lblscript", "SELECT idx,fax_facility FROM faxque",
-                "SELECT * FROM limitcutoffvalues", "SELECT delta_id,delta_rsid,delta_facility FROM deltarng", "SELECT refrng_id,refrng_rsid,refrng_sex,refrng_dev FROM refrngnum",
-                "SELECT * FROM xrsars", "SELECT pt_mrn,pt_facility FROM patient", "SELECT r_id,r_type,r_cutoff,r_limit FROM results", "SHOW TABLES LIKE 'rrang'" })
-                sb.AppendLine(q).AppendLine("  " + Rows(db_, q));
-            var pat = peldaBex.PatientModel.Read("M2", peldaBex.ePatientRead.Mrn);
-            sb.AppendLine("M2 " + pat.status + " " + peldaBex.PatientModel.Status.Message);
-            File.WriteAllText("/tmp/f23/dump.txt", sb.ToString());
-            Assert.Equal("", Rows(db_, "SELECT 1"));
+            // The super user in its new group, which has every menu item; each facility's
+            // administrator; the other users in the facility picked for them.
+            Assert.Equal("ROOT,null;TECH1,1;TECH2,2;SYSADMIN,null;NADM,1;SADM,2;", Rows(db_, "SELECT ucode, facility FROM users ORDER BY UID"));
+            Assert.Equal("System,0,4,System Administrator,1,cCompOrderEntry;", Rows(db_, "SELECT ULogin, UPermission, UType, grp_name, grp_permissions, m_Item FROM users JOIN groups ON grp_id = ugroup JOIN mainmenu ON m_id = ustartup WHERE ucode = 'SYSADMIN'"));
+            Assert.Equal("1;2;", Rows(db_, "SELECT x_menu FROM xgrptomenu JOIN groups ON grp_id = x_grp WHERE grp_name = 'System Administrator' ORDER BY x_menu"));
+            Assert.Equal("NADMFirst,nadm,1,Administration,60;SADMFirst,sadm,1,Administration,60;", Rows(db_, "SELECT UFname, ULogin, UPermission, grp_name, ustartup FROM users JOIN groups ON grp_id = ugroup WHERE ucode LIKE '_ADM' ORDER BY UID"));
+
+            Assert.Equal("AN1,1;AN2,2;FAX1,2;MANINST1,1;MANINST2,2;", Rows(db_, "SELECT dev_alias, dev_facility FROM devices ORDER BY dev_id"));
+            Assert.Equal("MANINST1,Manual Instrument,16,2,3;MANINST2,Manual Instrument,16,2,3;", Rows(db_, "SELECT dev_alias, dev_name, dev_type, dev_location, inst_type FROM devices JOIN instruments ON inst_devid = dev_id WHERE dev_alias LIKE 'MANINST%' ORDER BY dev_id"));
+            Assert.Equal("1;2;", Rows(db_, "SELECT loc_facility FROM locations ORDER BY loc_id"));
+            Assert.Equal("1;2;", Rows(db_, "SELECT doc_facility FROM physicians ORDER BY doc_id"));
+            Assert.Equal("1;2;", Rows(db_, "SELECT xclient_facility FROM xclient ORDER BY xclient_id"));
+
+            // The rows that were there become the defaults (-3), and each facility gets a copy.
+            Assert.Equal("-3;1;2;", Rows(db_, "SELECT def_facility FROM defaults ORDER BY def_id"));
+            Assert.Equal("CHEM,-3;TOX,-3;CHEM,1;TOX,1;CHEM,2;TOX,2;", Rows(db_, "SELECT xoe_tscode, xoe_facility FROM xoets ORDER BY xoe_idx"));
+            Assert.Equal("-3;1;2;", Rows(db_, "SELECT facility FROM paramsys ORDER BY idx"));
+            Assert.Equal("-3,H;-3,L;1,H;1,L;2,H;2,L;", Rows(db_, "SELECT facility, rfs_code FROM flagstatic ORDER BY facility, rfs_code"));
+            Assert.Equal("-3,Country;-3,DefaultPO;-3,LabName;-3,Timeout;1,Country;1,DefaultPO;1,LabName;1,Timeout;2,Country;2,DefaultPO;2,LabName;2,Timeout;",
+                Rows(db_, "SELECT facility, sys_key FROM sysparms ORDER BY facility, sys_key"));
+            // The default print order stays for -3 and the other one goes; each facility's
+            // DefaultPO names its own copy, named after it, with the tests of the default.
+            Assert.Equal("-3,Standard,1,2;1,North Lab,1,2;2,South Lab,1,2;", Rows(db_, "SELECT s.facility, po_name, MIN(x_pts), MAX(x_pts) FROM sysparms s JOIN printorder ON po_id = sys_int JOIN xtspo ON x_pid = po_id WHERE sys_key = 'DefaultPO' GROUP BY s.facility, po_name ORDER BY s.facility"));
+            Assert.Equal("3;", Rows(db_, "SELECT COUNT(*) FROM printorder"));
+
+            Assert.Equal("Tube,1;Generic,null;Generic,1;Generic,2;", Rows(db_, "SELECT lbl_name, lbl_facility FROM lblscript ORDER BY lbl_id"));
+            Assert.Equal("2;", Rows(db_, "SELECT fax_facility FROM faxque"));
+            Assert.Equal("fax page", Encoding.UTF8.GetString(peldaBex.Compression.Decompress((byte[])db_.Scalar("SELECT fax_data FROM faxque"))));
+
+            // Limits and cutoffs of the screen (TH) and confirmation (D) results, for the
+            // instrument that equates them and for -3; reference ranges, delta ranges and alpha
+            // results for -3 and for the instruments or facilities.
+            Assert.Equal("2,-3,50.0000,1000.0000;2,2,50.0000,1000.0000;3,-3,150.0000,2000.0000;3,2,150.0000,2000.0000;", Rows(db_, "SELECT rsid, devid, cutoff, upperlimit FROM limitcutoffvalues ORDER BY rsid, devid"));
+            Assert.Equal("-3,F,65.0000;-3,M,70.0000;1,F,65.0000;1,M,70.0000;", Rows(db_, "SELECT refrng_dev, refrng_sex, refrng_low FROM refrngnum WHERE refrng_rsid = 1 ORDER BY refrng_dev, refrng_sex"));
+            Assert.Equal("null;1;2;", Rows(db_, "SELECT delta_facility FROM deltarng ORDER BY delta_id"));
+            Assert.Equal("-3,1;-3,2;2,1;2,2;", Rows(db_, "SELECT x_devid, x_arsid FROM xrsars ORDER BY x_devid, x_arsid"));
+
+            // The patients' facility: the primary location's, else the first sample's order
+            // location's, else the default; the results' limit and cutoff from their result.
+            Assert.Equal("M1,1;M2,2;M3,1;", Rows(db_, "SELECT pt_mrn, pt_facility FROM patient ORDER BY pt_mrn"));
+            Assert.Equal("50.0000,null;150.0000,2000.0000;", Rows(db_, "SELECT r_cutoff, r_limit FROM results ORDER BY r_id"));
+            Assert.Equal("", Rows(db_, "SHOW TABLES LIKE 'rrang'"));
         }
 
         /// <summary>
