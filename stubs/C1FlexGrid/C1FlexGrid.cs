@@ -3,6 +3,9 @@
 // the code calls - PrintParameters (PrintDocument, Header, HeaderFont, Footer) and PrintGrid,
 // which prints the cells through the PrintDocument - and the editing members 023 calls (column
 // Editor/AllowEditing, AfterEdit, CellChecked, MouseRow, AutoSizeCols, ExtendLastCol). Row 0 is the header row, as in the original.
+// On screen it draws the visible rows and columns in fixed-height lines; a mouse press sets
+// MouseRow and, on a cell of an editable column with an Editor, shows the Editor there; choosing
+// in it (or leaving it) puts its text in the cell and raises AfterEdit.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -80,7 +83,11 @@ namespace C1.Win.C1FlexGrid
                 object value;
                 return m_cells.TryGetValue(col_, out value) ? value : null;
             }
-            set { m_cells[col_] = value; }
+            set
+            {
+                m_cells[col_] = value;
+                m_grid.Invalidate();
+            }
         }
     }
 
@@ -184,12 +191,86 @@ namespace C1.Win.C1FlexGrid
         public bool ExtendLastCol { get; set; }
 
         /// <summary>
-        /// The row under the mouse; the stand-in draws no rows, so -1 unless set.
+        /// The row under the mouse at the last press, or -1.
         /// </summary>
         public int MouseRow { get; set; } = -1;
 
         public event RowColEventHandler AfterEdit;
         public event RowColEventHandler CellChecked;
+
+        private const int RowHeight = 20;
+        private int m_editRow = -1;
+        private Column m_editCol;
+
+        private List<Column> VisibleCols()
+        {
+            var cols = new List<Column>();
+            for (int c = 0; c < Cols.Count; c++)
+                if (Cols[c].Visible)
+                    cols.Add(Cols[c]);
+            return cols;
+        }
+
+        private int ColWidth(List<Column> cols_)
+        {
+            return cols_.Count == 0 ? 0 : ClientSize.Width / cols_.Count;
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            List<Column> cols = VisibleCols();
+            int w = ColWidth(cols);
+            for (int r = 0; r < Rows.Count; r++)
+            {
+                for (int c = 0; c < cols.Count; c++)
+                {
+                    var cell = new Rectangle(c * w, r * RowHeight, w, RowHeight);
+                    e.Graphics.DrawRectangle(Pens.Gray, cell);
+                    TextRenderer.DrawText(e.Graphics, Convert.ToString(Rows[r][cols[c].Index]), Font, cell, ForeColor, TextFormatFlags.VerticalCenter);
+                }
+            }
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            int row = e.Y / RowHeight;
+            MouseRow = row < Rows.Count ? row : -1;
+            List<Column> cols = VisibleCols();
+            int w = ColWidth(cols);
+            int c = w == 0 ? -1 : e.X / w;
+            if (MouseRow > 0 && c >= 0 && c < cols.Count && cols[c].Editor != null && cols[c].AllowEditing)
+            {
+                m_editRow = MouseRow;
+                m_editCol = cols[c];
+                Control editor = m_editCol.Editor;
+                if (editor.Parent != this)
+                {
+                    Controls.Add(editor);
+                    editor.Leave += (s_, e_) => FinishEdit((Control)s_);
+                    if (editor is ComboBox)
+                        ((ComboBox)editor).SelectionChangeCommitted += (s_, e_) => FinishEdit((Control)s_);
+                }
+                editor.Bounds = new Rectangle(c * w, MouseRow * RowHeight, w, RowHeight);
+                editor.Text = Convert.ToString(Rows[m_editRow][m_editCol.Index]);
+                editor.Visible = true;
+                editor.Focus();
+            }
+            base.OnMouseDown(e);
+        }
+
+        private void FinishEdit(Control editor_)
+        {
+            if (m_editCol == null || m_editCol.Editor != editor_)
+                return;
+            int row = m_editRow;
+            Column col = m_editCol;
+            m_editCol = null;
+            Rows[row][col.Index] = editor_.Text;
+            editor_.Visible = false;
+            Invalidate();
+            OnAfterEdit(new RowColEventArgs(row, col.Index));
+        }
 
         public void AutoSizeCols()
         {

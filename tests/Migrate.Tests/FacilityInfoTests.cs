@@ -87,15 +87,28 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
         }
 
         /// <summary>
-        /// Picks the facility in the Facility column's combo for the row, as the grid's editor does,
-        /// and ends the edit.
+        /// A press of the left button on the grid's cell, as the mouse gives it: rows are 20 pixels
+        /// high and the visible columns share the width.
+        /// </summary>
+        private static void Press(C1FlexGrid grid_, int row_, string col_)
+        {
+            var visible = Enumerable.Range(0, grid_.Cols.Count).Where(c => grid_.Cols[c].Visible).ToList();
+            int x = visible.IndexOf(grid_.Cols[col_].Index) * (grid_.ClientSize.Width / visible.Count) + 5;
+            var e = new MouseEventArgs(MouseButtons.Left, 1, x, row_ * 20 + 5, 0);
+            Raise(grid_, "OnMouseDown", e);
+            Raise(grid_, "OnMouseClick", e);
+        }
+
+        /// <summary>
+        /// Clicks the row's Facility cell and picks the facility in the combo the grid shows there.
         /// </summary>
         private static void Assign(C1FlexGrid grid_, int row_, int fid_)
         {
+            Press(grid_, row_, "Facility");
             var cb = (GenericComboBoxEx)grid_.Cols["Facility"].Editor;
+            Assert.True(cb.Visible);
             cb.Set(fid_, eBsAdditions.Select);
-            grid_.Rows[row_]["Facility"] = cb.Text;
-            Raise(grid_, "OnAfterEdit", new RowColEventArgs(row_, grid_.Cols["Facility"].Index));
+            Raise(cb, "OnSelectionChangeCommitted", EventArgs.Empty);
         }
 
         /// <summary>
@@ -136,8 +149,7 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
                 Assert.Equal(3, facilities.Rows.Count);
                 for (int r = 1; r < 3; r++)
                 {
-                    facilities.MouseRow = r;
-                    Raise(facilities, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+                    Press(facilities, r, "Name");
                     Assert.True(Field<GroupBox>("gb_FirstAdmin").Visible);
                     string code = r == 1 ? "NADM" : "SADM";
                     Field<TextBox>("tb_Ucode").Text = code;
