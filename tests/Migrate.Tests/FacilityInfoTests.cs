@@ -130,7 +130,7 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
         public void SplitsTwoFacilities()
         {
             using (var db = TestDb.XLab("facility023"))
-            using (var env = new Env(db))
+            using (var env = new Env(db, true))
             {
                 using (var cn = new MySql.Data.MySqlClient.MySqlConnection(db.Connection))
                 {
@@ -190,6 +190,87 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
                 m_form.Dispose();
 
                 Check(db);
+            }
+        }
+
+        private const string Script = @"set -e
+mount -t overlay overlay -o lowerdir=/usr/share,upperdir=$T/u,workdir=$T/w /usr/share
+rm -rf /usr/share/TorsaLor /usr/share/TORSALOR
+mkdir -p /usr/share/TorsaLor/xLab /usr/share/TorsaLor/xQueryClient
+cp $T/xLab.xml /usr/share/TorsaLor/xLab/
+cp $T/xQueryClient.xml /usr/share/TorsaLor/xQueryClient/
+echo $DISPLAY $XAUTHORITY
+exec mono ""$BIN/MigrateToxLab20.exe"" --facilityinfo
+";
+
+        private static string Log(string t_)
+        {
+            string dir = Path.Combine(t_, "u", "TorsaLor", "installLog");
+            return Directory.Exists(dir) ? string.Join("", Directory.GetFiles(dir).Select(File.ReadAllText)) : "";
+        }
+
+        private static void Click(string display_, int x_, int y_)
+        {
+            var psi = new ProcessStartInfo("xdotool", "search --sync --name \"Migrate to xLab Version 20\" mousemove --window %1 " + x_ + " " + y_ + " click 1") { UseShellExecute = false };
+            psi.EnvironmentVariables["DISPLAY"] = display_.Split(' ')[0];
+            psi.EnvironmentVariables["XAUTHORITY"] = display_.Split(' ')[1];
+            using (var p = Process.Start(psi))
+                Assert.True(p.WaitForExit(60000) && p.ExitCode == 0, "xdotool");
+        }
+
+        private static void WaitFor(Func<bool> done_, string what_)
+        {
+            for (int i = 0; i < 240 && !done_(); i++)
+                System.Threading.Thread.Sleep(250);
+            Assert.True(done_(), what_);
+            System.Threading.Thread.Sleep(1500);
+        }
+
+        /// <summary>
+        /// With one facility the program, started as a user starts it, puts every row in that
+        /// facility and shows Finish at once; Finish, then Done, which ends it with 0.
+        /// </summary>
+        [Fact]
+        public void OneFacilityGoesStraightToFinish()
+        {
+            using (var db = TestDb.XLab("facility023one"))
+            using (var env = new Env(db, false))
+            {
+                db.Exec(Data.Replace(",(2,'South Lab','2 South St','Southtown','TX',2)", "").Replace("@fax", "NULL"));
+                string t = env.Dir;
+                Directory.CreateDirectory(Path.Combine(t, "u"));
+                Directory.CreateDirectory(Path.Combine(t, "w"));
+                File.WriteAllText(Path.Combine(t, "run.sh"), Script);
+                var psi = new ProcessStartInfo("setsid", "xvfb-run -a unshare -m sh " + Path.Combine(t, "run.sh"))
+                    { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = t };
+                psi.EnvironmentVariables["T"] = t;
+                psi.EnvironmentVariables["BIN"] = TestUtil.Bin;
+                psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+                psi.EnvironmentVariables["SERVICE_MANAGER_DIR"] = Path.Combine(t, "svc");
+                var app = Process.Start(psi);
+                try
+                {
+                    string display = app.StandardOutput.ReadLine();
+                    WaitFor(() => Log(t).Contains("Updating Client for WS-SOUTH"), "rows given the facility");
+                    Assert.DoesNotContain("Creating Facility Administrator", Log(t));
+                    // Finish (894, 261) in gb_Finish (14, 36), then Done at the same place.
+                    Click(display, 945, 308);
+                    WaitFor(() => Log(t).Contains("Updating Screen results Cutoff"), "Finish; log:\n" + Log(t));
+                    Click(display, 945, 308);
+                    Assert.True(app.WaitForExit(30000), "Done closes the program");
+                    Assert.Equal(0, app.ExitCode);
+                }
+                finally
+                {
+                    if (!app.HasExited)
+                        Process.Start("kill", "-- -" + app.Id).WaitForExit();
+                }
+                Assert.Equal("ROOT,null;TECH1,1;TECH2,1;SYSADMIN,null;", Rows(db, "SELECT ucode, facility FROM users ORDER BY UID"));
+                Assert.Equal("AN1,1;AN2,1;FAX1,1;MANINST1,1;", Rows(db, "SELECT dev_alias, dev_facility FROM devices ORDER BY dev_id"));
+                Assert.Equal("1;1;", Rows(db, "SELECT loc_facility FROM locations"));
+                Assert.Equal("1;1;", Rows(db, "SELECT doc_facility FROM physicians"));
+                Assert.Equal("1;1;", Rows(db, "SELECT xclient_facility FROM xclient"));
+                Assert.Equal("M1,1;M2,1;M3,1;", Rows(db, "SELECT pt_mrn, pt_facility FROM patient ORDER BY pt_mrn"));
             }
         }
 
@@ -260,47 +341,58 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
         }
 
         /// <summary>
-        /// What the form reads at start: xLab.xml (under CommonAppData, put back at Dispose), the
-        /// service MYSQL_TORSALOR in a service table of its own, and the query-server stand-in on a
-        /// free port, named by an xQueryClient.xml of its own.
+        /// What the form reads at start: xLab.xml naming the database, the service MYSQL_TORSALOR
+        /// in a service table of its own (SERVICE_MANAGER_DIR), and the query-server stand-in on a
+        /// free port, named by xQueryClient.xml; the files are made in a folder of their own. For
+        /// a form in this process, xLab.xml goes to its place under CommonAppData (put back at
+        /// Dispose) and MySqlClient reads that xQueryClient.xml.
         /// </summary>
         private sealed class Env : IDisposable
         {
+            public readonly string Dir = TestUtil.NewTempDir();
             private readonly string m_xml = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "xLab", "xLab.xml");
+            private readonly bool m_inProcess;
             private readonly byte[] m_old;
             private readonly Process m_server;
 
-            public Env(TestDb db_)
+            public Env(TestDb db_, bool inProcess_)
             {
-                string t = TestUtil.NewTempDir();
-                Directory.CreateDirectory(Path.Combine(t, "svc"));
-                File.WriteAllText(Path.Combine(t, "svc", "MYSQL_TORSALOR.service"), "Name=MYSQL_TORSALOR\n");
-                Environment.SetEnvironmentVariable("SERVICE_MANAGER_DIR", Path.Combine(t, "svc"));
-
-                m_old = File.Exists(m_xml) ? File.ReadAllBytes(m_xml) : null;
-                Write(m_xml, "<xLab><db><url>" + TestDb.Host + "</url><user>" + TestDb.User + "</user><database>" + db_.Name + "</database><port>" + TestDb.Port +
-                    "</port><password>" + TestDb.Password + ";SslMode=Disabled</password></db></xLab>");
+                Directory.CreateDirectory(Path.Combine(Dir, "svc"));
+                File.WriteAllText(Path.Combine(Dir, "svc", "MYSQL_TORSALOR.service"), "Name=MYSQL_TORSALOR\n");
+                string xlab = "<xLab><db><url>" + TestDb.Host + "</url><user>" + TestDb.User + "</user><database>" + db_.Name + "</database><port>" + TestDb.Port +
+                    "</port><password>" + TestDb.Password + ";SslMode=Disabled</password></db></xLab>";
+                File.WriteAllText(Path.Combine(Dir, "xLab.xml"), xlab);
 
                 int port = TestUtil.FreePort();
-                string qs = Path.Combine(t, "xQueryServer.xml");
+                string qs = Path.Combine(Dir, "xQueryServer.xml");
                 File.WriteAllText(qs, string.Format("<xQueryServer><qs><qsport>{0}</qsport></qs><db><url>{1}</url><database>{2}</database><user>{3}</user><port>{4}</port><password>{5}</password></db></xQueryServer>",
                     port, TestDb.Host, db_.Name, TestDb.User, TestDb.Port, TestDb.Password));
                 m_server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.Bin, "QueryServer.exe") + "\" \"" + qs + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
                 Assert.True(TestUtil.WaitForPort(port, m_server), "QueryServer");
-                QueryClient.Xmlpath = Path.Combine(t, "xQueryClient.xml");
-                File.WriteAllText(QueryClient.Xmlpath, "<xQueryClient><qs><qsip>127.0.0.1</qsip><qsport>" + port + "</qsport></qs></xQueryClient>");
+                File.WriteAllText(Path.Combine(Dir, "xQueryClient.xml"), "<xQueryClient><qs><qsip>127.0.0.1</qsip><qsport>" + port + "</qsport></qs></xQueryClient>");
+
+                m_inProcess = inProcess_;
+                if (m_inProcess)
+                {
+                    Environment.SetEnvironmentVariable("SERVICE_MANAGER_DIR", Path.Combine(Dir, "svc"));
+                    QueryClient.Xmlpath = Path.Combine(Dir, "xQueryClient.xml");
+                    m_old = File.Exists(m_xml) ? File.ReadAllBytes(m_xml) : null;
+                    Write(m_xml, Encoding.UTF8.GetBytes(xlab));
+                }
             }
 
-            private static void Write(string path_, string text_)
+            private static void Write(string path_, byte[] bytes_)
             {
-                TestUtil.Sh(text_ == null ? "rm -f $0" : "mkdir -p ${0%/*} && cat > $0", path_, text_ == null ? null : Encoding.UTF8.GetBytes(text_));
+                TestUtil.Sh(bytes_ == null ? "rm -f $0" : "mkdir -p ${0%/*} && cat > $0", path_, bytes_);
             }
 
             public void Dispose()
             {
-                Write(m_xml, m_old == null ? null : Encoding.UTF8.GetString(m_old));
+                if (m_inProcess)
+                    Write(m_xml, m_old);
                 m_server.Kill();
                 m_server.WaitForExit(5000);
+                Directory.Delete(Dir, true);
             }
         }
     }
