@@ -589,7 +589,6 @@ namespace MigrateToxLab20
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(1010, 660);
             this.Controls.Add(this.gb_Migration);
-            this.Controls.Add(this.rtb_Progress);
             this.Controls.Add(this.lbl_LogFile);
             this.Controls.Add(this.gb_PickFacility);
             this.Controls.Add(this.gb_FacilityInfo);
@@ -600,6 +599,8 @@ namespace MigrateToxLab20
             this.Controls.Add(this.gb_UserStations);
             this.Controls.Add(this.gb_Finish);
             this.Controls.Add(this.gb_MigrationDone);
+            // Last, so behind the panels it overlaps (the grid screens reach below its top).
+            this.Controls.Add(this.rtb_Progress);
             this.Name = "MigrateTo20";
             this.Text = "Migrate to xLab Version 20";
             this.Shown += new System.EventHandler(this.MigrateTo20_Shown);

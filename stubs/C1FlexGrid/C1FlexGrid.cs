@@ -234,6 +234,8 @@ namespace C1.Win.C1FlexGrid
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            if (m_editCol != null)
+                FinishEdit(m_editCol.Editor);
             int row = e.Y / RowHeight;
             MouseRow = row < Rows.Count ? row : -1;
             List<Column> cols = VisibleCols();
