@@ -186,8 +186,9 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
 
                 Field<GenericComboBoxEx>("gcb_DefaultFacility").Set(1, eBsAdditions.Select);
                 Field<Button>("btn_Finish").PerformClick();
-                Pump(() => Shows("gb_MigrationDone"), "done screen; log:\n" + File.ReadAllText(Field<string>("m_LogFile")));
+                Pump(() => Shows("gb_MigrationDone"), "done screen");
                 m_form.Dispose();
+                File.Delete(Field<string>("m_LogFile"));
 
                 Check(db);
             }
