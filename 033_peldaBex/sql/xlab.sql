@@ -169,6 +169,12 @@ CREATE TABLE refrngnum (
     refrng_dev int
 );
 
+-- The numeric reference ranges of a result, as PatientHelper.calcRefRange reads them.
+CREATE TABLE xrsref (
+    x_rs int,
+    x_refrng int
+);
+
 CREATE TABLE deltarng (
     delta_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
     delta_rsid int,
@@ -1187,6 +1193,18 @@ CREATE TABLE errorlog (
     err_statline varchar(64)
 );
 
+-- The database's versions, one row per upgrade (VersionModel; 023 reads the latest).
+CREATE TABLE versions (
+    ver_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ver_dt datetime(6),
+    ver_who varchar(64),
+    ver_major varchar(16),
+    ver_minor varchar(16),
+    ver_build varchar(16),
+    ver_revision varchar(16),
+    ver_type int
+);
+
 -- Web portal clients and what each is offered: tests, physicians and ICD codes (xPortalHelper, BuildCompendium).
 CREATE TABLE xPortalClient (
     idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -1251,15 +1269,52 @@ CREATE TABLE dsqueue (
     dsq_facility int
 );
 
--- 023 facility split
--- Links of results to their numeric reference ranges (read by 023's Finish).
-CREATE TABLE IF NOT EXISTS xrsref (
-    x_rs int,
-    x_refrng int
+-- qc, labels, astm
+-- A QC cup on a workstation (QAHelper) and the results measured from it, and the QC history of a
+-- material on an instrument for one result, each run with its deviation from the target mean and
+-- the Westgard rules it broke.
+CREATE TABLE qccup (
+    qcc_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    qcc_qcmid int,
+    qcc_instid int,
+    qcc_cup varchar(32),
+    qcc_seq varchar(16),
+    qcc_traycup varchar(16),
+    qcc_wid int,
+    qcc_status varchar(8),
+    qcc_dtcreated datetime,
+    qcc_referenceby int NOT NULL DEFAULT 0
 );
-
--- FaxQueueModel: the queue of faxes to send.
-CREATE TABLE IF NOT EXISTS faxque (
+CREATE TABLE qccresults (
+    qccr_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    qccr_qccid int,
+    qccr_rsid int,
+    qccr_status varchar(8),
+    qccr_result varchar(32),
+    qccr_dtrun datetime,
+    qccr_sd varchar(32),
+    qccr_wg varchar(64),
+    qccr_comments text
+);
+CREATE TABLE qcresults (
+    qcr_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    qcr_qcmid int,
+    qcr_instid int,
+    qcr_rsid int,
+    qcr_dtrun datetime,
+    qcr_status varchar(8),
+    qcr_result varchar(32),
+    qcr_wgviol varchar(64),
+    qcr_sd varchar(32),
+    qcr_user int
+);
+-- A workstation's label printer, label script and label count (WorkstationHelper reads them with
+-- the workstation).
+ALTER TABLE workstations ADD COLUMN IF NOT EXISTS w_labelprinter int, ADD COLUMN IF NOT EXISTS w_labelscript int, ADD COLUMN IF NOT EXISTS w_labelscount int;
+-- fax, print, portal
+-- The fax queue that FaxReportOut fills (class faxque) and FaxQueueModel reads: one row per fax
+-- number, fax_data holding the rendered PDF.
+CREATE TABLE faxque (
     idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
     fax_status varchar(16),
     fax_priority int,
@@ -1267,8 +1322,43 @@ CREATE TABLE IF NOT EXISTS faxque (
     fax_phone varchar(32),
     fax_sid int,
     fax_destdevice varchar(64),
-    fax_message text,
+    fax_message varchar(255),
     fax_messageUid varchar(64),
-    fax_data longblob,
-    fax_facility int
+    fax_facility int,
+    fax_data longblob
 );
+
+-- The web portal's required fields (xPortalHelper): the defaults and each client's copy.
+CREATE TABLE xportalrequireddefault (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    clientUid varchar(64),
+    screen varchar(32),
+    field_description varchar(128),
+    field_tag varchar(64),
+    field_default varchar(128),
+    field_required tinyint(1)
+);
+
+CREATE TABLE xportalrequired (
+    idx int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    clientUid varchar(64),
+    screen varchar(32),
+    field_description varchar(128),
+    field_tag varchar(64),
+    field_default varchar(128),
+    field_required tinyint(1)
+);
+
+-- sample, login
+-- Number counters of AutoNumberModel (ACCNO, MRN, VISIT, CONTAINER, CUP, UNMATCHED, <inst>_SEQ):
+-- an_num is the last number given, an_max the end of the range.
+CREATE TABLE autonum (
+    an_id varchar(16) NOT NULL PRIMARY KEY,
+    an_num varchar(16),
+    an_max varchar(16),
+    an_start varchar(16),
+    an_wrap tinyint(1)
+);
+
+-- WorkstationHelper names the table Workstations, which a Windows server matches to workstations.
+CREATE VIEW Workstations AS SELECT * FROM workstations;
