@@ -54,12 +54,14 @@ namespace peldaBex
                     device = DeviceModel.Persistent.Find(d => d.dev_guid == dr.ToDbString("fax_destdevice")),
                     dev_facility = DeviceModel.Persistent.Find(d => d.dev_guid == dr.ToDbString("fax_destdevice"))?.dev_facility
                 };
-                // fax_data is read only when the query selected that column and the value is a
-                // byte array; otherwise it stays null. It is stored compressed (see SetQuery).
+                // fax_data is copied only when the query selected that column and the value is a
+                // byte array; otherwise it stays null.
                 var blob = dt_.Columns.Contains("fax_data") ? dr["fax_data"] as byte[] : null;
                 if (blob != null)
                 {
-                    item.fax_data = Compression.Decompress(blob);
+                    int len = blob.Length;
+                    item.fax_data = new byte[len];
+                    System.Buffer.BlockCopy(blob, 0, item.fax_data, 0, len);
                 }
 
                 model_.lDto.Add(item);
@@ -317,11 +319,11 @@ And fax_dt <= '{end}'";
             sQuery += " ,fax_destdevice = " + dbSQL.SetAndAdd("@DestDev",Dto_.fax_destdevice,dbSQL);
             sQuery += " ,fax_message = " + dbSQL.SetAndAdd("@Msg",Dto_.fax_message,dbSQL);
             sQuery += " ,fax_facility = " + dbSQL.SetAndAdd("@Facility", Dto_.fax_facility, dbSQL);
-            // fax_data is always written, compressed, through the client's binary blob channel,
-            // not as a normal parameter; the Data_Blob flag sets that channel.
+            // fax_data is always written, as it is read (the PDF FaxReportOut queues), through the
+            // client's binary blob channel, not as a normal parameter; the Data_Blob flag sets that
+            // channel.
             sQuery += @" ,fax_data = @DataBlob";
-            byte[] blobC = Compression.Compress(Dto_.fax_data);
-            dbSQL.ClientRequest.BinaryBlob = blobC;
+            dbSQL.ClientRequest.BinaryBlob = Dto_.fax_data;
             dbSQL.AddWithValue("Data_Blob", "true");
             if (!fNew)
                 sQuery += " Where idx = " + dbSQL.SetAndAdd("@IDX", Dto_.idx, dbSQL);

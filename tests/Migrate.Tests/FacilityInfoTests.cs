@@ -134,10 +134,9 @@ INSERT INTO results (r_sid, r_rsid, r_type) VALUES (1,2,11),(1,3,10);
             {
                 using (var cn = new MySql.Data.MySqlClient.MySqlConnection(db.Connection))
                 {
-                    // The fax document is stored compressed, as FaxQueueModel writes it.
                     cn.Open();
                     var script = new MySql.Data.MySqlClient.MySqlCommand(Data, cn);
-                    script.Parameters.AddWithValue("@fax", peldaBex.Compression.Compress(Encoding.UTF8.GetBytes("fax page")));
+                    script.Parameters.AddWithValue("@fax", Encoding.UTF8.GetBytes("%PDF fax page"));
                     script.ExecuteNonQuery();
                 }
                 m_form = new MigrateTo20(new[] { "--facilityinfo" });
@@ -324,7 +323,7 @@ exec mono ""$BIN/MigrateToxLab20.exe"" --facilityinfo
 
             Assert.Equal("Tube,1;Generic,null;Generic,1;Generic,2;", Rows(db_, "SELECT lbl_name, lbl_facility FROM lblscript ORDER BY lbl_id"));
             Assert.Equal("2;", Rows(db_, "SELECT fax_facility FROM faxque"));
-            Assert.Equal("fax page", Encoding.UTF8.GetString(peldaBex.Compression.Decompress((byte[])db_.Scalar("SELECT fax_data FROM faxque"))));
+            Assert.Equal("%PDF fax page", Encoding.UTF8.GetString((byte[])db_.Scalar("SELECT fax_data FROM faxque")));
 
             // Limits and cutoffs of the screen (TH) and confirmation (D) results, for the
             // instrument that equates them and for -3; reference ranges, delta ranges and alpha
