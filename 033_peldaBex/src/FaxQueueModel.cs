@@ -319,11 +319,11 @@ And fax_dt <= '{end}'";
             sQuery += " ,fax_destdevice = " + dbSQL.SetAndAdd("@DestDev",Dto_.fax_destdevice,dbSQL);
             sQuery += " ,fax_message = " + dbSQL.SetAndAdd("@Msg",Dto_.fax_message,dbSQL);
             sQuery += " ,fax_facility = " + dbSQL.SetAndAdd("@Facility", Dto_.fax_facility, dbSQL);
-            // fax_data is always written, compressed, through the client's binary blob channel,
-            // not as a normal parameter; the Data_Blob flag sets that channel.
+            // fax_data is always written, as it is read (the PDF FaxReportOut queues), through the
+            // client's binary blob channel, not as a normal parameter; the Data_Blob flag sets that
+            // channel.
             sQuery += @" ,fax_data = @DataBlob";
-            byte[] blobC = Compression.Compress(Dto_.fax_data);
-            dbSQL.ClientRequest.BinaryBlob = blobC;
+            dbSQL.ClientRequest.BinaryBlob = Dto_.fax_data;
             dbSQL.AddWithValue("Data_Blob", "true");
             if (!fNew)
                 sQuery += " Where idx = " + dbSQL.SetAndAdd("@IDX", Dto_.idx, dbSQL);
