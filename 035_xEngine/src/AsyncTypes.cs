@@ -11,15 +11,16 @@ namespace AsyncTypes
         Busy,
         Work,
         running,
-        Processing,
         Progress,
         changed,
-        Info,
         Information,
         Error,
         aborted,
         Stop,
-        Done,
-        Completed
+        Completed,
+        // The names another generation of the callers gives the same states.
+        Info = Start,
+        Processing = Work,
+        Done = Stop
     }
 }
