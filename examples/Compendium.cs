@@ -20,9 +20,7 @@ namespace Examples
                 Console.WriteLine("usage: Examples.exe compendium <out folder> [connection string]");
                 return 1;
             }
-            if (args.Length > 2)
-                readXML.Instance.connstr = args[2];
-            else if (!readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml"))
+            if (!UseDatabase(args, 2))
                 return 2;
 
             var clients = new xPortalHelper().ReadxPortalClients();

@@ -32,9 +32,7 @@ namespace Examples
                 Console.WriteLine("usage: Examples.exe email <accession> [connection string]");
                 return 1;
             }
-            if (args.Length > 2)
-                readXML.Instance.connstr = args[2];
-            else if (!readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml"))
+            if (!UseDatabase(args, 2))
                 return 2;
 
             Logger log = new Logger(new EmailLogContext());

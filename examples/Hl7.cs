@@ -22,9 +22,7 @@ namespace Examples
                 Console.WriteLine("usage: Examples.exe hl7 <accession> <host device id> [connection string]");
                 return 1;
             }
-            if (args.Length > 3)
-                readXML.Instance.connstr = args[3];
-            else if (!readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml"))
+            if (!UseDatabase(args, 3))
                 return 2;
 
             Sample sample = new PatientHelper().readSample(args[1], null);

@@ -1,5 +1,6 @@
 using System;
 using xEngine.Framework;
+using peldaBex;
 
 namespace Examples
 {
@@ -30,6 +31,20 @@ namespace Examples
             bool ok = new RunMySqlScript.RunSqlScript().ExecuteMySqlScript(args[1], parms, Print);
             Console.WriteLine("Result: " + ok);
             return ok ? 0 : 2;
+        }
+
+        /// <summary>
+        /// Points the old-generation helpers at the connection string args_[index_] when it is given,
+        /// else at the database of TorsaLor/xLab/xLab.xml; false when that can't be read.
+        /// </summary>
+        static bool UseDatabase(string[] args_, int index_)
+        {
+            if (args_.Length > index_)
+            {
+                readXML.Instance.connstr = args_[index_];
+                return true;
+            }
+            return readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml");
         }
 
         static void Print(AsyncTypes.State state_, string msg_, long total_, long done_)

@@ -24,9 +24,7 @@ namespace Examples
                 Console.WriteLine("usage: Examples.exe labels <accession> <label printer alias> [connection string]");
                 return 1;
             }
-            if (args.Length > 3)
-                readXML.Instance.connstr = args[3];
-            else if (!readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml"))
+            if (!UseDatabase(args, 3))
                 return 2;
 
             PatientHelper ph = new PatientHelper();

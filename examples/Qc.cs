@@ -20,9 +20,7 @@ namespace Examples
                 Console.WriteLine("usage: Examples.exe qc <QC cup id> <result id> <value,value,...> [connection string]");
                 return 1;
             }
-            if (args.Length > 4)
-                readXML.Instance.connstr = args[4];
-            else if (!readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml"))
+            if (!UseDatabase(args, 4))
                 return 2;
 
             QAHelper qa = new QAHelper();
