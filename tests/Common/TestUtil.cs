@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using MySql.Data.MySqlClient;
 
@@ -211,6 +212,31 @@ namespace Enterprise.Tests
                 cn.Open();
                 new MySqlScript(cn, File.ReadAllText(path_)).Execute();
             }
+        }
+
+        /// <summary>
+        /// Starts the query-server stand-in (bin/QueryServer.exe) serving this database on the
+        /// loopback port_ and waits until it listens; throws with its output if it does not.
+        /// </summary>
+        public Process StartQueryServer(int port_)
+        {
+            string xml = Path.Combine(TestUtil.NewTempDir(), "xQueryServer.xml");
+            File.WriteAllText(xml, string.Format("<xQueryServer><qs><qsport>{0}</qsport></qs><db><url>{1}</url><database>{2}</database><user>{3}</user><port>{4}</port><password>{5}</password></db></xQueryServer>",
+                port_, Host, Name, User, Port, Password));
+            var log = new StringBuilder();
+            var server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.Bin, "QueryServer.exe") + "\" \"" + xml + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            server.OutputDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
+            server.ErrorDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            if (!TestUtil.WaitForPort(port_, server))
+                throw new InvalidOperationException("QueryServer did not start: " + log);
+            return server;
         }
 
         private static void Exec(string connection_, string sql_)

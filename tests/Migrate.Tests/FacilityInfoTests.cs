@@ -364,11 +364,7 @@ exec mono ""$BIN/MigrateToxLab20.exe"" --facilityinfo
                 File.WriteAllText(Path.Combine(Dir, "xLab.xml"), xlab);
 
                 int port = TestUtil.FreePort();
-                string qs = Path.Combine(Dir, "xQueryServer.xml");
-                File.WriteAllText(qs, string.Format("<xQueryServer><qs><qsport>{0}</qsport></qs><db><url>{1}</url><database>{2}</database><user>{3}</user><port>{4}</port><password>{5}</password></db></xQueryServer>",
-                    port, TestDb.Host, db_.Name, TestDb.User, TestDb.Port, TestDb.Password));
-                m_server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.Bin, "QueryServer.exe") + "\" \"" + qs + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-                Assert.True(TestUtil.WaitForPort(port, m_server), "QueryServer");
+                m_server = db_.StartQueryServer(port);
                 File.WriteAllText(Path.Combine(Dir, "xQueryClient.xml"), "<xQueryClient><qs><qsip>127.0.0.1</qsip><qsport>" + port + "</qsport></qs></xQueryClient>");
 
                 m_inProcess = inProcess_;

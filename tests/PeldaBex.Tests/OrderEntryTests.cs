@@ -28,12 +28,7 @@ exec mono ""$BIN/Examples.exe"" ""$@""
         {
             m_db.LoadScript(Path.Combine(TestUtil.Root, "tests", "PeldaBex.Tests", "PersistentRows.sql"));
             m_db.LoadScript(Path.Combine(TestUtil.Root, "tests", "PeldaBex.Tests", "OrderEntryRows.sql"));
-            string xml = Path.Combine(TestUtil.NewTempDir(), "xQueryServer.xml");
-            File.WriteAllText(xml, string.Format("<xQueryServer><qs><qsport>{0}</qsport></qs><db><url>{1}</url><database>{2}</database><user>{3}</user><port>{4}</port><password>{5}</password></db></xQueryServer>",
-                m_port, TestDb.Host, m_db.Name, TestDb.User, TestDb.Port, TestDb.Password));
-            m_server = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.Bin, "QueryServer.exe") + "\" \"" + xml + "\"")
-                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            Assert.True(TestUtil.WaitForPort(m_port, m_server), "QueryServer did not start");
+            m_server = m_db.StartQueryServer(m_port);
         }
 
         private RunResult Run(params string[] args_)

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using Enterprise.Tests;
 using MySqlClient;
 
@@ -16,7 +15,6 @@ namespace QueryPath.Tests
         public readonly TestDb Db = new TestDb("querypath");
         public readonly int Port = TestUtil.FreePort();
         private readonly Process m_server;
-        private readonly StringBuilder m_log = new StringBuilder();
 
         public QueryServerFixture()
         {
@@ -24,23 +22,7 @@ namespace QueryPath.Tests
             Db.Exec("CREATE TABLE autonum (an_type INT PRIMARY KEY, an_next INT)");
             Db.Exec("CREATE TABLE notes (id INT AUTO_INCREMENT PRIMARY KEY, txt VARCHAR(50), n INT NULL, d DATETIME NULL, amt DECIMAL(8,2) NULL, flag TINYINT(1) NULL, data LONGBLOB NULL)");
 
-            string xml = Path.Combine(TestUtil.NewTempDir(), "xQueryServer.xml");
-            File.WriteAllText(xml, string.Format("<xQueryServer><qs><qsport>{0}</qsport></qs><db><url>{1}</url><database>{2}</database><user>{3}</user><port>{4}</port><password>{5}</password></db></xQueryServer>",
-                Port, TestDb.Host, Db.Name, TestDb.User, TestDb.Port, TestDb.Password));
-            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(TestUtil.Bin, "QueryServer.exe") + "\" \"" + xml + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            m_server = Process.Start(psi);
-            m_server.OutputDataReceived += (s, e) => { lock (m_log) m_log.AppendLine(e.Data); };
-            m_server.ErrorDataReceived += (s, e) => { lock (m_log) m_log.AppendLine(e.Data); };
-            m_server.BeginOutputReadLine();
-            m_server.BeginErrorReadLine();
-            if (!TestUtil.WaitForPort(Port, m_server))
-                throw new InvalidOperationException("QueryServer did not start: " + m_log);
-
+            m_server = Db.StartQueryServer(Port);
             WriteClientXml(Port);
             // The first proxy builds the process-wide socket pool from the file just written.
             new MySqlClientProxy().Dispose();
