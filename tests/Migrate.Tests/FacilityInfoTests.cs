@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows.Forms;
 using C1.Win.C1FlexGrid;
 using Enterprise.Tests;
+using LisTools.Tests;
 using MigrateToxLab20;
 using MySqlClient;
 using xWidgets;
@@ -350,42 +351,31 @@ exec mono ""$BIN/MigrateToxLab20.exe"" --facilityinfo
         private sealed class Env : IDisposable
         {
             public readonly string Dir = TestUtil.NewTempDir();
-            private readonly string m_xml = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "xLab", "xLab.xml");
-            private readonly bool m_inProcess;
-            private readonly byte[] m_old;
+            private readonly SettingsFile m_settings;
             private readonly Process m_server;
 
             public Env(TestDb db_, bool inProcess_)
             {
                 Directory.CreateDirectory(Path.Combine(Dir, "svc"));
                 File.WriteAllText(Path.Combine(Dir, "svc", "MYSQL_TORSALOR.service"), "Name=MYSQL_TORSALOR\n");
-                string xlab = "<xLab><db><url>" + TestDb.Host + "</url><user>" + TestDb.User + "</user><database>" + db_.Name + "</database><port>" + TestDb.Port +
-                    "</port><password>" + TestDb.Password + ";SslMode=Disabled</password></db></xLab>";
+                string xlab = SettingsFile.DbXml("xLab", db_.Name);
                 File.WriteAllText(Path.Combine(Dir, "xLab.xml"), xlab);
 
                 int port = TestUtil.FreePort();
                 m_server = db_.StartQueryServer(port);
                 File.WriteAllText(Path.Combine(Dir, "xQueryClient.xml"), "<xQueryClient><qs><qsip>127.0.0.1</qsip><qsport>" + port + "</qsport></qs></xQueryClient>");
 
-                m_inProcess = inProcess_;
-                if (m_inProcess)
+                if (inProcess_)
                 {
                     Environment.SetEnvironmentVariable("SERVICE_MANAGER_DIR", Path.Combine(Dir, "svc"));
                     QueryClient.Xmlpath = Path.Combine(Dir, "xQueryClient.xml");
-                    m_old = File.Exists(m_xml) ? File.ReadAllBytes(m_xml) : null;
-                    Write(m_xml, Encoding.UTF8.GetBytes(xlab));
+                    m_settings = new SettingsFile("TorsaLor", "xLab", "xLab.xml", xlab);
                 }
-            }
-
-            private static void Write(string path_, byte[] bytes_)
-            {
-                TestUtil.Sh(bytes_ == null ? "rm -f $0" : "mkdir -p ${0%/*} && cat > $0", path_, bytes_);
             }
 
             public void Dispose()
             {
-                if (m_inProcess)
-                    Write(m_xml, m_old);
+                m_settings?.Dispose();
                 m_server.Kill();
                 m_server.WaitForExit(5000);
                 Directory.Delete(Dir, true);
