@@ -253,6 +253,14 @@ namespace peldaBex
                 if (dt.Rows.Count == 0)
                     return sam;
                 setSampleClass(dt.Rows[0], sam);
+                // The copy-to physicians of the sample, which the fax, e-mail and report outputs walk.
+                db.command.Parameters.AddWithValue("@Sid", sam.s_id.Get());
+                foreach (DataRow row in db.dtQuery("Select x_docid From xsamptodoc Where x_sid=@Sid").Rows)
+                {
+                    int docid = Convert.ToInt32(row["x_docid"]);
+                    sam.copyTo.Add(new DOCSELECT { doc_id = docid, doc_name = new PhysicianHelper().makePhysicianName(docid), status = eStatus.Existing });
+                }
+                MySQLHelper.clearParameters(db);
             }
             catch (Exception eek)
             {

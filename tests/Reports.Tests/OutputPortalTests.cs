@@ -11,7 +11,7 @@ namespace Reports.Tests
     /// The final report of a sample faxed and printed as the data server outputs it, and a
     /// location set up as a web portal client. The database is the query server's (FaxQueueModel
     /// reads the fax queue through it) with xlab.sql's tables: sample A100 is verified for the
-    /// validated fax of its ordering physician, A200 for a physician whose fax is not validated,
+    /// validated fax of its ordering physician and of its copy-to physician, A200 for a physician whose fax is not validated,
     /// A300 is not verified yet.
     /// </summary>
     public class OutputPortalTests : IClassFixture<QueryServerFixture>, IDisposable
@@ -38,32 +38,34 @@ namespace Reports.Tests
                     "INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('Drug_Screen', 'Drug_Screen', 'True', NULL), ('report_type', 'ds_sample', 'True', '" + s_template + "'), ('report_order', 'ds_sample', '1', NULL);" +
                     "INSERT INTO facilities (fid, fcode, fname, ftype, fobs) VALUES (1, 'LAB', 'Main Lab', 0, 0);" +
                     "INSERT INTO locations (loc_id, loc_code, loc_name, loc_city, loc_state, loc_fax, loc_faxvalidate, loc_guid) VALUES (4, 'NORTH', 'North Clinic', 'Springfield', 'IL', '555-0104', 0, '{4e4e4e4e-0000-4000-8000-000000000004}'), (6, 'SOUTH', 'South Clinic', 'Salem', 'IL', NULL, 0, '{56565656-0000-4000-8000-000000000006}');" +
-                    "INSERT INTO physicians (doc_id, doc_code, doc_fname, doc_middlename, doc_lname, doc_upin, doc_fax, doc_faxvalidate, doc_location) VALUES (3, 'D3', 'Ann', 'B', 'Smith', 'U333', '555-0103', 1, 4), (5, 'D5', 'Bob', 'C', 'Jones', 'U555', '555-0105', 0, 4);" +
+                    "INSERT INTO physicians (doc_id, doc_code, doc_fname, doc_middlename, doc_lname, doc_upin, doc_fax, doc_faxvalidate, doc_location) VALUES (3, 'D3', 'Ann', 'B', 'Smith', 'U333', '555-0103', 1, 4), (5, 'D5', 'Bob', 'C', 'Jones', 'U555', '555-0105', 0, 4), (9, 'D9', 'Cy', NULL, 'Copper', 'U999', '555-0109', 1, NULL);" +
+                    "INSERT INTO xsamptodoc (x_sid, x_docid) VALUES (1, 9);" +
                     "INSERT INTO patient (pt_mrn, pt_fname, pt_lname, pt_sex, pt_dob) VALUES ('M1', 'Jo', 'Doe', 'F', '1980-05-06'); INSERT INTO visit (v_id, v_ptmrn, v_dtadmit) VALUES ('V1', 'M1', NOW());" +
                     "INSERT INTO samples (s_id, s_accno, s_visit, s_dtordered, s_dtcollected, s_dtreceived, s_status, s_orderphysician, s_orderlocation) VALUES (1, 'A100', 'V1', NOW(), NOW(), NOW(), 'V', 3, 4), (2, 'A200', 'V1', NOW(), NOW(), NOW(), 'V', 5, 4), (3, 'A300', 'V1', NOW(), NOW(), NOW(), 'P', 3, 4);" +
                     "INSERT INTO teststatic (ts_id, ts_code, ts_name, ts_noreport) VALUES (1, 'GLU', 'Glucose', 0), (2, 'NA', 'Sodium', 0); INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (1, 'N');" +
                     "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_units, rs_type, rs_dp) VALUES (1, 'GLU', 'Glucose', 'mg/dL', 1, 0); INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 1);" +
                     "INSERT INTO orders (o_id, o_sid, o_vid, o_testid, o_status, o_dtordered, o_dtverified, o_dtcollected) VALUES (1, 1, 'V1', 1, 'V', NOW(), NOW(), NOW()), (2, 2, 'V1', 1, 'V', NOW(), NOW(), NOW()), (3, 3, 'V1', 1, 'P', NOW(), NULL, NOW());" +
                     "INSERT INTO results (r_id, r_sid, r_rsid, r_status, r_type, r_raw, r_units, r_refflag, r_range, r_dtverified) VALUES (1, 1, 1, 'V', 0, '105', 'mg/dL', 'H', '70-100', NOW()), (2, 2, 1, 'V', 0, '90', 'mg/dL', '', '70-100', NOW()), (3, 3, 1, 'P', 0, '95', 'mg/dL', '', '70-100', NULL);" +
-                    // A local report printer (type 2) and a fax (type 4) for the ordering physician and location (flags 0x20, 0x100);
-                    // the sample's final report is due on each.
-                    "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (7, '{77777777-0000-4000-8000-000000000007}', 'FrontDesk', 2, 1), (8, '{88888888-0000-4000-8000-000000000008}', 'LabFax', 4, 1);" +
-                    "INSERT INTO reportprinters (rpd_devid, rpd_auto, rpd_flags, rpd_dt) VALUES (7, 1, 0, NOW()); INSERT INTO faxes (fax_devid, fax_auto, fax_flags, fax_dt) VALUES (8, 1, 288, NOW());" +
-                    "INSERT INTO soutlist (so_sid, so_devid, so_dt, so_outtype, so_rpttype) VALUES (1, 7, '0001-01-01', 2, 0), (1, 8, '0001-01-01', 2, 0);" +
+                    // A local and a remote report printer (type 2) and a fax (type 4) for the ordering and copy-to physician
+                    // and the ordering location (flags 0x20, 0x80, 0x100); the sample's final report is due on each.
+                    "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (7, '{77777777-0000-4000-8000-000000000007}', 'FrontDesk', 2, 1), (8, '{88888888-0000-4000-8000-000000000008}', 'LabFax', 4, 1), (9, '{99999999-0000-4000-8000-000000000009}', 'Branch', 2, 2);" +
+                    "INSERT INTO reportprinters (rpd_devid, rpd_auto, rpd_flags, rpd_dt) VALUES (7, 1, 0, NOW()), (9, 1, 0, NOW()); INSERT INTO faxes (fax_devid, fax_auto, fax_flags, fax_dt) VALUES (8, 1, 416, NOW());" +
+                    "INSERT INTO soutlist (so_sid, so_devid, so_dt, so_outtype, so_rpttype) VALUES (1, 7, '0001-01-01', 2, 0), (1, 8, '0001-01-01', 2, 0), (1, 9, '0001-01-01', 2, 0);" +
                     "INSERT INTO xportalrequireddefault (clientUid, screen, field_description, field_tag, field_default, field_required) VALUES ('', 'patient', 'Sex', 'pt_sex', 'U', 1);");
             }
         }
 
         [Fact]
-        public void FaxJobQueuesTheReportForTheValidatedFaxOfTheOrderingPhysician()
+        public void FaxJobQueuesTheReportForTheValidatedFaxesOfTheOrderingAndCopyToPhysicians()
         {
             RunResult r = TestUtil.Run("Examples.exe", new[] { "fax", "A100", "8", m_fx.Db.Connection });
 
             Assert.True(r.ExitCode == 0, r.ToString());
-            // Only the physician's fax is validated: one entry, read back by FaxQueueModel.
+            // The location's fax is not validated: an entry per physician, read back by FaxQueueModel.
             Assert.Matches(@"(?m)^fax \d+ new to '555-0103': \d+ bytes PDF $", r.Output);
-            Assert.Contains("1 faxes queued for A100", r.Output);
-            Assert.Equal("{88888888-0000-4000-8000-000000000008}", m_fx.Db.Scalar("SELECT fax_destdevice FROM faxque WHERE fax_sid = 1"));
+            Assert.Matches(@"(?m)^fax \d+ new to '555-0109': \d+ bytes PDF $", r.Output);
+            Assert.Contains("2 faxes queued for A100", r.Output);
+            Assert.Equal("{88888888-0000-4000-8000-000000000008}", m_fx.Db.Scalar("SELECT DISTINCT fax_destdevice FROM faxque WHERE fax_sid = 1"));
             Assert.Equal(0L, Convert.ToInt64(m_fx.Db.Scalar("SELECT COUNT(*) FROM soutlist WHERE so_devid = 8 AND so_dt < '2000-01-01'")));
         }
 
@@ -88,6 +90,16 @@ namespace Reports.Tests
             string job = Assert.Single(Directory.GetFiles(Path.Combine(spool, "FrontDesk")));
             Assert.StartsWith("%PDF", File.ReadAllText(job));
             Assert.Equal(0L, Convert.ToInt64(m_fx.Db.Scalar("SELECT COUNT(*) FROM soutlist WHERE so_devid = 7 AND so_dt < '2000-01-01'")));
+        }
+
+        [Fact]
+        public void PrintJobQueuesThePdfForARemotePrinter()
+        {
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "print", "A100", "9", m_fx.Db.Connection });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Matches(@"(?m)^dsqueue \d+ PrintSampleReport New$", r.Output);
+            Assert.Matches(@"(?m)^xwmResults to \{99999999-0000-4000-8000-000000000009\}: \d+ bytes PDF$", r.Output);
         }
 
         [Fact]
