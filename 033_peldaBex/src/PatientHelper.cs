@@ -909,6 +909,8 @@ namespace peldaBex
                         // r_type is cast directly from the column value into ResultTypes.
                         r.r_type = (ResultTypes)res["r_type"];
                         r.r_comment.Set(res["r_comment"]);
+                        r.r_ancil.Set(res["r_ancil"]);
+                        r.r_resultsrequired.Set(res["r_resultrequired"]);
                         r.status = eStatus.Existing;
                         tempsam.resultList.Add(r);
                     }
@@ -994,6 +996,8 @@ namespace peldaBex
                         r.r_ctests.Set(res["r_ctests"]);
                         r.r_type = (ResultTypes)res["r_type"];
                         r.r_comment.Set(res["r_comment"]);
+                        r.r_ancil.Set(res["r_ancil"]);
+                        r.r_resultsrequired.Set(res["r_resultrequired"]);
                         r.status = eStatus.Existing;
                         thisSample.resultList.Add(r);
                     }

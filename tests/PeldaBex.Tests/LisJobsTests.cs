@@ -33,12 +33,14 @@ namespace PeldaBex.Tests
                 "INSERT INTO refrngnum (refrng_id, refrng_rsid, refrng_sex, refrng_low, refrng_high, refrng_criticalhigh) VALUES (7, 1, 'U', 70, 110, 250);" +
                 "INSERT INTO xrsref (x_rs, x_refrng) VALUES (1, 7);" +
                 "INSERT INTO samples (s_id, s_accno, s_visit, s_dtcollected, s_status) VALUES (1, 'R1', 'V1', NOW(), 'R'), (2, 'R2', 'V1', NOW(), 'R'), (3, 'R3', 'V1', NOW(), 'R'), (4, 'R4', 'V1', NOW(), 'R');" +
-                "INSERT INTO results (r_sid, r_rsid, r_type, r_raw, r_status) VALUES (1, 1, 1, '50', 'R'), (2, 1, 1, '85', 'R'), (3, 1, 1, '120', 'R'), (4, 1, 1, '300', 'R');");
+                "INSERT INTO results (r_sid, r_rsid, r_type, r_raw, r_status, r_resultrequired, r_ancil) VALUES (1, 1, 1, '50', 'R', 1, 5), (2, 1, 1, '85', 'R', 1, 5), (3, 1, 1, '120', 'R', 1, 5), (4, 1, 1, '300', 'R', 1, 5);");
 
             RunResult r = TestUtil.Run("Examples.exe", new[] { "reflag", "M1" });
 
             Assert.True(r.ExitCode == 0, r.ToString());
             Assert.Equal("50 LO,85 ,120 HI,300 HH", m_db.Scalar("SELECT GROUP_CONCAT(r_raw, ' ', r_refflag ORDER BY r_sid) FROM results WHERE r_range = '70 to 110'"));
+            // Writing a result back keeps what the row held.
+            Assert.Equal(4L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM results WHERE r_resultrequired = 1 AND r_ancil = 5")));
         }
 
         [Fact]
