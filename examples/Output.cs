@@ -23,7 +23,8 @@ namespace Examples
         /// one sample to a fax device or a report printer as the data server does
         /// (PrintReportOut.outputReportFinal). A fax is queued in faxque for each validated fax
         /// contact (FaxReportOut) and read back with FaxQueueModel through the query server; a
-        /// report is spooled to the printer of the device's name (stubs/Printer). Exit 0 output,
+        /// report is spooled to the printer of the device's name (stubs/Printer), or for a remote
+        /// printer queued in dsqueue as an xwmResults carrying the PDF. Exit 0 output,
         /// 2 no sample, no such device, nothing output (sample not ready, no validated fax number).
         /// </summary>
         public static int Output(string[] args)
@@ -70,7 +71,18 @@ namespace Examples
             }
 
             foreach (DSQueue q in queued)
+            {
                 Console.WriteLine("dsqueue {0} {1} {2}", q.dsq_id.Get(), q.dsq_messagetype, q.dsq_status);
+                // A remote printer's report goes to the print server as a wire message.
+                if (q.dsq_datatype == DSQDataType.WireMessage)
+                {
+                    xWireMessageBase xwm = xWireMessageBase.Deserialize((kvMessageType)q.dsq_data[0], new PacketBuffer(q.dsq_data, xWireMessageBase.HeaderLength));
+                    Console.WriteLine("{0} to {1}: {2} bytes{3}", xwm.GetType().Name, q.dsq_destdevice.Get(),
+                        xwm.BinaryBlob == null ? 0 : xwm.BinaryBlob.Length, IsPdf(xwm.BinaryBlob) ? " PDF" : "");
+                }
+            }
+            if (((xReportPrinter)device).device.dev_location != DeviceLocation.Local)
+                return queued.Count > 0 ? 0 : 2;
             string spool = Path.Combine(Environment.GetEnvironmentVariable(Printer.Spooler.SpoolVariable) ?? "", ((xReportPrinter)device).dev_name.Get());
             string[] jobs = Directory.Exists(spool) ? Directory.GetFiles(spool) : new string[0];
             foreach (string job in jobs)
