@@ -1,6 +1,6 @@
 // Query-server stand-in: replaces the product's QueryServer service (not in this repository),
 // which MySqlClient (part 025) calls through xEngine.Connector.ClientSocket. It listens on
-// 127.0.0.1, reads xwmQueryServerRequest frames, runs each request on MariaDB with MySql.Data
+// every address of this machine (as clients reach the real one by host name), reads xwmQueryServerRequest frames, runs each request on MariaDB with MySql.Data
 // (parameters bound) and answers with an xwmQueryServerResponse frame.
 using System;
 using System.IO;
@@ -53,19 +53,19 @@ namespace QueryServer
                 return 2;
             }
 
-            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            TcpListener listener = new TcpListener(IPAddress.Any, port);
             try
             {
                 listener.Start();
             }
             catch (Exception ex)
             {
-                Console.Error.WriteLine("QueryServer: cannot listen on 127.0.0.1:" + port + ": " + ex.Message);
+                Console.Error.WriteLine("QueryServer: cannot listen on port " + port + ": " + ex.Message);
                 return 3;
             }
 
             QueryRunner runner = new QueryRunner(db.ConnectionString);
-            Console.WriteLine("QueryServer listening on 127.0.0.1:" + port + ", database " + db.Database + " on " + db.Server + ":" + db.Port);
+            Console.WriteLine("QueryServer listening on port " + port + ", database " + db.Database + " on " + db.Server + ":" + db.Port);
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
