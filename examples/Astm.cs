@@ -47,7 +47,7 @@ namespace Examples
             int count = 0;
             foreach (DSQueue q in dsq.readQueueList(true).Where(q => q.dsq_messagetype == DSQMessageType.InstOrder && !queued.Contains(q.dsq_id.Get())))
             {
-                xWireMessageBase order = xWireMessageBase.Deserialize((kvMessageType)q.dsq_data[0], new PacketBuffer(q.dsq_data, xWireMessageBase.HeaderLength));
+                xWireMessageBase order = QueuedMessage(q);
                 Console.WriteLine("{0} {1} for cup {2} to {3}:", order.GetType().Name, q.dsq_status, q.dsq_typeid, q.dsq_destdevice.Get());
                 Console.WriteLine(Encoding.UTF8.GetString(order.BinaryBlob).TrimEnd('\r').Replace("\r", Environment.NewLine));
                 count++;

@@ -38,7 +38,7 @@ namespace Examples
             {
                 if (dsq == null)
                     continue;
-                xWireMessageBase xwm = xWireMessageBase.Deserialize((kvMessageType)dsq.dsq_data[0], new PacketBuffer(dsq.dsq_data, xWireMessageBase.HeaderLength));
+                xWireMessageBase xwm = QueuedMessage(dsq);
                 Console.WriteLine("{0} {1} to {2}:", xwm.GetType().Name, dsq.dsq_status, dsq.dsq_destdevice.Get());
                 Console.WriteLine(Encoding.UTF8.GetString(xwm.BinaryBlob).Replace("\r", Environment.NewLine));
                 count++;

@@ -47,6 +47,14 @@ namespace Examples
             return readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml");
         }
 
+        /// <summary>
+        /// The wire message a dsqueue entry carries (its type in the first byte of the header).
+        /// </summary>
+        static xWireMessageBase QueuedMessage(DSQueue q_)
+        {
+            return xWireMessageBase.Deserialize((kvMessageType)q_.dsq_data[0], new PacketBuffer(q_.dsq_data, xWireMessageBase.HeaderLength));
+        }
+
         static void Print(AsyncTypes.State state_, string msg_, long total_, long done_)
         {
             Console.WriteLine("{0}: {1} ({2} of {3})", state_, msg_, done_, total_);

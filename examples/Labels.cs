@@ -58,7 +58,7 @@ namespace Examples
             }
             foreach (DSQueue q in dsq.readQueueList(true).Where(q => q.dsq_messagetype == DSQMessageType.Label && !queued.Contains(q.dsq_id.Get())))
             {
-                xwmPrint print = (xwmPrint)xWireMessageBase.Deserialize((kvMessageType)q.dsq_data[0], new PacketBuffer(q.dsq_data, xWireMessageBase.HeaderLength));
+                xwmPrint print = (xwmPrint)QueuedMessage(q);
                 Console.WriteLine("xwmPrint {0} to {1}:", q.dsq_status, q.dsq_destdevice.Get());
                 Console.Write(print.StringBlob);
                 count++;

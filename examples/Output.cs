@@ -76,7 +76,7 @@ namespace Examples
                 // A remote printer's report goes to the print server as a wire message.
                 if (q.dsq_datatype == DSQDataType.WireMessage)
                 {
-                    xWireMessageBase xwm = xWireMessageBase.Deserialize((kvMessageType)q.dsq_data[0], new PacketBuffer(q.dsq_data, xWireMessageBase.HeaderLength));
+                    xWireMessageBase xwm = QueuedMessage(q);
                     Console.WriteLine("{0} to {1}: {2} bytes{3}", xwm.GetType().Name, q.dsq_destdevice.Get(),
                         xwm.BinaryBlob == null ? 0 : xwm.BinaryBlob.Length, IsPdf(xwm.BinaryBlob) ? " PDF" : "");
                 }
