@@ -18,14 +18,14 @@ namespace Examples
                 return 1;
             }
             readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml");
-            bool failed = new ReFlagSample().reflagAll(args[1]);
             PatientHelper ph = new PatientHelper();
-            Patient pat = ph.getPatient(args[1]);
-            if (pat == null)
+            if (ph.getPatient(args[1]) == null)
             {
                 Console.WriteLine("no patient " + args[1]);
                 return 2;
             }
+            bool failed = new ReFlagSample().reflagAll(args[1]);
+            Patient pat = ph.getPatient(args[1]);
             foreach (Sample sample in pat.samplist)
             {
                 foreach (DResult r in ph.readResults4SampleID(sample.s_id.Get()))

@@ -41,6 +41,11 @@ namespace PeldaBex.Tests
             Assert.Equal("50 LO,85 ,120 HI,300 HH", m_db.Scalar("SELECT GROUP_CONCAT(r_raw, ' ', r_refflag ORDER BY r_sid) FROM results WHERE r_range = '70 to 110'"));
             // Writing a result back keeps what the row held.
             Assert.Equal(4L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM results WHERE r_resultrequired = 1 AND r_ancil = 5")));
+
+            r = TestUtil.Run("Examples.exe", new[] { "reflag", "NOSUCH" });
+            Assert.True(r.ExitCode == 2, r.ToString());
+            Assert.Contains("no patient NOSUCH", r.Output);
+            Assert.Equal(0L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM locking")));
         }
 
         [Fact]
