@@ -449,7 +449,7 @@ namespace peldaBex
                     SourceDeviceUid = Guid.Parse(device.dev_guid.Get()),
                     BlobType = kvKey.xLabWorksType,
                 };
-                wmResults.StringBlob = data.ToString();
+                wmResults.BinaryBlob = data;
                 byte[] wmBytes = wmResults; //this still got conversted to old Packet buffer automatically!!
                 dsq = new DSQueue();
                 dsq.dsq_status = DSQStatus.New;
@@ -519,7 +519,7 @@ namespace peldaBex
                     SourceDeviceUid = Guid.Parse(device.dev_guid.Get()),
                     BlobType = kvKey.xLabWorksType,
                 };
-                wmResults.StringBlob = data.ToString();
+                wmResults.BinaryBlob = data;
                 byte[] wmBytes = wmResults; //this still got conversted to old Packet buffer automatically!!
                 dsq = new DSQueue();
                 dsq.dsq_status = DSQStatus.New;
