@@ -121,7 +121,7 @@ namespace xPortalDbConfig
                 {
                     read = conn.Query<xPortalInfo>(@"Select *
                         From info 
-                        Where name = ? And value = ?", info_.name, info_.value);
+                        Where name = ? ", info_.name);
                 }
                 else
                 {
