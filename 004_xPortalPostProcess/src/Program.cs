@@ -211,7 +211,9 @@ namespace xPortalPostProcess
             foreach (var label in labels)
             {
                 // Replace matches every occurrence of the text, including ones inside longer
-                // tokens, and a label with a null script throws here.
+                // tokens, and a label with a null script is skipped.
+                if (label.script == null)
+                    continue;
                 label.script = label.script.Replace("BC39", "BC128");
                 m_db.InsertOrUpdateLabelScript(label);
             }
