@@ -52,9 +52,18 @@ namespace Logging
         public void errorExit(string err, int exit_)
         {
             Console.Write(err);
-            // Blocks until a key is pressed so the message stays readable before the console
-            // closes.
-            Console.ReadKey();
+            // Unless input is redirected, blocks until a key is pressed so the message stays
+            // readable before the console closes.
+            if (!Console.IsInputRedirected)
+            {
+                try
+                {
+                    Console.ReadKey();
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
             // Ends the whole process with the given exit code.
             Environment.Exit(exit_);
         }
