@@ -58,8 +58,8 @@ namespace MySql19
                 }
             }
 
-            // The flag is cleared only on a successful open; dtQuery and NonQuery set it on
-            // failure but never reset it, so it stays true after a later success.
+            // The flag is cleared on a successful open; dtQuery and NonQuery clear it at the
+            // start of each call and set it on failure.
             dbError = false;
             isConnected = true;
             return isConnected;
@@ -82,6 +82,7 @@ namespace MySql19
             MySqlDataAdapter da = new MySqlDataAdapter();
             // The shared command keeps its parameters between calls; clearParameters empties them.
             command.CommandText = qString;
+            dbError = false;
             try
             {
                 da.SelectCommand = command;
@@ -98,6 +99,7 @@ namespace MySql19
         public bool NonQuery(string query)
         {
             command.CommandText = query;
+            dbError = false;
 
             try
             {
