@@ -48,7 +48,7 @@ namespace Allies.Security
         public static void Encrypt(string fileIn, string fileOut, string Password)
         {
             FileStream fin = new FileStream(fileIn, FileMode.Open, FileAccess.Read);
-            FileStream fout = new FileStream(fileOut, FileMode.OpenOrCreate, FileAccess.Write);
+            FileStream fout = new FileStream(fileOut, FileMode.Create, FileAccess.Write);
 
             PasswordDeriveBytes pwd = new PasswordDeriveBytes(Password, new byte[] {
                 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0a, 0x0b, 0x0c
@@ -116,7 +116,7 @@ namespace Allies.Security
         public static void Decrypt(string fileIn, string fileOut, string Password)
         {
             FileStream fin = new FileStream(fileIn, FileMode.Open, FileAccess.Read);
-            FileStream fout = new FileStream(fileOut, FileMode.OpenOrCreate, FileAccess.Write);
+            FileStream fout = new FileStream(fileOut, FileMode.Create, FileAccess.Write);
 
             PasswordDeriveBytes pwd = new PasswordDeriveBytes(Password, new byte[] {
                 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0a, 0x0b, 0x0c
