@@ -63,9 +63,9 @@ namespace xPortalInstallUI
 
         private void Btn_Continue_Click(object sender, EventArgs e)
         {
-            // Next is only shown after a connection, so the test socket exists here. It is closed
-            // before the service and databases are touched.
-            m_ClientSocket.Disconnect(true);
+            // Next is only shown after a connection, but a later socket error may have dropped the
+            // test socket. Any socket still held is closed before the service and databases are touched.
+            m_ClientSocket?.Disconnect(true);
             // Initialize the database with the necessary client info from the INI File
 
             xPortalConfig m_db = null;
