@@ -274,10 +274,15 @@ namespace xInstallService
             string[] lines = File.ReadAllLines(iniPath);
             List<string> list = new List<string>(lines);
 
-            // FindIndex returns -1 when the section header is absent, so the insert offset becomes
-            // 0 and the key lands at the top of the file. Header matching is exact, so a header
-            // with surrounding spaces counts as absent.
+            // FindIndex returns -1 when the section header is absent, so a [mysql] header is
+            // appended at the end of the file and the key goes under it. Header matching is exact,
+            // so a header with surrounding spaces counts as absent.
             int mysqlLine = list.FindIndex(x => x == "[mysql]");
+            if (mysqlLine < 0)
+            {
+                list.Add("[mysql]");
+                mysqlLine = list.Count - 1;
+            }
             InsertOrReplace(mysqlLine + 1, list, "wait_timout", "68400");
 
             // This is looked up only after the [mysql] insert, because that insert can shift every
