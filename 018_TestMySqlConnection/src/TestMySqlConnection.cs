@@ -143,7 +143,7 @@ namespace TestMySqlConnection
             {
                 get
                 {
-                    return error_.ToString();
+                    return error_ ?? string.Empty;
                 }
                 set
                 {
