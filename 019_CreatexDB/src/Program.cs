@@ -77,7 +77,7 @@ namespace CreatexDB
 
                 if(fi.Length == 0)
                 {
-                    m_log.errorExit(fullPath + " Was created but no data was written",(int) UTILITY_CODES.OK);
+                    m_log.errorExit(fullPath + " Was created but no data was written",(int) UTILITY_CODES.UNCAUGHT_EXCEPTION);
                     Console.Write(fullPath + " Was created but no data was written");
                 }
             }
@@ -133,6 +133,11 @@ namespace CreatexDB
                 p.WaitForExit();
 
                 m_log.log("Results: " + sb.ToString());
+
+                if (p.ExitCode != 0)
+                {
+                    throw new Exception(batFile_ + " exited with code " + p.ExitCode.ToString());
+                }
             }
             catch (Exception e_)
             {
