@@ -73,12 +73,16 @@ namespace MigrateToxLab20 {
             }
             btn_ConfirmationNext.Enabled = false;
             // Checks run in this order: database backup, then disk space, then the folder copies.
-            // Each returns early, which leaves the Next button disabled, and no reset is done
-            // here.
-            if (!BackUpDatabase())
+            // A failed backup or disk space check starts the services again and enables the Next
+            // button; the later early returns leave the Next button disabled.
+            if (!BackUpDatabase()) {
+                ResumeAfterFailedCheck();
                 return;
-            if (!CalculateDiskSpaceRequirements())
+            }
+            if (!CalculateDiskSpaceRequirements()) {
+                ResumeAfterFailedCheck();
                 return;
+            }
             Cursor.Current = Cursors.WaitCursor;
             rtbAdd($"Clearing previous {m_ProgramDataBackup}");
             // The old backup folder is removed completely, so this copy never mixes with an
@@ -163,8 +167,8 @@ namespace MigrateToxLab20 {
             }
             // Orphan cleanup runs between the 19.x scripts and the 20.0 script. Each query finds
             // child rows whose parent row is gone, and deletes them one at a time by key. An
-            // exception stops the cleanup where it stands, but it is only logged, and the 20.0
-            // script still runs.
+            // exception stops the cleanup where it stands; it is logged, and the 20.0 script does
+            // not run.
             MySql19.xMySql db = null;
             try {
                 db = new MySql19.xMySql(m_dbInfo.connection);
@@ -242,6 +246,7 @@ namespace MigrateToxLab20 {
                 }
             } catch (Exception ex) {
                 rtbAdd($"Exception: " + ex.Message);
+                return;
             }
             finally {
                 if (db != null) {
@@ -302,6 +307,18 @@ namespace MigrateToxLab20 {
         }
         private void MoveFile(string src, string dst) {
 
+        }
+        private void ResumeAfterFailedCheck() {
+            foreach (string svc in new[] { "xEngine", "xDataServer", "QueryServer" }) {
+                try {
+                    if (ServiceIsInstalled(svc))
+                        StartService(svc);
+                } catch (Exception ex) {
+                    rtbAdd("Exception: " + ex.Message, true);
+                }
+            }
+            m_DlQue.Clear();
+            btn_ConfirmationNext.Enabled = true;
         }
         /// <summary>
         /// Deletes every file and subfolder, then the folder itself. A null, blank or missing path
