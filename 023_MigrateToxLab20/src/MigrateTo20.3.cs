@@ -73,6 +73,10 @@ namespace MigrateToxLab20
         private void Fg_Devices_AfterEdit(object sender, RowColEventArgs e)
         {
             GenericComboBoxEx CBX = (GenericComboBoxEx)fg_Devices.Cols[e.Col].Editor;
+            if (CBX == null)
+            {
+                return;
+            }
             // The visible Facility cell shows only the combo's text, so the hidden FacilityId
             // column is refreshed after every edit. That id is what the Next check and
             // UpdateDevices read. If the combo has no selection, the id becomes DefaultGEP, which
@@ -180,6 +184,10 @@ namespace MigrateToxLab20
         private void Fg_Users_AfterEdit(object sender, RowColEventArgs e)
         {
             GenericComboBoxEx CBX = (GenericComboBoxEx)fg_Users.Cols[e.Col].Editor;
+            if (CBX == null)
+            {
+                return;
+            }
             fg_Users.Rows[e.Row]["FacilityId"] = CBX.GetSelected(eBsAdditions.DefaultGEP);
         }
 
@@ -277,6 +285,10 @@ namespace MigrateToxLab20
         private void Fg_Locations_AfterEdit(object sender, RowColEventArgs e)
         {
             GenericComboBoxEx CBX = (GenericComboBoxEx)fg_Locations.Cols[e.Col].Editor;
+            if (CBX == null)
+            {
+                return;
+            }
             // This handler fires for an edit in any column. It still reads the Facility column's
             // combo through e.Col, which works only while Facility is the sole editable column
             // with a combo editor.
@@ -373,6 +385,10 @@ namespace MigrateToxLab20
         private void Fg_Physicians_AfterEdit(object sender, RowColEventArgs e)
         {
             GenericComboBoxEx CBX = (GenericComboBoxEx)fg_Physicians.Cols[e.Col].Editor;
+            if (CBX == null)
+            {
+                return;
+            }
             fg_Physicians.Rows[e.Row]["FacilityId"] = CBX.GetSelected(eBsAdditions.DefaultGEP);
         }
 
