@@ -70,7 +70,8 @@ namespace MigrateToxLab20
         {
             // Reads the editor of the edited column; this cast holds only for the Facility column,
             // the only one given a GenericComboBoxEx editor here.
-            GenericComboBoxEx gcb_ = (GenericComboBoxEx)fg_Clients.Cols[e.Col].Editor;
+            GenericComboBoxEx gcb_ = fg_Clients.Cols[e.Col].Editor as GenericComboBoxEx;
+            if (gcb_ == null) { return; }
             fg_Clients.Rows[e.Row]["FacilityId"] = gcb_.GetSelected(eBsAdditions.Other);
         }
 
