@@ -230,14 +230,13 @@ namespace MigrateToxLab20
         private Task<bool> RunMySqlScriptAsync(string sqlFile, dbMySQLInfo info)
         {
             var tcs = new TaskCompletionSource<bool>();
-            tcs.SetResult(true);
             var countLine = 0;
             var lineCount = File.ReadLines (sqlFile).Count();
 
             this.InvokeIfRequired(code =>
             ResetProgress(lineCount));
             ResetProgress(lineCount);
-            using (var conn = new MySqlConnection("server=localhost;database=xLab;port=3306;user=xLab;password=CHANGE_ME"))
+            using (var conn = new MySqlConnection(info.connection))
             {
                 var script = new MySqlScript(conn, File.ReadAllText(sqlFile))
                 {
@@ -246,7 +245,7 @@ namespace MigrateToxLab20
                 script.Error += new MySqlScriptErrorEventHandler((sender, e) =>
                 {
                     this.InvokeIfRequired(code => rtbAdd("Exception: " + e.Exception.ToString(), true));
-                    tcs.SetResult(false);
+                    tcs.TrySetResult(false);
                 });
                 script.ScriptCompleted += new EventHandler((sender, e) =>
                 {
@@ -264,7 +263,14 @@ namespace MigrateToxLab20
                         rtbAdd("Executed Stmt: " + e.StatementText, false);
                     });
                 });
-                script.Execute();
+                try
+                {
+                    script.Execute();
+                }
+                catch (Exception) when (tcs.Task.IsCompleted)
+                {
+                }
+                tcs.TrySetResult(true);
             }
             return tcs.Task;
         }
@@ -622,6 +628,13 @@ namespace MigrateToxLab20
                 this.InvokeIfRequired(code => 
                         rtbAdd("    " + dlUri.ToString(), false));
                 webClient.DownloadFile(dlUri, item_.dstPath);
+                if (useControl)
+                {
+                    this.InvokeIfRequired(code =>
+                            IncProgress(State.Done, string.Empty, 0, 0));
+                }
+                downloadError = string.Empty;
+                downloadState = DownloadState.Complete;
             }
             catch (Exception ex)
             {

@@ -13,8 +13,8 @@ namespace Migrate.Tests
     /// Runs MigrateToxLab20 as a user would, on a display of its own and in a mount namespace whose
     /// /usr/share is an overlay (what it writes there lands in u/); Program Files is the folder
     /// C:\/Program Files in ws/, the service table lies in svc/, the downloads come from python3's
-    /// http.server through http_proxy. The upgrade scripts run on the database xLab as user xLab
-    /// (fixed in the code), so only the upgrade test uses that database.
+    /// http.server through http_proxy. The upgrade test's xLab.xml names the database xLab and the
+    /// user xLab, so only the upgrade test uses that database.
     /// </summary>
     public class MigrateToxLab20Tests
     {
@@ -147,7 +147,7 @@ INSERT INTO xtspo (x_idx, x_pts) VALUES (1, 1), (2, 99);
         [Fact]
         public void UpgradesTheServerAndItsDatabaseToVersion20()
         {
-            // The database and the user that the scripts' fixed connection string names.
+            // The database and the user that the upgrade test's xLab.xml names.
             string password = "CHANGE_ME";
             Run(TestDb.ServerConnection, "DROP DATABASE IF EXISTS xLab; CREATE DATABASE xLab;" +
                 "CREATE OR REPLACE USER 'xLab'@'localhost' IDENTIFIED BY '" + password + "';" +
