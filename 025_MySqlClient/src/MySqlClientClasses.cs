@@ -491,7 +491,7 @@ namespace MySqlClient
             }
             finally
             {
-                if (socket != null && !socket.Disconnected)
+                if (socket != null && noErrors && !socket.Disconnected)
                     m_pool.Add(socket);
 
                if (noErrors)
