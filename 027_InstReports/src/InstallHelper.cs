@@ -89,10 +89,15 @@ namespace InstReports {
                 case -1:
                     break;
                 }
+                // The helper logs a failed query and sets dbError instead of throwing.
+                if (dbSQL.dbError) {
+                    throw new Exception(dbSQL.dbstrError ?? "Database query failed");
+                }
             } catch (Exception ex) {
-                // Database errors are logged and swallowed, so the remaining items are still
-                // attempted.
+                // Database errors are logged and returned as the message; the remaining items are
+                // still attempted.
                 log("Exception writing samplereport: "+ex.Message, LogFile);
+                errmsg = ex.Message;
             } finally {
                 // dbSQL is still null if the MySQLHelper constructor throws, so the null check
                 // keeps the finally block from throwing too.
@@ -136,8 +141,12 @@ namespace InstReports {
                 case -1:
                     break;
                 }
+                if (dbSQL.dbError) {
+                    throw new Exception(dbSQL.dbstrError ?? "Database query failed");
+                }
             } catch (Exception ex) {
                 log("Exception writing cumreport: " + ex.Message, LogFile);
+                errmsg = ex.Message;
             } finally {
                 dbSQL?.Disconnect();
             }
@@ -179,8 +188,12 @@ namespace InstReports {
                 case -1:
                     break;
                 }
+                if (dbSQL.dbError) {
+                    throw new Exception(dbSQL.dbstrError ?? "Database query failed");
+                }
             } catch (Exception ex) {
                 log("Exception writing Logo: " + ex.Message, LogFile);
+                errmsg = ex.Message;
             } finally {
                 dbSQL?.Disconnect();
             }
@@ -222,8 +235,12 @@ namespace InstReports {
                 case -1:
                     break;
                 }
+                if (dbSQL.dbError) {
+                    throw new Exception(dbSQL.dbstrError ?? "Database query failed");
+                }
             } catch (Exception ex) {
                 log("Exception writing signature: " + ex.Message, LogFile);
+                errmsg = ex.Message;
             } finally {
                 dbSQL?.Disconnect();
             }
@@ -270,6 +287,7 @@ namespace InstReports {
             String dttime = DateTime.Now.ToString("yyyy-MM-dd hh;mm;ss;fff");
 
             // Create (open) the file
+            Directory.CreateDirectory(Path.GetDirectoryName(filename));
             using (StreamWriter sw = new StreamWriter(filename, true)) {
                 // To write a line in a file
                 sw.WriteLine(dttime + ": " + s);
