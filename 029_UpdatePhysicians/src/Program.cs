@@ -54,7 +54,8 @@ namespace UpdatePhysicians
                             // The new instance only carries the Write call; the links are in
                             // p2LList.
                             p2l = new peldaBex.PhyToLocDto();
-                            p2l.Write(p2LList);
+                            if (!p2l.Write(p2LList))
+                                Environment.ExitCode = 1;
                         }
                         else
                         {
@@ -69,7 +70,8 @@ namespace UpdatePhysicians
                                 p2l.docId = (int)row["doc_id"];
                                 p2l.locId = l.LocationId;
                                 p2LList.Add(p2l);
-                                p2l.Write(p2LList);
+                                if (!p2l.Write(p2LList))
+                                    Environment.ExitCode = 1;
                             }
                         }
                     }
@@ -77,9 +79,10 @@ namespace UpdatePhysicians
             }
             catch(Exception e)
             {
-                // Any failure stops the loop, keeping rows already written, and the process still
-                // ends normally.
+                // Any failure stops the loop, keeping rows already written, and the process
+                // ends with a failure exit code.
                 m_log.log("Exception: " + e.Message + "\n" + e.StackTrace);
+                Environment.ExitCode = 1;
             }
             finally
             {
