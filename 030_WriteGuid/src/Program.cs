@@ -59,7 +59,7 @@ namespace WriteGuid
             }
             catch (Exception e)
             {
-                m_log.errorExit("Could not create new Guid for " + dbname_ + ": " + e.Message + "\n" + e.StackTrace, 0);
+                m_log.errorExit("Could not create new Guid for " + dbname_ + ": " + e.Message + "\n" + e.StackTrace, 1);
             }
             return 0;
         }
