@@ -128,7 +128,7 @@ namespace peldaBex
 				AlphaResultsModel m = new AlphaResultsModel();
 				if (Persistent.Count > 0)
 				{
-					m.lDto = Persistent.ToList();
+					m.lDto = Persistent.Where(d => d.Status != eStatus.Existing).ToList();
 				}
 				string sql = "SELECT xr.*, ars.*\r\nFROM xrsars xr\r\nLEFT JOIN alpharesultstatic ars ON ars.ars_id = xr.x_arsid";
 				System.Data.DataTable dt = proxy.DtQuery(sql);
@@ -210,7 +210,7 @@ namespace peldaBex
 				AlphaStaticModel m = new AlphaStaticModel();
 				if (Persistent.Count > 0)
 				{
-					m.lDto = Persistent.ToList();
+					m.lDto = Persistent.Where(d => d.Status != eStatus.Existing).ToList();
 				}
 				string sql = "SELECT * from alpharesultstatic";
 				System.Data.DataTable dt = proxy.DtQuery(sql);
