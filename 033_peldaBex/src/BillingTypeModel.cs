@@ -84,9 +84,9 @@ namespace peldaBex
                 {
                     BillingTypeModel model = new BillingTypeModel();
                     // Initialize result with all Persistent (possibly none), so only new records are fetched
-                    if (Persistent.Count > 0) model.lDto = Persistent.ToList();
-                    // The comparison is >=, so rows at the mark are fetched again. Init adds rows
-                    // without removing earlier copies, so those rows appear twice in the cache.
+                    if (Persistent.Count > 0 && DbLastModified != DateTime.MinValue) model.lDto = Persistent.ToList();
+                    // The comparison is >=, so rows at the mark are fetched again. Earlier copies
+                    // of fetched rows are removed before Init adds them.
                     string qQuery = @"Select * from billingtype
                                     Where lastModified IS NULL OR
                                     lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + "' Order By bt_code";
@@ -98,6 +98,7 @@ namespace peldaBex
                         // MAX over rows whose lastmodified is all NULL yields DBNull, and the
                         // current time is then used as the next mark.
                         DbLastModified = o == System.DBNull.Value ? DateTime.Now : (DateTime)o;
+                        model.lDto.RemoveAll(p => dt.Rows.Cast<DataRow>().Any(r => r.ToInt("bt_id", true) == p.bt_id));
                         model.Init(dt);
                     }
                     // A copy replaces the cache, so lists handed out earlier are not changed by
