@@ -44,9 +44,9 @@ namespace peldaBex
             ClientModel.ReadPersistent();
             BuildPersistent.m_ModelDict.Add(kvPersistent.DbEntryTypes_Client , ClientModel.ReadPersistent);
             ResultsModel.ReadPersistent();
-            // The ResultStrings key is mapped to ClientModel.ReadPersistent, so a refresh for this
-            // kind reloads the client cache, not the results cache.
-            BuildPersistent.m_ModelDict.Add(kvPersistent.DbEntryTypes_ResultStrings , ClientModel.ReadPersistent);
+            // The ResultStrings key is mapped to ResultsModel.ReadPersistent, so a refresh for this
+            // kind reloads the results cache.
+            BuildPersistent.m_ModelDict.Add(kvPersistent.DbEntryTypes_ResultStrings , ResultsModel.ReadPersistent);
             OETestModel.ReadPersistent();
             BuildPersistent.m_ModelDict.Add(kvPersistent.DbEntryTypes_OETest , OETestModel.ReadPersistent);
             TestModel.ReadPersistent();
