@@ -211,6 +211,7 @@ namespace peldaBex
             resultdata.r_comment.Set(fromcopy.resultdata.r_comment.Get());
             resultdata.r_type = fromcopy.resultdata.r_type;
             resultdata.r_ancil.Set(fromcopy.resultdata.r_ancil.Get());
+            resultdata.r_resultsrequired.Set(fromcopy.resultdata.r_resultsrequired.Get());
         }
     }
 }
