@@ -49,7 +49,7 @@ namespace peldaBex
 				CalculatedModel m = new CalculatedModel();
 				if (Persistent.Count > 0)
 				{
-					m.lDto = Persistent.ToList();
+					m.lDto = Persistent.Where(c => c.calc_rsid == null).ToList();
 				}
 				string sql = "SELECT *\r\nFROM calcustatic";
 				System.Data.DataTable dt = proxy.DtQuery(sql);
