@@ -93,6 +93,8 @@ namespace peldaBex
                         DbLastModified = timeValue == DBNull.Value ? DateTime.Now : (DateTime)timeValue;
 
                         //  prepare and update the model
+                        var readIdx = new HashSet<int?>(dt.Rows.Cast<DataRow>().Select(r => r.ToInt("idx", true)));
+                        model.lDto.RemoveAll(d => readIdx.Contains(d.idx));
                         model.Init( dt );
                     }
 
