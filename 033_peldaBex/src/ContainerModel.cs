@@ -158,10 +158,10 @@ namespace peldaBex
                     switch (Dto_.Status)
                     {
                         case eStatus.New:
-                            // The local time is set before the insert. Rows written after this
-                            // point carry a lastmodified at or after it, so the next
-                            // ReadPersistent picks them up.
-                            DbLastModified = DateTime.Now;
+                            // The watermark is kept no later than the local time before the insert.
+                            // Rows written after this point carry a lastmodified at or after it, so
+                            // the next ReadPersistent picks them up.
+                            DbLastModified = DbLastModified < DateTime.Now ? DbLastModified : DateTime.Now;
                             Dto_.Id = dbSql.Insert(setupContainerQuery(Dto_, dbSql, "Insert Into containerstatic ", true));
                             // A negative id from Insert counts as a failure, and the entry stays
                             // New and out of the cache.
