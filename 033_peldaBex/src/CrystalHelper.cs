@@ -169,7 +169,7 @@ namespace peldaBex
         private bool setupCumulativeHeader(DataTable dtHeader,string pid)
         {
             DataTable dt = new DataTable();
-            if (!getCumulativeHeaderData(pid, out dt)) return false;
+            if (!getCumulativeHeaderData(pid, out dt) || dt.Rows.Count == 0) return false;
             dt.Columns.Add("hReportType");
             dt.Columns.Add("hReportDT");
             dt.Columns.Add("hcReportDT");
@@ -246,7 +246,7 @@ namespace peldaBex
                 dr["hAccessionReceivedDT"] = dth.convertdbDateTime2str(dr["s_dtreceived"], false);
             }
             catch (Exception ex)
-            { logger.logEvnt(xLogger.ErrorType.Database, "CrystalHelper-Header", ex.Message.ToString()); }
+            { logger.logEvnt(xLogger.ErrorType.Database, "CrystalHelper-Header", ex.Message.ToString()); return false; }
             finally { if (dbSQL != null) dbSQL.Disconnect(); }
             return true;
         }//getHeaderData
@@ -289,7 +289,7 @@ namespace peldaBex
                         currentValue = " ";
                     ParameterDiscreteValue discreteValue = new ParameterDiscreteValue();
                     discreteValue.Value = currentValue;
-                    ParameterValues currentValues = pfd.CurrentValues;
+                    ParameterValues currentValues = new ParameterValues();
                     currentValues.Add(discreteValue);
                     pfd.ApplyCurrentValues(currentValues);
                 }
