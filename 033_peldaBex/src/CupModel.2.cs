@@ -125,16 +125,16 @@ namespace peldaBex
                         CupDto cup = createCup(dr);
 
                         cupModel.lDto.Add(cup);
-                        DataTable ct = dt.AsEnumerable().Where(d => d.Field<int?>("ct_tsid") != null && d.Field<int?>("cup_idx") == cup.cup_idx).Distinct(new DataRowComparer("ct_tsid")).CopyToDataTable();
-                        foreach (DataRow r in ct.Rows)
+                        DataRow[] ct = dt.AsEnumerable().Where(d => d.Field<int?>("ct_tsid") != null && d.Field<int?>("cup_idx") == cup.cup_idx).Distinct(new DataRowComparer("ct_tsid")).ToArray();
+                        foreach (DataRow r in ct)
                         {
                             cup.ctlist.Add(createCtest(r));
                         }
 
                         // Results are made unique by cr_rid, not cr_idx. Two cresults rows for the
                         // same result in one cup therefore collapse to one.
-                        DataTable crDT = dt.AsEnumerable().Where(d => d.Field<int?>("cr_idx") != null && d.Field<int?>("cup_idx") == cup.cup_idx).Distinct(new DataRowComparer("cr_rid")).CopyToDataTable();
-                        foreach (DataRow dr2 in crDT.Rows)
+                        DataRow[] crDT = dt.AsEnumerable().Where(d => d.Field<int?>("cr_idx") != null && d.Field<int?>("cup_idx") == cup.cup_idx).Distinct(new DataRowComparer("cr_rid")).ToArray();
+                        foreach (DataRow dr2 in crDT)
                         {
                             CresultsDto cr = createCresult(dr2);
                             cup.crlist.Add(createCresult(dr2));
@@ -179,14 +179,14 @@ namespace peldaBex
                         CupDto cup = createCup(dr);
 
                         cupModel.lDto.Add(cup);
-                        DataTable ct = dt.AsEnumerable().Where(d => d.Field<int?>("ct_tsid") != null && d.Field<int?>("cup_idx") == cup.cup_idx).Distinct(new DataRowComparer("ct_tsid")).CopyToDataTable();
-                        foreach (DataRow r in ct.Rows)
+                        DataRow[] ct = dt.AsEnumerable().Where(d => d.Field<int?>("ct_tsid") != null && d.Field<int?>("cup_idx") == cup.cup_idx).Distinct(new DataRowComparer("ct_tsid")).ToArray();
+                        foreach (DataRow r in ct)
                         {
                             cup.ctlist.Add(createCtest(r));
                         }
 
-                        DataTable crDT = dt.AsEnumerable().Where(d => d.Field<int?>("cr_idx") != null && d.Field<int?>("cup_idx") == cup.cup_idx).Distinct(new DataRowComparer("cr_rid")).CopyToDataTable();
-                        foreach (DataRow dr2 in crDT.Rows)
+                        DataRow[] crDT = dt.AsEnumerable().Where(d => d.Field<int?>("cr_idx") != null && d.Field<int?>("cup_idx") == cup.cup_idx).Distinct(new DataRowComparer("cr_rid")).ToArray();
+                        foreach (DataRow dr2 in crDT)
                         {
                             //create CresultDto and add it to cup.crlist
                             if (dto_ == null)
