@@ -131,8 +131,12 @@ namespace peldaBex
                         // case the watermark falls back to the local clock.
                         var dataRow2 = (dt.Compute("MAX(lastmodified)", null));
                         DbLastModified = dataRow2 == DBNull.Value ? DateTime.Now : (DateTime)dataRow2;
-                        // Init appends, so a refetched row ends up in the list next to its cached
-                        // copy.
+                        // Init appends, so cached copies of refetched rows are dropped first.
+                        foreach (DataRow drd in dt.Rows)
+                        {
+                            int? idx = drd.ToInt("sdrug_idx");
+                            model.lDto.RemoveAll(d => d.sdrug_idx == idx);
+                        }
                         model.Init(dt);
                         Persistent = model.lDto.ToList();
                     }
