@@ -60,6 +60,7 @@ namespace peldaBex
                 r_resultinby = dr.ToInt("r_resultinby"),
                 r_dtresultin = dr.DbToDateTime("r_dtresultin"),
                 r_dtverified = dr.DbToDateTime("r_dtverified"),
+                r_verifiedby = dr.ToInt("r_verifiedby"),
                 r_units = dr.ToDbString("r_units"),
                 r_refflag = dr.ToDbString("r_refflag"),
                 r_range = dr.ToDbString("r_range"),
@@ -187,6 +188,8 @@ namespace peldaBex
                                 if (!decimal.TryParse(value.Substring(1), out number))
                                     return refrngview;
                                 break;
+                            default:
+                                return refrngview;
                         }
                     }
                     // query database for the reference range criteria using the age
@@ -207,6 +210,8 @@ namespace peldaBex
                             // if sex not found try for unknown
                             lstrefrngdto = lstReferenceRanges.FindAll(r => r.refrng_sex == "U");
                         }
+                        if (lstrefrngdto.Count == 1)
+                            refrngdto = lstrefrngdto[0];
                         // if more than one row found
                         if (lstrefrngdto.Count > 1)
                         {
