@@ -273,6 +273,9 @@ namespace peldaBex
 
                 //Build retreival query
                 query = String.Format("Select * From dsqueue where dsq_status = {0} and dsq_parent = '{1}' Order By dsq_dtadd ASC",(int)DSQStatus.Ready,parent);
+
+                //Execute query
+                dt = dbSQL.dtQuery(query);
             }
             catch (Exception exc)
             {
