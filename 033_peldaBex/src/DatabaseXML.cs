@@ -52,6 +52,7 @@ namespace peldaBex
         /// Static and shared by every caller; ReadSchemas clears and refills it in place.
         /// </summary>
         public static List<ClientDbInfo> schemas = new List<ClientDbInfo>();
+        private static bool fSchemasRead;
 
         /// <summary>
         /// Must run before any connection string is built, since it fills the Base* parts. Returns
@@ -96,6 +97,8 @@ namespace peldaBex
                 PortalSchema = File.ReadAllText(Path.Combine(sFolder,"PortalDefault.sql"));
                 // Runs last because it needs BaseConnection set above.
                 ReadSchemas();
+                if (!fSchemasRead)
+                    fRslt = false;
             }
             catch
             {
@@ -106,8 +109,9 @@ namespace peldaBex
 
         public static void ReadSchemas()
         {
-            // Clearing first means a failed query leaves the list empty, with no error reported.
+            // Clearing first means a failed query leaves the list empty, and Read returns false.
             schemas.Clear();
+            fSchemasRead = false;
             MySQLHelper dbSQL = null;
             try
             {
@@ -125,6 +129,7 @@ namespace peldaBex
                     };
                     schemas.Add(info);
                 }
+                fSchemasRead = !dbSQL.dbError;
             }
             catch
             {
