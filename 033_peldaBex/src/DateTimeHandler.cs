@@ -217,8 +217,15 @@ namespace peldaBex
 
         public DateTime HL7ContvertDataTime(string mDateTimeToConvert)
         {
+            // A compact HL7 timestamp is read in the HL7 format; any other text, such as a
+            // database date, goes through Parse.
             try
-            { return DateTime.Parse(mDateTimeToConvert); }
+            {
+                DateTime dt;
+                if (DateTime.TryParseExact(mDateTimeToConvert, mHL7DateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
+                    return dt;
+                return DateTime.Parse(mDateTimeToConvert);
+            }
             catch
             { return DateTime.MinValue; }
         }//HL7ContvertDataTime
