@@ -127,14 +127,14 @@ Limit 1", Uid_.ToString(), 0));
         public static DsqDto FromUid(Guid Uid_, bool fData = false)
         {
             string sQuery = string.Empty;
-            if (fData)
+            if (!fData)
             {
                 sQuery = "Select dsq_id " + "From dsqueue " + "Where dsq_sourceUid = '" + Uid_.ToString() + "'";
             }
             else
             {
                 sQuery = "Select dsq_id,dsq_messagetype, dsq_exceptions,dsq_sourceUID, dsq_status, dsq_typeid,\r\n" +
-                    "                    dsq_dtadd, dsq_dtdstry,dsq_dtcomplete,dsq_destdevice,dsq_sourcedevice,dsq_datatype \r\n" +
+                    "                    dsq_dtadd, dsq_dtdstry,dsq_dtcomplete,dsq_destdevice,dsq_sourcedevice,dsq_datatype,dsq_facility,dsq_data \r\n" +
                     "                    From dsqueue Where dsq_sourceUid = '" + Uid_.ToString() + "'";
             }
             return FromQuery(sQuery);
