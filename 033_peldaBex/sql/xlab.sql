@@ -522,6 +522,15 @@ CREATE TABLE email (
     email_dt datetime
 );
 
+-- EmailLogModel and eMailHelper's mail log: one row per mail sent or failed.
+CREATE TABLE emaillog (
+    email_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    email_to varchar(255),
+    email_status int,
+    email_message text,
+    email_facility int
+);
+
 -- InstrumentModel: instruments and their test and result codes (equates).
 CREATE TABLE instruments (
     inst_id int NOT NULL AUTO_INCREMENT PRIMARY KEY,

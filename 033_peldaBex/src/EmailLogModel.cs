@@ -79,7 +79,7 @@ namespace peldaBex
                             {
                                 // A negative id from Insert is treated as failure, and the DTO
                                 // then stays New.
-                                dto_.email_id = sql.Insert(SetQuery(dto_, sql, "Insert Into email ", true));
+                                dto_.email_id = sql.Insert(SetQuery(dto_, sql, "Insert Into emaillog ", true));
                                 if (dto_.email_id < 0)
                                 {
                                     return -1;
@@ -90,7 +90,7 @@ namespace peldaBex
 
                         case eStatus.Dirty:
                             {
-                                if (!sql.Update(SetQuery(dto_, sql, "Update email ", false)))
+                                if (!sql.Update(SetQuery(dto_, sql, "Update emaillog ", false)))
                                 {
                                     return -1;
                                 }
@@ -102,7 +102,7 @@ namespace peldaBex
                         // still returned.
                         case eStatus.Delete:
                             {
-                                if (!sql.Delete(string.Format($"Delete From email Where email_id={dto_.email_id}")))
+                                if (!sql.Delete(string.Format($"Delete From emaillog Where email_id={dto_.email_id}")))
                                 {
                                     return -1;
                                 }
