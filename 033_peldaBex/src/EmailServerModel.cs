@@ -36,8 +36,8 @@ namespace peldaBex
                 using (MySqlClientProxy sql = new MySqlClientProxy())
                 {
                     EmailServerModel model = new EmailServerModel();
-                    // Merges into the cached list itself rather than a copy, so refreshed rows are
-                    // appended to Persistent.
+                    // Merges into the cached list itself rather than a copy, so refreshed rows
+                    // replace their cached copies in Persistent.
                     if (Persistent.Count > 0)
                         model.lDto = Persistent;
                     DataTable dt = sql.DtQuery($@"Select * from emailserver 
@@ -51,6 +51,8 @@ namespace peldaBex
                     // When every row's lastmodified is NULL, MAX gives DBNull and the watermark
                     // moves to the local clock time.
                     DbLastModified = (obj == DBNull.Value) ? DateTime.Now : (DateTime)obj;
+                    foreach (DataRow dr in dt.Rows)
+                        model.lDto.RemoveAll(p => p.idx == dr.ToInt("idx"));
                     model.Init(dt);
                     // patch up the dto's since they are a circular reference
                     foreach (EmailServerDto dto in model.lDto)
