@@ -270,10 +270,10 @@ namespace peldaBex
                         if (dbSQL.NonQuery(sQueryi) != true)
                             success = false;
 
-                        // The status becomes Existing even when NonQuery reported failure, so a
-                        // retry on the same object will not write again unless the status is
-                        // reset.
-                        thisFacility.status = eStatus.Existing;
+                        // The status becomes Existing only when NonQuery reported success, so a
+                        // retry on the same object writes again after a failure.
+                        if (success)
+                            thisFacility.status = eStatus.Existing;
                         break;
 
                     case eStatus.Dirty:
@@ -284,7 +284,8 @@ namespace peldaBex
 
                         if (dbSQL.NonQuery(sQueryi) != true)
                             success = false;
-                        thisFacility.status = eStatus.Existing;
+                        if (success)
+                            thisFacility.status = eStatus.Existing;
 
                         break;
 
@@ -293,6 +294,7 @@ namespace peldaBex
             }
             catch (Exception ex)
             {
+                success = false;
 
                 logger.logEvnt(xLogger.ErrorType.Database, "CommentHelper", ex.Message.ToString());
 
