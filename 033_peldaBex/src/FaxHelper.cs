@@ -38,9 +38,8 @@ namespace peldaBex
 
         public List<faxque> ReadAll(bool fIncBlob = false)
         {
-            // DateTime.MinValue stands for no date range; with no status as well, the final else
-            // branch still filters on MinValue to MinValue and so matches only rows stamped with
-            // that exact value.
+            // DateTime.MinValue stands for no date range; with no status as well, no WHERE clause
+            // is added and every row is returned.
             return ReadAll(null, DateTime.MinValue, DateTime.MinValue, null, fIncBlob);
         }
         public List<faxque> ReadAll(string status, bool fIncBlob = false)
@@ -89,7 +88,7 @@ namespace peldaBex
                     query += " Where fax_status = @Status";
                     dbSQL.command.Parameters.AddWithValue("@Status", status);
                 }
-                else
+                else if (start != DateTime.MinValue || end != DateTime.MinValue)
                 {
                     query += " Where fax_dt >= @StartDate And fax_dt <= @EndDate";
                     dbSQL.command.Parameters.AddWithValue("@StartDate", start);
@@ -415,7 +414,7 @@ namespace peldaBex
         {
 
             string query = select + " set fax_status = @Status,fax_priority = @Priority,fax_dt = @DT,fax_phone = @Phone,fax_sid = @Sid,fax_destdevice = @DestDev," +
-                                        "fax_message = @Message,fax_messageUid = @MessageUid,fax_data = @Data";
+                                        "fax_message = @Message,fax_messageUid = @MessageUid,fax_data = " + (newflag ? "@Data" : "COALESCE(@Data, fax_data)");
 
             if (!newflag)
                 query += " Where idx = @IDX";
@@ -435,8 +434,7 @@ namespace peldaBex
             dbSQL.command.Parameters.AddWithValue("@DestDev", que_.fax_destdevice);
             dbSQL.command.Parameters.AddWithValue("@Message", que_.fax_message);
             dbSQL.command.Parameters.AddWithValue("@MessageUid", que_.fax_messageUid);
-            // fax_data is always written, so an Update on an object read without the blob sets the
-            // stored data to null.
+            // fax_data is always bound; an Update keeps the stored data when this value is null.
             dbSQL.command.Parameters.AddWithValue("@Data", que_.fax_data);
 
             dbSQL.command.Parameters.AddWithValue("@IDX", que_.idx);
