@@ -214,7 +214,7 @@ namespace peldaBex
         private static void InsertDocsLocs(List<fDocLocDto> items_, int? fpid_, MySqlClient.MySqlClientProxy dbSQL)
         {
             var query = string.Empty;
-            foreach (var dto in items_)
+            foreach (var dto in items_.ToList())
             {
                 // Parameters are cleared for each link so names like @RID don't collide with those
                 // of the previous link.
@@ -225,11 +225,15 @@ namespace peldaBex
                         dto.xdlf_fpid = fpid_;
                         if(dbSQL.Insert(SetXfpParams(dto,dbSQL,"Insert Into xfptodocloc ")) < 0 )
                             throw new Exception("Failed to Insert: xfptodocloc");
+                        dto.Status = eStatus.Existing;
                         break;
                     case eStatus.Delete:
-                        // The delete is built with the same SET-style text as the insert.
-                        if (!dbSQL.Delete(SetXfpParams(dto, dbSQL, "Delete From xfptodocloc ")))                            
+                        // The delete matches the link row on its printer, type and doctor or location id.
+                        if (!dbSQL.Delete("Delete From xfptodocloc Where xdlf_fpid = " + dbSQL.SetAndAdd("@RID", dto.xdlf_fpid, dbSQL)
+                            + " And xdlf_type = " + dbSQL.SetAndAdd("@Type", dto.xdlf_type, dbSQL)
+                            + " And xdif_dlid = " + dbSQL.SetAndAdd("@DlId", dto.xdif_dlid, dbSQL)))
                              throw new Exception("Failed to Delete: xfptodocloc");
+                        items_.Remove(dto);
                         break;                    
                 }
             }
