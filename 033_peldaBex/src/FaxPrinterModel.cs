@@ -57,9 +57,10 @@ namespace peldaBex
                     }
                 
                     // Back-links each device to its fax printer so callers can reach the printer
-                    // from the device.
+                    // from the device; a printer whose device is not in the device cache is skipped.
                     foreach (var f in model.lDto)
-                        f.device.faxPrinter = f;
+                        if (f.device != null)
+                            f.device.faxPrinter = f;
 
                     // A new list is assigned rather than the old one mutated, so lists handed out
                     // earlier keep their contents.
