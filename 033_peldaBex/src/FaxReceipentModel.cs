@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using xEngine.Framework;
 using MySqlClient;
 
@@ -55,6 +56,9 @@ namespace peldaBex
                     lastmodified = dr.ToDbDateTime("lastmodified"),
                     Status = eStatus.Existing
                 };
+                var existing = model_.lDto.FirstOrDefault(d => d.idx == item.idx);
+                if (existing != null)
+                    model_.lDto.Remove(existing);
                 model_.lDto.Add(item);
             }
         }
