@@ -82,9 +82,9 @@ namespace peldaBex
             }
             else
             {
-                // The typed number is added with its mask literals and prompt characters, unlike
-                // the check above, which strips them.
-                chosenPhoneNumber.Add(mtb_Phone.Text);
+                // The typed number is added without its mask literals and prompt characters, as in
+                // the check above.
+                chosenPhoneNumber.Add(mtbNoPrompts(mtb_Phone));
             }
 
             // next check the priority setting
