@@ -50,10 +50,16 @@ namespace peldaBex
 
             m_log.Debug4("Reading Output Data for " + thisSample.s_accno.Get());
             Patient thisPatient = ph.readSampleOutputData(thisSample);
-            bool status = faxReport(sid, faxPrinter, type, rtype, thisSample, thisPatient, fDialog);
-            // The lock is released only after the overload below returns. If that call throws,
-            // this line is skipped.
-            ph.releaseLock(pLock);
+            bool status;
+            try
+            {
+                status = faxReport(sid, faxPrinter, type, rtype, thisSample, thisPatient, fDialog);
+            }
+            finally
+            {
+                // The lock is released once the overload below returns or throws.
+                ph.releaseLock(pLock);
+            }
             return status;
         }
 
@@ -255,8 +261,8 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// Returns false only when the list is empty. It returns true when entries are queued, and
-        /// also when an exception is caught and logged.
+        /// Returns false when the list is empty or when an exception is caught and logged. It
+        /// returns true when entries are queued.
         /// </summary>
         bool queueReport(xFaxPrinter thisFax, Sample sample, OutType type, RReportType rtype, List<String> phoneNumbers, kvPriority priority)
         {
@@ -290,8 +296,7 @@ namespace peldaBex
                         //no report types selected in sysparms, throw an application warning
                         logger.logEvnt(xLogger.ErrorType.Application, "Reporting", "No Report types have been selected in System Parameters");
                         // This throw is caught by the handler at the end of this method. It is
-                        // only logged there, and the method still returns true even though nothing
-                        // was queued.
+                        // logged there, and the method returns false.
                         throw new Exception("Rendering Fax Report failed");
                     }
                     APFileIO aio = new APFileIO(m_log);
@@ -348,6 +353,7 @@ namespace peldaBex
             {
                 m_log.Error("*** Exception ***");
                 m_log.Error(e.Message);
+                return false;
             }
             return true;
         }
