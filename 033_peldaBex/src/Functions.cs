@@ -248,7 +248,7 @@ namespace peldaBex
                 // apart.
                 nLineEnd = expr.Substring(nPos).IndexOf("\r\n");
                 if (nLineEnd == -1)
-                    expr = " ";
+                    expr = expr.Remove(nPos);
                 else
                     expr = expr.Remove(nPos, nLineEnd);
             }
@@ -834,7 +834,7 @@ namespace peldaBex
                         buildString = buildString + Environment.NewLine + nentry;
                     continue;
                 }
-                else if (Args.Result.ToString().ToUpper() != "FALSE") 
+                else if (Args.Result == null || Args.Result.ToString().ToUpper() != "FALSE") 
                     return string.Empty;
             }
             return buildString;
@@ -879,7 +879,7 @@ namespace peldaBex
             while ((nPos = expression.IndexOf("//")) != -1)
             {
                 nLineEnd = expression.Substring(nPos).IndexOf("\r\n");
-                expression = expression.Remove(nPos, nLineEnd);
+                expression = (nLineEnd == -1) ? expression.Remove(nPos) : expression.Remove(nPos, nLineEnd);
             }
             
             while ((nPos = expression.IndexOf("/*")) != -1)
@@ -932,7 +932,7 @@ namespace peldaBex
             while ((nPos = expression.IndexOf("//")) != -1)
             {
                 nLineEnd = expression.Substring(nPos).IndexOf("\r\n");
-                expression = expression.Remove(nPos, nLineEnd);
+                expression = (nLineEnd == -1) ? expression.Remove(nPos) : expression.Remove(nPos, nLineEnd);
             }
 
             while ((nPos = expression.IndexOf("/*")) != -1)
@@ -1259,7 +1259,7 @@ namespace peldaBex
                 case "Fasting":
                     Args.Result = retValue("Fasting");
                     break;
-                case "Height()":
+                case "Height":
                     Args.Result = retValue("Height");
                     break;
                 case "Weight":
