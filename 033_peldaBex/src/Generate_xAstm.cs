@@ -207,6 +207,7 @@ namespace peldaBex
                 if (l != null)  //We need to unlock the database record when we are finished with it
                 {
                     lh.releaseLock(l);
+                    l = null;
                 }
                 // Serialize the packet buffer
                 PacketBuffer outBuffer = new PacketBuffer();
@@ -225,6 +226,10 @@ namespace peldaBex
                     m_log.Error(e.Message.ToString());
                 }
                 logger.logEvnt(xLogger.ErrorType.Application, "ASTM", e.Message);
+                if (l != null)  //We need to unlock the database record if we don't send the sample
+                {
+                    lh.releaseLock(l);
+                }
             }
 
             return null;
