@@ -120,6 +120,8 @@ namespace peldaBex
             }
             catch (Exception)
             {
+                mMenu = null;
+                throw;
             }
             finally
             {
