@@ -214,8 +214,9 @@ namespace peldaBex
                             }
                             
                             
-                            // An updated group is added here again alongside its older cached
-                            // copy, since the list is only appended to.
+                            // An updated group replaces its older cached copy.
+                            var grpId_ = model_.Dto.grp_id;
+                            model_.lDto.RemoveAll( g => g.grp_id == grpId_ );
                             model_.lDto.Add( model_.Dto );
                         }
                     }
@@ -302,13 +303,14 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// Writes the group and its menu rights; errors are only logged, so callers cannot tell
-        /// whether the save succeeded.
+        /// Writes the group and its menu rights; errors are logged and recorded in Status, so
+        /// callers can tell whether the save succeeded.
         /// </summary>
         public static void InsertOrUpdate(GroupDto dto_)
         {
             try
             {
+                Status = new DataBaseStatus();
                 using (var dbSql = new MySqlClientProxy())
                 {
                     // The proxy keeps parameters between queries, so they are cleared before every
@@ -384,6 +386,9 @@ namespace peldaBex
             catch (Exception ex)
             {
                 xLog.logEvnt(xLogger.ErrorType.Database, "GroupModel-InsertOrUpdate", ex.Message);
+
+                Status.Status = eDbStatus.Error;
+                Status.Message = "GroupModel-InsertOrUpdate, " + ex.Message;
             }
         }
 
