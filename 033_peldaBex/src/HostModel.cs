@@ -161,6 +161,22 @@ namespace peldaBex
                                 host.x_relationship = createHxRelpationships(dh);
                             }
 
+                            // get doctors
+                            rows = doctors.AsEnumerable().Where(row => row.Field<int>("hxd_host") == itm.hid);
+                            if (rows.Any())
+                            {
+                                var dh = rows.CopyToDataTable();
+                                host.x_doctor = createHxDoctors(dh);
+                            }
+
+                            // get locations
+                            rows = locs.AsEnumerable().Where(row => row.Field<int>("host") == itm.hid);
+                            if (rows.Any())
+                            {
+                                var dh = rows.CopyToDataTable();
+                                host.x_location = createHxLocations(dh);
+                            }
+
                             // get techCode
                             rows = techcodes.AsEnumerable().Where(row => row.Field<int>("hxt_host") == itm.hid);
                             if (rows.Any())
@@ -171,7 +187,8 @@ namespace peldaBex
 
                             // Links the device back to this host, so the host can be reached from
                             // its device and the device from its host.
-                            host.device.host = host;
+                            if (host.device != null)
+                                host.device.host = host;
 
                         }
                     }
