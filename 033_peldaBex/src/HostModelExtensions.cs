@@ -10,7 +10,7 @@ namespace peldaBex {
         /// </summary>
         public static HostDto Init(this HostModel model_, DataRow dr) {
             // The device lookup runs twice; if no device in DeviceModel.Persistent matches
-            // host_devid, reading dev_facility throws.
+            // host_devid, device and dev_facility stay null.
             HostDto host = new HostDto() {
                 host_attributes = dr.ToInt("host_attributes", true),
                 host_auto = dr.ToBool("host_auto"),
@@ -23,7 +23,7 @@ namespace peldaBex {
                 lastmodified = dr.DbToDateTime("lastmodified"),
 
                 device = DeviceModel.Persistent.Find(p => p.dev_id == dr.ToInt("host_devid", true)),
-                dev_facility = DeviceModel.Persistent.Find(p => p.dev_id == dr.ToInt("host_devid", true)).dev_facility,
+                dev_facility = DeviceModel.Persistent.Find(p => p.dev_id == dr.ToInt("host_devid", true))?.dev_facility,
 
                 Status = eStatus.Existing
             };
