@@ -96,8 +96,12 @@ namespace peldaBex
                         switch (Dvo.Status)
                         {
                             case eStatus.New:
-                                if (dbSQL.Insert(SetQuery(Dvo, dbSQL, "Insert Into xordtoicd ", true)) > 0)
+                                var newId = dbSQL.Insert(SetQuery(Dvo, dbSQL, "Insert Into xordtoicd ", true));
+                                if (newId > 0)
+                                {
+                                    Dvo.x_idx = Convert.ToInt32(newId);
                                     Dvo.Status = eStatus.Existing;
+                                }
                                 break;
                             case eStatus.Dirty:
                                 if (dbSQL.Update(SetQuery(Dvo, dbSQL, "Update xordtoicd ", false)))
