@@ -124,8 +124,8 @@ namespace peldaBex
         };
 
         /// <summary>
-        /// Reads only rows changed at or after the newest lastmodified seen so far and appends them
-        /// to a copy of Persistent. On error it returns an empty list and leaves Persistent
+        /// Reads only rows changed at or after the newest lastmodified seen so far and merges them
+        /// into a copy of Persistent, replacing entries with the same idx. On error it returns an empty list and leaves Persistent
         /// unchanged.
         /// </summary>
         public static List<IcdDto> ReadPersistent()
@@ -153,6 +153,8 @@ lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + @"' Order By icd_c
                         // If every returned row has a NULL lastmodified, the watermark moves to
                         // the local clock time.
                         DbLastModified = (max_lm == DBNull.Value) ? DateTime.Now : (DateTime)max_lm;
+                        List<int?> ids_ = dt_.Rows.Cast<DataRow>().Select(r => (int?)r.ToInt("idx")).ToList();
+                        model.lDto.RemoveAll(d => ids_.Contains(d.idx));
                         model.Init(dt_);
                     }
                     // Persistent is replaced by a new list, so callers holding the old list do not
