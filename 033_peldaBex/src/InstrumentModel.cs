@@ -70,8 +70,8 @@ namespace peldaBex
                     new MySqlClient.MySqlClientProxy())
                 {
                     // The result starts as a copy of the current Persistent list, and rows from
-                    // this query are appended to it. An incremental read therefore extends the
-                    // cache instead of rebuilding it.
+                    // this query replace any cached copy of the same instrument or are appended
+                    // to it. An incremental read therefore extends the cache instead of rebuilding it.
                     InstrumentModel read = new InstrumentModel();
 
                     // include persistent list in new list
@@ -96,6 +96,8 @@ namespace peldaBex
                                           .ToList();
                         foreach (var inst in ids)
                         {
+                            read.lDto.RemoveAll(p => p.inst_id == inst.Iid);
+
                             // read all rows that fit inst_id
                             DataTable inst_dt = dt.AsEnumerable()
                                                   .Where(r => r.Field<int?>("inst_id") == inst.Iid)
@@ -141,7 +143,7 @@ namespace peldaBex
                                         {
                                             // Read Result Equate from table by te_tsid row
                                             var reqe = inst_dt.AsEnumerable()
-                                                                        .Where(t => t.Field<string>("ts_code") == dr.ToDbString("ts_code"))
+                                                                        .Where(t => t.Field<string>("ts_code") == dr.ToDbString("ts_code") && t.Field<string>("rs_code") != null)
                                                                         .Select(r => new
                                                                         {
                                                                             re_rsid     = r.Field<int?>  ("re_rsid"),
@@ -400,8 +402,8 @@ namespace peldaBex
                     // Delete from resultEquate
                     string iCmd = string.Format("Delete From resultequate Where instid = {0}", Dto.inst_id);
                     // Mapping rows are deleted before the instrument row, so no mapping is left
-                    // pointing at a removed instrument. The device is removed last through its own
-                    // model. The cached Persistent list is not changed here.
+                    // pointing at a removed instrument. The device is removed through its own
+                    // model, and the instrument is then removed from the cached Persistent list.
                     dbSQL.Delete(iCmd);
 
                     // Delete from testEquate
@@ -417,6 +419,7 @@ namespace peldaBex
                     // The device delete goes through DeviceModel's status-driven write, not a
                     // direct SQL statement.
                     DeviceModel.InsertOrUpdate(Dto.Device);
+                    DeletePersistent(Dto);
                 }
             }
             catch (Exception e)
@@ -433,6 +436,7 @@ namespace peldaBex
             try
             {
                 InstrumentModel.Status = new DataBaseStatus();
+                bool fOk = true;
 
                 using (MySqlClient.MySqlClientProxy dbSQL =
                     new MySqlClient.MySqlClientProxy())
@@ -452,7 +456,7 @@ namespace peldaBex
 
                                 // write all associated Result and Test Equate data
                                 if (fIncludeEquate == true)
-                                    writeAllEquate(Dto, dbSQL);
+                                    fOk = writeAllEquate(Dto, dbSQL);
 
                                 // The instrument is cached only after its row and mappings are
                                 // written. UpdateInternal then fills the display fields.
@@ -471,7 +475,7 @@ namespace peldaBex
 
                                 // write all associated Result and Test Equate data
                                 if (fIncludeEquate == true)
-                                    writeAllEquate(Dto, dbSQL);
+                                    fOk = writeAllEquate(Dto, dbSQL);
 
                                 UpdatePersistent(Dto);
                             }
@@ -490,7 +494,12 @@ namespace peldaBex
                             break;
                     }
                 }
-                return true;
+                if (fOk == false)
+                {
+                    InstrumentModel.Status.Status = eDbStatus.Error;
+                    InstrumentModel.Status.Message = "InstrumentModel-InsertOrUpdate, equate write failed";
+                }
+                return fOk;
             }
             catch (Exception e)
             {
