@@ -176,6 +176,7 @@ lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + @"' Order By ins_n
                         // If every returned row has a NULL lastmodified, the watermark becomes the
                         // local clock time.
                         DbLastModified = (max_lm == DBNull.Value) ? DateTime.Now : (DateTime)max_lm;
+                        model.lDto.RemoveAll(d => dt_.Rows.Cast<DataRow>().Any(r => r.ToInt("ins_id") == d.ins_id));
                         model.Init(dt_);
                     }
                     Persistent = model.lDto.ToList();
