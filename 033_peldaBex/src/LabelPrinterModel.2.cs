@@ -306,8 +306,10 @@ namespace peldaBex
                         }
                         break;
                     case eStatus.Delete:
-                        // The Delete statement is built with the same Set clause as the insert.
-                        if (!dbSQL.Delete(SetXlpParams(Dto, dbSQL, "Delete From xltodocloc ")))
+                        // The Delete statement matches the assignment on printer, type and target id.
+                        if (!dbSQL.Delete("Delete From xltodocloc Where xlp_lpid = " + dbSQL.SetAndAdd("@RID", Dto.xlp_lpid, dbSQL)
+                            + " And xlp_type = " + dbSQL.SetAndAdd("@Type", Dto.xlp_type, dbSQL)
+                            + " And xlp_dlid = " + dbSQL.SetAndAdd("@Dlid", Dto.xlp_dlid, dbSQL)))
                         {
                             throw new Exception("Failed to Delete: xltodocloc");
                         }
