@@ -58,14 +58,13 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// The hash also mixes in the id, so two locations that are equal by name but have
-        /// different ids can hash differently.
+        /// The hash uses the name only, so two locations that are equal by name hash alike
+        /// whatever their ids.
         /// </summary>
         public override int GetHashCode()
         {
             int ftt = (LocationName == null ? 0 : LocationName.GetHashCode());
-            int l = LocationId.GetHashCode();
-            return ftt + l;
+            return ftt;
         }
 
         /// <summary>
