@@ -37,7 +37,7 @@ namespace peldaBex
             }
             // Returns null if the connection or the table lock fails; otherwise a Locking whose
             // lockstatus is LockOK (new lock inserted) or IsLocked (existing row, returned as
-            // found).
+            // found, or a failed insert).
             return recordLock(cmd, recordID, type);
         }
 
@@ -96,7 +96,7 @@ namespace peldaBex
 
         /// <summary>
         /// Relies on thisLock.lockid having been set by lockRecord or setLockClass; a lock whose
-        /// insert failed carries the -1 from InsertQuery and deletes nothing.
+        /// lockid is -1 deletes nothing.
         /// </summary>
         public void releaseLock(Locking thisLock)
         {
@@ -251,11 +251,19 @@ namespace peldaBex
                         // setLockParameters but unused in the insert.
                         cmd = setLockQuery(cmd, true);
                         setLockParameters(thisLock, dbHelper);
-                        // InsertQuery returns -1 on failure, yet status is still marked LockOK
-                        // below.
-                        thisLock.lockid.Set(dbHelper.InsertQuery(cmd));
-                        thisLock.status = eStatus.Existing;
-                        thisLock.lockstatus = LockStatus.LockOK;
+                        // InsertQuery returns -1 on failure; the lock is then reported as held,
+                        // so the caller does not edit a record that has no lock row.
+                        var newLockId = dbHelper.InsertQuery(cmd);
+                        thisLock.lockid.Set(newLockId);
+                        if (newLockId == -1)
+                        {
+                            thisLock.lockstatus = LockStatus.IsLocked;
+                        }
+                        else
+                        {
+                            thisLock.status = eStatus.Existing;
+                            thisLock.lockstatus = LockStatus.LockOK;
+                        }
                     }
                     else
                     {
