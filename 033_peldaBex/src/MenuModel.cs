@@ -113,6 +113,8 @@ namespace peldaBex
 						// A batch with only NULL lastmodified sets the mark to now; those rows
 						// still come back through IS NULL.
 						DbLastModified = max == DBNull.Value ? DateTime.Now : (DateTime)max;
+						var ids = new HashSet<int?>(dt.Rows.Cast<DataRow>().Select(r => r.ToInt("m_id")));
+						model.lDto.RemoveAll(d => ids.Contains(d.m_id));
 						model.Init(dt);
 					}
 
