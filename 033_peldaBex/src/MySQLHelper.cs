@@ -103,6 +103,7 @@ namespace peldaBex
         /// </summary>
         public DataTable dtQuery(string qString)
         {
+            dbError = false;
             DataTable dt = new DataTable();
             MySqlDataAdapter mda = new MySqlDataAdapter();
 
@@ -152,6 +153,7 @@ namespace peldaBex
             MySqlDataAdapter mda = new MySqlDataAdapter();
             // Uses a fresh command, so parameters on the shared command don't apply here.
             MySqlCommand cmnd = connection.CreateCommand();
+            dbError = false;
 
             cmnd.CommandText = qString;
             try
@@ -178,9 +180,8 @@ namespace peldaBex
                 dbError = true;
             }
 
-            // dbError is reset to false after the catches, so this method always returns false.
-            dbError = false;
-            return dbError;
+            // Returns true on success and false when the query failed, as dtQueryClone does.
+            return !dbError;
         }
 
 
@@ -312,8 +313,8 @@ namespace peldaBex
             command.CommandText = strQuery;
             try
             {
-                // A null or non-numeric result makes int.Parse throw FormatException, which is not
-                // caught here.
+                // A null or non-numeric result makes int.Parse throw FormatException, which leaves
+                // id at -1.
                 id = int.Parse(command.ExecuteScalar()?.ToString() ?? "");
             }
             catch (MySqlException ex)
@@ -321,6 +322,10 @@ namespace peldaBex
                 dbstrError = "Error Quering Database Error: " + ex.Message;
                 logger.logEvnt(xLogger.ErrorType.Database, "getID", dbstrError);
                 dbError = true;
+            }
+            catch (FormatException)
+            {
+                id = -1;
             }
             return id;
         }
