@@ -38,7 +38,7 @@ namespace peldaBex
 	{
 
 		/// <summary>
-		/// Adds only rows whose xoe_idx is not cached yet; changed values of a cached row are not
+		/// Adds rows whose xoe_idx is not cached yet; changed values of a cached row are
 		/// taken over.
 		/// </summary>
 		public static void Init(this OETestModel model_, DataTable dt_)
@@ -57,6 +57,13 @@ namespace peldaBex
 						lastmodified = dr.ToDbDateTime("lastmodified"),
 						Status = eStatus.Existing
 					});
+				}
+				else
+				{
+					dto.xoe_tscode = dr.ToDbString("xoe_tscode");
+					dto.xoe_order = dr.ToInt("xoe_order");
+					dto.xoe_facility = dr.ToInt("xoe_facility");
+					dto.lastmodified = dr.ToDbDateTime("lastmodified");
 				}
 			}
 		}
@@ -98,7 +105,7 @@ namespace peldaBex
 					if (Persistent.Count > 0)
 						model.lDto = Persistent.ToList();
 
-					// ">=" rereads rows at the mark; Init skips those already cached.
+					// ">=" rereads rows at the mark; Init refreshes those already cached.
 					string sQuery = $@"Select * from xoets
 Where lastModified IS NULL OR
 lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + "'";
@@ -128,8 +135,8 @@ lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + "'";
 		public static List<OETestDto> Read(int facility_)
 		{
 			List<OETestDto> l = Persistent.FindAll(o => o.xoe_facility == facility_);
-			// Value throws if any test of the facility has a null xoe_order.
-			l.Sort((x, y) => x.xoe_order.Value.CompareTo(y.xoe_order.Value));
+			// Tests with a null xoe_order sort first.
+			l.Sort((x, y) => Nullable.Compare(x.xoe_order, y.xoe_order));
 			return l;
 		}
 		public static List<OETestDto> Clone(List<OETestDto> list)
