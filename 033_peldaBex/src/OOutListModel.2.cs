@@ -201,11 +201,8 @@ namespace peldaBex
                     }
                     if( model.lDto.Count != 0)
                     {
-                        // otype is taken from the row of the last order in the loop that had a
-                        // reported row. That may not be the row whose time ends up in last_dt. For
-                        // example, order 7 reported at 10:00 as Ammended and order 9 at 09:00 as
-                        // Interim gives 10:00 with Interim, if order 9 came back second.
-                        otype = model.Dto.oo_outtype;
+                        // otype is taken from the collected row whose time ended up in last_dt.
+                        otype = model.lDto.Find(s => s.oo_dt == last_dt).oo_outtype;
                     }
                     return last_dt;
                 }
@@ -282,8 +279,7 @@ namespace peldaBex
                     {
                         // The rows are sorted newest first. With 1 row this returns that row's
                         // time and with 2 rows it returns the older one. With more rows it returns
-                        // the row at Count-2, which is the second oldest. For example, with 5 rows
-                        // it returns row index 3.
+                        // the row at index 1, the one just before the newest.
                         switch (dt.Rows.Count)
                         {
                             case 1:
@@ -295,7 +291,7 @@ namespace peldaBex
                                 dt_ = model.Dto.oo_dt;
                                 break;
                             default:
-                                model.Init(dt.Rows[dt.Rows.Count - 2]);
+                                model.Init(dt.Rows[1]);
                                 dt_ = model.Dto.oo_dt;
                                 break;
                         }
