@@ -20,10 +20,14 @@ namespace peldaBex
             {
                 dbHelper = new MySQLHelper();
 
+                // The delete and the inserts run in one transaction, so a failed save leaves the
+                // table as it was.
+                dbHelper.NonQuery("START TRANSACTION");
                 cmd = "DELETE FROM xoets";
-                // NonQuery returns false on error instead of throwing, so a failed delete or
-                // insert is only logged and the loop goes on, possibly leaving a partial table.
-                dbHelper.NonQuery(cmd);
+                // NonQuery returns false on error instead of throwing, so its result is checked
+                // and a failed delete or insert stops the save.
+                if (!dbHelper.NonQuery(cmd))
+                    throw new Exception("Query failed: " + cmd);
                 foreach (xOets xoe in list)
                 {
                     cmd = "INSERT INTO xoets Set xoe_tscode = @tscode, xoe_order = @order";
@@ -32,15 +36,20 @@ namespace peldaBex
                     clearParameters(dbHelper);
                     dbHelper.command.Parameters.AddWithValue("@tscode", xoe.xoe_tscode);
                     dbHelper.command.Parameters.AddWithValue("@order", xoe.xor_order);
-                    dbHelper.NonQuery(cmd);
+                    if (!dbHelper.NonQuery(cmd))
+                        throw new Exception("Query failed: " + cmd);
 
                 }
+                cmd = "COMMIT";
+                if (!dbHelper.NonQuery(cmd))
+                    throw new Exception("Query failed: " + cmd);
 
             }
             catch (Exception ex)
             {
                 logger.logEvnt(xLogger.ErrorType.Database, "OeRequestHelper", ex.Message.ToString());
-                
+                dbHelper?.NonQuery("ROLLBACK");
+                throw;
             }
             finally
             {
