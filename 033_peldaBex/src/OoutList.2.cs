@@ -241,8 +241,8 @@ namespace peldaBex
                 {
                     DateTime dt_ = DateTime.MinValue;
                     // Rows come newest first, with pending rows last. One row gives that row; two
-                    // give the older; three or more give Rows[Count - 2], the second-oldest. With
-                    // five rows, index 3 is used.
+                    // give the older; three or more give Rows[1], the row just before the newest.
+                    // With five rows, index 1 is used.
                     string sQuery = "Select * from ooutlist where oo_oid = @Oid and oo_devid = @Devid Order By oo_dt DESC";
                     dbSQL.AddWithValue("@Oid", oid_, eStringAfiOptions.Sql);
                     dbSQL.AddWithValue("@Devid", dev_, eStringAfiOptions.Sql);
@@ -261,7 +261,7 @@ namespace peldaBex
                                 dt_ = so.oo_dt;
                                 break;
                             default:
-                                so = setClass(dt_out.Rows[dt_out.Rows.Count - 2]);
+                                so = setClass(dt_out.Rows[1]);
                                 dt_ = so.oo_dt;
                                 break;
                         }
@@ -446,6 +446,7 @@ order by oo_dt ASC", sid_, devid_);
                 {
                     OoutList so1 = new OoutList()
                     {
+                        oo_idx = so[0].oo_idx,
                         oo_oid = oid_,
                         oo_devid = devid_,
                         oo_dt = datetime_,
