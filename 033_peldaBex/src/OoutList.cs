@@ -242,18 +242,21 @@ namespace peldaBex
                     DataTable table2 = dbSQL.dtQuery(query);
                     if (table2.Rows.Count != 0)
                     {
-                        so = setClass(table2.Rows[0]);
-                        DateTime dtCur = so.oo_dt;
+                        OoutList cur = setClass(table2.Rows[0]);
+                        DateTime dtCur = cur.oo_dt;
                         if (dtCur != DateTime.MinValue && dt == DateTime.MinValue)
                         {
                             dt = dtCur;
+                            so = cur;
                         }
                         else if ((dtCur != DateTime.MinValue) && (dt != DateTime.MinValue) && DateTime.Compare(dtCur, dt) == 1)
+                        {
                             dt = dtCur;
+                            so = cur;
+                        }
                     }
                 }
-                // otype comes from the last order in the loop that had a sent entry. That need not
-                // be the order whose time is returned.
+                // otype comes from the order whose time is returned.
                 if (so != null)
                 {
                     otype = so.oo_outtype;
@@ -563,10 +566,10 @@ namespace peldaBex
             }
             else if (fUpdate)
             { // Only update if doing an amend or forced print. 
-                // This object is built fresh, so oo_idx keeps its default value when Update
-                // matches on it.
+                // oo_idx is taken from the newest existing row, so Update matches on it.
                 OoutList oo = new OoutList()
                 {
+                    oo_idx = oll[oll.Count - 1].oo_idx,
                     oo_oid = oid_,
                     oo_devid = devid_,
                     oo_dt = datetime_,
