@@ -195,9 +195,8 @@ namespace peldaBex
                 }
             }
 
-            // Porder.Value throws when TestOrder returns null for any order, and the exception is
-            // not caught here.
-            orders.Sort((x, y) => x.Porder.Value.CompareTo(y.Porder.Value));
+            // Orders whose test has no print order (null Porder) sort first.
+            orders.Sort((x, y) => Nullable.Compare(x.Porder, y.Porder));
             return orders;
 
         }
@@ -315,6 +314,8 @@ namespace peldaBex
                             if (dto_.o_id > 0)//could be -1 if nothing inserted 
                             {
                                 dto_.Status = eStatus.Existing;
+                                foreach (OrderIcdDto oidto in dto_.ICDlist)
+                                    oidto.x_oid = dto_.o_id;
                                 OrderIcdModel.InsertOrUpdate(dto_.ICDlist);
                                 UpdateOutRequirements(dto_, dbSQL);
 
