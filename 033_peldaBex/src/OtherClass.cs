@@ -324,9 +324,9 @@ namespace peldaBex
     private string SetQuery(string query,bool fNew = false)
     {
       query += " Set test=@Test,";
-      query += " requested_timestamp=@DtResuested,request_identifier=@RequestedBy,";
+      query += " requested_timestamp=@DtResuested,requestor_identifier=@RequestedBy,";
       query += " collected_timestamp=@DtCollected, collector_identifier =@CollectedBy,";
-      query += " received_timestamp=@DtReceived,reported_timestamp=@DtReported";
+      query += " received_timestamp=@DtReceived,reported_timestamp=@DtReported,";
       query += " specimen_source=@Source,ordering_provider=@Provider,status=@Status,fasting=@Fasting";
       if (!fNew)
         query += " Where sid=@Sid";
@@ -337,6 +337,7 @@ namespace peldaBex
     {
       MySQLHelper.clearParameters(dbSQL);
 
+      dbSQL.command.Parameters.AddWithValue("@Test", order_.test);
       dbSQL.command.Parameters.AddWithValue("@DtResuested", order_.requested_timestamp);
       dbSQL.command.Parameters.AddWithValue("@RequestedBy", order_.requestor_identifier);
       dbSQL.command.Parameters.AddWithValue("@DtCollected", order_.collected_timestamp);
@@ -763,6 +764,7 @@ namespace peldaBex
       }
       catch (Exception)
       {
+        return false;
       }
       finally
       {
@@ -859,7 +861,7 @@ namespace peldaBex
       try
       {
         dbSQL = new MySQLHelper(DatabaseXML.Get(client ?? "").connection);
-            string query = SetQuery("Update orders ");
+            string query = SetQuery("Insert Into devices ", true);
             SetParameters(device, dbSQL);
             dbSQL.NonQuery(query);
       }
@@ -900,7 +902,7 @@ namespace peldaBex
       query += " Set device_uid=@DivUid, device_parent_uid=@DivParentUid,";
       query += " device_name=@Name,device_description=@Desc,device_type=@Type";
       if (!fNew)
-        query += " Where devid_id=@IDX";
+        query += " Where device_id=@IDX";
       return query;
     }
 
