@@ -1486,6 +1486,7 @@ WHERE
             {
                 class_idx = (int)row["class_idx"],
                 metabolite_idx = (int)row["metabolite_idx"],
+                order = (int)row["order"],
                 idx = (int)row["idx"],
                 status = eStatus.Existing
             };
