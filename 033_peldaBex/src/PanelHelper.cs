@@ -39,15 +39,17 @@ namespace peldaBex
                 dbSQL?.Disconnect();
             }
 
-            // Only pan_id, pan_code and pan_name are copied here, while readPanelsAll also fills
-            // uid, loinc and cpt; a panel read this way and written back as Dirty sends empty
-            // values for those three.
+            // The same panel columns as in readPanelsAll are copied here, so a panel read this way
+            // and written back as Dirty keeps its uid, loinc and cpt.
             PANELS result = null;
             if (dtPanel.Rows.Count == 0) return result;
             result = new PANELS();
             result.pan_id.Set(dtPanel.Rows[0]["pan_id"]);
             result.pan_code.Set(dtPanel.Rows[0]["pan_code"]);
             result.pan_name.Set(dtPanel.Rows[0]["pan_name"]);
+            result.pan_uid.Set(dtPanel.Rows[0]["pan_uid"]);
+            result.pan_loinc.Set(dtPanel.Rows[0]["pan_loinc"]);
+            result.pan_cpt.Set(dtPanel.Rows[0]["pan_cpt"]);
             result.status = eStatus.Existing;
             // Every linked test is marked Existing, so a later writePanel call inserts or deletes
             // links only for tests whose status the caller changes.
@@ -146,9 +148,9 @@ namespace peldaBex
                             thisPanel.status = eStatus.Existing;
                             foreach (PANELTESTS test in thisPanel.testlist)
                             {
-                                // The result of writePtests is ignored, so a failed link insert or
-                                // delete still leaves writePanel returning true.
-                                writePtests(test, dbSQL, thisPanel.pan_id.Get());
+                                // A failed link insert or delete makes writePanel return false.
+                                if (!writePtests(test, dbSQL, thisPanel.pan_id.Get()))
+                                    ret = false;
                             }
                         }
                         else
@@ -160,14 +162,18 @@ namespace peldaBex
                         query = "Update panels ";
                         query = setPanelsQuery(query, false);
                         setPanelsParameters(thisPanel, dbSQL);
-                        // A false result from NonQuery skips the test links but still leaves ret
-                        // true.
+                        // A false result from NonQuery skips the test links and sets ret false.
                         if (dbSQL.NonQuery(query))
                         {
                             foreach (PANELTESTS test in thisPanel.testlist)
                             {
-                                writePtests(test, dbSQL, thisPanel.pan_id.Get());
+                                if (!writePtests(test, dbSQL, thisPanel.pan_id.Get()))
+                                    ret = false;
                             }
+                        }
+                        else
+                        {
+                            ret = false;
                         }
                         break;
                     case eStatus.Delete:
