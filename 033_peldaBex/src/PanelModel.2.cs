@@ -107,17 +107,15 @@ namespace peldaBex
                 {
                     PanelModel model = new PanelModel();
                     // Starts from a copy of the current cache so rows from the query are added to
-                    // it. Rows already cached are not removed first, so a panel returned again
-                    // shows up twice.
+                    // it. A cached panel returned again is replaced by the reloaded one.
                     if (PanelModel.Persistent.Count > 0)
                     {
                         model.lDto = PanelModel.Persistent.ToList();
                     }
                     DateTime dateTime = PanelModel.DbLastModified;
-                    // The INNER JOIN on teststatic drops panels that have no linked test, even
-                    // with the LEFT JOIN on xpantotest, so a panel without tests never enters the
-                    // cache.
-                    string sQuery = "SELECT p.pan_id,p.pan_code,p.pan_name,p.pan_cpt,\r\np.pan_loinc,p.pan_uid,p.lastmodified,p.facility,\r\nts.ts_id, ts.ts_code, ts.ts_name\r\nFROM panels p\r\nLEFT JOIN xpantotest ptt ON ptt.x_panid = p.pan_id\r\nINNER JOIN teststatic ts ON ts.ts_id = ptt.x_testid\r\nWHERE p.lastmodified IS NULL OR p.lastmodified >= '" + dateTime.ToMySqlDateTimeString() + "'\r\nORDER BY p.pan_code,ts.ts_code";
+                    // Both joins are LEFT JOINs, so a panel without tests still enters the cache
+                    // with an empty testlist.
+                    string sQuery = "SELECT p.pan_id,p.pan_code,p.pan_name,p.pan_cpt,\r\np.pan_loinc,p.pan_uid,p.lastmodified,p.facility,\r\nts.ts_id, ts.ts_code, ts.ts_name\r\nFROM panels p\r\nLEFT JOIN xpantotest ptt ON ptt.x_panid = p.pan_id\r\nLEFT JOIN teststatic ts ON ts.ts_id = ptt.x_testid\r\nWHERE p.lastmodified IS NULL OR p.lastmodified >= '" + dateTime.ToMySqlDateTimeString() + "'\r\nORDER BY p.pan_code,ts.ts_code";
                     DataTable dt = dbSQL.DtQuery(sQuery);
                     var result = from p in dt.AsEnumerable()
                                  where p.Field<int?>("pan_id").HasValue
@@ -141,9 +139,12 @@ namespace peldaBex
                         PanelDto dto = PanelModel.PanelModelcreate(dt2.Rows[0]);
                         foreach (DataRow dr in dt2.Rows)
                         {
+                            if (dr.IsNull("ts_id"))
+                                continue;
                             PanelTestDto pdto = PanelModel.PanelTestModelcreate(dr);
                             dto.testlist.Add(pdto);
                         }
+                        model.lDto.RemoveAll(p => p.pan_id == dto.pan_id);
                         model.lDto.Add(dto);
                     }
                     // A new list is assigned, so lists returned by earlier Read or ReadPersistent
@@ -234,6 +235,7 @@ namespace peldaBex
                                 {
                                     foreach (PanelTestDto Xdto2 in Dto.testlist)
                                     {
+                                        dbSQL.ClearParameters();
                                         dbSQL.Delete("Delete From xpantotest \r\n                                                Where x_testid = " + dbSQL.SetAndAdd("@ID", Xdto2.ts_id) + "\r\n                                                AND\r\n                                                x_panid = " + dbSQL.SetAndAdd("@IDX", Dto.pan_id));
                                     }
                                     DeletePersistent(Dto);
@@ -268,7 +270,7 @@ namespace peldaBex
 
         /// <summary>
         /// Single-panel save that returns pan_id, or null on error with Status set. It writes to
-        /// drugstatic and leaves links untouched.
+        /// panels and leaves links untouched.
         /// </summary>
         public static int? InsertOrUpdate(PanelDto dto_)
         {
@@ -281,7 +283,7 @@ namespace peldaBex
                     switch (dto_.Status)
                     {
                         case eStatus.New:
-                            dto_.pan_id = dbSQL.Insert(PanelModel.SetQuery(dto_, dbSQL, "Insert Into drugstatic ", fNew: true));
+                            dto_.pan_id = dbSQL.Insert(PanelModel.SetQuery(dto_, dbSQL, "Insert Into panels ", fNew: true));
                             if (dto_.pan_id > 0)
                             {
                                 dto_.Status = eStatus.Existing;
@@ -290,7 +292,7 @@ namespace peldaBex
 
                             break;
                         case eStatus.Dirty:
-                            if (dbSQL.Update(PanelModel.SetQuery(dto_, dbSQL, "Update drugstatic ")))
+                            if (dbSQL.Update(PanelModel.SetQuery(dto_, dbSQL, "Update panels ")))
                             {
                                 dto_.Status = eStatus.Existing;
                                 PanelModel.UpdatePersistent(dto_);
@@ -298,7 +300,7 @@ namespace peldaBex
 
                             break;
                         case eStatus.Delete:
-                            if (dbSQL.Delete("Delete From drugstatic sdrug_idx = " + dbSQL.SetAndAdd("@IDX", dto_.pan_id)))
+                            if (dbSQL.Delete("Delete From panels Where pan_id = " + dbSQL.SetAndAdd("@IDX", dto_.pan_id)))
                             {
                                 PanelModel.DeletePersistent(dto_);
                             }
