@@ -153,7 +153,7 @@ namespace peldaBex
 
     /// <summary>
     /// One paramsys row. Status decides what InsertOrUpdateParamSys does with it, and idx stays
-    /// null until the row has been read from the database.
+    /// null until the row has been read from or inserted into the database.
     /// </summary>
     public class ParamSys
     {
@@ -305,6 +305,7 @@ namespace peldaBex
                         case eStatus.New:
                             sQuery = SetQuery(param_, dbSQL, "INSERT INTO paramsys ", true);
                             int nRtn = dbSQL.InsertQuery(sQuery);
+                            param_.idx = nRtn;
                             param_.Status = eStatus.Existing;
                             break;
                         case eStatus.Dirty:
