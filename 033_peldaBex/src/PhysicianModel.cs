@@ -110,6 +110,7 @@ namespace peldaBex
                         {
                             DataTable dtl = dt.AsEnumerable().Where(r => r.Field<int?>("Doc_id") == itm.Did).CopyToDataTable();
                             PhysicianDto o = modc.Init(dtl.Rows[0]);
+                            SelectionPersistent.RemoveAll(s => s.doc_id == o.doc_id);
                             SelectionPersistent.Add(new PhysicianSelectDto { doc_id = o.doc_id.Value, doc_name = o.PhysicianName, Status = eStatus.Existing });
                             foreach (DataRow r in dtl.Rows)
                             {
@@ -219,7 +220,7 @@ namespace peldaBex
 
         public static bool PhysicianExists(string code_)
         {
-            return Persistent.Find(p => p.doc_code == code_) == null;
+            return Persistent.Find(p => p.doc_code == code_) != null;
         }
 
         private static void UpdatexRef(PhysicianDto Dto, MySqlClientProxy dbSQL)
@@ -416,6 +417,7 @@ namespace peldaBex
                     Status = eStatus.Existing
                 };
                 phy.phy2loc.Add(pl);
+                PhyToLoc.RemoveAll(x => x.idx == pl.idx);
                 PhyToLoc.Add(pl);
                 phy.Locations.Add(LocationModel.Persistent.Find(l => l.loc_id == dr.ToInt("locid")));
             }
