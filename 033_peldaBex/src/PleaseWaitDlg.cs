@@ -25,11 +25,13 @@ namespace peldaBex
                 throw new InvalidOperationException("Dialog is already on screen");
             }
 
-            s_instance = new PleaseWaitDlg(prompt_);
+            PleaseWaitDlg dlg = new PleaseWaitDlg(prompt_);
+            s_instance = dlg;
 
             // The worker returns null on success or the caught exception, so this is a
             // Task<Exception> underneath.
-            Task task = Task.Run(() =>
+            Task task = null;
+            dlg.Shown += (sender_, e_) => task = Task.Run(() =>
             {
                 try
                 {
@@ -54,7 +56,7 @@ namespace peldaBex
             s_instance.ShowDialog();
 
             // A worker failure is rethrown here, on the thread that called Present.
-            if (task != null && task.IsCompleted && ((Task<Exception>)task).Result != null)
+            if (task != null && ((Task<Exception>)task).Result != null)
             {
                 throw ((Task<Exception>)task).Result;
             }
