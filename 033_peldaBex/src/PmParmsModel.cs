@@ -90,14 +90,14 @@ namespace peldaBex
 
         }
         /// <summary>
-        /// With no facility, every cached param from every module is returned, not just this
-        /// module. The dictionary is filled with Add, so a name repeated across the matches may
+        /// With no facility, every cached param of this module is returned, whatever its
+        /// facility. The dictionary is filled with Add, so a name repeated across the matches may
         /// fail there.
         /// </summary>
         public static xParamDictionary ReadParams(string module, int? facility_ = null)
         {
             List<ParamsPmDto> matches =
-                facility_ == null ? Persistent :
+                facility_ == null ? Persistent.FindAll(p => p.module == module) :
                 Persistent.FindAll(
                 p => p.module == module &&
                     p.facility == facility_);
