@@ -102,8 +102,8 @@ order by Name";
                             {
                                 var dtCo = dtProcedures.AsEnumerable()
                                     .Where(d => d.Field<string>("clientUid") == itm.cuid)
-                                    .CopyToDataTable();
-                                foreach (DataRow dataRow in dtCo.Rows)
+                                    .ToList();
+                                foreach (DataRow dataRow in dtCo)
                                 {
                                     var dbo = new PortalCompendiumDto
                                     {
@@ -123,8 +123,8 @@ order by Name";
                             if (dtPhysicians.Rows.Count > 0)
                             {
                                 var dtP = dtPhysicians.AsEnumerable().Where(d => d.Field<string>("ClientUid") == itm.cuid)
-                                                   .CopyToDataTable();
-                                foreach (DataRow dataRow in dtP.Rows)
+                                                   .ToList();
+                                foreach (DataRow dataRow in dtP)
                                 {
                                     var dbo = new PortalPhysiciansDto
                                     {
@@ -148,8 +148,8 @@ order by Name";
                             if (dtUsers.HasRows())
                             {
                                 var dtU = dtUsers.AsEnumerable().Where(d => d.Field<string>("ClientUid") == itm.cuid)
-                                                 .CopyToDataTable();
-                                foreach (DataRow dataRow in dtU.Rows)
+                                                 .ToList();
+                                foreach (DataRow dataRow in dtU)
                                 {
                                     var dbo = new PortalUserInfoDto
                                     {
@@ -174,7 +174,8 @@ order by Name";
                                 #region datatable
 
                                 //alias pdt indexof PersistentDataTable
-                                var pdt = dtDef.AsEnumerable().Where(d => d.Field<string>("ClientUid") == itm.cuid).CopyToDataTable();
+                                var pdtRows = dtDef.AsEnumerable().Where(d => d.Field<string>("ClientUid") == itm.cuid).ToList();
+                                var pdt = pdtRows.Count > 0 ? pdtRows.CopyToDataTable() : dtDef.Clone();
                                 me.DefaultsDt = pdt.Copy(); //fix for resetting clients constant dependency
                                 #endregion
 
@@ -204,8 +205,8 @@ order by Name";
                             if (dtIcd.HasRows())
                             {
                                 var dtI = dtIcd.AsEnumerable().Where(d => d.Field<string>("ClientUid") == itm.cuid)
-                                               .CopyToDataTable();
-                                foreach (DataRow dataRow in dtI.Rows)
+                                               .ToList();
+                                foreach (DataRow dataRow in dtI)
                                 {
                                     var dbo = new PortalICDDto
                                     {
@@ -221,6 +222,7 @@ order by Name";
 
                             #endregion
                             
+                            Persistent.RemoveAll(p => p.ClientUid == me.ClientUid);
                             Persistent.Add(me);
                         }
 
