@@ -277,15 +277,17 @@ namespace peldaBex {
                                 dbSQL.command.Parameters.AddWithValue("@Xrsord", r.x_rsorder.Get());
                                 r.x_idx.Set(dbSQL.InsertQuery(strQuery));
                                 if (r.x_idx.Get() == -1) { throw new Exception("Failed to Insert Result"); }
+                                r.status = eStatus.Existing;
                             }
                             break;
                         case eStatus.Dirty:
                             this.clearParameters(dbSQL);
-                            // Matches on x_pts alone, so the order value is written to this test's
-                            // row in every print order.
-                            strQuery = "Update xtspo Set x_ptsorder=@Ptsorder where x_pts=@Idx";
+                            // Matches on x_pts and x_pid, so only this print order's row for the
+                            // test is updated.
+                            strQuery = "Update xtspo Set x_ptsorder=@Ptsorder where x_pts=@Idx And x_pid=@Xpid";
                             dbSQL.command.Parameters.AddWithValue("@Ptsorder", t.x_ptsorder.Get());
                             dbSQL.command.Parameters.AddWithValue("@Idx", t.x_pts.Get());
+                            dbSQL.command.Parameters.AddWithValue("@Xpid", thisPrintOrder.po_id.Get());
                             dbSQL.NonQuery(strQuery);
                             foreach (ResultPo r in t.resultlist) {
                                 this.clearParameters(dbSQL);
@@ -299,6 +301,7 @@ namespace peldaBex {
                                         dbSQL.command.Parameters.AddWithValue("@Xrsord", r.x_rsorder.Get());
                                         r.x_idx.Set(dbSQL.InsertQuery(strQuery));
                                         if (r.x_idx.Get() == -1) { throw new Exception("Failed to Insert Result"); }
+                                        r.status = eStatus.Existing;
                                         break;
                                     case eStatus.Dirty:
                                         // x_idx pins the exact row; x_rs and x_poid narrow it
@@ -309,9 +312,11 @@ namespace peldaBex {
                                         dbSQL.command.Parameters.AddWithValue("@Xrs", r.x_rs.Get());
                                         dbSQL.command.Parameters.AddWithValue("@IDX", r.x_idx.Get());
                                         dbSQL.NonQuery(strQuery);
+                                        r.status = eStatus.Existing;
                                         break;
                                 }
                             }
+                            t.status = eStatus.Existing;
                             break;
                     }
                 }
@@ -324,8 +329,7 @@ namespace peldaBex {
             }
         }
         /// <summary>
-        /// Returns false only on an exception. Dirty does nothing, and a failed insert (-1) is
-        /// stored as the id.
+        /// Returns false on an exception or a failed insert (-1). Dirty does nothing.
         /// </summary>
         public bool saveReportPrinter(ReportPrinter thisPrinter) {
             MySQLHelper dbSQL = null;
@@ -336,7 +340,9 @@ namespace peldaBex {
                 switch (thisPrinter.status) {
                     case eStatus.New:
                         strQuery = string.Format("Insert Into reportprinters Set rpd_devid = {0} ", thisPrinter.rpd_devid.Get());
-                        thisPrinter.rpd_id.Set(dbSQL.InsertQuery(strQuery));
+                        int newID = dbSQL.InsertQuery(strQuery);
+                        if (newID == -1) { throw new Exception("Insert Failed"); }
+                        thisPrinter.rpd_id.Set(newID);
                         break;
                     case eStatus.Dirty:
                         break;
