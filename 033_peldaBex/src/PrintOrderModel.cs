@@ -101,7 +101,7 @@ ORDER BY po.po_id, tp.x_ptsorder,rp.x_rsord");
                         // If every fetched row has a null lastmodified, the current time becomes
                         // the high-water mark.
                         var objMaxdt = dt.Compute("MAX(lastmodified)", null);
-                        DbLastModified = (objMaxdt == DBNull.Value ? DateTime.Now : (DateTime)objMaxdt);
+                        var newLastModified = (objMaxdt == DBNull.Value ? DateTime.Now : (DateTime)objMaxdt);
 
                         // One entry per distinct po_id; each order's rows are then filtered out
                         // and built separately.
@@ -115,6 +115,7 @@ ORDER BY po.po_id, tp.x_ptsorder,rp.x_rsord");
                                  where t.Field<int?>("po_id") == itm.poid
                                  select t).CopyToDataTable();
 
+                            model_.lDto.RemoveAll(p => p.po_id == itm.poid);
                             // The first row of the order supplies the header fields; Init is
                             // expected to add the new dto to model_.lDto.
                             var dto1 = model_.Init(_dtFilter1.Rows[0]);
@@ -136,6 +137,7 @@ ORDER BY po.po_id, tp.x_ptsorder,rp.x_rsord");
                                 dto2.resultlist.AddRange(model_.InitResult(_dtFilter2));
                             }
                         }
+                        DbLastModified = newLastModified;
                     }
 
                     // Replaces the shared list reference; callers holding the old list keep the
@@ -318,6 +320,7 @@ Set x_poid ={dbSQL.SetAndAdd("@Xpoid", dtoRsPok.x_poid, dbSQL)}
                             }
                         }
 
+                        dto.testlist.Add(dtoPoR);
                         PrintOrderModel.UpdatePersistent(dto);
                     }
                 }
