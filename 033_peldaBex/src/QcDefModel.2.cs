@@ -70,8 +70,9 @@ namespace peldaBex
                         // watermark moves to the local clock instead.
                         object dtw = model_dt.Compute("MAX(lastmodified)", null);
                         DbLastModified = dtw == DBNull.Value ? DateTime.Now : (DateTime)dtw;
-                        // Init appends rows to the copied cache and does not replace any, so a
-                        // changed row that is already cached is added a second time.
+                        // Init appends rows to the copied cache and does not replace any, so cached
+                        // copies of the returned rows are removed first.
+                        model.lDto.RemoveAll(d => model_dt.Rows.Cast<DataRow>().Any(r => r["qcd_id"] != DBNull.Value && Convert.ToInt32(r["qcd_id"]) == d.qcd_id));
                         model.Init(model_dt);
                     }
 
