@@ -77,8 +77,8 @@ namespace peldaBex
             if (other_ == null)
                 return false;
 
-            // Equality ignores qcd_id and instrument; only the result id counts.
-            if (qcd_rsid == other_.qcd_rsid)
+            // Equality ignores qcd_id; the material, result id and instrument count.
+            if (qcd_qcmid == other_.qcd_qcmid && qcd_rsid == other_.qcd_rsid && qcd_instid == other_.qcd_instid)
                 return true;
 
             return false;
