@@ -99,6 +99,11 @@ namespace peldaBex
                         // watermark then falls back to the local clock.
                         object dtw = model_dt.Compute("MAX(lastmodified)", null);
                         DbLastModified = dtw == DBNull.Value ? DateTime.Now : (DateTime)dtw;
+                        foreach (DataRow dr in model_dt.Rows)
+                        {
+                            int? fetchedId = dr.ToInt("qcmap_id");
+                            model.lDto.RemoveAll(m => m.qcmap_id == fetchedId);
+                        }
                         model.Init(model_dt);
                     }
 
