@@ -53,9 +53,10 @@ namespace peldaBex
 						DbLastModified = (obj_ == DBNull.Value ? 
 							DateTime.Now : (DateTime) obj_);
 						
-						// Init appends the returned rows to the copy of the cache, so a row
-						// already cached and read again is held twice.
+						// Init appends the returned rows to the copy of the cache; a row already
+						// cached and read again is then kept once, as last read.
 						model_.Init(dt_);
+						model_.lDto = model_.lDto.GroupBy(d => d.qcw_id).Select(g => g.Last()).ToList();
                     }
 
 					// A copy is stored, so lists handed out by earlier calls do not change when
