@@ -129,8 +129,8 @@ namespace peldaBex
                 using (var dbSQL = new MySqlClient.MySqlClientProxy())
                 {
                     var model = new ReportPrinterModel();
-                    // Changed rows are appended to a copy of the cached list rather than replacing
-                    // it, so an incremental read keeps the printers already loaded.
+                    // Changed rows replace their entries in a copy of the cached list, so an
+                    // incremental read keeps the printers already loaded.
                     if (Persistent.Count > 0)
                     {
                         model.lDto = Persistent.ToList();
@@ -158,7 +158,19 @@ namespace peldaBex
                         // read asks for rows at or after this stamp, so rows carrying exactly the
                         // maximum are read again.
                         DbLastModified = (ov == DBNull.Value) ? DateTime.Now : (DateTime)ov;
-                        model.Init(dt);
+                        foreach (var g in dt.Rows.Cast<DataRow>().GroupBy(r => r.ToInt("rpd_id")))
+                        {
+                            model.lDto.RemoveAll(p => p.rpd_id == g.Key);
+                            var dto = model.Init(g.First());
+                            dto.dev_name = dto.device.dev_name;
+                            var rows = dt.Clone();
+                            foreach (var r in g)
+                            {
+                                rows.ImportRow(r);
+                            }
+                            createXref(rows, dto);
+                            model.lDto.Add(dto);
+                        }
                     }
                     foreach (var dto in model.lDto)
                     {
@@ -401,10 +413,10 @@ namespace peldaBex
                                 // Only new links are stamped with the printer id; links being
                                 // deleted keep the id they were read with.
                                 item.xdl_rpid = lpid_;
-                                dbSQL.Insert(SetXlpParams(item, dbSQL, "Insert Into xltodocloc "));
+                                dbSQL.Insert(SetXdlParams(item, dbSQL, "Insert Into xrptodocloc Set ", ","));
                                 break;
                             case eStatus.Delete:
-                                dbSQL.Delete(SetXlpParams(item, dbSQL, "Delete From xltodocloc "));
+                                dbSQL.Delete(SetXdlParams(item, dbSQL, "Delete From xrptodocloc Where ", " And"));
                                 break;
                         }
                     }
@@ -415,7 +427,16 @@ namespace peldaBex
                 QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "ReportPrinterModel-InsertDocsLocs", e.Message);
                 Status.Status = eDbStatus.Error;
                 Status.Message = "ReportPrinterModel-InsertDocsLocs, " + e.Message;
+                throw;
             }
+        }
+
+        private static string SetXdlParams(rDocLocDto Dto, MySqlClient.MySqlClientProxy dbSQL, string query_, string sep_)
+        {
+            query_ += " xdl_rpid = " + dbSQL.SetAndAdd("@RID", Dto.xdl_rpid, dbSQL);
+            query_ += sep_ + " xdl_type = " + dbSQL.SetAndAdd("@Model", Dto.xdl_type, dbSQL);
+            query_ += sep_ + " xdl_dlid = " + dbSQL.SetAndAdd("@Dlid", Dto.xdl_dlid, dbSQL);
+            return query_;
         }
 
         internal static string SetXlpParams(rDocLocDto Dto, MySqlClient.MySqlClientProxy dbSQL, string query_)
