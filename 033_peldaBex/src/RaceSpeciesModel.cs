@@ -108,6 +108,8 @@ namespace peldaBex
 						DbLastModified = (obj_ == DBNull.Value ? 
 							DateTime.Now : (DateTime) obj_);
 						
+						HashSet<int?> ids_ = new HashSet<int?>(dt_.Rows.Cast<DataRow>().Select(r_ => r_.ToInt("sr_idx", false)));
+						model_.lDto.RemoveAll((RaceSpeciesDto d_) => ids_.Contains(d_.sr_idx));
 						model_.Init(dt_);
 					}
 					
