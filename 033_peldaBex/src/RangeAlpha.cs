@@ -21,7 +21,7 @@ namespace peldaBex
 				string sql = "SELECT *\r\nFROM refrngnum";
 				System.Data.DataTable dt = proxy.DtQuery(sql);
 				if (dt.Rows.Count > 0 && dt.Rows.Count > 0)
-				{ m.Init(dt); }
+				{ m.lDto.Clear(); m.Init(dt); }
 				Persistent = m.lDto;
 			}
 		}
@@ -125,7 +125,7 @@ namespace peldaBex
 				string sql = "SELECT *\r\nFROM deltarng";
 				System.Data.DataTable dt = proxy.DtQuery(sql);
 				if (dt.Rows.Count > 0 && dt.Rows.Count > 0)
-				{ m.Init(dt); }
+				{ m.lDto.Clear(); m.Init(dt); }
 				Persistent = m.lDto;
 			}
 		}
@@ -216,7 +216,7 @@ namespace peldaBex
 				string sql = "SELECT *\r\nFROM limitcutoffvalues";
 				System.Data.DataTable dt = proxy.DtQuery(sql);
 				if (dt.Rows.Count > 0 && dt.Rows.Count > 0)
-				{ m.Init(dt); }
+				{ m.lDto.Clear(); m.Init(dt); }
 				Persistent = m.lDto;
 			}
 		}
