@@ -121,14 +121,14 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// Non-numeric raw values are skipped before the type is looked at, so Alpha results whose
-        /// raw text is not a number are never reflagged.
+        /// Non-numeric raw values are skipped, except for Alpha results, which are reflagged using
+        /// their raw text.
         /// </summary>
         private void reflagResult(DResult oDresult, DateTime dob_, DateTime coll_, string sex, int? race)
         {
             int dp = th.returnDP(oDresult.r_rsid.Get());
             numericResult result = peldaBex.TestHelper.returnNumericResult(oDresult.r_raw.Get(), dp);
-            if (result.notNumber) return;
+            if (result.notNumber && oDresult.r_type != ResultTypes.Alpha) return;
 
             string valToUse = string.Empty;
             switch (oDresult.r_type)
