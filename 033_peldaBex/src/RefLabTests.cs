@@ -62,12 +62,12 @@ namespace peldaBex
             try
             {
                 dbSQL = new MySQLHelper();
-                // This filters on labid but binds the record's id, and a match is accepted only
+                // This filters on the record's id, and a match is accepted only
                 // when exactly one row comes back.
-                string sqlcommand = "Select * from reflabtests Where labid = @LabId;";
+                string sqlcommand = "Select * from reflabtests Where id = @Id;";
 
                 MySQLHelper.clearParameters(dbSQL);
-                dbSQL.command.Parameters.AddWithValue("@LabId", rl_.id);
+                dbSQL.command.Parameters.AddWithValue("@Id", rl_.id);
                 DataTable dataTable = dbSQL.dtQuery(sqlcommand);
 
                 if (dataTable.Rows.Count == 1)
