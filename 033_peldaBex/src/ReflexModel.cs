@@ -20,8 +20,8 @@ namespace peldaBex
 		public string name { get; set; } = string.Empty;
 		public string script { get; set; } = string.Empty;
 		/// <summary>
-		/// Defaults to DateTime.MaxValue, and SetQuery writes it unchanged unless the caller sets
-		/// it; such a row then passes the "&gt;=" bound of every later read.
+		/// Defaults to DateTime.MaxValue, and SetQuery writes the current time in its place unless
+		/// the caller sets it.
 		/// </summary>
 		public DateTime lastmodified { get; set; } = DateTime.MaxValue;
 		public int? facility { get; set; }
@@ -97,6 +97,9 @@ namespace peldaBex
                         DbLastModified = (obj_ == DBNull.Value ? 
                             DateTime.Now : (DateTime) obj_);
 
+                        foreach (DataRow dr_ in dt_.Rows)
+                            model_.lDto.RemoveAll((ReflexDto p) => (p.idx == dr_.ToInt("idx", true)));
+
                         model_.Init(dt_);
 
 						// Unlike the other models, the cache is replaced only when rows were
@@ -133,8 +136,8 @@ namespace peldaBex
 		}		
 		
 		/// <summary>
-		/// Deletes only the database row; the cache keeps the rule and no change is broadcast, and
-		/// a failed Delete call is not reported.
+		/// Deletes the database row, removes the rule from the cache and broadcasts the change; a
+		/// failed Delete call is not reported.
 		/// </summary>
 		public static void Delete(ReflexDto Dto_)
         {
@@ -145,6 +148,7 @@ namespace peldaBex
 				{
 					string qStr = String.Format("Delete From reflex Where idx = {0}", Dto_.idx);
 					dbSql.Delete(qStr);
+					DeletePersistent(Persistent.Find((ReflexDto p) => (p.idx == Dto_.idx)));
 				}
 			}
 			catch (Exception Ex)
@@ -205,7 +209,7 @@ namespace peldaBex
             sQuery = sQuery + " ,script = " 
                         + dbSQL.SetAndAdd("@Script", Dto_.script, dbSQL);
             sQuery = sQuery + " ,lastmodified = " 
-                        + dbSQL.SetAndAdd("@DTLastModified", Dto_.lastmodified, dbSQL);
+                        + dbSQL.SetAndAdd("@DTLastModified", (Dto_.lastmodified == DateTime.MaxValue ? DateTime.Now : Dto_.lastmodified), dbSQL);
             sQuery = sQuery + " ,facility = " 
                         + dbSQL.SetAndAdd("@Facility", Dto_.facility, dbSQL);
 
