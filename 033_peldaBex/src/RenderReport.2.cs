@@ -607,44 +607,44 @@ namespace peldaBex
                     foreach (CrystalDecisions.CrystalReports.Engine.ReportDocument rep in myReport.Subreports)
                     {
                         string st = rep.Name;
-                        if (st == "ReportHeader.rpt" && comboReport.pm_Screen != null)
+                        if (st == "ReportHeader.rpt" && comboReport.pm_ScreenCon != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["Header"].Copy());
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["Patient"].Copy());
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["Sample"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["Header"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["Patient"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["Sample"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "HF_Footer.rpt" && comboReport.pm_Screen != null)
+                        else if (st == "HF_Footer.rpt" && comboReport.pm_ScreenCon != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["HeaderFooter"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["HeaderFooter"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "HF_Header.rpt" && comboReport.pm_Screen != null)
+                        else if (st == "HF_Header.rpt" && comboReport.pm_ScreenCon != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["HeaderFooter"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["HeaderFooter"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "SR_SpecimenValidity.rpt" && comboReport.pm_Screen != null)
+                        else if (st == "SR_SpecimenValidity.rpt" && comboReport.pm_ScreenCon != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["SpecimenValidity"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["SpecimenValidity"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "SR_Prescribed.rpt" && comboReport.pm_Screen != null)
+                        else if (st == "SR_Prescribed.rpt" && comboReport.pm_ScreenCon != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["Prescribed"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["Prescribed"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "SR_pm_drugs_body.rpt" && comboReport.pm_Screen != null)
+                        else if (st == "SR_pm_drugs_body.rpt" && comboReport.pm_ScreenCon != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["Result"].Copy());
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["DrugFamily"].Copy());
-                            myData.Tables.Add(comboReport.pm_Screen.Tables["Header"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["Result"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["DrugFamily"].Copy());
+                            myData.Tables.Add(comboReport.pm_ScreenCon.Tables["Header"].Copy());
                             rep.SetDataSource(myData);
                         }
                         else if (st == "SR_Screen_Con.rpt" && comboReport.pm_ScreenCon != null)
@@ -676,56 +676,56 @@ namespace peldaBex
                     foreach (CrystalDecisions.CrystalReports.Engine.ReportDocument rep in myReport.Subreports)
                     {
                         string st = rep.Name;
-                        if (st == "ReportHeader.rpt" && comboReport.pm_Millennium != null)
+                        if (st == "ReportHeader.rpt" && comboReport.pm_summary != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["Header"].Copy());
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["Patient"].Copy());
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["Sample"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["Header"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["Patient"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["Sample"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "C-ReportedMedication.rpt" && comboReport.pm_Millennium != null)
+                        else if (st == "C-ReportedMedication.rpt" && comboReport.pm_summary != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["Prescribed"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["Prescribed"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "C_Consistent.rpt" && comboReport.pm_Millennium != null)
+                        else if (st == "C_Consistent.rpt" && comboReport.pm_summary != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["Consistent"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["Consistent"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "S-CResultsConsistent.rpt" && comboReport.pm_Millennium != null)
+                        else if (st == "S-CResultsConsistent.rpt" && comboReport.pm_summary != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["ConsistentResults"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["ConsistentResults"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "S-CresultsInConsistent.rpt" && comboReport.pm_Millennium != null)
+                        else if (st == "S-CresultsInConsistent.rpt" && comboReport.pm_summary != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["InConsistentResults"].Copy());
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["NotConsistent"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["InConsistentResults"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["NotConsistent"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "S-CresultsPresent.rpt" && comboReport.pm_Millennium != null)
+                        else if (st == "S-CresultsPresent.rpt" && comboReport.pm_summary != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["PresentResults"].Copy());
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["Present"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["PresentResults"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["Present"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "C-NotReportedMedication.rpt" && comboReport.pm_Millennium != null)
+                        else if (st == "C-NotReportedMedication.rpt" && comboReport.pm_summary != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["NotReported"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["NotReported"].Copy());
                             rep.SetDataSource(myData);
                         }
-                        else if (st == "SR_SpecimenValidity.rpt" && comboReport.pm_Millennium != null)
+                        else if (st == "SR_SpecimenValidity.rpt" && comboReport.pm_summary != null)
                         {
                             System.Data.DataSet myData = new System.Data.DataSet();
-                            myData.Tables.Add(comboReport.pm_Millennium.Tables["SpecimenValidity"].Copy());
+                            myData.Tables.Add(comboReport.pm_summary.Tables["SpecimenValidity"].Copy());
                             rep.SetDataSource(myData);
                         }
                     }
