@@ -24,7 +24,14 @@ namespace peldaBex
         {
             // Builds and exports a cumulative PDF from up to limit recent samples for pid.
             CrystalHelper ch_ = this.renderCRReportCumulative(pid, type, limit);
-            return ch_.crDoc.ExportToStream(ExportFormatType.PortableDocFormat);
+            try
+            {
+                return ch_.crDoc.ExportToStream(ExportFormatType.PortableDocFormat);
+            }
+            finally
+            {
+                ch_.crDoc.Close();
+            }
         }
         public CrystalHelper renderCRReportCumulative(string pid, RReportType type, int limit)
         {
