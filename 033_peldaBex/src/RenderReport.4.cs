@@ -656,9 +656,10 @@ namespace peldaBex
             }
             catch (Exception ex)
             {
-                // A database failure is logged, and the partly filled dataset is still returned
-                // with its header and footer.
+                // A database failure is logged, and null is returned so that an incomplete report
+                // is not printed.
                 logger.logEvnt(xLogger.ErrorType.Database, "RenderReport-FillDSNew", ex.Message.ToString());
+                return null;
             }
             finally
             {
@@ -978,9 +979,9 @@ namespace peldaBex
                 dtr["CutOff"] = tr.cutoff;
                 dtr["rs_comment"] = ProcessResultComment(tr.r_comment, tr.r_rsid, tr.r_id);
 
-                // This reads the same first sample and visit, but passes the sample id, where the
-                // sample report passes the result id.
-                string interpret = ich.makeInterpComment(m_Patient, m_Patient.samplist[0], m_Patient.visits[0], m_Sample.s_id.Get());
+                // This reads the same first sample and visit, and passes the result id, as the
+                // sample report does.
+                string interpret = ich.makeInterpComment(m_Patient, m_Patient.samplist[0], m_Patient.visits[0], tr.r_rsid);
                 if (interpret != null)
                     dtr["rs_comment"] += Environment.NewLine + interpret;
 
