@@ -93,7 +93,7 @@ namespace peldaBex
 
                 // The cutoff shown is the technical low limit, formatted to the result's decimal
                 // places.
-                iResult.cutoff = TestHelper.returnRefRange((decimal?)dr["rs_techrnglow"], iResult.dp);
+                iResult.cutoff = TestHelper.returnRefRange(dr["rs_techrnglow"] == DBNull.Value ? null : (decimal?)dr["rs_techrnglow"], iResult.dp);
 
 
                 // The query already filters on sdrug_idx IS NOT NULL, so this branch only guards
