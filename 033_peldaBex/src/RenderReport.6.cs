@@ -240,6 +240,7 @@ namespace peldaBex
             // only advances for samples whose query returns rows, so a sample with no reportable
             // drug results takes no column. The next sample then shifts left into the free slot.
             int colCount_ = 1;
+            var sampleCols = new List<int>();
             foreach (var item in screens)
             {
                 // Only verified results (r_status 'V') of result types 10 and 11 that map to a
@@ -262,6 +263,7 @@ namespace peldaBex
                                     "ORDER BY drgf_order,`order`";
 
                 DataTable dtA = ph.genericDtQuery(sql2);
+                sampleCols.Add(dtA.Rows.Count != 0 ? colCount_ : 0);
 
                 if (dtA.Rows.Count != 0)
                 {
@@ -319,7 +321,7 @@ namespace peldaBex
                         };
 
                         // set the cut off
-                        ivr.cutoff = TestHelper.returnRefRange((decimal?)rw_["rs_techrnglow"], ivr.dp);
+                        ivr.cutoff = TestHelper.returnRefRange(rw_["rs_techrnglow"] as decimal?, ivr.dp);
 
                         // fill in drug fields
                         if (rw_["sdrug_idx"] == DBNull.Value)
@@ -406,7 +408,7 @@ namespace peldaBex
                     {
                         var m = pmh.readMedication(sm.sd_mid.Get());
 
-                        if (sm != null)
+                        if (m != null)
                         {
                             MedicationSection mds = new MedicationSection()
                             {
@@ -551,16 +553,20 @@ namespace peldaBex
             {
                 var svs = pmh.readSpecimenValidity();
 
-                // svCol advances for every sample, unlike colCount_ in the drug section. The
-                // validity values are therefore placed by sample position, which matches the drug
-                // columns only when every sample produced drug rows.
+                // svCol takes the drug column of each sample, so the validity values line up with
+                // the accession headers. A sample without drug rows has no column and is skipped.
                 int svCol = 1;
+                int svIdx = 0;
                 int svColCounter = 1;
                 int shadeLine = 1;
                 DataRow rwTest = null;
 
                 foreach (var item in screens)
                 {
+                    svCol = sampleCols[svIdx++];
+                    if (svCol == 0)
+                        continue;
+
                     // results of the sample
                     var results = ph.readResults4SampleID(item.sid);
 
