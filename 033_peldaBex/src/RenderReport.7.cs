@@ -281,7 +281,7 @@ AND ts_noreport IS FALSE
 						dr["r_refflag"] = Flag;
 
 
-						numericResult numres = null;
+						numericResult numres = new numericResult();
 						//
 						// Boolean results and Units of Measurement are not test dependent
 						// for now all other results are test dependent
