@@ -25,7 +25,7 @@ namespace peldaBex
             DataTable dtSampleData = new DataTable();
             DataTable dtJoinedTables = new DataTable();
             // Sized to limit, yet filled for at most seven samples; the later passes assume limit
-            // is at least one and that slot zero gets filled.
+            // is at least one.
             DataTable[] dtResult = new DataTable[limit];
            
             DataRow drHeader = ds.Tables["Header"].NewRow();
@@ -200,6 +200,11 @@ namespace peldaBex
             }
 
              
+            if (counter == 0)
+            {
+                dtResult[0] = new DataTable();
+            }
+
             // remove any rows that don't have *any* results from *any* of the columns first before we try to hthe values if they don't exist.
             for (int r = 0; r < dtResult[0].Rows.Count; r++) {
 
@@ -271,15 +276,14 @@ namespace peldaBex
                 {
                     // Stops once every sample has a column; any trailing null slots are never
                     // reached.
-                    if (++tmp_counter > dtSampleData.Rows.Count)
+                    if (++tmp_counter > counter)
                         break;
-                    // Accession and collection time come from row 0, so this fails if every row
-                    // was removed.
-                    drDates[String.Format("hC{0}_accno", tmp_counter)] = dt4.Rows[0]["s_accno"].ToString();
+                    // Accession and collection time come from the matching sample row.
+                    drDates[String.Format("hC{0}_accno", tmp_counter)] = dtSampleData.Rows[tmp_counter - 1]["s_accno"].ToString();
 
-                    drDates[String.Format("hC{0}_date", tmp_counter)] = dthandler.convertdbDate2str(dt4.Rows[0]["s_dtcollected"]);
+                    drDates[String.Format("hC{0}_date", tmp_counter)] = dthandler.convertdbDate2str(dtSampleData.Rows[tmp_counter - 1]["s_dtcollected"]);
 
-                    drDates[String.Format("hC{0}_time", tmp_counter)] = dthandler.convertdbTime2str(dt4.Rows[0]["s_dtcollected"], false);
+                    drDates[String.Format("hC{0}_time", tmp_counter)] = dthandler.convertdbTime2str(dtSampleData.Rows[tmp_counter - 1]["s_dtcollected"], false);
                 }
 
                 dtHeader.Rows.Add(drDates);
