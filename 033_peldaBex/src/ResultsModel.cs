@@ -191,14 +191,13 @@ namespace peldaBex {
                         LimitsAndCutoffModel.ReadPersistent();
                         AlphaResultsModel.ReadPersistent();
                         CalculatedModel.ReadPersistent();
-                        // Init appends to lDto, which may already hold the copied cached entries.
-                        // A changed result is then added again rather than replaced, and the loop
-                        // below adds children to every entry in the list, the old ones included.
-                        model.Init(dt1);
-                        foreach(ResultsDto dto in model.lDto) {
-                            // Casting a null rs_type throws here. A type that is not listed gets
-                            // no child data.
-                            switch((TestModel.eResultTypes)dto.rs_type) {
+                        // The fetched rows are built into a separate list, so the loop below adds
+                        // children only to them; they then replace any cached copies.
+                        ResultsModel changed = new ResultsModel();
+                        changed.Init(dt1);
+                        foreach(ResultsDto dto in changed.lDto) {
+                            // A null rs_type or a type that is not listed gets no child data.
+                            switch((TestModel.eResultTypes?)dto.rs_type) {
                                 case TestModel.eResultTypes.Numeric: {
                                         var lreferenceRangeDto = ReferenceRangeModel.FromRsid(dto.rs_id);
                                         dto.referenceRangeList.AddRange(lreferenceRangeDto);
@@ -222,6 +221,8 @@ namespace peldaBex {
                                     break;
                             }
                         }
+                        model.lDto.RemoveAll(p => changed.lDto.Any(c => c.rs_id == p.rs_id));
+                        model.lDto.AddRange(changed.lDto);
                     }
                 }
                 // Persistent is reassigned rather than filled in place, so callers still holding
