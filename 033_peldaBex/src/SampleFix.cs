@@ -37,11 +37,11 @@ public static class SampleFix
         {
             ResultList RList = new()
             {
-                rs_code = (string)drow["rs_code"],
+                rs_code = drow["rs_code"] as string,
                 r_status = (string)drow["r_status"],
                 r_id = (int)drow["r_id"],
                 r_sid = sid,
-                r_raw = (string)drow["r_raw"],
+                r_raw = drow["r_raw"] as string,
                 r_dtresulin = (DateTime)drow["r_dtresultin"],
                 status = eStatus.Existing,
             };
@@ -85,7 +85,7 @@ public static class SampleFix
                 if (foundVs.Count > 1)
                 {
                     // Among several V results, the last one with raw data wins. V results without
-                    // raw data are marked D even if no V has data.
+                    // raw data are marked D; if no V has data, the first V is kept.
                     bool foundVwData = false;
                     int VwDatadRid = -1;
                     foreach (ResultList foundV in foundVs)
@@ -108,6 +108,8 @@ public static class SampleFix
                         SetToDeleleted(foundRRows, VwDatadRid);
                         continue;
                     }
+                    foundVs[0].r_status = "V";
+                    foundVs[0].status = eStatus.Existing;
                 }
                 // If we only have 1 foundV we need to dirty all other results but it
                 SetToDeleleted(foundRRows, foundVs[0].r_id);
