@@ -57,6 +57,7 @@ Where sd.sd_sid = {0}", sid_));
         {
             try
             {
+                Status = new DataBaseStatus();
                 using (var dbSQL = new MySqlClientProxy())
                 {
                     foreach (SampleMedicationsDto med in sampledto.medications)
@@ -87,6 +88,8 @@ Where sd.sd_sid = {0}", sid_));
             catch (Exception ex)
             {
                 QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "SampleMedicationsModel-InsertOrUpdate", ex.Message);
+                Status.Status = eDbStatus.Error;
+                Status.Message = "SampleMedicationsModel-InsertOrUpdate, " + ex.Message;
             }
         }
         /// <summary>
