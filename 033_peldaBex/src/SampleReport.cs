@@ -54,8 +54,7 @@ WHERE
         }
 
         /// <summary>
-        /// Returns true on any error, because the catch falls through to the final return. Returns
-        /// true as well for a status that matches no case.
+        /// Returns false on any error. Returns true for a status that matches no case.
         /// </summary>
         public static bool InsertOrUpdate(SampleReportDto dto_)
         {
@@ -83,6 +82,7 @@ SET
                         // becomes idx, so the next save can update by idx.
                         if (insres < 1) return false;
                         dto_.idx = insres;
+                        dto_.Status = eStatus.Existing;
                         break;
                     case eStatus.Dirty:
                         MySQLHelper.clearParameters(dbSql);
@@ -116,6 +116,7 @@ WHERE
             }
             catch (Exception)
             {
+                return false;
             }
             finally
             {
