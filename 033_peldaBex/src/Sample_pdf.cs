@@ -41,14 +41,18 @@ public class Sample_Pdf
                 };
                 // The bytes are copied so that the object does not share the array held by the
                 // DataTable.
-                var fileLen = ((byte[])dataRow["Data_"]).Length;
-                resultpdf.Data_ = new byte[fileLen];
-                System.Buffer.BlockCopy((byte[])dataRow["Data_"], 0, (byte[])resultpdf.Data_, 0, fileLen);
+                if (dataRow["Data_"] is byte[] dbData)
+                {
+                    var fileLen = dbData.Length;
+                    resultpdf.Data_ = new byte[fileLen];
+                    System.Buffer.BlockCopy(dbData, 0, (byte[])resultpdf.Data_, 0, fileLen);
+                }
                 resultpdfs.Add(resultpdf);
             }
         }
         catch (Exception)
         {
+            throw;
         }
         finally
         {
@@ -118,7 +122,7 @@ WHERE Idx = @IDX";
         }
         catch (Exception)
         {
-            return true;
+            return false;
         }
         finally
         {
