@@ -529,9 +529,9 @@ namespace peldaBex
                 //found a record so update
                 if (fUpdate)
                 {
-                    // This new object has so_idx 0, and Update also matches on so_idx, so this
-                    // update matches no stored row.
+                    // Update matches on so_idx, so the key of the stored row is carried over.
                     SoutList so = new SoutList();
+                    so.so_idx = list[0].so_idx;
                     so.so_sid = sid_;
                     so.so_devid = devid_;
                     so.so_dt = datetime_;
