@@ -150,6 +150,7 @@ namespace peldaBex
                                 dto_.Status = eStatus.Existing;
                                 foreach (SpecimenValidityInterp i in dto_.Interpretation)
                                 {
+                                    i.dsvi_dsv_idx = dto_.dsv_idx;
                                     // An id of -1 or null marks an interpretation row that has not
                                     // been stored yet. An inserted row receives the id returned by
                                     // Insert.
@@ -216,7 +217,7 @@ namespace peldaBex
         /// <summary>
         /// Deletes interpretation rows before their parent row. The record is looked up in the
         /// cache, so an id that is not cached fails with an exception and is only logged in Status.
-        /// The cache itself is not changed here.
+        /// The deleted record is then removed from the cache.
         /// </summary>
         public static void Delete(int idx)
         {
@@ -229,6 +230,7 @@ namespace peldaBex
                     proxy.Delete("Delete From drugspecimeninterp Where dsvi_dsv_idx = " + proxy.SetAndAdd("@Idx", Dto.dsv_idx, proxy));
                     proxy.Delete("Delete From drugspecimenvalidity Where dsv_idx = " + proxy.SetAndAdd("@Idx", Dto.dsv_idx, proxy));
                 }
+                DeletePersistent(Dto);
             }
             catch (Exception e)
             {
