@@ -39,19 +39,34 @@ namespace peldaBex
     {
         public static void Init(this SpecimenValidityModel model_, DataTable dt_)
         {
+            var byIdx = new Dictionary<int, SpecimenValidityDto>();
             foreach (DataRow dr in dt_.Rows)
             {
-                // A new dto is made for every row, so a rule joined to several interpretation rows
-                // appears once per row, each copy holding one interpretation.
-                model_.Dto = new SpecimenValidityDto
+                // A rule joined to several interpretation rows is made once,
+                // and each row adds its interpretation to that rule.
+                int? idx = dr.ToInt("dsv_idx");
+                SpecimenValidityDto existing = null;
+                if (idx.HasValue)
+                    byIdx.TryGetValue(idx.Value, out existing);
+                if (existing != null)
                 {
-                    dsv_idx = dr.ToInt("dsv_idx"),
-                    dsv_rsid = dr.ToInt("dsv_rsid"),
-                    ResultCode = dr.ToDbString("ResultCode"),
-                    ResultName = dr.ToDbString("ResultName"),
-                    lastmodified = dr.ToDbDateTime("lastmodified"),
-                    Status = eStatus.Existing
-                };
+                    model_.Dto = existing;
+                }
+                else
+                {
+                    model_.Dto = new SpecimenValidityDto
+                    {
+                        dsv_idx = dr.ToInt("dsv_idx"),
+                        dsv_rsid = dr.ToInt("dsv_rsid"),
+                        ResultCode = dr.ToDbString("ResultCode"),
+                        ResultName = dr.ToDbString("ResultName"),
+                        lastmodified = dr.ToDbDateTime("lastmodified"),
+                        Status = eStatus.Existing
+                    };
+                    model_.lDto.Add(model_.Dto);
+                    if (idx.HasValue)
+                        byIdx[idx.Value] = model_.Dto;
+                }
                 model_.Dto.Interpretation.Add(new SpecimenValidityInterp
                 {
                     dsvi_idx = dr.ToInt("dsvi_idx"),
@@ -60,8 +75,7 @@ namespace peldaBex
                     dsvi_rnghigh = dr.ToDecimal("dsvi_rnghigh"),
                     dsvi_comment = dr.ToDbString("dsvi_comment")
                 });
-                // The dto added last is also left in model_.Dto.
-                model_.lDto.Add(model_.Dto);
+                // The dto of the last row is also left in model_.Dto.
             }
         }
     }
