@@ -229,7 +229,10 @@ namespace peldaBex
                         object max = dt.Compute("MAX(lastmodified)", null);
                         DbLastModified = (max == DBNull.Value) ? DateTime.Now : (DateTime)max;
 
+                        int before = model.lDto.Count;
                         model.Init(dt);
+                        List<SysParamDto> added = model.lDto.Skip(before).ToList();
+                        model.lDto.RemoveAll(p => !added.Contains(p) && added.Any(a => a.sys_id == p.sys_id));
                     }
                     Persistent = model.lDto.ToList();
                     SetDateTimeFormat();
@@ -543,7 +546,7 @@ namespace peldaBex
 
         private static void UpdatePersistent(SysParamDto dto_)
         {
-            Persistent.Remove(dto_);
+            Persistent.RemoveAll(p => p == dto_ || p.sys_id == dto_.sys_id);
             AddPersistent(dto_);
         }
 
