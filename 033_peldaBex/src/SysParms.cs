@@ -15,7 +15,7 @@ namespace peldaBex
         /// </summary>
         private static SysParms instance;
         //Read the parameters once.
-        private sysParms sysParmList;
+        private sysParms sysParmList = new sysParms();
         #region System Constants
         private static object syncroot = new Object();
         //Common
@@ -223,7 +223,7 @@ namespace peldaBex
                 string query = "SELECT * FROM sysparms";
                 DataTable dt = dbSQL.dtQuery(query);
 
-                // If the query fails before this line, sysParmList stays null on the first load,
+                // If the query fails before this line, sysParmList stays empty on the first load,
                 // or keeps its old rows on a refresh.
                 sysParmList = new sysParms();
                 foreach (DataRow row in dt.Rows)
@@ -243,6 +243,7 @@ namespace peldaBex
             catch (Exception e)
             {
                 logger.logEvnt(xLogger.ErrorType.Database, "sysParms-readParms", e.Message.ToString());
+                return;
             }
             finally
             {
