@@ -66,6 +66,7 @@ namespace peldaBex
         /// <returns></returns>
         public static List<TestsDto> ReadPersistent()
         {
+            var prevLastModified = DbLastModified;
             try
             {
                 // The query reads only tests changed since the last read, so repeat calls are
@@ -100,6 +101,10 @@ WHERE (ts_lastmodified >= '{DbLastModified.ToMySqlDateTimeString()}' OR ts_lastm
                         // Reduce to one row per ts_id, so Init sees each test once even though the
                         // join repeats it for every result.
                         var dtAllTests = dt.AsEnumerable().Distinct(new DataRowComparer("ts_id")).CopyToDataTable();
+                        // Cached copies of the tests read again are dropped, so Init's new entries
+                        // replace them.
+                        var readIds = dtAllTests.AsEnumerable().Select(r => r.ToInt("ts_id", true)).ToList();
+                        model.lDto.RemoveAll(t => readIds.Contains(t.ts_id));
                         // Dependancies are created during Init.
                         TestModelExtensions.Init(model, dtAllTests);
 
@@ -125,6 +130,7 @@ WHERE (ts_lastmodified >= '{DbLastModified.ToMySqlDateTimeString()}' OR ts_lastm
                                 test.resultsList.Add(lResultsRead.Find(r=>r.rs_id == itm.ToInt("rs_id")));
                                 // The same instance is added to the test's resultsList and to
                                 // lrDto. A change through either list is seen by both.
+                                model.lrDto.RemoveAll(r => r.rs_id == rTest.rs_id);
                                 model.lrDto.Add(rTest);
                             }
                         }
@@ -138,7 +144,8 @@ WHERE (ts_lastmodified >= '{DbLastModified.ToMySqlDateTimeString()}' OR ts_lastm
             catch (Exception ex)
             {
                 // On any failure this returns an empty list and leaves Persistent as it was.
-                // DbLastModified may already have moved forward by then.
+                // DbLastModified is put back to its value from before this read.
+                DbLastModified = prevLastModified;
                 QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "TestModel-Persistent", ex.Message);
                 return new List<TestsDto>();
             }
