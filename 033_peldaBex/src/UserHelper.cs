@@ -283,7 +283,7 @@ WHERE
                         query = "Update users ";
                         query = setUsersQuery(query, false, localUser.UID.Get());                       
                         setUserParameters(localUser, dbSQL);                       
-                        dbSQL.NonQuery(query);
+                        rowsaffected = dbSQL.NonQuery(query) ? 1 : -1;
                         break;
                 }  
 
@@ -509,6 +509,7 @@ WHERE
             }
             catch (Exception e)
             {
+                j = false;
                 logger.logEvnt(xLogger.ErrorType.Database, "UserHelper", e.Message.ToString());
             }
             finally
