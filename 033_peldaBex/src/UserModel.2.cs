@@ -208,11 +208,11 @@ namespace peldaBex
         }
         public static string ReadUserName(int? id_)
         {
-            return ReadUser(id_).FullName;
+            return ReadUser(id_)?.FullName ?? string.Empty;
         }
         public static string ReadUserCode(int? id_)
         {
-            return ReadUser(id_).ucode;
+            return ReadUser(id_)?.ucode ?? string.Empty;
         }
         public static bool IsAdministrator(int? id_)
         {
