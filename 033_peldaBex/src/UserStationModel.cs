@@ -27,6 +27,8 @@ namespace peldaBex
         {
             foreach (DataRow dr in dt_.Rows)
             {
+                int? id = dr.ToInt("xclient_id");
+                model_.lDto.RemoveAll(d => d.xclient_id == id);
                 model_.lDto.Add(new UserStationDto
                 {
                     xclient_id = dr.ToInt("xclient_id"),
@@ -140,6 +142,7 @@ namespace peldaBex
             sQuery += $" ,xclient_dtcreated =  {dbSQL.SetAndAdd("@DTcreated",Dto.xclient_dtcreated)}";
             sQuery += $" ,xclient_name =  {dbSQL.SetAndAdd("@Name",Dto.xclient_name)}";
             sQuery += $" ,xclient_code =  {dbSQL.SetAndAdd("@Code", Dto.xclient_code)}";
+            sQuery += $" ,xclient_facility =  {dbSQL.SetAndAdd("@Facility", Dto.xclient_facility)}";
             sQuery += $" ,xclient_labelprinter =  {dbSQL.SetAndAdd("@Label", Dto.xclient_labelprinter)}";
             sQuery += $" ,xclient_flags =  {dbSQL.SetAndAdd("@Flags", Dto.xclient_flags)}";
             sQuery += $" ,xclient_printer =  {dbSQL.SetAndAdd("@Printer", Dto.xclient_printer)}";
