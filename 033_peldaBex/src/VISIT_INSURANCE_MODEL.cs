@@ -186,8 +186,8 @@ namespace peldaBex
             sQuery += @",vins_srelationship = " + dbSQL.SetAndAdd("@srelationship", Dto.vins_srelationship, dbSQL);
             if (!fNew)
             {
-                // @Vid is bound a second time here with the same value it got in the SET clause.
-                sQuery += $@" Where v_id = " + dbSQL.SetAndAdd("@Vid", Dto.vins_vid, dbSQL);
+                // The row is matched on its own id, bound under its own parameter name.
+                sQuery += $@" Where vins_id = " + dbSQL.SetAndAdd("@Id", Dto.vins_id, dbSQL);
             }
             return sQuery;
         }
