@@ -66,7 +66,7 @@ namespace peldaBex
 
         /// <summary>
         /// Only patients with a negative patient_id are inserted and get the new id; others are
-        /// left untouched. Any exception is swallowed and true is still returned.
+        /// left untouched. Any exception is swallowed and false is returned.
         /// </summary>
         public bool InsertOrUpdate(string client, WebPatient patient_)
         {
@@ -88,7 +88,7 @@ namespace peldaBex
             }
             catch (Exception )
             {
-
+                return false;
             }
             finally
             {
