@@ -19,7 +19,7 @@ namespace peldaBex
 
         /// <summary>
         /// Upsert keyed on ftag rather than idx: an existing row with the same tag is overwritten.
-        /// Errors are swallowed, so a failed save looks the same as a successful one.
+        /// Errors are passed on to the caller, so a failed save is not mistaken for a successful one.
         /// </summary>
         public void InsertOrUpdate(string client,WebRequiredFields p_)
         {
@@ -49,6 +49,7 @@ namespace peldaBex
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
