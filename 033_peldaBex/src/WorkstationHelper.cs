@@ -264,8 +264,8 @@ namespace peldaBex
             return thiswork;
         }
         /// <summary>
-        /// The result is false only when the insert or update reports failure. An exception is
-        /// logged and still returns true. Delete and Existing statuses write nothing.
+        /// The result is false when the insert, the update or a test or result link reports failure
+        /// or an exception is logged. Delete and Existing statuses write nothing.
         /// </summary>
         public bool writeWorkstation(Workstation thisWS)
         {
@@ -296,8 +296,10 @@ namespace peldaBex
                             // writeWSTests and writeWSResults copy w_id into x_wid for each new
                             // child.
                             thisWS.w_id.Set(tnum);
-                            writeWSTests(thisWS, dbSQL);
-                            writeWSResults(thisWS, dbSQL);
+                            if (!writeWSTests(thisWS, dbSQL))
+                                result = false;
+                            if (!writeWSResults(thisWS, dbSQL))
+                                result = false;
                             // Only the New path moves the workstation to Existing. After a Dirty
                             // save the status is left as it was.
                             thisWS.status = eStatus.Existing;
@@ -313,8 +315,10 @@ namespace peldaBex
                         }
                         else
                         {
-                            writeWSTests(thisWS, dbSQL);
-                            writeWSResults(thisWS, dbSQL);
+                            if (!writeWSTests(thisWS, dbSQL))
+                                result = false;
+                            if (!writeWSResults(thisWS, dbSQL))
+                                result = false;
                         }
                         break;
                     case eStatus.Delete:
@@ -327,6 +331,7 @@ namespace peldaBex
             }
             catch (Exception exp)
             {
+                result = false;
                 logger.logEvnt(xLogger.ErrorType.Database, "WorkstationHelper", exp.Message.ToString());
             }
             finally
@@ -474,6 +479,7 @@ namespace peldaBex
                         else
                         {
                             thisResults.x_id.Set(tnum);
+                            thisResults.status = eStatus.Existing;
                         }
                         break;
                     case eStatus.Dirty:
@@ -522,6 +528,7 @@ namespace peldaBex
                         else
                         {
                             thistest.x_wstotestid.Set(tnum);
+                            thistest.status = eStatus.Existing;
                         }
                         break;
                     case eStatus.Dirty:
@@ -790,7 +797,7 @@ namespace peldaBex
 
         /// <summary>
         /// Saves one result mapping on its own connection. An exception is logged and the method
-        /// returns true.
+        /// returns false.
         /// </summary>
         public bool writeResultEquate(ResultEquate localResultEqu)
         {
@@ -803,6 +810,7 @@ namespace peldaBex
             }
             catch (Exception exp)
             {
+                result = false;
                 logger.logEvnt(xLogger.ErrorType.Database, "WorkstationHelper", exp.Message.ToString());
             }
             finally
@@ -822,6 +830,7 @@ namespace peldaBex
             }
             catch (Exception exp)
             {
+                result = false;
                 logger.logEvnt(xLogger.ErrorType.Database, "WorkstationHelper", exp.Message.ToString());
             }
             finally
@@ -832,8 +841,8 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// A failure in writeAllEquate does not change the value returned here. Only the instrument
-        /// insert or update decides it.
+        /// The result is false when the instrument insert or update, or writeAllEquate, reports
+        /// failure or an exception is logged.
         /// </summary>
         private bool _writeInstrument(Instrument thisInst, bool includeEquate)
         {
@@ -862,8 +871,8 @@ namespace peldaBex
                             // equate's instid is taken from the equate object itself, not from the
                             // instrument.
                             thisInst.inst_id.Set(tnum);
-                            if (includeEquate)
-                                writeAllEquate(thisInst, dbSQL);
+                            if (includeEquate && !writeAllEquate(thisInst, dbSQL))
+                                result = false;
                         }
                         break;
                     case eStatus.Dirty:
@@ -875,8 +884,8 @@ namespace peldaBex
                             result = false;
                         }
                         else
-                            if (includeEquate)
-                                writeAllEquate(thisInst, dbSQL);
+                            if (includeEquate && !writeAllEquate(thisInst, dbSQL))
+                                result = false;
                         break;
                     case eStatus.Delete:
                         //Not Used
@@ -888,6 +897,7 @@ namespace peldaBex
             }
             catch (Exception exp)
             {
+                result = false;
                 logger.logEvnt(xLogger.ErrorType.Database, "WorkstationHelper", exp.Message.ToString());
             }
             finally
