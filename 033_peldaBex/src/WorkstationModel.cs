@@ -35,10 +35,9 @@ namespace peldaBex
       Persistent.Clear();
     }
     /// <summary>
-    /// Merges workstations changed since the last read into the cache. A changed workstation is
-    /// added again as a new object without removing its earlier entry, so the cache can hold two
-    /// entries with the same code. On any exception this logs, sets Status to Error and returns an
-    /// empty list, leaving Persistent as it was.
+    /// Merges workstations changed since the last read into the cache. A changed workstation
+    /// replaces its earlier entry with the same id as a new object. On any exception this logs,
+    /// sets Status to Error and returns an empty list, leaving Persistent as it was.
     /// </summary>
     public static List<WorkstationDto> ReadPersistent()
     {
@@ -109,6 +108,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
                 Facility = newRow.ToDbString("fname"),
                 Status = eStatus.Existing
               };
+              avm.lDto.RemoveAll(d => d.Id == wsDto.Id);
               avm.lDto.Add(wsDto);
 
               // The instrument is looked up in the instrument cache, so it should be loaded before
@@ -122,9 +122,8 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
               foreach (DataRow row in wscodeDT.Rows)
               {
                 // The join repeats each test once per result, so tests are de-duplicated by
-                // TestId. With no linked test the join columns are NULL, and Value on x_wid or
-                // x_testid throws, which aborts the whole read.
-                if (wsDto.testlist.Find(ts => ts.TestId == row.ToInt("x_testid")) == null)
+                // TestId. With no linked test the join columns are NULL and the row adds no test.
+                if (row.ToInt("x_testid") != null && wsDto.testlist.Find(ts => ts.TestId == row.ToInt("x_testid")) == null)
                 {
                   WorkstationTestsDto tDto = new WorkstationTestsDto()
                   {
@@ -194,8 +193,8 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
     }
     /// <summary>
     /// Super users get every cached workstation. Everyone else gets only those whose instrument's
-    /// device belongs to the given facility, which assumes Instrument and its Device are set for
-    /// each entry.
+    /// device belongs to the given facility. Entries with no Instrument are left out; Device is
+    /// assumed set when Instrument is.
     /// </summary>
     public static List<WorkstationDto> ReadWorkstations(int? user_, int? facility_)
     {
@@ -203,7 +202,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
       {
         return Persistent;
       }
-      return Persistent.FindAll((WorkstationDto p) => p.Instrument.Device.dev_facility == facility_);
+      return Persistent.FindAll((WorkstationDto p) => p.Instrument != null && p.Instrument.Device.dev_facility == facility_);
     }
     /// <summary>
     /// A workstation matches if it is in the caller's facility, or in the facility the test's
@@ -273,7 +272,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
     }
 
     /// <summary>
-    /// The link rows are deleted before the workstation row. The cache is not changed here;
+    /// The link rows are deleted before the workstation row, then the cache entry is removed;
     /// failures are only logged in Status.
     /// </summary>
     public static void Delete(WorkstationDto ws)
@@ -287,6 +286,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
           _sqlClient.Delete($"Delete From xref_wstotest Where x_wid = {ws.Id}");
           _sqlClient.Delete($"Delete From xwsres Where x_wid = {ws.Id}");
           _sqlClient.Delete($"Delete From workstations where w_id = {ws.Id}");
+          DeletePersistent(Persistent.Find(p => p.Id == ws.Id) ?? ws);
         }
       }
       catch (System.Exception ex)
@@ -321,6 +321,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
               {
                 return false;
               }
+              ws_.Status = eStatus.Dirty;
               if (!writeWSTests(ws_, _sqlClient))
               {
                 return false;
@@ -329,6 +330,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
               {
                 return false;
               }
+              ws_.Status = eStatus.Existing;
               AddPersistent(ws_);
             }
             break;
@@ -338,9 +340,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
               {
                 return false;
               }
-              // Marked Existing before the links are written, so a later failure still leaves it
-              // Existing.
-              ws_.Status = eStatus.Existing;
+              // Marked Existing only after the links are written, so a failure leaves it Dirty.
               if (!writeWSTests(ws_, _sqlClient))
               {
                 return false;
@@ -349,6 +349,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
               {
                 return false;
               }
+              ws_.Status = eStatus.Existing;
               UpdatePersistent(ws_);
             }
             break;
@@ -396,7 +397,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
     }
     /// <summary>
     /// Parameters are cleared on every pass, because each statement adds the same parameter names
-    /// again. Entries marked Delete stay in resultList after their row is removed.
+    /// again. Entries marked Delete are dropped from resultList once every row is written.
     /// </summary>
     private static bool writeWSResults(WorkstationDto localWS, MySqlClientProxy dbSQL)
     {
@@ -435,6 +436,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
           break;
         }
       }
+      localWS.resultList.RemoveAll(r => r.Status == eStatus.Delete);
       return true;
     }
     /// <summary>
@@ -477,6 +479,7 @@ order by ws.w_code,ts.ts_code,rs.rs_code";
           break;
         }
       }
+      localWS.testlist.RemoveAll(t => t.Status == eStatus.Delete);
       return true;
     }
     private static string setWSTestQuery(WorkstationTestsDto test_, MySqlClientProxy dbSQL, string query, bool fNew = true)
