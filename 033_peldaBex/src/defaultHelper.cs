@@ -64,7 +64,8 @@ namespace peldaBex
 
         /// <summary>
         /// Updates the row with the same def_id. def_field, def_group, def_type, def_name and
-        /// def_ptype are not written. Returns false when NonQuery reports failure.
+        /// def_ptype are not written. Returns false when NonQuery reports failure or an exception
+        /// is logged.
         /// </summary>
         public bool writeDefault(DEFAULTS thisDefault)
         {
@@ -82,7 +83,10 @@ namespace peldaBex
                     value = false;
             }
             catch (System.Exception ex)
-            { logger.logEvnt(xLogger.ErrorType.Database, "physicianHelper", ex.Message.ToString()); }
+            {
+                value = false;
+                logger.logEvnt(xLogger.ErrorType.Database, "physicianHelper", ex.Message.ToString());
+            }
             finally { if (dbSQL != null) dbSQL.Disconnect(); }
             return value;
         }//writeDefault
