@@ -372,6 +372,7 @@ namespace peldaBex
         {
             eMail nRetVal = new eMail();
             nRetVal.email_id.Set(row["email_id"]);
+            nRetVal.email_devid.Set(row["email_devid"]);
             nRetVal.email_attributes.Set(row["email_attributes"]);
             nRetVal.email_auto.Set(row["email_auto"]);
             nRetVal.email_dt.Set(row["email_dt"]);
@@ -404,7 +405,7 @@ namespace peldaBex
         /// <summary>
         /// Returns false when the insert id is below 1 or the update reports failure. On insert
         /// status is not changed to Existing, so a second call would insert again. Exceptions are
-        /// swallowed and leave the result true.
+        /// logged and give false.
         /// </summary>
         public bool saveEmail(eMail email)
         {
@@ -444,8 +445,10 @@ namespace peldaBex
                         break;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                logger.logEvnt(xLogger.ErrorType.Database, "DeEmail", ex.Message.ToString());
+                nRetVal = false;
             }
             finally
             {
@@ -510,7 +513,7 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// Unlike saveEmail, this logs errors and returns false on an exception.
+        /// Like saveEmail, this logs errors and returns false on an exception.
         /// </summary>
         public bool saveEmailLog(eMailLog log_)
         {
