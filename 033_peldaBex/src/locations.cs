@@ -63,7 +63,7 @@ namespace peldaBex
             }
             else
             {
-                return this.LocationName.Equals(other.LocationName) && 
+                return String.Equals(this.LocationName, other.LocationName) && 
                     this.LocationId.Equals(other.LocationId);
             }
         }
