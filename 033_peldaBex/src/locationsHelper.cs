@@ -200,8 +200,9 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// A null id gives a Practice with every field empty. City line example: "Springfield",
-        /// "IL" and "62701" give "Springfield, IL  62701", with two spaces before the zip.
+        /// A null id, or one with no location row, gives a Practice with every field empty. City
+        /// line example: "Springfield", "IL" and "62701" give "Springfield, IL  62701", with two
+        /// spaces before the zip.
         /// </summary>
         public Practice makePracticeInfo(int? id)
         {
@@ -212,6 +213,10 @@ namespace peldaBex
             }
 
             LOCATIONS loc = readLocation(id);
+            if (loc == null)
+            {
+                return thisPractice;
+            }
 
             thisPractice.practice_Name = loc.loc_name.Get();
             thisPractice.practice_address = loc.loc_addr1.Get();
@@ -411,6 +416,7 @@ namespace peldaBex
             catch (Exception ex)
             {
                 logger.logEvnt(xLogger.ErrorType.Database, "LocationHelper", ex.Message.ToString());
+                fRetVal = false;
             }
             finally
             {
