@@ -86,6 +86,7 @@ namespace peldaBex {
                         object maxtime = dt.Compute("MAX(lastmodified)", null);
                         // When every lastmodified is null, the current time is stored instead.
                         DbLastModified = maxtime == DBNull.Value ? DateTime.Now : (DateTime)maxtime;
+                        m.lDto.Clear();
                         m.Init(dt);
                     }
                     // A copy is stored, so later edits to m.lDto do not reach the cache.
