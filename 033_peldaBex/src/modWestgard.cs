@@ -55,6 +55,7 @@ namespace peldaBex {
 
                     var dt = dbSql.DtQuery("Select * from wgrules");
                     if (dt.Rows.Count > 0) {
+                        m.lDto.Clear();
                         m.Init(dt);
                     }
                     // A copy is stored, so the returned list and the cache are separate from
