@@ -94,8 +94,8 @@ public class faxque
 
 	/// <summary>
 	/// Status and a start date together filter on both; status alone ignores the dates; with no
-	/// status the date range always applies, so an unset start and end of DateTime.MinValue limit
-	/// rows to fax_dt equal to MinValue.
+	/// status the date range applies only when start is set, so an unset start of
+	/// DateTime.MinValue returns every row.
 	/// </summary>
 	public List<faxque> ReadAll(string status, DateTime start, DateTime end, DSQueueLimit limits = null, bool fIncBlob = false)
 	{
@@ -117,7 +117,7 @@ public class faxque
 		{
 			text = text + " Where fax_status = " + mySqlClientProxy.SetAndAdd("@Status", status, mySqlClientProxy);
 		}
-		else
+		else if (start != DateTime.MinValue)
 		{
 			text = text + " Where \r\nfax_dt >= " + mySqlClientProxy.SetAndAdd("@StartDate", start, mySqlClientProxy) + " \r\nAnd fax_dt <= " + mySqlClientProxy.SetAndAdd("@EndDate", end, mySqlClientProxy);
 		}
