@@ -139,6 +139,10 @@ namespace peldaBex
                     IEnumerable<XElement> result1 = xElement.Descendants("ds");
                     foreach (XElement itr in result1)
                     {
+                        if (itr.Element("dsip") != null)
+                        {
+                            dsIP = itr.Element("dsip").Value.ToString();
+                        }
                         dsPort = itr.Element("dsport").Value.ToString();
                         if (itr.Element("dslog") != null)
                         {
