@@ -98,13 +98,16 @@ namespace peldaBex
 
 
         /// <summary>
-        /// Adds to xClientList without taking SyncRoot, unlike the lookups and Close.
+        /// Adds to xClientList under SyncRoot, like the lookups and Close.
         /// </summary>
         public static void Open(Guid resource, Logger log_ = null)
         {
             xClientInfo info = new xClientInfo(log_);
             info.m_clientGuid = resource;
-            xClientList.Add(info);
+            lock (SyncRoot)
+            {
+                xClientList.Add(info);
+            }
         }
 
         public static void Close(Guid resource)
