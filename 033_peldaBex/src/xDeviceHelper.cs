@@ -1086,11 +1086,11 @@ namespace peldaBex
             {
                 dbSQL = new MySQLHelper();
 
-                queryString = string.Format("Delete From xrptodocloc Where xdl_rpid={0}", rp.rpd_id.Get());
+                queryString = string.Format("Delete From xrptodocloc Where xdl_rpid={0}", rp.rpd_devid.Get());
                 dbSQL.NonQuery(queryString);
-                queryString = string.Format("Delete From soutlist Where so_devid={0}", rp.rpd_id.Get());
+                queryString = string.Format("Delete From soutlist Where so_devid={0}", rp.rpd_devid.Get());
                 dbSQL.NonQuery(queryString);
-                queryString = string.Format("Delete From ooutlist Where oo_devid={0}", rp.rpd_id.Get());
+                queryString = string.Format("Delete From ooutlist Where oo_devid={0}", rp.rpd_devid.Get());
                 dbSQL.NonQuery(queryString);
                 queryString = string.Format("Delete From reportprinters where rpd_id={0}", rp.rpd_id.Get());
                 dbSQL.NonQuery(queryString);
@@ -1563,13 +1563,18 @@ WHERE idx = @IDX
             return rc;
         }
         /// <summary>
-        /// Builds the SET part and fills its parameters. No WHERE clause is added here.
+        /// Builds the SET part and fills its parameters. For updates a WHERE on the same three
+        /// values is added.
         /// </summary>
         private string setLableLocation(xLabelPrinterLocations loc_, MySQLHelper dbSQL, string query, bool fNew)
         {
             query = String.Format("{0} Set xlp_lpid = @Pid,", query);
             query = String.Format("{0} xlp_type = @LpType,", query);
             query = String.Format("{0} xlp_dlid = @LpLid", query);
+            if (!fNew)
+            {
+                query = string.Format("{0} Where xlp_lpid = @Pid And xlp_type = @LpType And xlp_dlid = @LpLid", query);
+            }
 
             clearParameters(dbSQL);
             dbSQL.command.Parameters.AddWithValue("@Pid", loc_.xlp_lpid);
