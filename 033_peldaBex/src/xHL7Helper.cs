@@ -45,7 +45,7 @@ namespace peldaBex
         /// <summary>
         /// The host's configured receiving facility takes priority. Otherwise the facility code
         /// comes from the host's mapping of the sample's ordering location. A location with no
-        /// mapping returns a null l, and reading its code throws.
+        /// mapping, or a sample with no ordering location, gives an empty facility code.
         /// </summary>
         private string GetReceivingFacility(Host host_, Sample sample_)
         {
@@ -57,10 +57,10 @@ namespace peldaBex
 
             hxLocation l = thisHost.x_location.Find(xl =>
             {
-                return (xl.locid.Get() == loc.loc_id.Get());
+                return (loc != null && xl.locid.Get() == loc.loc_id.Get());
             });
 
-            return l.code.Get();
+            return l == null ? string.Empty : l.code.Get();
         }
 
         public xEngine.Framework.xHL7Header CreateHeader(xEngine.Framework.xHL7Storage Storage, string f09, Patient patient)
@@ -493,20 +493,37 @@ namespace peldaBex
                 facility = facilities[0];
 
             Storage = CreateStorage();
-            Storage.Header = CreateHeader(Storage, $"DFT{Storage.ComponentDelimiter}P03", thisPatient);
+            Storage.Header = CreateHeader(Storage, $"ADT{Storage.ComponentDelimiter}A08", thisPatient);
             xEngine.Framework.xHL7Patient patient = CreatePID(Storage, thisPatient);
             Storage.Header.Patients.Add(patient);
             CreatePatientNTE(Storage, thisPatient, patient);
             xEngine.Framework.xHL7Visit thisVisit = CreatePV1(Storage, thisPatient);
             patient.PV1 = thisVisit;
 
-            // This branch adds the IN1 results without reading the visit insurance and without
-            // null checks. A carrier that cannot be read is added to INX as a null entry.
+            // This branch reads the visit insurance first and adds an IN1 only for a carrier
+            // that can be read.
             if ((thisHost.parms.hostparmAttrib.Get() & 0x1000000) != 0x0)
             {
-                patient.INX.Add(CreatePrimaryIN1(Storage, thisPatient.visits[0], 1, thisHost));
-                patient.INX.Add(CreateSecondaryIN1(Storage, thisPatient.visits[0], 2, thisHost));
-                patient.GTX = CreateGT1(Storage, thisPatient.visits[0], thisHost);
+                ph.ReadVisitInsurance(thisPatient.visits[0]);
+
+                if (thisPatient.visits[0].insurance != null)
+                {
+                    if (thisPatient.visits[0].insurance.vins_pinsurance_ != null)
+                    {
+                        xEngine.Framework.xHL7Insurance ins1 = CreatePrimaryIN1(Storage, thisPatient.visits[0], 1, thisHost);
+                        if (ins1 != null)
+                            patient.INX.Add(ins1);
+                    }
+
+                    if (thisPatient.visits[0].insurance.vins_sinsurance_ != null)
+                    {
+                        xEngine.Framework.xHL7Insurance ins2 = CreateSecondaryIN1(Storage, thisPatient.visits[0], 2, thisHost);
+                        if (ins2 != null)
+                            patient.INX.Add(ins2);
+                    }
+
+                    patient.GTX = CreateGT1(Storage, thisPatient.visits[0], thisHost);
+                }
             }
 
             return (Storage);
@@ -583,7 +600,7 @@ namespace peldaBex
                     f04_FacilityAddress = new xEngine.Framework.xHL7AddressInfo(Storage)
                     {
                         c01_Address = facility.faddr1.Get(),
-                        c02_Address2 = facility.faddr1.Get(),
+                        c02_Address2 = facility.faddr2.Get(),
                         c03_City = facility.fcity.Get(),
                         c04_State = facility.fstate.Get(),
                         c05_Zip = facility.fzip.Get()
@@ -809,9 +826,10 @@ namespace peldaBex
                 int obsSeq = 1;
                 Detail detail;
 
-                // The rows are added to the instance-level details list. That list is never
-                // cleared here, so rows from an earlier call on the same helper are still present
-                // in the loop below.
+                // The rows are added to the instance-level details list. That list is cleared
+                // first, so rows from an earlier call on the same helper are not present in the
+                // loop below.
+                details.Clear();
                 foreach (DataRow row in dtData.Rows)
                 {
                     detail = new Detail
@@ -864,9 +882,10 @@ namespace peldaBex
 
                         // When a test has no host order code, no OBR is built. currTest has
                         // already been set, so the rest of that test's rows still reach the OBX
-                        // step below and attach to the OBR that was open before.
+                        // step below, where they are skipped because no OBR is open.
                         if (testId == null)
                         {
+                            obr = null;
                             continue;
                         }
 
@@ -942,7 +961,7 @@ namespace peldaBex
                     hl7ResultList = getResult(testHelper.returnResultType(d.rs_type), d);
                     currTestInfo = getResultInfo(storage_, d, thisHost);
 
-                    if (currTestInfo != null)
+                    if (currTestInfo != null && obr != null)
                     {
                         currObx = new xEngine.Framework.xHL7Result(storage_)
                         {
@@ -1308,7 +1327,7 @@ namespace peldaBex
                     }
                     else if ((thisHost.parms.hostparmAttrib.Get() & 0x8000000) != 0x0)
                     {
-                        temp.observation = sNum.drugResult ?? "";
+                        flag = sNum.drugResult ?? "";
                     }
 
                     // The reference range for these result types is the cutoff with a leading "<".
@@ -1343,7 +1362,7 @@ namespace peldaBex
                     }
                     else if ((thisHost.parms.hostparmAttrib.Get() & 0x8000000) != 0x0)
                     {
-                        temp.observation = cNum.drugResult ?? "";
+                        tmp = cNum.drugResult ?? "";
                     }
 
                     temp.referenceRange = "<" + cNum.cutOff;
