@@ -169,7 +169,7 @@ namespace peldaBex
 
                 string squery = "insert into errorlog set err_dtlogged = @Date, err_type = @Device, err_name = @Name, err_msg = @Message, err_statline = @Statline";
 
-                dbHelper.command.Parameters.AddWithValue("@Date", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fff"));
+                dbHelper.command.Parameters.AddWithValue("@Date", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
                 dbHelper.command.Parameters.AddWithValue("@Device", type);
                 dbHelper.command.Parameters.AddWithValue("@Name", name);
                 dbHelper.command.Parameters.AddWithValue("@Message", message);
@@ -186,20 +186,23 @@ namespace peldaBex
             {
                 //Error trying to log to DB Failover to Windows file
                 string eventlog;
-                // Each fallback calls openErrorFile again, opening a new StreamWriter on the same
-                // file and replacing sw.
-                if (openErrorFile())
+                // The first fallback opens the StreamWriter; later fallbacks reuse the open sw.
+                if (sw != null || openErrorFile())
                 {
                     try
                     {
-                        // The fallback writes only the exception text; the original entry's name,
-                        // message and status line are not kept.
+                        // The fallback writes the exception text followed by the original entry.
                         lock (sw)
                         {
                             sw.Write("{0} : ", DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss:fff"));
                             sw.Write("{0} :", "DataBase");
                             sw.Write("{0} :", "Logger");
                             sw.Write("{0}\r\n", ex.Message.ToString());
+                            sw.Write("{0} : ", DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss:fff"));
+                            sw.Write("{0} : ", statline);
+                            sw.Write("{0} :", type);
+                            sw.Write("{0} :", name);
+                            sw.Write("{0}\r\n", message);
                             sw.Flush();
                         }
                     }
