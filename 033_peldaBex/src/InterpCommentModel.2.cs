@@ -80,6 +80,8 @@ namespace peldaBex
                         // result is DBNull and the watermark moves to the local clock instead.
                         object o = dt.Compute("MAX(lastmodified)", null);
                         DbLastModified = (o == DBNull.Value) ? DateTime.Now : (DateTime)o;
+                        var ids = new HashSet<int?>(dt.Rows.Cast<DataRow>().Select(r => r.ToInt("ic_idx")));
+                        m.lDto.RemoveAll(d => ids.Contains(d.ic_idx));
                         m.Init(dt);
                     }
                     // Persistent is replaced by a new list, so callers holding the previous list
