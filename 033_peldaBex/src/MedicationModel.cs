@@ -91,6 +91,8 @@ ORDER BY m.pmed_name";
 						// medication before Init.
 						DataTable dt1 = v.ToTable(true, "pmed_idx","pmed_name", "pmed_class","pmed_all","lastmodified");
 
+						var ids = new HashSet<int?>(dt1.Rows.Cast<DataRow>().Select(r => r.ToInt("pmed_idx")));
+						model.lDto.RemoveAll(d => ids.Contains(d.pmed_idx));
 						model.Init(dt1);
 						foreach (var dto in model.lDto)
 						{
