@@ -52,6 +52,8 @@ namespace MigrateToxLab20
                 // The group is inserted first so that grp_id is set before it is used as the x_grp
                 // value of every menu link below.
                 GroupModel.InsertOrUpdate(grp);
+                if (GroupModel.Status.Status == eDbStatus.Error)
+                    throw new Exception(GroupModel.Status.Message);
                 ItemInc();
 
                 // The group is marked Changed so the second InsertOrUpdate updates the same row
@@ -63,6 +65,8 @@ namespace MigrateToxLab20
                     grp.GroupToMenu.Add(gMnu);
                 }
                 GroupModel.InsertOrUpdate(grp);
+                if (GroupModel.Status.Status == eDbStatus.Error)
+                    throw new Exception(GroupModel.Status.Message);
                 ItemInc();
                 // The group is fetched again by name from Persistent, and later stages use this
                 // instance. If no group has that name, Find returns null, and reading grp_id for
