@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Enterprise.Tests;
@@ -84,6 +85,57 @@ namespace PeldaBex.Tests
             Assert.True(BillingTypeModel.InsertOrUpdate(dto), BillingTypeModel.Status.Message);
             Assert.Null(m_fx.Db.Scalar("SELECT bt_id FROM billingtype WHERE bt_id = " + dto.bt_id));
             Assert.Null(BillingTypeModel.FromCode("RT"));
+        }
+
+        [Fact]
+        public void ReadPersistentAgainKeepsOneCopyOfEachRow()
+        {
+            // A second read fetches again the rows stamped at the newest lastmodified (here each
+            // table's only row): they replace their cached copies rather than being added beside them.
+            var grown = new List<string>();
+            ReadAgain(grown, typeof(AlphaResultsModel), () => AlphaResultsModel.ReadPersistent());
+            ReadAgain(grown, typeof(AlphaStaticModel), () => AlphaStaticModel.ReadPersistent());
+            ReadAgain(grown, typeof(BillingTypeModel), () => BillingTypeModel.ReadPersistent());
+            ReadAgain(grown, typeof(CalculatedModel), () => CalculatedModel.ReadPersistent());
+            ReadAgain(grown, typeof(ClientModel), () => ClientModel.ReadPersistent());
+            ReadAgain(grown, typeof(CommonLabModel), () => CommonLabModel.ReadPersistent());
+            ReadAgain(grown, typeof(ContainerModel), () => ContainerModel.ReadPersistent());
+            ReadAgain(grown, typeof(PainManagementModel), () => PainManagementModel.ReadPersistent());
+            ReadAgain(grown, typeof(EmailServerModel), () => EmailServerModel.ReadPersistent());
+            ReadAgain(grown, typeof(FaxReceipentModel), () => FaxReceipentModel.ReadPersistent());
+            ReadAgain(grown, typeof(GroupModel), () => GroupModel.ReadPersistent());
+            ReadAgain(grown, typeof(IcdModel), () => IcdModel.ReadPersistent());
+            ReadAgain(grown, typeof(InstrumentModel), () => InstrumentModel.ReadPersistent());
+            ReadAgain(grown, typeof(InsuranceCompanyModel), () => InsuranceCompanyModel.ReadPersistent());
+            ReadAgain(grown, typeof(MenuModel), () => MenuModel.ReadPersistent());
+            ReadAgain(grown, typeof(OETestModel), () => OETestModel.ReadPersistent());
+            ReadAgain(grown, typeof(InterpCommentModel), () => InterpCommentModel.ReadPersistent());
+            ReadAgain(grown, typeof(MedicationModel), () => MedicationModel.ReadPersistent());
+            Assert.True(grown.Count == 0, string.Join("; ", grown));
+        }
+
+        private static void ReadAgain(List<string> grown_, Type model_, Action read_)
+        {
+            int before = ((ICollection)model_.GetField("Persistent").GetValue(null)).Count;
+            read_();
+            int after = ((ICollection)model_.GetField("Persistent").GetValue(null)).Count;
+            if (before == 0 || before != after)
+                grown_.Add(model_.Name + ": " + before + " rows, then " + after);
+        }
+
+        [Fact]
+        public void InstrumentWithATestMappingButNoResultMappingIsRead()
+        {
+            m_fx.Db.Exec("INSERT INTO instruments (inst_id,inst_devid,inst_type,inst_wstype,inst_referenceby,inst_attributes,lastmodified) VALUES (7,1,1,1,0,0,NOW());"
+                + "INSERT INTO testequate (instid,tsid,icode,download) VALUES (7,1,'GLU7',1);");
+
+            InstrumentModel.ReadPersistent();
+
+            Assert.True(InstrumentModel.Status.Status != eDbStatus.Error, InstrumentModel.Status.Message);
+            InstrumentDto inst = Assert.Single(InstrumentModel.Persistent, i => i.inst_id == 7);
+            Assert.Equal("GLU7", Assert.Single(inst.TestEqu).icode);
+            Assert.Empty(Assert.Single(inst.TestEqu).resultEquate);
+            Assert.Empty(inst.ResultEqu);
         }
 
         [Fact]
