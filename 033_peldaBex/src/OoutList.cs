@@ -308,8 +308,8 @@ namespace peldaBex
 
         /// <summary>
         /// Rows are sorted newest first and include pending rows. With 1 row it returns that row.
-        /// With 2 rows it returns the older one. With more rows it returns index Count-2, the
-        /// second-oldest. For example, with 4 rows it returns index 2.
+        /// With 2 rows it returns the older one. With more rows it returns index 1, the row just
+        /// before the newest.
         /// </summary>
         public DateTime GetOoutPreviouslyReported(int oid_, int dev_)
         {
@@ -334,7 +334,7 @@ namespace peldaBex
                         dt = so.oo_dt;
                     }
                     else {
-                        so = setClass(table.Rows[table.Rows.Count - 2]);
+                        so = setClass(table.Rows[1]);
                         dt = so.oo_dt;
                     }
                 }
