@@ -177,24 +177,25 @@ namespace peldaBex
                         DataTable dt_out = dbSQL.DtQuery(sQueryOO);
                         if (dt_out.Rows.Count != 0)
                         {
-                            so = setClass(dt_out.Rows[0]);
-                            DateTime temp = so.oo_dt;
+                            OoutList cur = setClass(dt_out.Rows[0]);
+                            DateTime temp = cur.oo_dt;
                             if (temp != DateTime.MinValue && dt_ == DateTime.MinValue)      // First entry if any.
                             {
                                 dt_ = temp;
+                                so = cur;
                             }
                             else if (temp != DateTime.MinValue && dt_ != DateTime.MinValue) // previous entry
                             {
                                 if (DateTime.Compare(temp, dt_) == 1)  // if temp is greater than dt_
                                 {
                                     dt_ = temp;
+                                    so = cur;
                                 }
                             }
                         }
                     }
 
-                    // otype comes from the last order in the loop that had a dated row. That need
-                    // not be the row whose date is returned.
+                    // otype comes from the order whose date is returned.
                     if (so != null)
                         otype = so.oo_outtype;
 
