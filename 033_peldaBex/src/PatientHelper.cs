@@ -109,8 +109,8 @@ namespace peldaBex
                     case "N":
                     case "C":
                         // A plain number is used as is. Otherwise one leading "<" or ">" is
-                        // stripped, so "<0.5" is compared as 0.5, and an empty value or an
-                        // unparseable remainder ends with no flag and no range.
+                        // stripped, so "<0.5" is compared as 0.5, and an empty value, other text or
+                        // an unparseable remainder ends with no flag and no range.
                         if (!decimal.TryParse(value, out dvalue))
                         {
                             if (value.Length == 0)
@@ -128,6 +128,8 @@ namespace peldaBex
                                     if (!decimal.TryParse(grr, out dvalue))
                                         return;
                                     break;
+                                default:
+                                    return;
                             }
                         }
                         // so now we know how old the patient is, what the results value is
