@@ -139,6 +139,19 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void ReferenceRangeIsShownForANumberButNotForText()
+        {
+            var patient = new PatientDto { pt_sex = "B", pt_dob = new DateTime(1980, 5, 6) };
+            var sample = new SampleDto { s_dtcollected = new DateTime(2024, 1, 2) };
+            var result = new DResultDto { r_rsid = 1, r_type = ResultTypes.Numeric, rs_dp = 0 };
+
+            ReferenceRangeView view = DResultsModel.CalculateReferenceRange(patient, sample, result, "95");
+            Assert.Equal("70 110", view.rlow + " " + view.rhigh);
+            view = DResultsModel.CalculateReferenceRange(patient, sample, result, "HEMOLYZED");
+            Assert.Equal(" ", view.rflag + view.rlow + " " + view.rhigh);
+        }
+
+        [Fact]
         public void LockAndReadSampleLocksOnceAndReadsThePatient()
         {
             m_fx.Db.Exec("INSERT INTO patient (pt_mrn, pt_lname, pt_fname, pt_facility) VALUES ('M1', 'Doe', 'Jane', 1);"
