@@ -35,6 +35,16 @@ namespace ConfigDb.Tests
         }
 
         [Fact]
+        public void UpgradesTo50PastALabelWithoutScript()
+        {
+            string db = MakeDb("insert into LabelScript(name,script) values('L2',null);");
+            var r = TestUtil.Run("xPortalPostProcess.exe", new[] { "5.0" });
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Equal("^BC128^FD1", Sqlite.Exec(db, "select script from LabelScript where name='L1';"));
+            Assert.Equal("5.0", Sqlite.Info(db, "schema_version"));
+        }
+
+        [Fact]
         public void UpgradesTo60AndRebuildsRequiredFields()
         {
             string db = MakeDb(@"drop table requiredfields;
