@@ -104,6 +104,21 @@ namespace Services.Tests
         }
 
         [Fact]
+        public void UpdateIniAddsAMysqlGroupWhereTheIniHasNone()
+        {
+            string bin = Path.Combine(m_dir, "mysql", "bin");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "my.ini"), "[client]\nport=3306\n[mysqld]\nport=3306\n");
+            AddService("MYSQL-N", Path.Combine(bin, "mysqld.exe"), "Running");
+            SetImagePath("MYSQL-N", "\"" + bin + "/mysqld.exe\" --defaults-file=\"" + bin + "/my.ini\" MYSQL-N");
+
+            var r = Run("xInstallService.exe", "updateini", "MYSQL-N", "x", "my.ini");
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Equal("[client]\nport=3306\n[mysqld]\nwait-timeout=144000\nnet-read-timeout=60\nconnect_timeout=60\nmax_allowed_packet=16M\nport=3306\n[mysql]\nwait_timout=68400\n",
+                File.ReadAllText(Path.Combine(bin, "apv.ini")));
+        }
+
+        [Fact]
         public void StartDataServerStartsAStoppedServiceAndFailsOnAMissingOne()
         {
             Assert.Equal(1, Run("StartDataServer.exe").ExitCode);
