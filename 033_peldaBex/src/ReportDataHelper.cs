@@ -141,9 +141,7 @@ namespace peldaBex
                 {
                     fullpath = string.Format("{0}\\{1}", thispath, rpt);
                     img = (byte[])dr["item"];
-                    // OpenOrCreate does not truncate; if the file were longer than img the old
-                    // tail bytes would stay.
-                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                     fs.Write(img, 0, img.Length);
                     fs.Close();
 
@@ -243,7 +241,7 @@ namespace peldaBex
                 {
                     fullpath = string.Format("{0}\\samplereport.rpt", thispath);
                     img = (byte[])dr["item"];
-                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                     fs.Write(img, 0, img.Length);
                     fs.Close();
                 }
@@ -284,7 +282,7 @@ namespace peldaBex
                 foreach (DataRow dr in dtItem.Rows)
                 {
                     img = (byte[])dr["item"];
-                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                     fs.Write(img, 0, img.Length);
                     fs.Close();
 
@@ -330,7 +328,7 @@ namespace peldaBex
                 {
                     fullpath = string.Format("{0}\\billingreport.rpt", thispath);
                     img = (byte[])dr["item"];
-                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                     fs.Write(img, 0, img.Length);
                     fs.Close();
 
@@ -377,7 +375,7 @@ namespace peldaBex
                     DataRow dr = dtItem.Rows[0];
                     img = (byte[])dr["item"];
 
-                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                     fs.Write(img, 0, img.Length);
                     fs.Close();
                 }
@@ -427,7 +425,7 @@ namespace peldaBex
                 {
                     DataRow dr = dtItem.Rows[0];
                     img = (byte[])dr["item"];
-                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                    System.IO.FileStream fs = new System.IO.FileStream(fullpath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                     fs.Write(img, 0, img.Length);
                     fs.Close();
                 }
