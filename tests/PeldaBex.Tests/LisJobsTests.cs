@@ -69,6 +69,23 @@ namespace PeldaBex.Tests
             Assert.Equal("O 1", m_db.Scalar("SELECT CONCAT(o_status, ' ', r_resultrequired) FROM orders JOIN results ON r_sid = o_sid AND r_rsid = 3 WHERE o_testid = 2"));
         }
 
+        [Fact]
+        public void CalcKeepsTheScriptBeforeALineCommentOnItsLastLine()
+        {
+            m_db.Exec(
+                "INSERT INTO calcustatic (calc_rsid, calc_calc) VALUES (2, 'Result(''GLU'')*2 // twice the glucose');" +
+                "INSERT INTO teststatic (ts_id, ts_code, ts_name) VALUES (1, 'GLU', 'Glucose');" +
+                "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 1), (1, 2);" +
+                "INSERT INTO samples (s_id, s_accno, s_visit, s_dtcollected, s_status) VALUES (6, 'C2', 'V1', NOW(), 'R');" +
+                "INSERT INTO orders (o_id, o_sid, o_vid, o_testid, o_status) VALUES (9, 6, 'V1', 1, 'R');" +
+                "INSERT INTO results (r_sid, r_rsid, r_type, r_raw, r_status) VALUES (6, 1, 1, '150', 'V'), (6, 2, 3, '', 'O');");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "calc", "C2" });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Contains("calculation 2 needs 1: result '300' error ''", r.Output);
+        }
+
         public void Dispose()
         {
             m_settings.Dispose();
