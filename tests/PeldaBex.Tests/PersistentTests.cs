@@ -62,6 +62,8 @@ namespace PeldaBex.Tests
             HostDto host = Assert.Single(HostModel.Persistent);
             Assert.Equal("utf8", host.parms.hostparmencoding);
             Assert.Equal("G", Assert.Single(host.x_order).hxo_code);
+            Assert.Equal("D", Assert.Single(host.x_doctor).hxd_code);
+            Assert.Equal("L", Assert.Single(host.x_location).code);
             Assert.Equal("Host", host.dev_name);
         }
 
