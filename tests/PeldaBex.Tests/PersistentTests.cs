@@ -154,6 +154,27 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void PanelInsertOrUpdateRoundTrip()
+        {
+            var dto = new PanelDto { pan_code = "RTP", pan_name = "Round trip", facility = 1, Status = eStatus.New };
+            int? id = PanelModel.InsertOrUpdate(dto);
+            Assert.True(id > 0, PanelModel.Status.Message);
+            Assert.Equal(eStatus.Existing, dto.Status);
+            Assert.Equal("Round trip", m_fx.Db.Scalar("SELECT pan_name FROM panels WHERE pan_id = " + id));
+            Assert.Same(dto, PanelModel.FromCode("RTP"));
+
+            dto.pan_name = "Changed";
+            dto.Status = eStatus.Dirty;
+            Assert.Equal(id, PanelModel.InsertOrUpdate(dto));
+            Assert.Equal("Changed", m_fx.Db.Scalar("SELECT pan_name FROM panels WHERE pan_id = " + id));
+
+            dto.Status = eStatus.Delete;
+            Assert.Equal(id, PanelModel.InsertOrUpdate(dto));
+            Assert.Null(m_fx.Db.Scalar("SELECT pan_id FROM panels WHERE pan_id = " + id));
+            Assert.Null(PanelModel.FromCode("RTP"));
+        }
+
+        [Fact]
         public void LockAndReadSampleLocksOnceAndReadsThePatient()
         {
             m_fx.Db.Exec("INSERT INTO patient (pt_mrn, pt_lname, pt_fname, pt_facility) VALUES ('M1', 'Doe', 'Jane', 1);"
