@@ -175,6 +175,13 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void PhysicianExistsFindsLoadedCodes()
+        {
+            Assert.True(PhysicianModel.PhysicianExists("D1"));
+            Assert.False(PhysicianModel.PhysicianExists("NONE"));
+        }
+
+        [Fact]
         public void LockAndReadSampleLocksOnceAndReadsThePatient()
         {
             m_fx.Db.Exec("INSERT INTO patient (pt_mrn, pt_lname, pt_fname, pt_facility) VALUES ('M1', 'Doe', 'Jane', 1);"
