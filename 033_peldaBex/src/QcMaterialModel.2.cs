@@ -60,6 +60,10 @@ namespace peldaBex
                         // so the current clock becomes the mark instead.
                         var maxDt = dt.Compute("MAX(lastmodified)", null);
                         DbLastModified = maxDt == DBNull.Value ? DateTime.Now : (DateTime)maxDt;
+                        foreach (DataRow dr in dt.Rows)
+                        {
+                            qcDto.lDto.RemoveAll(m => m.qcm_id == dr.ToInt("qcm_id"));
+                        }
                         // Init runs only when rows came back, so an empty result keeps the copied
                         // cache untouched.
                         qcDto.Init(dt);
