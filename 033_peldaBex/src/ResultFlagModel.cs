@@ -68,6 +68,10 @@ namespace peldaBex
                         // the clock time is used as the next cutoff.
                         var nmax = dt.Compute("MAX(lastmodified)", null);
                         DbLastModified = nmax == (Object)DBNull.Value ? DateTime.Now : (DateTime)nmax;
+                        foreach (DataRow dr in dt.Rows)
+                        {
+                            model.lDto.RemoveAll(f => f.rfs_id == dr.ToInt("rfs_id"));
+                        }
                         model.Init(dt);
                     }
                     // The cache is replaced only after the query succeeds; on an exception the
