@@ -174,7 +174,7 @@ namespace peldaBex
             foreach (var t in m_Sample.sampleMeds)
             {
                 var med = pmHelp.readMedication(t.sd_mid.Get());
-                if (t != null)
+                if (med != null)
                 {
                     var section = new MedicationSection()
                     {
@@ -308,7 +308,7 @@ namespace peldaBex
                 drRes["rs_comment"] = ProcessResultComment(tr.r_comment, tr.r_rsid, tr.r_id);
                 // The interpretive comment is built from the patient's first sample and first
                 // visit. It is appended to every result row, not only the first.
-                var interpComment = ihelper.makeInterpComment(m_Patient, m_Patient.samplist[0], m_Patient.visits[0], m_Sample.s_id.Get());
+                var interpComment = ihelper.makeInterpComment(m_Patient, m_Patient.samplist[0], m_Patient.visits[0], tr.r_rsid);
                 if (interpComment != null)
                 {
                     drRes["rs_comment"] = drRes["rs_comment"] + System.Environment.NewLine + interpComment;
@@ -450,7 +450,7 @@ namespace peldaBex
             foreach (var t in m_Sample.sampleMeds)
             {
                 var med = pmHelp.readMedication(t.sd_mid.Get());
-                if (t != null)
+                if (med != null)
                 {
                     var section = new MedicationSection()
                     {
