@@ -60,6 +60,39 @@ namespace Reports.Tests
         }
 
         [Fact]
+        public void ReportJobRendersTheCumulativeReportWithATextResult()
+        {
+            // The patient cumulative report beside the sample report, for a sample that also has a
+            // verified text result.
+            string cum = "patient_cum5_" + Guid.NewGuid().ToString("N") + ".rpt";
+            string cumPath = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache", cum);
+            File.WriteAllText(cumPath, "subreport CumReportDetail5.rpt\n");
+            try
+            {
+                m_db.Exec(
+                    "INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('report_type', 'patient_cum5', 'True', '" + cum + "'), ('report_order', 'patient_cum5', '2', NULL);" +
+                    "INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (2, 'T');" +
+                    "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_type, rs_dp) VALUES (2, 'NOTE', 'Specimen note', 2, 0);" +
+                    "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 2); INSERT INTO xrspr (x_poid, x_tspid, x_rs, x_rsord) VALUES (1, 1, 2, 2);" +
+                    "INSERT INTO results (r_id, r_sid, r_rsid, r_status, r_type, r_raw, r_dtverified) VALUES (2, 1, 2, 'V', 0, 'Hemolyzed', NOW());");
+                string pdf = Path.Combine(TestUtil.NewTempDir(), "A100.pdf");
+
+                RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", pdf, m_db.Connection });
+
+                Assert.True(r.ExitCode == 0, r.ToString());
+                string text = PdfText(File.ReadAllBytes(pdf));
+                Assert.Contains(cum, text);
+                Assert.Contains("acc1 A100", text);
+                Assert.Matches("rs_name Glucose .*Value1 105", text);
+                Assert.Contains("rs_name Specimen note", text);
+            }
+            finally
+            {
+                File.Delete(cumPath);
+            }
+        }
+
+        [Fact]
         public void NoReportWhileTheResultIsNotVerified()
         {
             m_db.Exec("UPDATE results SET r_status = 'P'");
