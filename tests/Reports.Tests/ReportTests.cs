@@ -93,6 +93,38 @@ namespace Reports.Tests
         }
 
         [Fact]
+        public void ReportJobPutsTheInterpretiveCommentOfTheScreenResultOnItsRow()
+        {
+            // The drug screen report beside the sample report; the screen result has an
+            // interpretive comment of its own.
+            string screen = "ds_screen_" + Guid.NewGuid().ToString("N") + ".rpt";
+            string screenPath = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache", screen);
+            File.WriteAllText(screenPath, "subreport SR_pm_drugs_body.rpt\n");
+            try
+            {
+                m_db.Exec(
+                    "INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('report_type', 'ds_screen', 'True', '" + screen + "'), ('report_order', 'ds_screen', '2', NULL);" +
+                    "INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (11, 'TH');" +
+                    "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_units, rs_type, rs_dp, rs_techrnglow) VALUES (5, 'THC', 'Cannabinoids', 'ng/mL', 11, 0, 50);" +
+                    "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 5); INSERT INTO xrspr (x_poid, x_tspid, x_rs, x_rsord) VALUES (1, 1, 5, 2);" +
+                    "INSERT INTO results (r_id, r_sid, r_rsid, r_status, r_type, r_raw, r_dtverified) VALUES (5, 1, 5, 'V', 0, '80', NOW());" +
+                    "INSERT INTO interpcomments (ic_script, ic_text, ic_rsid) VALUES ('Result(''GLU'') > 100', 'Confirm by LC-MS', 5);");
+                string pdf = Path.Combine(TestUtil.NewTempDir(), "A100.pdf");
+
+                RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", pdf, m_db.Connection });
+
+                Assert.True(r.ExitCode == 0, r.ToString());
+                string text = PdfText(File.ReadAllBytes(pdf));
+                Assert.Contains(screen, text);
+                Assert.Matches("rs_name Cannabinoids .*rs_comment[^:]*Confirm by LC-MS", text);
+            }
+            finally
+            {
+                File.Delete(screenPath);
+            }
+        }
+
+        [Fact]
         public void NoReportWhileTheResultIsNotVerified()
         {
             m_db.Exec("UPDATE results SET r_status = 'P'");
