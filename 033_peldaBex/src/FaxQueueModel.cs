@@ -226,8 +226,8 @@ fax_destdevice,fax_message,fax_messageUid";
                 // FacilityDto.None means no facility filter.
                 if (facility_ == FacilityDto.None.fid) sWhere = string.Empty;
                 else sWhere = $"Where fax_facility = {facility_}";
-                // The date range is applied only with a status; a status alone filters by status
-                // only.
+                // The date range is applied only when start is set; a status alone filters by
+                // status only, and with neither every row is read.
                 if (!string.IsNullOrEmpty(status) && start != DateTime.MinValue)
                 {
                     sWhere = string.IsNullOrWhiteSpace(sWhere) ? "where" : sWhere + " AND";
@@ -240,7 +240,7 @@ AND fax_dt <= " + dbSql.SetAndAdd("@EndDate", end, dbSql);
                     sWhere = string.IsNullOrWhiteSpace(sWhere) ? "where" : sWhere + " AND";
                     sWhere += " fax_status = " + dbSql.SetAndAdd("@Status", status, dbSql);
                 }
-                else sWhere = $@"{sWhere}  
+                else if (start != DateTime.MinValue) sWhere = $@"{sWhere}  
 AND fax_dt >= '{start}' 
 And fax_dt <= '{end}'";
                 sQuery += " " + sWhere + " Order By fax_dt ASC";
