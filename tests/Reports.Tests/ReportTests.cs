@@ -189,6 +189,23 @@ namespace Reports.Tests
             Assert.Matches(@"(?m)^OBX\|1\|NM\|R100\^Glucose\^L\^\^\^LN\|\|105\|mg/dL\|70-100\|H\|", r.Output);
         }
 
+        [Fact]
+        public void Hl7JobQueuesAnAdtMessageForAnAdtHost()
+        {
+            // An ADT host (device type ADT) with its parameters.
+            m_db.Exec(
+                "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (12, '{0c0c0c0c-0000-4000-8000-00000000000c}', 'ADT', 11, 2);" +
+                "INSERT INTO hosts (host_id, host_devid, host_type, host_dir, host_attributes, host_auto) VALUES (2, 12, 0, 0, 0, 1);" +
+                "INSERT INTO hostparameters (hostparmhostid, hostparmencoding, hostparmsendapp, hostparmsendfacility, hostparmrecapp, hostparmrecfacility, hostparmtest, hostparmack, hostparmAttrib) VALUES (2, '|^~\\\\&', 'xLab', 'LAB', 'HIS', 'CLINIC', 'P', 1, 0);");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "hl7", "A100", "12", m_db.Connection });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Contains("xwmADT New to {0c0c0c0c-0000-4000-8000-00000000000c}", r.Output);
+            Assert.Matches(@"(?m)^MSH\|\^~\\&\|xLab\|LAB\|HIS\|CLINIC\|\d{14}.*\|\|ADT\^A08\|", r.Output);
+            Assert.Matches(@"(?m)^PID\|1\|E1\|M1\|\|Doe\^Jo\|", r.Output);
+        }
+
         /// <summary>
         /// The text shown by a PDF's compressed content streams, one space between strings.
         /// </summary>
