@@ -190,6 +190,25 @@ namespace Reports.Tests
         }
 
         [Fact]
+        public void Hl7JobSendsBothFacilityAddressLinesInZps()
+        {
+            // A results host that asks for a ZPS segment (host bit 0x40000), from a lab with two
+            // address lines.
+            m_db.Exec(
+                "UPDATE facilities SET faddr1 = '1 Main St', faddr2 = 'Suite 200', fmnemonic = 'ML' WHERE fid = 1;" +
+                "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (11, '{0b0b0b0b-0000-4000-8000-00000000000b}', 'EMR', 5, 2);" +
+                "INSERT INTO hosts (host_id, host_devid, host_type, host_dir, host_attributes, host_auto) VALUES (1, 11, 0, 0, 0, 1);" +
+                "INSERT INTO hostparameters (hostparmhostid, hostparmencoding, hostparmsendapp, hostparmsendfacility, hostparmrecapp, hostparmrecfacility, hostparmtest, hostparmack, hostparmAttrib) VALUES (1, '|^~\\\\&', 'xLab', 'LAB', 'EMR', 'CLINIC', 'P', 1, 262144);" +
+                "INSERT INTO hostparam (param_host, param_key, param_Value) VALUES (1, 'account_num', 'ACC9');" +
+                "INSERT INTO hxorder (hxo_host, hxo_tsid, hxo_code) VALUES (1, 1, 'G100'); INSERT INTO hxresults (hxr_host, hxr_rsid, hxr_code) VALUES (1, 1, 'R100');");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "hl7", "A100", "11", m_db.Connection });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Matches(@"(?m)^ZPS\|1\|ML\|Main Lab\|1 Main St\^Suite 200\^Springfield\^IL\^62701", r.Output);
+        }
+
+        [Fact]
         public void Hl7JobQueuesAnAdtMessageForAnAdtHost()
         {
             // An ADT host (device type ADT) with its parameters.
