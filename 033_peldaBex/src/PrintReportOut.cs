@@ -34,7 +34,7 @@ namespace peldaBex
 
         /// <summary>
         /// Returns the portal client of the sample's ordering location. It returns null when the
-        /// sample, its location id, or the location GUID is missing.
+        /// sample, its location id, its location row or the location GUID is missing.
         /// </summary>
         static public xPortalClient IsOkToWeb(int sid, Host host)
         {
@@ -50,7 +50,7 @@ namespace peldaBex
             LocationsHelper lh = new LocationsHelper();
             LOCATIONS location = lh.readLocation(sample.s_orderlocation_);
 
-            if (string.IsNullOrWhiteSpace(location.loc_guid.Get()))
+            if (location == null || string.IsNullOrWhiteSpace(location.loc_guid.Get()))
                 return null;
 
             xPortalHelper ph1 = new xPortalHelper();
