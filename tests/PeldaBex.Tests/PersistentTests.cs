@@ -182,6 +182,23 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void WorkstationSavedTwiceIsWrittenOnce()
+        {
+            var ws = new WorkstationDto { Code = "W9", Name = "Saved twice", InstrumentId = 1, WsFacility = 1, Status = eStatus.New };
+            ws.testlist.Add(new WorkstationTestsDto { TestId = 1 });
+            Assert.True(WorkstationModel.InsertOrUpdate(ws), WorkstationModel.Status.Message);
+            Assert.Equal(eStatus.Existing, ws.Status);
+            Assert.True(WorkstationModel.InsertOrUpdate(ws), WorkstationModel.Status.Message);
+            Assert.Equal(1L, Convert.ToInt64(m_fx.Db.Scalar("SELECT COUNT(*) FROM workstations WHERE w_code = 'W9'")));
+            Assert.Equal(1L, Convert.ToInt64(m_fx.Db.Scalar("SELECT COUNT(*) FROM xref_wstotest WHERE x_wid = " + ws.Id)));
+            Assert.Single(WorkstationModel.Persistent, w => w.Code == "W9");
+
+            WorkstationModel.Delete(ws);
+            Assert.Null(m_fx.Db.Scalar("SELECT w_id FROM workstations WHERE w_id = " + ws.Id));
+            Assert.DoesNotContain(WorkstationModel.Persistent, w => w.Code == "W9");
+        }
+
+        [Fact]
         public void LockAndReadSampleLocksOnceAndReadsThePatient()
         {
             m_fx.Db.Exec("INSERT INTO patient (pt_mrn, pt_lname, pt_fname, pt_facility) VALUES ('M1', 'Doe', 'Jane', 1);"
