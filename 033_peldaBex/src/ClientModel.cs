@@ -36,7 +36,7 @@ namespace peldaBex
 
         /// <summary>
         /// Incremental refresh. It copies the cache, fetches only rows changed since the last read,
-        /// appends them, and then publishes the result as the new cache.
+        /// puts them in place of their cached copies, and then publishes the result as the new cache.
         /// </summary>
         public static List<ClientDto> ReadPersistent()
         {

@@ -31,8 +31,7 @@ namespace PeldaBex.Tests
                 m_fx.Db.Exec("DROP TABLE locking, autonum");
                 m_fx.Db.LoadScript(Path.Combine(TestUtil.Root, "033_peldaBex", "sql", "xlab.sql"));
                 m_fx.Db.LoadScript(Path.Combine(TestUtil.Root, "tests", "PeldaBex.Tests", "PersistentRows.sql"));
-                // Loaded once per process, as the application does at start: a second call would
-                // append the rows again.
+                // Loaded once per process, as the application does at start.
                 BuildPersistent.ReadAllPersistent();
             }
         }
