@@ -801,20 +801,20 @@ namespace xPortalDbConfig
                 return null;
             }
         }
-        public void InsertOrUpdateRelationship(xRelationships relationshio_)
+        public void InsertOrUpdateRelationship(xRelationships relationship_)
         {
             using (SQLiteConnection conn = new SQLiteConnection(m_dbPath, true))
             {
                 var read = conn.Query<xRelationships>(@"Select *
                         From relationships 
-                        Where code = ? ", relationshio_.code);
+                        Where code = ? ", relationship_.code);
                 if (read.Count == 0)
                 {
-                    conn.Insert(relationshio_);
+                    conn.Insert(relationship_);
                 }
                 else
                 {
-                    conn.Update(relationshio_);
+                    conn.Update(relationship_);
                 }
             }
         }
