@@ -1760,42 +1760,42 @@ namespace xPortalDbConfig
                 if (oclass_.GetType() == typeof(ClientInfo))
                 {
                     conn.CreateTable<ClientInfo>();
-                    conn.Insert((ClientInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(PatientInfo))
                 {
                     conn.CreateTable<PatientInfo>();
-                    conn.Insert((PatientInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(VisitInfo))
                 {
                     conn.CreateTable<VisitInfo>();
-                    conn.Insert((VisitInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(SampleInfo))
                 {
                     conn.CreateTable<SampleInfo>();
-                    conn.Insert((SampleInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(xTestInfo))
                 {
                     conn.CreateTable<xTestInfo>();
-                    conn.Insert((xTestInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(Guarantor))
                 {
                     conn.CreateTable<Guarantor>();
-                    conn.Insert((Guarantor)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(Primary))
                 {
                     conn.CreateTable<Primary>();
-                    conn.Insert((Primary)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(Secondary))
                 {
                     conn.CreateTable<Secondary>();
-                    conn.Insert((Secondary)oclass_);
+                    conn.Insert(oclass_);
                 }
             }
         }
