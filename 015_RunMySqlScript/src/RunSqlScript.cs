@@ -7,7 +7,7 @@ namespace RunMySqlScript
 
     public class RunSqlScript
     {
-        public bool ExecuteMySqlScript(string sqlFile, xEngine.Framework.xParamDictionary m_qsparms, Action<AsyncTypes.State, string, long, long> progress_)
+        public bool ExecuteMySqlScript(string sqlFile, xEngine.Framework.xParamDictionary qsparms_, Action<AsyncTypes.State, string, long, long> progress_)
         {
             // Create a task completion source (in order to wait async stuff)
             var tcs = new TaskCompletionSource<bool>();
@@ -35,7 +35,7 @@ namespace RunMySqlScript
                 int countLine = 0;
 
                 // Build the connection string
-                string connectionString = "server=" + m_qsparms.ParamString("url", null) + ";database=" + m_qsparms.ParamString("database", null) + ";port=" + m_qsparms.ParamString("port", null) + ";user=" + m_qsparms.ParamString("user", null) + ";password=" + m_qsparms.ParamString("password", null);
+                string connectionString = "server=" + qsparms_.ParamString("url", null) + ";database=" + qsparms_.ParamString("database", null) + ";port=" + qsparms_.ParamString("port", null) + ";user=" + qsparms_.ParamString("user", null) + ";password=" + qsparms_.ParamString("password", null);
 
                 // Create the connection
                 using (MySqlConnection conn = new MySqlConnection(connectionString))
