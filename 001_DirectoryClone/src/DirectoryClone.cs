@@ -145,10 +145,10 @@ namespace DirectoryClone
         {
             // A null directory is replaced with an empty string before enumeration, and any
             // exception from enumeration reaches the caller.
-            var fileCount = from file in Directory.EnumerateFiles(directory ?? "", "*.*", SearchOption.AllDirectories) 
-                            select file;
+            var files = from file in Directory.EnumerateFiles(directory ?? "", "*.*", SearchOption.AllDirectories) 
+                        select file;
 
-            return fileCount.Count();
+            return files.Count();
         }
         #endregion
     }
