@@ -801,20 +801,20 @@ namespace xPortalDbConfig
                 return null;
             }
         }
-        public void InsertOrUpdateRelationship(xRelationships relationshio_)
+        public void InsertOrUpdateRelationship(xRelationships relationship_)
         {
             using (SQLiteConnection conn = new SQLiteConnection(m_dbPath, true))
             {
                 var read = conn.Query<xRelationships>(@"Select *
                         From relationships 
-                        Where code = ? ", relationshio_.code);
+                        Where code = ? ", relationship_.code);
                 if (read.Count == 0)
                 {
-                    conn.Insert(relationshio_);
+                    conn.Insert(relationship_);
                 }
                 else
                 {
-                    conn.Update(relationshio_);
+                    conn.Update(relationship_);
                 }
             }
         }
@@ -1760,42 +1760,42 @@ namespace xPortalDbConfig
                 if (oclass_.GetType() == typeof(ClientInfo))
                 {
                     conn.CreateTable<ClientInfo>();
-                    conn.Insert((ClientInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(PatientInfo))
                 {
                     conn.CreateTable<PatientInfo>();
-                    conn.Insert((PatientInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(VisitInfo))
                 {
                     conn.CreateTable<VisitInfo>();
-                    conn.Insert((VisitInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(SampleInfo))
                 {
                     conn.CreateTable<SampleInfo>();
-                    conn.Insert((SampleInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(xTestInfo))
                 {
                     conn.CreateTable<xTestInfo>();
-                    conn.Insert((xTestInfo)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(Guarantor))
                 {
                     conn.CreateTable<Guarantor>();
-                    conn.Insert((Guarantor)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(Primary))
                 {
                     conn.CreateTable<Primary>();
-                    conn.Insert((Primary)oclass_);
+                    conn.Insert(oclass_);
                 }
                 else if (oclass_.GetType() == typeof(Secondary))
                 {
                     conn.CreateTable<Secondary>();
-                    conn.Insert((Secondary)oclass_);
+                    conn.Insert(oclass_);
                 }
             }
         }
