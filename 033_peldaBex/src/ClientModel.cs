@@ -72,7 +72,7 @@ lastmodified >= '" + DbLastModified.ToMySqlDateTimeString() + @"' ");
                         DbLastModified = timeValue == DBNull.Value ? DateTime.Now : (DateTime)timeValue;
 
                         //  prepare and update the model
-                        var changedIds = new HashSet<int?>(dt.Rows.Cast<DataRow>().Select(r => (int?)r.ToInt("xclient_id", true)));
+                        var changedIds = new HashSet<int?>(dt.Rows.Cast<DataRow>().Select(r => r.ToInt("xclient_id", true)));
                         model.lDto.RemoveAll(p => changedIds.Contains(p.xclient_id));
                         model.Init( dt );
                     }
