@@ -66,7 +66,7 @@ namespace peldaBex
         {
             CALCRESULTS thisCalc = new CALCRESULTS();
             TestHelper helper = new TestHelper();
-            thisCalc.calc = helper.readCalculation(Convert.ToInt32(rsid));
+            thisCalc.calc = helper.readCalculation(rsid);
             thisCalc.rsid = rsid;
             thisCalc.neededResults = allResultsAvailable(thisCalc).Distinct().ToList();
             thisCalc.error = string.Empty;
