@@ -129,8 +129,8 @@ namespace peldaBex
                     {
                         // A null MAX means every returned row has a null lastmodified. In that
                         // case the watermark falls back to the local clock.
-                        var dataRow2 = (dt.Compute("MAX(lastmodified)", null));
-                        DbLastModified = dataRow2 == DBNull.Value ? DateTime.Now : (DateTime)dataRow2;
+                        var maxModified = (dt.Compute("MAX(lastmodified)", null));
+                        DbLastModified = maxModified == DBNull.Value ? DateTime.Now : (DateTime)maxModified;
                         // Init appends, so cached copies of refetched rows are dropped first.
                         foreach (DataRow drd in dt.Rows)
                         {
