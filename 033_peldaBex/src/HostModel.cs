@@ -65,7 +65,7 @@ namespace peldaBex
                     // The mapping and parameter tables are read in full on every call; they are
                     // not filtered by the timestamp. Each one is matched to its host in memory
                     // below.
-                    var doc_loc = dbSQL.DtQuery("Select * from hxorder");
+                    var orders = dbSQL.DtQuery("Select * from hxorder");
                     var results = dbSQL.DtQuery("Select * from hxresults");
                     var panels = dbSQL.DtQuery("Select * from hxpanel");
                     var doctors = dbSQL.DtQuery("Select * from hxdoctors");
@@ -121,8 +121,8 @@ namespace peldaBex
                                 host.dev_location = devDto.dev_location;
                             }
 
-                            // get doc/loc
-                            rows = doc_loc.AsEnumerable().Where(row => row.Field<int>("hxo_host") == itm.hid);
+                            // get orders
+                            rows = orders.AsEnumerable().Where(row => row.Field<int>("hxo_host") == itm.hid);
                             if (rows.Any())
                             {
                                 var dh = rows.CopyToDataTable();
