@@ -80,8 +80,8 @@ namespace peldaBex
                     var newList = from p in dt.AsEnumerable() where p.Field<int?>("host_id") != null select new { hid = p.Field<int?>("host_id") };
                     // Distinct on the anonymous type compares the hid values, so each host id is
                     // handled once even if several rows share it.
-                    var lstDevId = newList.Distinct().ToList();
-                    foreach (var itm in lstDevId)
+                    var lstHostId = newList.Distinct().ToList();
+                    foreach (var itm in lstHostId)
                     {
                         HostDto host = null;
                         var dr = dt.AsEnumerable().Where(d => d.Field<int>("host_id") == itm.hid).CopyToDataTable();
