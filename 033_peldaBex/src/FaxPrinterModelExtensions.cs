@@ -22,7 +22,7 @@ namespace peldaBex
                     fax_dt = dr.DbToDateTime("fax_dt"),
                     Status = eStatus.Existing,
                     device = DeviceModel.Persistent.Find(d => d.dev_id == dr.ToInt("fax_devid")),
-                    dev_facility = DeviceModel.Persistent.Find(d => d.dev_id == dr.ToInt("fax_devid"))?.dev_facility ?? default
+                    dev_facility = DeviceModel.Persistent.Find(d => d.dev_id == dr.ToInt("fax_devid"))?.dev_facility
                 });
             }
             return model_;
@@ -42,7 +42,7 @@ namespace peldaBex
                 fax_dt = dr.DbToDateTime("fax_dt"),
                 Status = eStatus.Existing,
                 device = DeviceModel.Persistent.Find(d => d.dev_id == dr.ToInt("fax_devid")),
-                dev_facility = DeviceModel.Persistent.Find(d => d.dev_id == dr.ToInt("fax_devid"))?.dev_facility ?? default
+                dev_facility = DeviceModel.Persistent.Find(d => d.dev_id == dr.ToInt("fax_devid"))?.dev_facility
             };
 
         }
