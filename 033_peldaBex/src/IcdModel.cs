@@ -153,7 +153,7 @@ lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + @"' Order By icd_c
                         // If every returned row has a NULL lastmodified, the watermark moves to
                         // the local clock time.
                         DbLastModified = (max_lm == DBNull.Value) ? DateTime.Now : (DateTime)max_lm;
-                        List<int?> ids_ = dt_.Rows.Cast<DataRow>().Select(r => (int?)r.ToInt("idx")).ToList();
+                        List<int?> ids_ = dt_.Rows.Cast<DataRow>().Select(r => r.ToInt("idx")).ToList();
                         model.lDto.RemoveAll(d => ids_.Contains(d.idx));
                         model.Init(dt_);
                     }

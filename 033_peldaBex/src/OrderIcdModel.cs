@@ -99,7 +99,7 @@ namespace peldaBex
                                 var newId = dbSQL.Insert(SetQuery(Dvo, dbSQL, "Insert Into xordtoicd ", true));
                                 if (newId > 0)
                                 {
-                                    Dvo.x_idx = Convert.ToInt32(newId);
+                                    Dvo.x_idx = newId;
                                     Dvo.Status = eStatus.Existing;
                                 }
                                 break;
