@@ -125,8 +125,8 @@ namespace peldaBex
 
         /// <summary>
         /// Reads only rows changed at or after the newest lastmodified seen so far and merges them
-        /// into a copy of Persistent, replacing entries with the same idx. On error it returns an empty list and leaves Persistent
-        /// unchanged.
+        /// into a copy of Persistent, replacing entries with the same idx. On error it returns an
+        /// empty list and leaves Persistent unchanged.
         /// </summary>
         public static List<IcdDto> ReadPersistent()
         {
