@@ -457,7 +457,7 @@ namespace peldaBex
             DateTime.TryParse(DTHandler.ReturnDatabaseDateTime(thisSample.s_dtcollected.Get().ToString()), out collected);
             int agediff = returnHourDiff(dob, collected);
             // calculate the reference range for the current test
-            this.calcRefRange(dob, collected, thisPatient.pt_sex.Get(), thisPatient.pt_race.Get(), System.Convert.ToInt32(thisResult.r_rsid.Get()), thisResult.r_raw.Get(), tHelper.returnResultType((int)thisResult.r_type));
+            this.calcRefRange(dob, collected, thisPatient.pt_sex.Get(), thisPatient.pt_race.Get(), thisResult.r_rsid.Get(), thisResult.r_raw.Get(), tHelper.returnResultType((int)thisResult.r_type));
             // An existing flag of exactly "I" is kept as a prefix on the new flag: "I" plus "H"
             // becomes "IH". A result already flagged "IH" loses the prefix on the next call.
             if (thisResult.r_refflag.Get() == "I")

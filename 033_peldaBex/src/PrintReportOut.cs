@@ -599,7 +599,7 @@ namespace peldaBex
         List<DSQueue> queueReport(xFaxPrinter fax, Sample sample, Patient thisPatient, RReportType rtype, OutType type, List<object> list = null)  // overload
         {
             FaxReportOut fro = new FaxReportOut(m_log);
-            fro.faxReport(Convert.ToInt32(sample.s_id.Get()), fax, type, rtype, sample, thisPatient,false);
+            fro.faxReport(sample.s_id.Get(), fax, type, rtype, sample, thisPatient,false);
             // Fax output is sent directly by FaxReportOut, so this overload returns null instead
             // of a list. Callers must handle a null result.
             return null;
