@@ -25,13 +25,12 @@ namespace peldaBex
                 throw new InvalidOperationException("Dialog is already on screen");
             }
 
-            PleaseWaitDlg dlg = new PleaseWaitDlg(prompt_);
-            s_instance = dlg;
+            s_instance = new PleaseWaitDlg(prompt_);
 
             // The worker returns null on success or the caught exception, so this is a
             // Task<Exception> underneath.
             Task task = null;
-            dlg.Shown += (sender_, e_) => task = Task.Run(() =>
+            s_instance.Shown += (sender_, e_) => task = Task.Run(() =>
             {
                 try
                 {
