@@ -63,8 +63,7 @@ namespace peldaBex
         /// </summary>
         public override int GetHashCode()
         {
-            int ftt = (LocationName == null ? 0 : LocationName.GetHashCode());
-            return ftt;
+            return LocationName == null ? 0 : LocationName.GetHashCode();
         }
 
         /// <summary>
