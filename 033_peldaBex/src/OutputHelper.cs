@@ -149,7 +149,7 @@ namespace peldaBex
                         break;
                     case kvDeviceType.ADT:
                         destination = thisHost.device.dev_guid.Get();
-                        xwmADT inscript = new xwmADT
+                        xwmADT wmadt = new xwmADT
                         {
                             MessageUid = uid,
                             SendingEntityUidType = kvKey.LisInstanceGuid,
@@ -160,7 +160,7 @@ namespace peldaBex
                             BlobType = kvKey.HL7String,
                             BinaryBlob = buffer.GetRangeCopy(0, buffer.Length),
                         };
-                        wmBytes = inscript;
+                        wmBytes = wmadt;
                         break;
                     case kvDeviceType.xPortal:
                         dsqmt = DSQMessageType.xPortalResults;
