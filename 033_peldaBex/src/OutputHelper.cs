@@ -201,7 +201,7 @@ namespace peldaBex
                 dsq.dsq_data = wmBytes;
                 dsq.dsq_sourceUID.Set(uid.ToString());
                 // Destroy time starts equal to the add time.
-                dsq.dsq_dtdstry.Set((DateTime)dsq.dsq_dtadd.Get());
+                dsq.dsq_dtdstry.Set(dsq.dsq_dtadd.Get());
                 DSQueueHelper helper = new DSQueueHelper();
                 helper.writeDSQueue(dsq);
             }
@@ -275,7 +275,7 @@ namespace peldaBex
             dsq.dsq_sourcedevice.Set(em.device.dev_guid.Get().ToString());
             dsq.dsq_sourceUID.Set(Guid.NewGuid().ToString());
             dsq.dsq_data = data;
-            dsq.dsq_dtdstry.Set((DateTime)dsq.dsq_dtadd.Get());
+            dsq.dsq_dtdstry.Set(dsq.dsq_dtadd.Get());
             // The exceptions field starts with "Queued" and then gets one ";address" per
             // recipient, for entries of type email only.
             dsq.dsq_exceptions.Set(("Queued\n"));
@@ -340,7 +340,7 @@ namespace peldaBex
                 dsq.dsq_sourcedevice.Set(thisPrinter.device.dev_guid.Get());
                 dsq.dsq_sourceUID.Set(Guid.NewGuid().ToString());
                 dsq.dsq_data = data;
-                dsq.dsq_dtdstry.Set((DateTime)dsq.dsq_dtadd.Get());
+                dsq.dsq_dtdstry.Set(dsq.dsq_dtadd.Get());
             }
             else
             {
@@ -366,7 +366,7 @@ namespace peldaBex
                 dsq.dsq_datatype = DSQDataType.WireMessage;
                 dsq.dsq_sourceUID.Set(wmResults.MessageUid.ToString());
                 dsq.dsq_data = wmBytes;
-                dsq.dsq_dtdstry.Set((DateTime)dsq.dsq_dtadd.Get());
+                dsq.dsq_dtdstry.Set(dsq.dsq_dtadd.Get());
             }
             DSQueueHelper helper = new DSQueueHelper();
             helper.writeDSQueue(dsq);
@@ -436,7 +436,7 @@ namespace peldaBex
                 dsq.dsq_sourcedevice.Set(thisFax.device.dev_guid.Get());
                 dsq.dsq_sourceUID.Set(Guid.NewGuid().ToString());
                 dsq.dsq_data = data;
-                dsq.dsq_dtdstry.Set((DateTime)dsq.dsq_dtadd.Get());
+                dsq.dsq_dtdstry.Set(dsq.dsq_dtadd.Get());
             }
             else
             {
@@ -462,7 +462,7 @@ namespace peldaBex
                 dsq.dsq_datatype = DSQDataType.WireMessage;
                 dsq.dsq_sourceUID.Set(wmResults.MessageUid.ToString());
                 dsq.dsq_data = wmBytes;
-                dsq.dsq_dtdstry.Set((DateTime)dsq.dsq_dtadd.Get());
+                dsq.dsq_dtdstry.Set(dsq.dsq_dtadd.Get());
             }
             DSQueueHelper helper = new DSQueueHelper();
             helper.writeDSQueue(dsq);
@@ -506,7 +506,7 @@ namespace peldaBex
                 dsq.dsq_sourcedevice.Set(thisFax.device.dev_guid.Get());
                 dsq.dsq_sourceUID.Set(Guid.NewGuid().ToString());
                 dsq.dsq_data = data;
-                dsq.dsq_dtdstry.Set((DateTime)dsq.dsq_dtadd.Get());
+                dsq.dsq_dtdstry.Set(dsq.dsq_dtadd.Get());
             }
             else
             {
@@ -532,7 +532,7 @@ namespace peldaBex
                 dsq.dsq_datatype = DSQDataType.WireMessage;
                 dsq.dsq_sourceUID.Set(wmResults.MessageUid.ToString());
                 dsq.dsq_data = wmBytes;
-                dsq.dsq_dtdstry.Set((DateTime)dsq.dsq_dtadd.Get());
+                dsq.dsq_dtdstry.Set(dsq.dsq_dtadd.Get());
             }
             DSQueueHelper helper = new DSQueueHelper();
             helper.writeDSQueue(dsq);
