@@ -125,8 +125,8 @@ namespace peldaBex
 
         /// <summary>
         /// Reads only rows changed at or after the newest lastmodified seen so far and merges them
-        /// into a copy of Persistent, replacing entries with the same idx. On error it returns an empty list and leaves Persistent
-        /// unchanged.
+        /// into a copy of Persistent, replacing entries with the same idx. On error it returns an
+        /// empty list and leaves Persistent unchanged.
         /// </summary>
         public static List<IcdDto> ReadPersistent()
         {
@@ -153,7 +153,7 @@ lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + @"' Order By icd_c
                         // If every returned row has a NULL lastmodified, the watermark moves to
                         // the local clock time.
                         DbLastModified = (max_lm == DBNull.Value) ? DateTime.Now : (DateTime)max_lm;
-                        List<int?> ids_ = dt_.Rows.Cast<DataRow>().Select(r => (int?)r.ToInt("idx")).ToList();
+                        List<int?> ids_ = dt_.Rows.Cast<DataRow>().Select(r => r.ToInt("idx")).ToList();
                         model.lDto.RemoveAll(d => ids_.Contains(d.idx));
                         model.Init(dt_);
                     }
