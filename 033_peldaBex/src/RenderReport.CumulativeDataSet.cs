@@ -39,7 +39,7 @@ namespace peldaBex
             if (dtHeader.Rows.Count != 0)
             {
                 DataRow drSource = dtHeader.Rows[0];
-                drHeader["FacilityName"] = (string)drSource["fname"].ToString();
+                drHeader["FacilityName"] = drSource["fname"].ToString();
 
                 string sAddress = drSource["faddr1"].ToString();
                 // The second address line goes on its own line only when it is neither null nor
@@ -48,21 +48,21 @@ namespace peldaBex
                 {
                     sAddress = sAddress + Environment.NewLine + drSource["faddr2"].ToString();
                 }
-                drHeader["FacilityAddress"] = (string)sAddress;
+                drHeader["FacilityAddress"] = sAddress;
 
-                drHeader["FacilityCityStateZip"] = (string)(drSource["fcity"].ToString() + "," + drSource["fstate"].ToString()
+                drHeader["FacilityCityStateZip"] = (drSource["fcity"].ToString() + "," + drSource["fstate"].ToString()
                     + "  " + drSource["fzip"].ToString());
-                drHeader["FacilityPhone"] = (string)drSource["fphone"].ToString();
+                drHeader["FacilityPhone"] = drSource["fphone"].ToString();
 
-                drHeader["FacilityFax"] = (string)drSource["ffax"].ToString(); ;
+                drHeader["FacilityFax"] = drSource["ffax"].ToString(); ;
 
-                drHeader["FacilityEmail"] = (string)drSource["femail"].ToString();
+                drHeader["FacilityEmail"] = drSource["femail"].ToString();
 
-                drHeader["FacilityMedDirector"] = (string)drSource["fmedicaldir"].ToString(); ;
+                drHeader["FacilityMedDirector"] = drSource["fmedicaldir"].ToString(); ;
 
-                drHeader["FacilityLabDirector"] = (string)drSource["flabdirector"].ToString();
+                drHeader["FacilityLabDirector"] = drSource["flabdirector"].ToString();
 
-                drHeader["ReportType"] = (String)type;
+                drHeader["ReportType"] = type;
 
                 //Logo
                 drHeader["LogoPos"] = this.parm.LogoPos;
@@ -119,20 +119,20 @@ namespace peldaBex
 
             if (parm.lastNameFirst)
             {
-                drPatient["PatientName"] = (string)(patientData.pt_lname.Get() + "," + patientData.pt_fname.Get() + " " + patientData.pt_mi.Get());
+                drPatient["PatientName"] = patientData.pt_lname.Get() + "," + patientData.pt_fname.Get() + " " + patientData.pt_mi.Get();
             }
             else
             {
-                drPatient["PatientName"] = (string)(patientData.pt_fname.Get() + " " + patientData.pt_mi.Get() + " " + patientData.pt_lname.Get());
+                drPatient["PatientName"] = patientData.pt_fname.Get() + " " + patientData.pt_mi.Get() + " " + patientData.pt_lname.Get();
             }
 
             DateTimeHandler dthandlerdb = new DateTimeHandler();
-            drPatient["PatientDOB"] = (string)(dthandlerdb.convertdbDate2str(patientData.pt_dob.Get()));
-            drPatient["PatientSex"] = (string)(patientData.pt_sex.Get());
-            drPatient["PatientMRN"] = (string)(patientData.pt_mrn.Get());
+            drPatient["PatientDOB"] = dthandlerdb.convertdbDate2str(patientData.pt_dob.Get());
+            drPatient["PatientSex"] = patientData.pt_sex.Get();
+            drPatient["PatientMRN"] = patientData.pt_mrn.Get();
             // The patient comment is cut down through makeComment using the numPatComments
             // setting.
-            drPatient["PatientComment"] = (string)makeComment(patientData.pt_comments.Get(), parm.numPatComments);
+            drPatient["PatientComment"] = makeComment(patientData.pt_comments.Get(), parm.numPatComments);
             drPatient["Link"] = 1;
             ds.Tables["Patient"].Rows.Add(drPatient);
 
@@ -385,7 +385,7 @@ namespace peldaBex
 
                                             String sFlag = dr8["r_refflag"].ToString();
                                             sFlag = sFlag.Replace("I", "");
-                                            dr8["r_refflag"] = (string)sFlag;
+                                            dr8["r_refflag"] = sFlag;
 
                                             drResult[String.Format("c{0}_flag", cols + 1)] = testHelper.returnDispFlag4Code(dr8["r_refflag"].ToString());
                                             drResult[String.Format("c{0}_flagkey", cols + 1)] = setFlagKey(dr8["r_refflag"].ToString());
