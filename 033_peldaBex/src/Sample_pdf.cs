@@ -45,7 +45,7 @@ public class Sample_Pdf
                 {
                     var fileLen = dbData.Length;
                     resultpdf.Data_ = new byte[fileLen];
-                    System.Buffer.BlockCopy(dbData, 0, (byte[])resultpdf.Data_, 0, fileLen);
+                    System.Buffer.BlockCopy(dbData, 0, resultpdf.Data_, 0, fileLen);
                 }
                 resultpdfs.Add(resultpdf);
             }
