@@ -308,7 +308,7 @@ namespace peldaBex
                 }
 
                 
-                int tmp_counter55 = 0;
+                int rowIndex = 0;
 
 
                 foreach (DataRow dr4 in dtResult[0].Rows)
@@ -323,7 +323,7 @@ namespace peldaBex
                             for (int cols = 0; cols < counter ; cols++)
                             {
                          
-                        DataRow dr8 = dtResult[cols].Rows[tmp_counter55];
+                        DataRow dr8 = dtResult[cols].Rows[rowIndex];
                                     // A blank cell means the test was not ordered on that sample;
                                     // Inc marks an order that has no raw result yet.
                                     if (dr8["o_testid"] == DBNull.Value)
@@ -397,7 +397,7 @@ namespace peldaBex
                         
                     
                     ds.Tables["Results"].Rows.Add(drResult);
-                    tmp_counter55++;
+                    rowIndex++;
                 
                 
                 }
