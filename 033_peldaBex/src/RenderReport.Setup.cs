@@ -348,13 +348,13 @@ namespace peldaBex
             bool PresentInMed = false;
             // Distinct with MedicationsComparer collapses a medication that lists the same
             // metabolite more than once.
-            var listsqrt = (from o in m_Medication
+            var matchingMeds = (from o in m_Medication
                             from t in o.metaboliteList
                             where t.sdrug_idx.Get() == metab.sdrug_idx.Get()
                             select o).Distinct(new MedicationsComparer());
             var list = new List<Medications>();
-            if (listsqrt.Any())
-                list = listsqrt.ToList();
+            if (matchingMeds.Any())
+                list = matchingMeds.ToList();
 
             if (list.Count == 0)
                 return string.Empty;
