@@ -8,7 +8,7 @@ namespace peldaBex
     {
         public string CallerName { get { return caller; } }
         public string LogDirectory { get { return "TimeWatcher"; } }
-        LL IProvideLoggerContext.MaxLogLevel { get { LL ll = LL.Max; return ll; } }
+        LL IProvideLoggerContext.MaxLogLevel { get { return LL.Max; } }
 
         public Stopwatch m_stopwatch = new Stopwatch();
 
