@@ -766,9 +766,9 @@ namespace peldaBex
 
                 foreach (ResultsDto res in lr)
                 {
-                    // Type 3 results are always put on the cup. Other types are put on only if the
+                    // Calculated results are always put on the cup. Other types are put on only if the
                     // workstation has that result enabled.
-                    if (res.rs_type == 3)
+                    if (res.rs_type == (int)ResultTypes.Calculated)
                     {
                         CresultsDto resCup = currentCup.crlist.Find(cr => cr.cr_rsid == res.rs_id);
                         if (resCup == null)
