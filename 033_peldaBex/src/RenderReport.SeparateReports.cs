@@ -62,71 +62,71 @@ namespace peldaBex
             }
             // report_type holds one boolean flag per report key. Each flag defaults to false when
             // it is absent.
-            xEngine.Framework.xParamDictionary xxx = psh.readParamSys("report_type");
+            xEngine.Framework.xParamDictionary reportTypes = psh.readParamSys("report_type");
             // Pain management takes precedence. Drug-screen reports are prepared only when pain
             // management is not enabled.
             if (psh.hasPainManagement())
             {
                 PMHelper ph1 = new PMHelper();
                 m_Medication = ph1.readAllMedications();
-                if(xxx.ParamBool("pm_sample", "false"))
+                if(reportTypes.ParamBool("pm_sample", "false"))
                 {
                     comboReport.pm_sample = pm_sample(sid,makeReportType(type,sid,devid_));
                 }
                 // Screen and confirmation screen are exclusive. If both flags are set, only
                 // pm_screen is prepared.
-                if(xxx.ParamBool("pm_screen","false"))
+                if(reportTypes.ParamBool("pm_screen","false"))
                 {
                     comboReport.pm_Screen = pm_drugs(sid,makeReportType(type,sid,devid_));
-                }else if(xxx.ParamBool("pm_screencon", "false"))
+                }else if(reportTypes.ParamBool("pm_screencon", "false"))
                 {
                     comboReport.pm_ScreenCon = pm_screencon(sid, makeReportType(type,sid,devid_));
                 }
                 // Summary and Millennium are exclusive, with pm_summary taking priority. Both are
                 // built by pm_millennium.
-                if(xxx.ParamBool("pm_summary","false"))
+                if(reportTypes.ParamBool("pm_summary","false"))
                 {
                     comboReport.pm_summary = pm_millennium(sid,makeReportType(type,sid,devid_));
-                }else if (xxx.ParamBool("pm_Millennium", "false"))
+                }else if (reportTypes.ParamBool("pm_Millennium", "false"))
                 {
                     comboReport.pm_Millennium = pm_millennium(sid, makeReportType(type, sid, devid_));
                 }
                 // Both pain-management cumulative reports may be produced together. They come from
                 // the same builder with 5 or 7 as the last argument.
-                if(xxx.ParamBool("pm_cum5","false"))
+                if(reportTypes.ParamBool("pm_cum5","false"))
                 {
                     comboReport.pm_Cum5 = pm_cum5(sid, makeReportType(type, sid, devid_), 5);
                 }
-                if(xxx.ParamBool("pm_cum7","false"))
+                if(reportTypes.ParamBool("pm_cum7","false"))
                 {
                     comboReport.pm_Cum7 = pm_cum5(sid, makeReportType(type, sid, devid_), 7);
                 }
                 // Only one patient cumulative report is prepared. The 5 variant wins when both
                 // flags are set.
-                if(xxx.ParamBool("patient_cum5","false"))
+                if(reportTypes.ParamBool("patient_cum5","false"))
                 {
                     comboReport.Cum5 = getPatientCum(sid, makeReportType(type, sid, devid_),5);
-                }else if(xxx.ParamBool("patient_cum7","false"))
+                }else if(reportTypes.ParamBool("patient_cum7","false"))
                 {
                     comboReport.Cum7 = getPatientCum(sid, makeReportType(type, sid, devid_), 7);
                 }
             }else if(psh.hasDrugScreen())
             {
-                if(xxx.ParamBool("ds_sample","false"))
+                if(reportTypes.ParamBool("ds_sample","false"))
                 {
                     comboReport.ds_sample = ds_sample(sid, makeReportType(type,sid,devid_));
                 }
-                if(xxx.ParamBool("ds_screen","false"))
+                if(reportTypes.ParamBool("ds_screen","false"))
                 {
                     comboReport.ds_screen = ds_screen(sid, makeReportType(type,sid,devid_));
-                }else if(xxx.ParamBool("ds_screencon","false"))
+                }else if(reportTypes.ParamBool("ds_screencon","false"))
                 {
                     comboReport.ds_ScreenCon = ds_screencon(sid, makeReportType(type, sid, devid_));
                 }
-                if(xxx.ParamBool("patient_cum5","false"))
+                if(reportTypes.ParamBool("patient_cum5","false"))
                 {
                     comboReport.Cum5 = getPatientCum(sid, makeReportType(type, sid, devid_), 5);
-                }else if(xxx.ParamBool("patient_cum7","false"))
+                }else if(reportTypes.ParamBool("patient_cum7","false"))
                 {
                     comboReport.Cum7 = getPatientCum(sid, makeReportType(type, sid, devid_), 7);
                 }
@@ -238,7 +238,7 @@ namespace peldaBex
             }
             // A report is rendered only when its flag is set and its data was prepared. The flag
             // is checked again here because data can have been cleared above.
-            if (xxx.ParamBool("ds_sample", "false") && comboReport.ds_sample != null)
+            if (reportTypes.ParamBool("ds_sample", "false") && comboReport.ds_sample != null)
             {
                 // A drug-screen sample with no Result rows is cleared instead of rendered, so it
                 // is never exported and its stream stays null.
@@ -314,7 +314,7 @@ namespace peldaBex
             }
             // The pain-management sample is rendered only when it has at least one Test row.
             // Otherwise it is skipped and its stream stays null.
-            if(xxx.ParamBool("pm_sample","false") && comboReport.pm_sample != null  && comboReport.pm_sample.Tables["Test"].Rows.Count > 0)
+            if(reportTypes.ParamBool("pm_sample","false") && comboReport.pm_sample != null  && comboReport.pm_sample.Tables["Test"].Rows.Count > 0)
             {
                 string repPath = psh.readParamReport("pm_sample");
                 try
@@ -369,7 +369,7 @@ namespace peldaBex
                 }
             }
             // Subreport binding failures return null, while export failures at 393 do not.
-            if (xxx.ParamBool("ds_screen", "false") && comboReport.ds_screen != null)
+            if (reportTypes.ParamBool("ds_screen", "false") && comboReport.ds_screen != null)
             {
                 string repPath = psh.readParamReport("ds_screen");
                 try
@@ -439,7 +439,7 @@ namespace peldaBex
                     System.Windows.Forms.MessageBox.Show("DS_screen error " + ex.Message + ", " + ex.StackTrace + "\n" + lastspot);
                 }
             }
-            if (xxx.ParamBool("ds_screencon", "false") && comboReport.ds_ScreenCon != null)
+            if (reportTypes.ParamBool("ds_screencon", "false") && comboReport.ds_ScreenCon != null)
             {
                 string repPath = psh.readParamReport("ds_screencon");
                 try
@@ -510,7 +510,7 @@ namespace peldaBex
             // spot builds a trail of progress steps that is shown with the error message if
             // pm_screen fails.
             string spot = string.Empty;
-            if (xxx.ParamBool("pm_screen", "false") && comboReport.pm_Screen != null)
+            if (reportTypes.ParamBool("pm_screen", "false") && comboReport.pm_Screen != null)
             {
                 spot = "Loading Report: pm_screen" + System.Environment.NewLine;
                 string repPath = psh.readParamReport("pm_screen");
@@ -598,7 +598,7 @@ namespace peldaBex
                     return null;
                 }
             }
-            if (xxx.ParamBool("pm_screencon", "false") && comboReport.pm_ScreenCon != null)
+            if (reportTypes.ParamBool("pm_screencon", "false") && comboReport.pm_ScreenCon != null)
             {
                 string repPath = psh.readParamReport("pm_screencon");
                 try
@@ -666,7 +666,7 @@ namespace peldaBex
                     return null;
                 }
             }
-            if (xxx.ParamBool("pm_summary", "false") && comboReport.pm_summary != null)
+            if (reportTypes.ParamBool("pm_summary", "false") && comboReport.pm_summary != null)
             {
                 string repPath = psh.readParamReport("pm_summary");
                 comboReport.top = new Reporting.SubReport();
@@ -741,7 +741,7 @@ namespace peldaBex
             }
             // The cumulative templates bind only the header and detail subreports named here.
             // Other subreports use the main data source.
-            if (xxx.ParamBool("pm_cum5", "false") && comboReport.pm_Cum5 != null)
+            if (reportTypes.ParamBool("pm_cum5", "false") && comboReport.pm_Cum5 != null)
             {
                 string repPath = psh.readParamReport("pm_cum5");
                 try
@@ -775,7 +775,7 @@ namespace peldaBex
                     return null;
                 }
             }
-            if (xxx.ParamBool("pm_cum7", "false") && comboReport.pm_Cum7 != null)
+            if (reportTypes.ParamBool("pm_cum7", "false") && comboReport.pm_Cum7 != null)
             {
                 string repPath = psh.readParamReport("pm_cum7");
                 try
@@ -807,7 +807,7 @@ namespace peldaBex
                     return null;
                 }
             }
-            if (xxx.ParamBool("patient_cum5", "false") && comboReport.Cum5 != null)
+            if (reportTypes.ParamBool("patient_cum5", "false") && comboReport.Cum5 != null)
             {
                 string repPath = psh.readParamReport("patient_cum5");
                 try
@@ -843,7 +843,7 @@ namespace peldaBex
                 }
 
             }
-            if (xxx.ParamBool("patient_cum7", "false") && comboReport.Cum7 != null)
+            if (reportTypes.ParamBool("patient_cum7", "false") && comboReport.Cum7 != null)
             {
                 string repPath = psh.readParamReport("patient_cum7");
                 try
@@ -878,12 +878,12 @@ namespace peldaBex
                     return null;
                 }
             }
-            if (xxx.ParamBool("pm_Millennium", "false") && comboReport.pm_Millennium != null)
+            if (reportTypes.ParamBool("pm_Millennium", "false") && comboReport.pm_Millennium != null)
             {
                 string repPath = psh.readParamReport("pm_Millennium");
                 // top is replaced with a new SubReport before each summary-style render.
                 comboReport.top = new Reporting.SubReport();
-                bool fRepNT = xxx.ParamBool("pm_Millennium", "false");
+                bool fRepNT = reportTypes.ParamBool("pm_Millennium", "false");
                 try
                 {
                     myReport.Load(repPath);
