@@ -954,8 +954,8 @@ namespace peldaBex
                 }
             }
             // report_order maps report keys to ranks.
-            xEngine.Framework.xParamDictionary xx = psh.readParamSys("report_order");
-            List< KeyValuePair<string, string>> reportList = xx.ToList();
+            xEngine.Framework.xParamDictionary reportOrder = psh.readParamSys("report_order");
+            List< KeyValuePair<string, string>> reportList = reportOrder.ToList();
             // Ranks are compared as strings, not numbers, so "10" sorts before "2". Ranks of 1, 2
             // and 10 come out in the order 1, 10, 2 unless they are zero-padded (01, 02, 10).
             reportList = reportList.OrderBy(x => x.Value).ToList();
