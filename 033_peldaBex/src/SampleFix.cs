@@ -105,14 +105,14 @@ public static class SampleFix
                     // we only dirty them if we found a V with raw data already existing.
                     if (foundVwData)
                     {
-                        SetToDeleleted(foundRRows, VwDatadRid);
+                        SetToDeleted(foundRRows, VwDatadRid);
                         continue;
                     }
                     foundVs[0].r_status = "V";
                     foundVs[0].status = eStatus.Existing;
                 }
                 // If we only have 1 foundV we need to dirty all other results but it
-                SetToDeleleted(foundRRows, foundVs[0].r_id);
+                SetToDeleted(foundRRows, foundVs[0].r_id);
             }
 
             // If S exists, set all others to dirty
@@ -142,12 +142,12 @@ public static class SampleFix
                     }
                     if (foundS)
                     {
-                        SetToDeleleted(foundRRows, foundSrid);
+                        SetToDeleted(foundRRows, foundSrid);
                         continue;
                     }
                 }
                 // If we only have 1 S we need to dirty all other results but it
-                SetToDeleleted(foundRRows, foundSs[0].r_id);
+                SetToDeleted(foundRRows, foundSs[0].r_id);
             }
 
             // If C exists, set all others to dirty
@@ -175,12 +175,12 @@ public static class SampleFix
                     }
                     if (foundC)
                     {
-                        SetToDeleleted(foundRRows, foundCrid);
+                        SetToDeleted(foundRRows, foundCrid);
                         continue;
                     }
                 }
                 // If we only have 1 C we need to dirty all other results but it
-                SetToDeleleted(foundRRows, foundCs[0].r_id);
+                SetToDeleted(foundRRows, foundCs[0].r_id);
             }
         }
         //We want to udpate all affected results in res, not just the one we did not find in results.
@@ -338,7 +338,7 @@ public static class SampleFix
     /// Marks every entry except rid as D in both the given list and the shared result list, so the
     /// write-back loop sees the change.
     /// </summary>
-    private static void SetToDeleleted(List<ResultList> list, int rid)
+    private static void SetToDeleted(List<ResultList> list, int rid)
     {
         foreach (var itm in list)
         {
