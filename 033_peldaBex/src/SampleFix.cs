@@ -184,13 +184,13 @@ public static class SampleFix
             }
         }
         //We want to udpate all affected results in res, not just the one we did not find in results.
-        var resultFour4Dresult = ph.readResults4SampleID(sid);
+        var sampleResults = ph.readResults4SampleID(sid);
         foreach (var itm in resultList)
         {
             if (itm.status == eStatus.Dirty)
             {
                 // A dirty result missing from the reread list is skipped without an error.
-                var rlist = resultFour4Dresult.Find(dr => dr.r_id.Get() == itm.r_id);
+                var rlist = sampleResults.Find(dr => dr.r_id.Get() == itm.r_id);
                 if (rlist != null)
                 {
                     rlist.r_status.Set(itm.r_status);
