@@ -83,7 +83,7 @@ namespace UpdateGuid
 						 	Environment.Exit(retval);
 						break;
 					case "xEmrCorexEngine":
-						retval = writexEmrCorexEntingGuid();
+						retval = writexEmrCorexEngineGuid();
 						if(retval != 0)
 							Environment.Exit(retval);
 						break;
@@ -266,7 +266,7 @@ namespace UpdateGuid
             return 0;
         }
 
-		static int writexEmrCorexEntingGuid()
+		static int writexEmrCorexEngineGuid()
 		{
 			try
 			{
