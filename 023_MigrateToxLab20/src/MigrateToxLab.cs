@@ -23,11 +23,7 @@ namespace MigrateToxLab20
         {
             public const string QueryServer = "QueryServer";
             public const string QueryClient = "QueryClient";
-            /// <summary>
-            /// The value "DataServer" differs from the member name, so code and settings files that
-            /// use XmlNames.DateServer look up "DataServer".
-            /// </summary>
-            public const string DateServer = "DataServer";
+            public const string DataServer = "DataServer";
             public const string Xlab = "xLab";
         }
 

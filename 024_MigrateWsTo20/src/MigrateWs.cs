@@ -48,7 +48,7 @@ namespace MigrateWsTo20
         {
             public const string QueryServer = "QueryServer";
             public const string QueryClient = "QueryClient";
-            public const string DateServer = "DataServer";
+            public const string DataServer = "DataServer";
             public const string Xlab = "xLab";
 
         }
@@ -439,7 +439,7 @@ namespace MigrateWsTo20
                         else { rtbAdd("xQueryClient.xml already exists."); }
                         #endregion
                         break;
-                    case XmlNames.DateServer:
+                    case XmlNames.DataServer:
                         #region data-server
                         path = Path.Combine(m_xDataServerXmlPath, "xDataServer.xml");
                         rtbAdd("Checking if " + path + " exists");
