@@ -27,7 +27,7 @@ namespace MigrateToxLab20
             public const string Xlab = "xLab";
         }
 
-        class UpdateScipts
+        class UpdateScripts
         {
             /// <summary>
             /// Each script moves the database one version step, so they run in the order listed,
