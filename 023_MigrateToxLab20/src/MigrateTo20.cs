@@ -33,7 +33,7 @@ namespace MigrateToxLab20
         long m_ProgramData;
         long m_ProgramFiles;
         long m_FreeSpace;
-        string m_xLabXlm = string.Empty;
+        string m_xLabXml = string.Empty;
         string m_xQueryServerXmlPath = string.Empty;
         string m_xQueryClientXmlPath = string.Empty;
         string m_xDataServerXmlPath = string.Empty;
@@ -86,11 +86,11 @@ namespace MigrateToxLab20
                 Environment.Exit(1);
             }
 
-            m_xLabXlm = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"TorsaLor\xLab\xLab.xml");
+            m_xLabXml = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"TorsaLor\xLab\xLab.xml");
 
             // Reads the connection details from xLab.xml. The facility query below depends on the
             // result.
-            m_dbInfo = getInfo(m_xLabXlm);
+            m_dbInfo = getInfo(m_xLabXml);
 
 
             rtb_Progress.Location = new Point(12, 352);

@@ -28,7 +28,7 @@ namespace MigrateWsTo20
         private string m_XlabProgramPath = string.Empty;
         private string m_BrameNiasProgramPath = string.Empty;
 
-        private string m_xLabXlm = string.Empty;
+        private string m_xLabXml = string.Empty;
         //xml file paths
         private string m_xQueryServerXmlPath = string.Empty;
         private string m_xQueryClientXmlPath = string.Empty;
@@ -90,7 +90,7 @@ namespace MigrateWsTo20
             gb_Server.Visible = false;
 
             m_Redistributables = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrameNias", "redistributables");
-            m_xLabXlm = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrameNias", "xLab", "xLab.xml");
+            m_xLabXml = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrameNias", "xLab", "xLab.xml");
 
             #region paths-and-files-for-migration
 
