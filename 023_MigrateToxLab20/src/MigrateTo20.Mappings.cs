@@ -29,16 +29,16 @@ namespace MigrateToxLab20
             fg_Devices.Cols["object"].Visible = false;
             fg_Devices.Cols["FacilityId"].Visible = false;
 
-            foreach (DeviceDto alist in DeviceModel.Persistent)
+            foreach (DeviceDto device in DeviceModel.Persistent)
             {
                 fg_Devices.Rows.Add();
                 int index = fg_Devices.Rows.Count - 1;
                 // The DTO sits in the hidden column so UpdateDevices can write back to the same
                 // object the model holds. The row order itself carries no meaning.
-                fg_Devices.Rows[index]["object"] = alist;
-                fg_Devices.Rows[index]["Alias"] = alist.dev_alias;
-                fg_Devices.Rows[index]["Name"] = alist.dev_name;
-                if (!alist.dev_facility.HasValue)
+                fg_Devices.Rows[index]["object"] = device;
+                fg_Devices.Rows[index]["Alias"] = device.dev_alias;
+                fg_Devices.Rows[index]["Name"] = device.dev_name;
+                if (!device.dev_facility.HasValue)
                 {
                     if (!m_DefaultFacility.HasValue)
                     {
@@ -55,13 +55,13 @@ namespace MigrateToxLab20
                 }
                 else
                 {
-                    fg_Devices.Rows[index]["FacilityId"] = alist.dev_facility;
+                    fg_Devices.Rows[index]["FacilityId"] = device.dev_facility;
                 }
 
                 // The text comes from the record's own facility, not from the fallback id stored
                 // above. A record with no facility can therefore show different text than the id
                 // that will be saved.
-                fg_Devices.Rows[index]["Facility"] = SetFacility(alist.dev_facility);
+                fg_Devices.Rows[index]["Facility"] = SetFacility(device.dev_facility);
             }
             fg_Devices.AutoSizeCols();
             fg_Devices.ExtendLastCol = true;
