@@ -727,22 +727,22 @@ namespace MigrateToxLab20
 // ReSharper disable once UsingStatementResourceInitialization
                 using (session)
                 {
-                    DataTable axy = session.DtQuery("Select * from xrsars; ");
-                    ItemReset(axy.Rows.Count, "Updating Alpha Results for Defaults");
+                    DataTable alphaResults = session.DtQuery("Select * from xrsars; ");
+                    ItemReset(alphaResults.Rows.Count, "Updating Alpha Results for Defaults");
 
-                    foreach (DataRow row in axy.Rows)
+                    foreach (DataRow row in alphaResults.Rows)
                     {
                         // Each xrsars row is first written for the -3 default. Then the rows of each
                         // equated result are copied for each instrument's device.
                         UpdateXrsars(row, session, -3);
                         ItemInc();
                     }
-                    ItemReset(axy.Rows.Count*InstrumentModel.Persistent.Count, "Updating Alpha Results for Instruments");
+                    ItemReset(alphaResults.Rows.Count*InstrumentModel.Persistent.Count, "Updating Alpha Results for Instruments");
                     foreach (var inst in InstrumentModel.Persistent)
                     {
                         foreach (var re in inst.ResultEqu)
                         {
-                            foreach (DataRow row in axy.Select(String.Format("x_rsid = {0}", re.rsid)))
+                            foreach (DataRow row in alphaResults.Select(String.Format("x_rsid = {0}", re.rsid)))
                                 UpdateXrsars(row, session, (int) inst.inst_devid, true);
                             ItemInc();
                         }
