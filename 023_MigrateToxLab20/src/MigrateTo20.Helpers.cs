@@ -328,7 +328,7 @@ namespace MigrateToxLab20
                             break;
                         }
                         rtbAdd("Creating QueryServer.xml", false);
-                        var x = new XElement("xQueryServer",
+                        var queryServer = new XElement("xQueryServer",
                            new XElement("qs",
                               new XElement("qsport", m_QsPortNumber),
                               new XElement("qsmaxlog", "5"),
@@ -341,14 +341,14 @@ namespace MigrateToxLab20
                               new XElement("user", "xLab"),
                               new XElement("port", m_MySqlPort),
                               new XElement("password", "CHANGE_ME")));
-                        var xml = new XDocument(x);
-                        rtbAdd(string.Format("Saving xml file {0}{1} to {2}", xml, Environment.NewLine, xmlFile), false);
+                        var queryServerDoc = new XDocument(queryServer);
+                        rtbAdd(string.Format("Saving xml file {0}{1} to {2}", queryServerDoc, Environment.NewLine, xmlFile), false);
                         if (!Directory.Exists(m_xQueryServerXmlPath))
                         {
                             rtbAdd("Creating " + m_xQueryServerXmlPath + " Directory", false);
                             Directory.CreateDirectory(m_xQueryServerXmlPath);
                         }
-                        xml.Save(xmlFile);
+                        queryServerDoc.Save(xmlFile);
                         break;
 
                     case "QueryClient":
@@ -360,18 +360,18 @@ namespace MigrateToxLab20
                             break;
                         }
                         rtbAdd("Creating xQueryclient.xml", false);
-                        var xx = new XElement("xQueryClient",
+                        var queryClient = new XElement("xQueryClient",
                            new XElement("qs",
                               new XElement("qsip", m_QsUrl),
                               new XElement("qsport", m_QsPortNumber)));
-                        var xxml = new XDocument(xx);
-                        rtbAdd(string.Format("Saving xml file {0}{1} to {2}", xxml, Environment.NewLine, xmlFile), false);
+                        var queryClientDoc = new XDocument(queryClient);
+                        rtbAdd(string.Format("Saving xml file {0}{1} to {2}", queryClientDoc, Environment.NewLine, xmlFile), false);
                         if (!Directory.Exists(m_xQueryClientXmlPath))
                         {
                             rtbAdd("Creating " + m_xQueryClientXmlPath + " Directory", false);
                             Directory.CreateDirectory(m_xQueryClientXmlPath);
                         }
-                        xxml.Save(xmlFile);
+                        queryClientDoc.Save(xmlFile);
                         break;
                     case "DataServer":
                         xmlFile = Path.Combine(m_xDataServerXmlPath, "xDataServer.xml");
@@ -383,7 +383,7 @@ namespace MigrateToxLab20
                             File.Delete(xmlFile);
                         }
                         rtbAdd("Building xDataServer.xml", false);
-                        var xx_ = new XElement("xDataServer",
+                        var dataServer = new XElement("xDataServer",
                            new XElement("ds",
                               new XElement("dsport", m_DsPort),
                               new XElement("dsmaxlog", "5"),
@@ -409,14 +409,14 @@ namespace MigrateToxLab20
                               new XElement("user", "xLab"),
                               new XElement("port", m_MySqlPort),
                               new XElement("password", "CHANGE_ME")));
-                        var xml_ = new XDocument(xx_);
-                        rtbAdd(string.Format("Saving xml file {0}{1} to {2}", xml_, Environment.NewLine, xmlFile), false);
+                        var dataServerDoc = new XDocument(dataServer);
+                        rtbAdd(string.Format("Saving xml file {0}{1} to {2}", dataServerDoc, Environment.NewLine, xmlFile), false);
                         if (!Directory.Exists(m_xDataServerXmlPath))
                         {
                             rtbAdd("Creating " + m_xDataServerXmlPath + " Directory", false);
                             Directory.CreateDirectory(m_xDataServerXmlPath);
                         }
-                        xml_.Save(xmlFile);
+                        dataServerDoc.Save(xmlFile);
                         break;
                     case "xLab":
                         xmlFile = Path.Combine(m_xLabXmlPath, "xLab.xml");
@@ -428,7 +428,7 @@ namespace MigrateToxLab20
                             File.Delete(xmlFile);
                         }
                         rtbAdd("Building xLab.xml", false);
-                        var xxx = new XElement("xLab",
+                        var xLab = new XElement("xLab",
                            new XElement("db",
                               new XElement("url", m_QsUrl),
                               new XElement("database", "xLab"),
@@ -438,9 +438,9 @@ namespace MigrateToxLab20
                            new XElement("params",
                               new XElement("qsip", m_QsUrl),
                               new XElement("qsport", m_QsPortNumber)));
-                        var xxml_ = new XDocument(xxx);
-                        rtbAdd(string.Format("Saving xml file {0}{1} to {2}", xxml_, Environment.NewLine, xmlFile), false);
-                        xxml_.Save(xmlFile);
+                        var xLabDoc = new XDocument(xLab);
+                        rtbAdd(string.Format("Saving xml file {0}{1} to {2}", xLabDoc, Environment.NewLine, xmlFile), false);
+                        xLabDoc.Save(xmlFile);
                         break;
                     default:
                         rtbAdd ("Invalid Type", true);
