@@ -599,8 +599,8 @@ namespace MigrateToxLab20
                                     {
                                         var rsg = new LimitCutoffValuesDto
                                         {
-                                            Rsid = (int?) result.rs_id,
-                                            Devid = (int?) inst.Device.dev_id,
+                                            Rsid = result.rs_id,
+                                            Devid = inst.Device.dev_id,
                                             SampleType = test.SampleTypeId,
                                             Cutoff = result.rs_techrnglow,
                                             UpperLimit = result.rs_techrnghigh
@@ -608,7 +608,7 @@ namespace MigrateToxLab20
                                         result.LimitCutoffValues.Add(rsg);
                                         rsg = new LimitCutoffValuesDto
                                         {
-                                            Rsid = (int?) result.rs_id,
+                                            Rsid = result.rs_id,
                                             Devid = -3,
                                             SampleType = test.SampleTypeId,
                                             Cutoff = result.rs_techrnglow,
