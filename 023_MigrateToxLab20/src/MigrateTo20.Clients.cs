@@ -82,7 +82,7 @@ namespace MigrateToxLab20
             {
                 // Any row still at -2 blocks the step and shows the error label without changing
                 // any client.
-                if (fg_Clients.Rows[i]["FacilityId"].OtoInt() == -2)
+                if (fg_Clients.Rows[i]["FacilityId"].OtoInt() == (int)eBsAdditions.Other)
                 {
                     lbl_ClientError.Visible = true;
                     return;
