@@ -20,7 +20,7 @@ namespace InstReports {
 
             // The folder path is required; with no argument, args[0] throws before anything is
             // logged.
-            String rootPath = (String)args[0];
+            String rootPath = args[0];
             log("Path to Report files = " + rootPath, LogFile);
             // MySQLHelper connects with the settings of xLab.xml, as in 028 and 029.
             readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml");
