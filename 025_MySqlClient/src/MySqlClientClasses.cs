@@ -675,7 +675,7 @@ namespace MySqlClient
 
             if (this.Response.dataError != kvErrorCode.Success)
             {
-                string errorMessage = ((xWireMessageBase)xwm).Params.ParamString("ErrorMessage", string.Empty);
+                string errorMessage = xwm.Params.ParamString("ErrorMessage", string.Empty);
                 if (errorMessage != string.Empty)
                     this.Response.sDataError = errorMessage;
                 else
