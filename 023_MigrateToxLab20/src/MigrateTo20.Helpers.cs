@@ -99,16 +99,16 @@ namespace MigrateToxLab20
             {
                 foreach (XElement rs in xml.Descendants("db"))
                 {
-                    buildConnStr(dbInfo, rs.Element("url").Value.ToString(), "server");
-                    buildConnStr(dbInfo, rs.Element("user").Value.ToString(), "user");
-                    buildConnStr(dbInfo, rs.Element("database").Value.ToString(), "database");
-                    buildConnStr(dbInfo, rs.Element("port").Value.ToString(), "port");
-                    buildConnStr(dbInfo, rs.Element("password").Value.ToString(), "password");
-                    dbInfo.url = rs.Element("url").Value.ToString();
-                    dbInfo.user = rs.Element("user").Value.ToString();
-                    dbInfo.database = rs.Element("database").Value.ToString();
-                    dbInfo.port = rs.Element("port").Value.ToString();
-                    dbInfo.password = rs.Element("password").Value.ToString();
+                    buildConnStr(dbInfo, rs.Element("url").Value, "server");
+                    buildConnStr(dbInfo, rs.Element("user").Value, "user");
+                    buildConnStr(dbInfo, rs.Element("database").Value, "database");
+                    buildConnStr(dbInfo, rs.Element("port").Value, "port");
+                    buildConnStr(dbInfo, rs.Element("password").Value, "password");
+                    dbInfo.url = rs.Element("url").Value;
+                    dbInfo.user = rs.Element("user").Value;
+                    dbInfo.database = rs.Element("database").Value;
+                    dbInfo.port = rs.Element("port").Value;
+                    dbInfo.password = rs.Element("password").Value;
                     break;
                 }
             }
