@@ -64,11 +64,11 @@ namespace ReadQueryServerParameters
                     }
                     // Descendants() walks every level below params, so a nested element adds its
                     // own key and also its container, whose value is all its inner text joined.
-                    foreach (var dbElement in parmsElements.Descendants())
+                    foreach (var element in parmsElements.Descendants())
                     {
                        
-                            string key = dbElement.Name.LocalName;
-                            string value = dbElement.Value;
+                            string key = element.Name.LocalName;
+                            string value = element.Value;
                         parameters.Add(key, value);
                         
                     }
