@@ -427,8 +427,8 @@ namespace MySqlClient
             {
                 if (xXmlDoc.Name.ToString().ToUpper() == "XQUERYCLIENT")
                 {
-                    IEnumerable<XElement> Settings1 = xXmlDoc.Descendants("qs");
-                    var Settings = Settings1.Descendants();
+                    IEnumerable<XElement> QsElements = xXmlDoc.Descendants("qs");
+                    var Settings = QsElements.Descendants();
                     foreach (XElement element in Settings)
                     {
                         string Param = element.Name.LocalName;
