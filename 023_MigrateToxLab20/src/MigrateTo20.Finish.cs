@@ -26,7 +26,7 @@ namespace MigrateToxLab20
                 // The value -2 from the facility combo means nothing is selected. A default
                 // facility is needed later for patients whose facility can't be taken from a
                 // location.
-                if (gcb_DefaultFacility.GetSelected() == -2)
+                if (gcb_DefaultFacility.GetSelected() == (int)eBsAdditions.Select)
                 {
                     err.SetError(gcb_DefaultFacility, "You must select a Default Facility");
                     return;
@@ -599,8 +599,8 @@ namespace MigrateToxLab20
                                     {
                                         var rsg = new LimitCutoffValuesDto
                                         {
-                                            Rsid = (int?) result.rs_id,
-                                            Devid = (int?) inst.Device.dev_id,
+                                            Rsid = result.rs_id,
+                                            Devid = inst.Device.dev_id,
                                             SampleType = test.SampleTypeId,
                                             Cutoff = result.rs_techrnglow,
                                             UpperLimit = result.rs_techrnghigh
@@ -608,7 +608,7 @@ namespace MigrateToxLab20
                                         result.LimitCutoffValues.Add(rsg);
                                         rsg = new LimitCutoffValuesDto
                                         {
-                                            Rsid = (int?) result.rs_id,
+                                            Rsid = result.rs_id,
                                             Devid = -3,
                                             SampleType = test.SampleTypeId,
                                             Cutoff = result.rs_techrnglow,
@@ -727,22 +727,22 @@ namespace MigrateToxLab20
 // ReSharper disable once UsingStatementResourceInitialization
                 using (session)
                 {
-                    DataTable axy = session.DtQuery("Select * from xrsars; ");
-                    ItemReset(axy.Rows.Count, "Updating Alpha Results for Defaults");
+                    DataTable alphaResults = session.DtQuery("Select * from xrsars; ");
+                    ItemReset(alphaResults.Rows.Count, "Updating Alpha Results for Defaults");
 
-                    foreach (DataRow row in axy.Rows)
+                    foreach (DataRow row in alphaResults.Rows)
                     {
                         // Each xrsars row is first written for the -3 default. Then the rows of each
                         // equated result are copied for each instrument's device.
                         UpdateXrsars(row, session, -3);
                         ItemInc();
                     }
-                    ItemReset(axy.Rows.Count*InstrumentModel.Persistent.Count, "Updating Alpha Results for Instruments");
+                    ItemReset(alphaResults.Rows.Count*InstrumentModel.Persistent.Count, "Updating Alpha Results for Instruments");
                     foreach (var inst in InstrumentModel.Persistent)
                     {
                         foreach (var re in inst.ResultEqu)
                         {
-                            foreach (DataRow row in axy.Select(String.Format("x_rsid = {0}", re.rsid)))
+                            foreach (DataRow row in alphaResults.Select(String.Format("x_rsid = {0}", re.rsid)))
                                 UpdateXrsars(row, session, (int) inst.inst_devid, true);
                             ItemInc();
                         }

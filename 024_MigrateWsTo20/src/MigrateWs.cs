@@ -28,7 +28,7 @@ namespace MigrateWsTo20
         private string m_XlabProgramPath = string.Empty;
         private string m_BrameNiasProgramPath = string.Empty;
 
-        private string m_xLabXlm = string.Empty;
+        private string m_xLabXml = string.Empty;
         //xml file paths
         private string m_xQueryServerXmlPath = string.Empty;
         private string m_xQueryClientXmlPath = string.Empty;
@@ -48,7 +48,7 @@ namespace MigrateWsTo20
         {
             public const string QueryServer = "QueryServer";
             public const string QueryClient = "QueryClient";
-            public const string DateServer = "DataServer";
+            public const string DataServer = "DataServer";
             public const string Xlab = "xLab";
 
         }
@@ -90,7 +90,7 @@ namespace MigrateWsTo20
             gb_Server.Visible = false;
 
             m_Redistributables = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrameNias", "redistributables");
-            m_xLabXlm = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrameNias", "xLab", "xLab.xml");
+            m_xLabXml = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrameNias", "xLab", "xLab.xml");
 
             #region paths-and-files-for-migration
 
@@ -439,7 +439,7 @@ namespace MigrateWsTo20
                         else { rtbAdd("xQueryClient.xml already exists."); }
                         #endregion
                         break;
-                    case XmlNames.DateServer:
+                    case XmlNames.DataServer:
                         #region data-server
                         path = Path.Combine(m_xDataServerXmlPath, "xDataServer.xml");
                         rtbAdd("Checking if " + path + " exists");
