@@ -26,7 +26,7 @@ namespace MigrateToxLab20
                 // The value -2 from the facility combo means nothing is selected. A default
                 // facility is needed later for patients whose facility can't be taken from a
                 // location.
-                if (gcb_DefaultFacility.GetSelected() == (int)eBsAdditions.Select)
+                if (gcb_DefaultFacility.GetSelected() == (int)eBsAdditions.Other)
                 {
                     err.SetError(gcb_DefaultFacility, "You must select a Default Facility");
                     return;
