@@ -129,7 +129,7 @@ namespace peldaBex
                 {
                     LocationsHelper locationsHelper = new LocationsHelper();
                     LOCATIONS locationEntity = locationsHelper.readLocation(thisPatient.samplist[0].s_orderlocation.Get());
-                    outputPatient.f26_Location = locationEntity.loc_name.Get();
+                    outputPatient.f26_Location = locationEntity?.loc_name.Get();
                 }
 
                 outputPatient.f36x_PatientType = "00";
