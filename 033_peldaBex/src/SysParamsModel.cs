@@ -229,10 +229,9 @@ namespace peldaBex
                         object max = dt.Compute("MAX(lastmodified)", null);
                         DbLastModified = (max == DBNull.Value) ? DateTime.Now : (DateTime)max;
 
-                        int before = model.lDto.Count;
+                        var readIds = new HashSet<int?>(dt.Rows.Cast<DataRow>().Select(r => r.ToInt("sys_id")));
+                        model.lDto.RemoveAll(p => readIds.Contains(p.sys_id));
                         model.Init(dt);
-                        List<SysParamDto> added = model.lDto.Skip(before).ToList();
-                        model.lDto.RemoveAll(p => !added.Contains(p) && added.Any(a => a.sys_id == p.sys_id));
                     }
                     Persistent = model.lDto.ToList();
                     SetDateTimeFormat();
