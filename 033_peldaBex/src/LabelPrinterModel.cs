@@ -243,6 +243,15 @@ namespace peldaBex
                             LabelPrinterModel.InsertDocsLocs(Dto_.docList, Dto_.lpd_id, dbSQL);
                             AddPersistent(Dto_);
                             break;
+                        case eStatus.Dirty:
+                            if (!dbSQL.Update(SetQuery(Dto_, dbSQL, "Update labels ", false)))
+                            {
+                                throw new Exception("Failed to Update Labels");
+                            }
+                            LabelPrinterModel.InsertDocsLocs(Dto_.loclist, Dto_.lpd_id, dbSQL);
+                            LabelPrinterModel.InsertDocsLocs(Dto_.docList, Dto_.lpd_id, dbSQL);
+                            UpdatePersistent(Dto_);
+                            break;
                         case eStatus.Delete:
                             // Assignments are removed before the printer row so no xltodocloc row
                             // is left pointing at a deleted label.
@@ -256,8 +265,8 @@ namespace peldaBex
                                 throw new Exception("Failed to Delete Label");
                             }
                             DeletePersistent(Dto_);
-                            // Delete returns 0 rather than the id; statuses other than New and
-                            // Delete write nothing and return the existing id.
+                            // Delete returns 0 rather than the id; other statuses write
+                            // nothing and return the existing id.
                             return 0;
                     }
                     return Dto_.lpd_id.Value;
