@@ -171,9 +171,7 @@ namespace peldaBex
                     switch (Dto_.Status)
                     {
                         case eStatus.New:
-                            // This sets the read watermark, not the entry's own lastmodified,
-                            // which keeps the value it already had when saved.
-                            DbLastModified = DateTime.Now;
+                            Dto_.lastmodified = DateTime.Now;
                             Dto_.lbl_id = dbSQL.Insert(setQuery(Dto_, dbSQL, "Insert Into lblscript "));
                             // A negative id means the insert failed; the entry stays New and the
                             // cache is unchanged.
@@ -189,7 +187,7 @@ namespace peldaBex
 
                             break;
                         case eStatus.Dirty:
-                            DbLastModified = DateTime.Now;
+                            Dto_.lastmodified = DateTime.Now;
                             if (!dbSQL.Update(setQuery(Dto_, dbSQL, "Update lblscript ", false)))
                             {
                                 return false;
