@@ -219,7 +219,7 @@ ORDER BY fax_dt DESC LIMIT {limits.offset},{limits.limit}");
                 if (facility_ == null) facility_ = QSEnv.Facility;
                 FaxQueueModel model = new FaxQueueModel();
                 string sQuery = @"Select idx, fax_status,fax_priority, fax_dt,fax_phone,fax_sid,
-fax_destdevice,fax_message,fax_messageUid";
+fax_destdevice,fax_message,fax_messageUid,fax_facility";
                 if (fIncBlob) sQuery += ",fax_data";
                 sQuery += " From faxque";
                 string sWhere = string.Empty;
@@ -240,9 +240,12 @@ AND fax_dt <= " + dbSql.SetAndAdd("@EndDate", end, dbSql);
                     sWhere = string.IsNullOrWhiteSpace(sWhere) ? "where" : sWhere + " AND";
                     sWhere += " fax_status = " + dbSql.SetAndAdd("@Status", status, dbSql);
                 }
-                else if (start != DateTime.MinValue) sWhere = $@"{sWhere}  
-AND fax_dt >= '{start}' 
-And fax_dt <= '{end}'";
+                else if (start != DateTime.MinValue)
+                {
+                    sWhere = string.IsNullOrWhiteSpace(sWhere) ? "where" : sWhere + " AND";
+                    sWhere += " fax_dt >= " + dbSql.SetAndAdd("@StartDate", start, dbSql) + @" 
+AND fax_dt <= " + dbSql.SetAndAdd("@EndDate", end, dbSql);
+                }
                 sQuery += " " + sWhere + " Order By fax_dt ASC";
                 // Without limits every matching row is returned, oldest first.
                 if (limits != null) sQuery = $"{sQuery} \r\nLIMIT {limits.offset},{limits.limit};";
