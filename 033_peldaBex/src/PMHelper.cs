@@ -874,7 +874,7 @@ WHERE
                     mtm.status = eStatus.Existing;
                     break;
                 case eStatus.Dirty:
-                    dbSQL.NonQuery(string.Format("Update xmedtomet set med = {0}, met = {1}", mtm.med, mtm.met));
+                    dbSQL.NonQuery(string.Format("Update xmedtomet set med = {0}, met = {1} Where med = {0} and met = {1}", mtm.med, mtm.met));
                     mtm.status = eStatus.Existing;
                     break;
                 case eStatus.Delete:
