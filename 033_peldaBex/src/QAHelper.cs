@@ -735,7 +735,7 @@ namespace peldaBex {
       retVal.qcc_status.Set("S");
       retVal.qcc_dtcreated.Set(DateTime.Now);
       retVal.status = eStatus.New;
-      return null;
+      return retVal;
     }
 
     /// <summary>
