@@ -1167,9 +1167,9 @@ namespace peldaBex
             switch (tempins.inst_referenceby)
             {
                 case WorkstationRefBy.Accession:
-                    // In Accession mode the key matches s_accno in the join condition instead of a
-                    // cups column.
-                    defquery = string.Format("Select * from cups LEFT JOIN samples ON s_accno='{0}' Where cup_instrument={1}", cupKey, Convert.ToInt32(thisCup.inst_id.Get()));
+                    // In Accession mode the key matches the s_accno of the cup's sample instead of
+                    // a cups column.
+                    defquery = string.Format("Select * from cups LEFT JOIN samples ON s_id=cup_sid Where cup_instrument={1} AND s_accno='{0}'", cupKey, Convert.ToInt32(thisCup.inst_id.Get()));
                     break;
                 case WorkstationRefBy.Container:
                     defquery = string.Format("Select * from cups Where cup_instrument = {0} AND cup_id ='{1}'", Convert.ToInt32(thisCup.inst_id.Get()), cupKey);
