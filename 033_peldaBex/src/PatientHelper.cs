@@ -355,20 +355,19 @@ namespace peldaBex
                             this.calcRefRange(dob, collected, dr["pt_sex"].ToString(), dr["pt_race"] as int?, r.r_rsid.Get(), r.r_raw.Get(), tHelper.returnResultType((int)r.r_type));
                             // compare to existing values - are changed
                             string range = string.Empty;
-                            // This builds the range in the "low to high" form that is written
-                            // below. The existing value is compared in that same form, so results
-                            // whose range is unchanged are not rewritten. Ranges stored in the "<
-                            // x" or "> x" form will not match, so those results are rewritten.
+                            // The range takes the form calcRefRange gives it ("2 to 10", "< 10",
+                            // "> 2" or empty), and is written below in that same form, so results
+                            // whose range is unchanged are not rewritten.
                             if ((this.rlow != string.Empty) || (this.rhigh != string.Empty))
                             {
-                                range = string.Format("{0} to {1}", this.rlow, this.rhigh);
+                                range = this.rrString;
                             }
 
                             if ((r.r_refflag.Get() != this.rflag) || (r.r_range.Get() != range))
                             {
                                 changed = true;
                                 r.r_refflag.Set(this.rflag);
-                                r.r_range.Set(string.Format("{0} to {1}", this.rlow, this.rhigh));
+                                r.r_range.Set(range);
                                 // Marking the result Dirty before writeDresult makes it an update
                                 // of the existing row, on the same open connection.
                                 r.status = eStatus.Dirty;
