@@ -198,6 +198,48 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void LabelPrinterEditIsSaved()
+        {
+            LabelPrinterDto printer = LabelPrinterModel.Persistent.First();
+            printer.lpd_model = "EPL";
+            printer.Status = eStatus.Dirty;
+            Assert.Equal(printer.lpd_id, LabelPrinterModel.InsertOrUpdate(printer));
+            Assert.Equal("EPL", m_fx.Db.Scalar("SELECT lpd_model FROM labels WHERE lpd_id = " + printer.lpd_id));
+        }
+
+        [Fact]
+        public void LabelScriptSaveStampsItsRowAndMissesNoOtherChange()
+        {
+            m_fx.Db.Exec("UPDATE lblscript SET lastmodified = NOW() - INTERVAL 1 HOUR");
+            LabelScriptModel.Reset();
+            LabelScriptModel.ReadPersistent();
+            // Another client saves a script after this read.
+            m_fx.Db.Exec("INSERT INTO lblscript (lbl_name,lbl_model,lbl_script,lbl_facility,lastmodified) VALUES ('Other','ZPL','^XA',1,NOW() - INTERVAL 30 MINUTE)");
+
+            var dto = new LabelScriptDto { lbl_name = "Mine", lbl_model = "ZPL", lbl_script = "^XA", lbl_facility = 1, lastmodified = DateTime.Now.AddDays(-1), Status = eStatus.New };
+            Assert.True(LabelScriptModel.InsertOrUpdate(dto), LabelScriptModel.Status.Message);
+            dto.lbl_script = "^XA^XZ";
+            dto.lastmodified = DateTime.Now.AddDays(-1);
+            dto.Status = eStatus.Dirty;
+            Assert.True(LabelScriptModel.InsertOrUpdate(dto), LabelScriptModel.Status.Message);
+
+            Assert.Equal(1L, Convert.ToInt64(m_fx.Db.Scalar("SELECT COUNT(*) FROM lblscript WHERE lbl_id = " + dto.lbl_id + " AND lastmodified > NOW() - INTERVAL 10 MINUTE")));
+            LabelScriptModel.ReadPersistent();
+            Assert.Single(LabelScriptModel.Persistent, l => l.lbl_name == "Other");
+        }
+
+        [Fact]
+        public void FaxQueueReadAllByDatesAlone()
+        {
+            m_fx.Db.Exec("INSERT INTO faxque (fax_status,fax_dt,fax_phone,fax_facility) VALUES ('New','2024-03-04 10:00:00','555-0304',1), ('New','2024-05-06 10:00:00','555-0506',1)");
+
+            List<FaxQueueDto> faxes = FaxQueueModel.ReadAll(null, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), false, FacilityDto.None.fid);
+            Assert.Equal("555-0304", Assert.Single(faxes).fax_phone);
+            faxes = FaxQueueModel.ReadAll(null, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), false, 1);
+            Assert.Equal("555-0304", Assert.Single(faxes).fax_phone);
+        }
+
+        [Fact]
         public void LockAndReadSampleLocksOnceAndReadsThePatient()
         {
             m_fx.Db.Exec("INSERT INTO patient (pt_mrn, pt_lname, pt_fname, pt_facility) VALUES ('M1', 'Doe', 'Jane', 1);"
