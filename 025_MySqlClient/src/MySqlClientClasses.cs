@@ -3,6 +3,7 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Diagnostics;
@@ -665,6 +666,7 @@ namespace MySqlClient
         private QueryResponse handleMessage(xwmQueryServerResponse xwm)
         {
             BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new ResponseBinder();
             MemoryStream dataIn = new MemoryStream(xwm.BinaryBlob);
 
             this.Response = new QueryResponse
@@ -713,6 +715,25 @@ namespace MySqlClient
 
 
             return this.Response;
+        }
+
+        /// <summary>
+        /// Binds only the types a response carries: a DataTable (its columns and rows travel as XML
+        /// inside it, beside a System.Version), an int or a string; any other type is refused.
+        /// </summary>
+        private class ResponseBinder : SerializationBinder
+        {
+            static readonly Type[] m_allowed = { typeof(DataTable), typeof(Version), typeof(int), typeof(string) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (Type type in m_allowed)
+                {
+                    if (type.FullName == typeName)
+                        return type;
+                }
+                throw new SerializationException("Type not allowed in a query response: " + typeName);
+            }
         }
 
         private xwmQueryServerRequest prepareRequest(xwmQueryServerRequest xwm_, kvQueryType queryType_, string queryString_, int lockRecNo_ = -1, string LockRecId_ = null)

@@ -1,9 +1,15 @@
 using System;
+using System.Collections;
 using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using Enterprise.Tests;
 using MySqlClient;
 using xEngine.Framework;
+using xEngine.Connector.ClientSocket;
 using Xunit;
 
 namespace QueryPath.Tests
@@ -87,6 +93,17 @@ namespace QueryPath.Tests
                 Assert.StartsWith("Insert Error: ", ex.Message);
                 Assert.Equal(5, dbSQL.GetScalarInt("SELECT 5"));
             }
+        }
+
+        [Fact]
+        public void ResponseHoldingAnotherTypeIsNotDeserialized()
+        {
+            var ms = new MemoryStream();
+            new BinaryFormatter().Serialize(ms, new Hashtable { { "a", 1 } });
+            var response = new xwmQueryServerResponse { QueryType = kvQueryType.DataReader, ErrorCode = kvErrorCode.Success, BinaryBlob = ms.ToArray() };
+            MethodInfo handleMessage = typeof(QueryClient).GetMethod("handleMessage", BindingFlags.Instance | BindingFlags.NonPublic);
+            var ex = Assert.Throws<TargetInvocationException>(() => handleMessage.Invoke(new QueryClient(), new object[] { response }));
+            Assert.IsType<SerializationException>(ex.InnerException);
         }
 
         /// <summary>
