@@ -304,8 +304,11 @@ namespace MigrateToxLab20
             }
             catch (Exception ex)
             {
-                rtbAdd("Exception Cloning Directory " + root + " to " + dest, true);
-                rtbAdd("Exception: " + ex.Message, false);
+                this.InvokeIfRequired(code =>
+                {
+                    rtbAdd("Exception Cloning Directory " + root + " to " + dest, true);
+                    rtbAdd("Exception: " + ex.Message, false);
+                });
                 return false;
             }
             return true;

@@ -360,8 +360,10 @@ namespace MigrateWsTo20
             }
             catch (Exception ex)
             {
-                rtbAdd("Exception Cloning Directory " + root + " to " + dest, true);
-                rtbAdd("Exception: " + ex.Message);
+                this.InvokeIfRequired(code => {
+                    rtbAdd("Exception Cloning Directory " + root + " to " + dest, true);
+                    rtbAdd("Exception: " + ex.Message);
+                });
                 return false;
             }
             return true;
