@@ -217,8 +217,11 @@ namespace MigrateToxLab20
                     Environment.Exit(-1);
                 }
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Cannot read the facilities from the database: " + ex.Message, "ERROR");
+                Environment.Exit(1);
+            }
             
             PopulateMigration();
             // With the facilityinfo flag, the version check below is skipped entirely. The method

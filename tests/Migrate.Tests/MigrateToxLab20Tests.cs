@@ -262,5 +262,25 @@ INSERT INTO xtspo (x_idx, x_pts) VALUES (1, 1), (2, 99);
                 }
             }
         }
+
+        [Fact]
+        public void FirstScreenExits1WhenTheDatabaseRefusesTheConnection()
+        {
+            string t = NewRun(XLabXml(TestDb.User, "upgrade023_refused", TestDb.Password + "-wrong"), "MYSQL_TORSALOR");
+            var app = Start(t);
+            try
+            {
+                string display = app.StandardOutput.ReadLine();
+                Xdo(display, "search --sync --name ^ERROR$ key --window %1 Return");
+                Assert.True(app.WaitForExit(30000), "OK ends the program");
+                Assert.Equal(1, app.ExitCode);
+            }
+            finally
+            {
+                Stop(app);
+            }
+            Assert.DoesNotContain("We will Update the current xLab DataBase to Version 20", Log(t));
+            TestUtil.Sh("rm -rf \"$0\"", t);
+        }
     }
 }
