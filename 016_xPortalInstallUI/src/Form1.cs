@@ -157,11 +157,6 @@ namespace xPortalInstallUI
                             return;
                         }
 
-                        // Update the clientinfo in the database
-
-                        rtbAdd("Updating Client Information");
-                        m_db.InsertClientInfo(clientinfo);
-
                         // Set the mrn and visit numbers in the database
                         rtbAdd("Initializing Parameters");
                         var clientparm = m_db.ReadParams("xPortal");
@@ -218,11 +213,17 @@ namespace xPortalInstallUI
                         m_xdb.InsertOrReplaceParams(tpm_params, "cnxPortalClient");
 
                         // Runs only after the engine config is saved. A false result is turned
-                        // into an exception, so the success message and Finish button are skipped.
+                        // into an exception, so the client info, the success message and Finish
+                        // button are skipped.
                         if (!UpdateConfiguration(m_db, folder))
                         {
                             throw new Exception("Failed to Update Configuration");
                         }
+
+                        // Update the clientinfo in the database, last, so that a failed step
+                        // above leaves none and a later run is not taken as already initialized.
+                        rtbAdd("Updating Client Information");
+                        m_db.InsertClientInfo(clientinfo);
                     }
                     catch (Exception ex)
                     {

@@ -165,6 +165,29 @@ mono $ROOT/bin/xPortalInstallUI.exe
             AssertNothingWritten("C1||||||");
         }
 
+        [Fact]
+        public void FolderWithoutCompendiumLeavesNoClientInfo()
+        {
+            File.WriteAllText(Path.Combine(m_t, "home", "Desktop", "setup", "xPortalClient_Install.ini"), Ini + "ClientUID=" + Client + "\n");
+            int rc = RunWizard("", () =>
+            {
+                Test(m_tls.Port, true);
+                WaitFor(() => Visible("^Next$").Any(), "Next");
+                Click("^Next$");
+                PickFolder();
+                WaitFor(() => Log().Contains("Failed to Update Configuration"), "the missing compendium");
+                // Next again asks for the folder again, not "already initialized".
+                Click("^Next$");
+                PickFolder();
+                WaitFor(() => Log().Split('\n').Count(l => l.EndsWith("Reading xPortalClient_Install.ini File")) == 2, "the ini read again");
+                Click("^Cancel$", true);
+            });
+
+            Assert.True(rc == 1, Log());
+            Assert.Equal("", Sqlite.Exec(Path.Combine(m_t, "u", "TorsaLor", "xPortal", "xPortal.db"), "select * from ClientInfo;"));
+            Directory.Delete(m_t, true);
+        }
+
         private void AssertNothingWritten(string clientInfo_)
         {
             string xp = Path.Combine(m_t, "u", "TorsaLor", "xPortal", "xPortal.db");
