@@ -292,7 +292,7 @@ namespace MigrateToxLab20
                     {
                         Directory.CreateDirectory(Path.Combine(dest, dirName));
                     }
-                    CloneDirectory(directory, Path.Combine(dest, dirName));
+                    if (!CloneDirectory(directory, Path.Combine(dest, dirName))) { return false; }
                 }
 
                 foreach (var file in Directory.GetFiles(root))

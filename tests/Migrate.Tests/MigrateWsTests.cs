@@ -134,6 +134,38 @@ exit $rc
             Directory.Delete(t, true);
         }
 
+        [Fact]
+        public void StopsWhenTheBackupOfASubfolderFails()
+        {
+            string t = TestUtil.NewTempDir();
+            foreach (string d in new[] { "u", "w", "ws", "svc" })
+                Directory.CreateDirectory(Path.Combine(t, d));
+            // A backup left from an earlier run: the copy of xLab/xLab.xml finds its file there.
+            File.WriteAllText(Path.Combine(t, "run.sh"), Script.Replace("echo $DISPLAY", "mkdir -p /usr/share/xLabDataBackup/xLab\necho kept > /usr/share/xLabDataBackup/xLab/xLab.xml\necho $DISPLAY"));
+            var psi = new ProcessStartInfo("setsid", "xvfb-run -a unshare -m sh " + Path.Combine(t, "run.sh"))
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Path.Combine(t, "ws") };
+            psi.EnvironmentVariables["T"] = t;
+            psi.EnvironmentVariables["BIN"] = TestUtil.Bin;
+            psi.EnvironmentVariables["MONO_IOMAP"] = "";
+            psi.EnvironmentVariables["SERVICE_MANAGER_DIR"] = Path.Combine(t, "svc");
+            var app = Process.Start(psi);
+            try
+            {
+                string display = app.StandardOutput.ReadLine();
+                WaitFor(() => Log(t).Contains("We will be installing"), "confirmation screen");
+                Xdo(display, "search --sync --name Form1 key --window %1 Tab space");
+                WaitFor(() => Log(t).Contains("Exception Cloning Directory"), "the backup error");
+                Assert.DoesNotContain("Copying BrameNias Program Directory", Log(t));
+            }
+            finally
+            {
+                if (!app.HasExited)
+                    Process.Start("kill", "-- -" + app.Id).WaitForExit();
+            }
+            Assert.Equal("kept\n", File.ReadAllText(Path.Combine(t, "u", "xLabDataBackup", "xLab", "xLab.xml")));
+            TestUtil.Sh("rm -rf \"$0\"", t);
+        }
+
         private static string Window(string display_)
         {
             var psi = new ProcessStartInfo("xdotool", "search --name Form1") { UseShellExecute = false, RedirectStandardOutput = true };
