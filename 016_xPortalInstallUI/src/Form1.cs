@@ -42,9 +42,10 @@ namespace xPortalInstallUI
 
         public ILogger m_log;
         Form1 frmRef;
-        // xPortalConfig opens once per process; a Next after a cancelled folder dialog or a refused
-        // ini uses the database the first Next opened.
+        // xPortalConfig and ConfigDb open once per process; a Next after a cancelled folder dialog,
+        // a refused ini or a failed step uses the databases an earlier Next opened.
         xPortalConfig m_openedDb;
+        ConfigDb m_openedXdb;
 
         public Form1()
         {
@@ -177,7 +178,7 @@ namespace xPortalInstallUI
                         // set the Guid in the xEngne config
                         string xEngineDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TorsaLor", "xPortal", "xEngine");
                         rtbAdd("Opening Database: " + xEngineDir + "\\xEngine.db");
-                        ConfigDb m_xdb = xEngine.Framework.ConfigDb.OpenInstance(Path.Combine(xEngineDir, "xEngine.db"));
+                        ConfigDb m_xdb = m_openedXdb ?? (m_openedXdb = xEngine.Framework.ConfigDb.OpenInstance(Path.Combine(xEngineDir, "xEngine.db")));
                         rtbAdd("Reading tpmxPortalClient");
 
                         var tpm_module = m_xdb.ReadModule("tpmxPortalClient");

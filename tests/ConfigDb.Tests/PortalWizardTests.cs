@@ -176,10 +176,11 @@ mono $ROOT/bin/xPortalInstallUI.exe
                 Click("^Next$");
                 PickFolder();
                 WaitFor(() => Log().Contains("Failed to Update Configuration"), "the missing compendium");
-                // Next again asks for the folder again, not "already initialized".
+                // Next again asks for the folder again, not "already initialized", and comes to the
+                // same step.
                 Click("^Next$");
                 PickFolder();
-                WaitFor(() => Log().Split('\n').Count(l => l.EndsWith("Reading xPortalClient_Install.ini File")) == 2, "the ini read again");
+                WaitFor(() => Log().Split('\n').Count(l => l.Contains("Failed to Update Configuration")) == 2, "the same step again");
                 Click("^Cancel$", true);
             });
 
