@@ -244,18 +244,7 @@ INSERT INTO xtspo (x_idx, x_pts) VALUES (1, 1), (2, 99);
                 foreach (bool service in new[] { false, true })
                 {
                     string t = service ? NewRun(xml, "MYSQL_TORSALOR") : NewRun(xml);
-                    var app = Start(t);
-                    try
-                    {
-                        string display = app.StandardOutput.ReadLine();
-                        Xdo(display, "search --sync --name ^ERROR$ key --window %1 Return");
-                        Assert.True(app.WaitForExit(30000), "OK ends the program");
-                        Assert.Equal(1, app.ExitCode);
-                    }
-                    finally
-                    {
-                        Stop(app);
-                    }
+                    ExitsOnTheErrorBox(t);
                     // Without the service the program stops before it reads the database.
                     Assert.Equal(service, Log(t).Contains("We will Update the current xLab DataBase to Version 20"));
                     TestUtil.Sh("rm -rf \"$0\"", t);
@@ -267,7 +256,17 @@ INSERT INTO xtspo (x_idx, x_pts) VALUES (1, 1), (2, 99);
         public void FirstScreenExits1WhenTheDatabaseRefusesTheConnection()
         {
             string t = NewRun(XLabXml(TestDb.User, "upgrade023_refused", TestDb.Password + "-wrong"), "MYSQL_TORSALOR");
-            var app = Start(t);
+            ExitsOnTheErrorBox(t);
+            Assert.DoesNotContain("We will Update the current xLab DataBase to Version 20", Log(t));
+            TestUtil.Sh("rm -rf \"$0\"", t);
+        }
+
+        /// <summary>
+        /// Starts the program on run folder t_, answers its ERROR box with OK and expects exit 1.
+        /// </summary>
+        private static void ExitsOnTheErrorBox(string t_)
+        {
+            var app = Start(t_);
             try
             {
                 string display = app.StandardOutput.ReadLine();
@@ -279,8 +278,6 @@ INSERT INTO xtspo (x_idx, x_pts) VALUES (1, 1), (2, 99);
             {
                 Stop(app);
             }
-            Assert.DoesNotContain("We will Update the current xLab DataBase to Version 20", Log(t));
-            TestUtil.Sh("rm -rf \"$0\"", t);
         }
     }
 }

@@ -79,14 +79,7 @@ exit $rc
 
             var http = Process.Start(new ProcessStartInfo("python3", "-m http.server " + httpPort + " --bind 127.0.0.1 --directory " + Path.Combine(t, "dl"))
                 { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
-            var psi = new ProcessStartInfo("setsid", "xvfb-run -a unshare -m sh " + Path.Combine(t, "run.sh"))
-                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Path.Combine(t, "ws") };
-            psi.EnvironmentVariables["T"] = t;
-            psi.EnvironmentVariables["BIN"] = TestUtil.Bin;
-            psi.EnvironmentVariables["MONO_IOMAP"] = "";
-            psi.EnvironmentVariables["http_proxy"] = "http://127.0.0.1:" + httpPort;
-            psi.EnvironmentVariables["SERVICE_MANAGER_DIR"] = Path.Combine(t, "svc");
-            var app = Process.Start(psi);
+            var app = Start(t, "http://127.0.0.1:" + httpPort);
             try
             {
                 string display = app.StandardOutput.ReadLine();
@@ -142,13 +135,7 @@ exit $rc
                 Directory.CreateDirectory(Path.Combine(t, d));
             // A backup left from an earlier run: the copy of xLab/xLab.xml finds its file there.
             File.WriteAllText(Path.Combine(t, "run.sh"), Script.Replace("echo $DISPLAY", "mkdir -p /usr/share/xLabDataBackup/xLab\necho kept > /usr/share/xLabDataBackup/xLab/xLab.xml\necho $DISPLAY"));
-            var psi = new ProcessStartInfo("setsid", "xvfb-run -a unshare -m sh " + Path.Combine(t, "run.sh"))
-                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Path.Combine(t, "ws") };
-            psi.EnvironmentVariables["T"] = t;
-            psi.EnvironmentVariables["BIN"] = TestUtil.Bin;
-            psi.EnvironmentVariables["MONO_IOMAP"] = "";
-            psi.EnvironmentVariables["SERVICE_MANAGER_DIR"] = Path.Combine(t, "svc");
-            var app = Process.Start(psi);
+            var app = Start(t, "");
             try
             {
                 string display = app.StandardOutput.ReadLine();
@@ -164,6 +151,21 @@ exit $rc
             }
             Assert.Equal("kept\n", File.ReadAllText(Path.Combine(t, "u", "xLabDataBackup", "xLab", "xLab.xml")));
             TestUtil.Sh("rm -rf \"$0\"", t);
+        }
+
+        /// <summary>
+        /// Runs t_/run.sh in its own mount namespace on a display of its own, from t_/ws.
+        /// </summary>
+        private static Process Start(string t_, string httpProxy_)
+        {
+            var psi = new ProcessStartInfo("setsid", "xvfb-run -a unshare -m sh " + Path.Combine(t_, "run.sh"))
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Path.Combine(t_, "ws") };
+            psi.EnvironmentVariables["T"] = t_;
+            psi.EnvironmentVariables["BIN"] = TestUtil.Bin;
+            psi.EnvironmentVariables["MONO_IOMAP"] = "";
+            psi.EnvironmentVariables["http_proxy"] = httpProxy_;
+            psi.EnvironmentVariables["SERVICE_MANAGER_DIR"] = Path.Combine(t_, "svc");
+            return Process.Start(psi);
         }
 
         private static string Window(string display_)
