@@ -1962,14 +1962,14 @@ namespace peldaBex {
             bool get7 = true;
             double oldValue = thissd;
             double firstValue = thissd;
-            int last = 6;
-            // The walk starts at index 6, the oldest of the seven, and moves toward the newest.
+            int last = 0;
+            // The walk starts at index 0, the newest of the seven, and moves toward the oldest.
             // Each step compares a stored deviation with the value seen before it, starting from
             // the current deviation.
-            while (last >= 0) {
+            while (last <= 6) {
               if (sdList[last].qcr_sd < oldValue) {
                 oldValue = sdList[last].qcr_sd;
-                last--;
+                last++;
               } else {
                 get7 = false;
                 break;
@@ -1985,7 +1985,7 @@ namespace peldaBex {
             //check the other direction
             get7 = true;
             oldValue = thissd;
-            for (int i = 6; i >= 0; i--) {
+            for (int i = 0; i <= 6; i++) {
               if (sdList[i].qcr_sd > oldValue) {
                 oldValue = sdList[i].qcr_sd;
               } else {

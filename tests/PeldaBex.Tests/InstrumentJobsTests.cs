@@ -47,6 +47,20 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void QcJobFlagsARisingTrendOfEightRuns()
+        {
+            m_db.Exec("INSERT INTO wgrules (wg_id, wg_code) VALUES (7, '7T'); INSERT INTO qcwestgard (qcw_wgid, qcw_instid, qcw_qcmid) VALUES (7, 1, 1)");
+
+            // Each run is a little higher than the one before it, all within 1 SD of the mean.
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "qc", "1", "1", "100.2,100.4,100.6,100.8,101,101.2,101.4,101.6", m_db.Connection });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            string[] lines = r.Output.Replace("\r", "").Trim().Split('\n');
+            Assert.EndsWith(" in control", lines[7]);
+            Assert.EndsWith(" 7T", lines[8]);
+        }
+
+        [Fact]
         public void QcJobStoresNothingForAValueThatIsNotANumber()
         {
             RunResult r = TestUtil.Run("Examples.exe", new[] { "qc", "1", "1", "high", m_db.Connection });
