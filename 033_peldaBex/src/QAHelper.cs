@@ -1344,11 +1344,11 @@ namespace peldaBex {
       try {
         dbSQL = new MySQLHelper();
         dt = dbSQL.dtQuery(query);
-        query = string.Format("SELECT * FROM qcdef LEFT JOIN resultstatic ON rs_id = qcd_rsid LEFT JOIN qcresults ON qcr_rsid = qcd_rsid AND qcr_qcmid = qcd_qcmid WHERE qcd_qcmid = {0} AND qcd_instid = {1} "
+        query = string.Format("SELECT * FROM qcdef LEFT JOIN resultstatic ON rs_id = qcd_rsid LEFT JOIN qcresults ON qcr_rsid = qcd_rsid AND qcr_qcmid = qcd_qcmid AND qcr_instid = qcd_instid WHERE qcd_qcmid = {0} AND qcd_instid = {1} "
           + "And qcr_dtrun >= '{2}' And qcr_dtrun <= '{3}' AND qcr_dtrun IS NOT NULL ORDER BY qcr_dtrun", qcmid, instid, localTH.returnDBDateTime(dtStart), localTH.returnDBDateTime(dtEnd));
         results = dbSQL.dtQuery(query);
 
-        query = string.Format("SELECT qcr_dtrun FROM qcdef LEFT JOIN resultstatic ON rs_id = qcd_rsid LEFT JOIN qcresults ON qcr_rsid = qcd_rsid AND qcr_qcmid = qcd_qcmid WHERE qcd_qcmid = {0} AND qcd_instid = {1} "
+        query = string.Format("SELECT qcr_dtrun FROM qcdef LEFT JOIN resultstatic ON rs_id = qcd_rsid LEFT JOIN qcresults ON qcr_rsid = qcd_rsid AND qcr_qcmid = qcd_qcmid AND qcr_instid = qcd_instid WHERE qcd_qcmid = {0} AND qcd_instid = {1} "
           + "And qcr_dtrun >= '{2}' And qcr_dtrun <= '{3}' AND qcr_dtrun IS NOT NULL GROUP By qcr_dtrun ORDER BY qcr_dtrun", qcmid, instid, localTH.returnDBDateTime(dtStart), localTH.returnDBDateTime(dtEnd));
         dtRuns = dbSQL.dtQuery(query);
       } catch (Exception excp) {
