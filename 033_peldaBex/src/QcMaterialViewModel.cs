@@ -79,6 +79,7 @@ namespace peldaBex
                         qcm_dtstart = mat.qcm_dtstart,
                         qcm_dtend = mat.qcm_dtend,
                         facility = mat.facility,
+                        FacilityName = mat.FacilityName,
                         lastmodified = mat.lastmodified,
                         InstrumentId = dr.ToInt("qcd_instid")
                     });
