@@ -414,8 +414,8 @@ namespace peldaBex
         /// <summary>
         /// Prints labels for every container of fThisSample, limited to the cups in list when list
         /// is not null. fThisSample must be set before this call. Each container's script and
-        /// instrument are added to listOfLabels. The returned text is an error message, or empty
-        /// when all labels succeeded.
+        /// instrument are added to listOfLabels. The returned text holds the error messages, one a
+        /// line, or is empty when all labels succeeded.
         /// </summary>
         public string printSampleLabels(List<Cup> list,out List<LabelsToPrint> listOfLabels)
         {
@@ -426,6 +426,7 @@ namespace peldaBex
 
             ftestlist = new List<string>();
             String canPrint = string.Empty;
+            String labelError;
             List<ContainerLabels> containerLabel = new List<ContainerLabels>();
             DataTable result = new DataTable();
 
@@ -511,8 +512,11 @@ ORDER BY cn.cont_id", fThisSample.s_id.Get(), tco.cont_id);
                     // the remaining containers still print.
                     for (int print = 0; print < tco.num; print++)
                     {
-                        if ((canPrint = printLabel()) != string.Empty)
+                        if ((labelError = printLabel()) != string.Empty)
+                        {
+                            canPrint = canPrint == string.Empty ? labelError : canPrint + Environment.NewLine + labelError;
                             break;
+                        }
                     }
                 }
             }

@@ -100,6 +100,25 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void LabelsJobReportsAFailedContainerThatALaterOneDoesNotHide()
+        {
+            string spool = TestUtil.NewTempDir();
+            // An EDTA tube, listed before the serum tube, on an instrument whose script is bad.
+            m_db.Exec(
+                "INSERT INTO containerstatic (cs_id, cs_code, cs_name, cs_type, cs_labels) VALUES (2, 'EDTA', 'EDTA tube', 1, 1);" +
+                "INSERT INTO container (cont_id, cont_sid, cont_contid) VALUES ('100013', 1, 2);" +
+                "INSERT INTO instruments (inst_id, inst_devid, inst_type, inst_wstype, inst_referenceby) VALUES (2, 20, 2, 0, 2);" +
+                "INSERT INTO cups (cup_idx, cup_sid, cup_container, cup_id, cup_wid, cup_instrument, cup_referenceby, cup_status) VALUES (2, 1, 2, '100013', 1, 2, 2, 'C');" +
+                "INSERT INTO lblscript (lbl_name, lbl_model, lbl_inst, lbl_script) VALUES ('Haematology', 'ZPL', 2, 'PatName(20,''FULL'')')");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "labels", "A100", "LP1", m_db.Connection }, new Dictionary<string, string> { { "PRINTER_SPOOL", spool } });
+
+            Assert.True(r.ExitCode == 2, r.ToString());
+            Assert.Contains("FULL Parameter two is not a valid Keyword", r.Output);
+            Assert.Contains("^FD100012^FS", File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(spool, "Zebra1")))));
+        }
+
+        [Fact]
         public void AstmJobQueuesTheWorkstationsCupOnceForItsInstrument()
         {
             RunResult r = TestUtil.Run("Examples.exe", new[] { "astm", "1", m_db.Connection });
