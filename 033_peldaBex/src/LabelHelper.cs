@@ -530,7 +530,8 @@ ORDER BY cn.cont_id", fThisSample.s_id.Get(), tco.cont_id);
                 lp.oInstrument = null;
                 lp.oLabelScript = fthisScript;
                 listOfLabels.Add(lp);
-                canPrint = canPrint + Environment.NewLine + printLabel();
+                if ((labelError = printLabel()) != string.Empty)
+                    canPrint = canPrint == string.Empty ? labelError : canPrint + Environment.NewLine + labelError;
             }
 
             return canPrint;

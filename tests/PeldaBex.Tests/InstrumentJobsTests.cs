@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Enterprise.Tests;
+using peldaBex;
 using Xunit;
 
 namespace PeldaBex.Tests
@@ -116,6 +117,33 @@ namespace PeldaBex.Tests
             Assert.True(r.ExitCode == 2, r.ToString());
             Assert.Contains("FULL Parameter two is not a valid Keyword", r.Output);
             Assert.Contains("^FD100012^FS", File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(spool, "Zebra1")))));
+        }
+
+        [Fact]
+        public void SampleLabelsWithTheScriptAfterAllContainersReportNoError()
+        {
+            m_db.Exec("UPDATE devices SET dev_location = 2 WHERE dev_id = 21;" +
+                "INSERT INTO lblscript (lbl_name, lbl_model, lbl_inst, lbl_script) VALUES ('Sample', 'ZPL', -1, 'LabNo(10,''LJ'')')");
+            List<LabelsToPrint> scripts;
+
+            Assert.Equal(string.Empty, Labels().printSampleLabels(out scripts));
+            Assert.Equal(2L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM dsqueue")));
+        }
+
+        /// <summary>
+        /// The label helper of a workstation whose label printer is LP1, on sample A100 of this
+        /// database, as the examples' labels job sets it up.
+        /// </summary>
+        private LabelHelper Labels()
+        {
+            readXML.Instance.connstr = m_db.Connection;
+            GlobalData.Instance.xClientFlags = GlobalData.Instance.XLABELS;
+            GlobalData.Instance.xClientLabelPrinter = "LP1";
+            GlobalData.Instance.xLabGUID = Guid.NewGuid().ToString();
+            LabelHelper labels = new LabelHelper(LabelHelper.LabelState.Print);
+            labels.fThisPatient = new PatientHelper().readBySample("A100");
+            labels.fThisSample = labels.fThisPatient.samplist[0];
+            return labels;
         }
 
         [Fact]
