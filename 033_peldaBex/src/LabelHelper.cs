@@ -540,7 +540,8 @@ ORDER BY cn.cont_id", fThisSample.s_id.Get(), tco.cont_id);
         /// <summary>
         /// Prints one cup with a script given by the caller, using printer model "2824". The
         /// container query must return at least one row; only the first row is used. The patient's
-        /// first sample becomes fThisSample. Unlike printLabel, send errors are not caught here.
+        /// first sample becomes fThisSample. A script error is thrown as an ArgumentException
+        /// before anything is sent. Unlike printLabel, send errors are not caught here.
         /// </summary>
         public void PrintLabel(Cup cup, xLabelPrinter printer, string script)
         {
@@ -593,6 +594,8 @@ WHERE ct.ct_cup = {0}
             fThisSample = fThisPatient.samplist[0];
             vFunctionArgs functionArgs = new vFunctionArgs();
             string l = returnLabel(script, "2824", out functionArgs);
+            if (functionArgs.ErrorTxt != null)
+                throw new ArgumentException(functionArgs.ErrorTxt.ToString());
             if (printer.device.dev_location == DeviceLocation.Local)
             {
                 RawPrinterHelper.SendStringToPrinter(printer.device.dev_name.Get(), l);

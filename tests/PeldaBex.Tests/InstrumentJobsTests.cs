@@ -130,6 +130,22 @@ namespace PeldaBex.Tests
             Assert.Equal(2L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM dsqueue")));
         }
 
+        [Fact]
+        public void PrintLabelWithABadScriptThrowsAndQueuesNothing()
+        {
+            m_db.Exec("UPDATE devices SET dev_location = 2 WHERE dev_id = 21");
+            LabelHelper labels = Labels();
+            Cup cup = new Cup();
+            cup.cup_idx.Set(1);
+            cup.cup_sid.Set(1);
+            cup.cup_id.Set("100012");
+            cup.cup_instrument.Set(1);
+
+            ArgumentException e = Assert.Throws<ArgumentException>(() => labels.PrintLabel(cup, labels.getLabelPrinter(), "PatName(20,'FULL')"));
+            Assert.Contains("FULL Parameter two is not a valid Keyword", e.Message);
+            Assert.Equal(0L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM dsqueue")));
+        }
+
         /// <summary>
         /// The label helper of a workstation whose label printer is LP1, on sample A100 of this
         /// database, as the examples' labels job sets it up.
