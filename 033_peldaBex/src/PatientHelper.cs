@@ -153,13 +153,15 @@ namespace peldaBex
                             return;
                         DataRow row = dt.Rows[0];
                         // When several rows remain, rows for the patient's exact sex win. 'U' rows
-                        // are used only if none match the exact sex. Blank-sex rows from the query
-                        // are never picked by this filter.
+                        // are used only if none match the exact sex, and blank-sex rows only if
+                        // neither does.
                         if (dt.Rows.Count > 1)
                         {
                             DataRow[] filter = dt.Select(string.Format("refrng_sex = '{0}'", sex));
                             if (filter.Length == 0)
                                 filter = dt.Select("refrng_sex = 'U'");
+                            if (filter.Length == 0)
+                                filter = dt.Select("refrng_sex = ''");
                             if (filter.Length > 1)
                             {
                                 bool good = false;
