@@ -168,9 +168,10 @@ namespace peldaBex
                                 foreach (DataRow xrow in filter)
                                 {
                                     // Column 3 is refrng_agehigh. The first band, by lower limit,
-                                    // whose upper limit reaches the age is taken. Example: age
-                                    // 8760 h with bands 0-720 and 720-9000 picks the second.
-                                    if (Convert.ToInt32(xrow.ItemArray[3]) >= agediff)
+                                    // whose upper limit reaches the age is taken; a band with no
+                                    // upper limit reaches any age. Example: age 8760 h with bands
+                                    // 0-720 and 720-9000 picks the second.
+                                    if (xrow.ItemArray[3] == DBNull.Value || Convert.ToInt32(xrow.ItemArray[3]) >= agediff)
                                     {
                                         row = xrow;
                                         good = true;

@@ -64,6 +64,21 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void ReflagPicksTheAgeBandWithNoUpperLimitForAnAdult()
+        {
+            m_db.Exec(
+                "INSERT INTO refrngnum (refrng_id, refrng_rsid, refrng_sex, refrng_agelow, refrng_agehigh, refrng_low, refrng_high) VALUES (8, 1, 'U', 0, 8760, 40, 60), (9, 1, 'U', 8760, NULL, 70, 110);" +
+                "INSERT INTO xrsref (x_rs, x_refrng) VALUES (1, 8), (1, 9);" +
+                "INSERT INTO samples (s_id, s_accno, s_visit, s_dtcollected, s_status) VALUES (1, 'R1', 'V1', NOW(), 'R');" +
+                "INSERT INTO results (r_sid, r_rsid, r_type, r_raw, r_status) VALUES (1, 1, 1, '85', 'R');");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "reflag", "M1" });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Equal("70 to 110", m_db.Scalar("SELECT r_range FROM results WHERE r_sid = 1"));
+        }
+
+        [Fact]
         public void CalcComputesAddsTheReflexOrderWithItsResultAndComments()
         {
             m_db.Exec(
