@@ -414,8 +414,8 @@ namespace peldaBex
         /// <summary>
         /// Prints labels for every container of fThisSample, limited to the cups in list when list
         /// is not null. fThisSample must be set before this call. Each container's script and
-        /// instrument are added to listOfLabels. The returned text is an error message, or empty
-        /// when all labels succeeded.
+        /// instrument are added to listOfLabels. The returned text holds the error messages, one a
+        /// line, or is empty when all labels succeeded.
         /// </summary>
         public string printSampleLabels(List<Cup> list,out List<LabelsToPrint> listOfLabels)
         {
@@ -426,6 +426,7 @@ namespace peldaBex
 
             ftestlist = new List<string>();
             String canPrint = string.Empty;
+            String labelError;
             List<ContainerLabels> containerLabel = new List<ContainerLabels>();
             DataTable result = new DataTable();
 
@@ -511,8 +512,11 @@ ORDER BY cn.cont_id", fThisSample.s_id.Get(), tco.cont_id);
                     // the remaining containers still print.
                     for (int print = 0; print < tco.num; print++)
                     {
-                        if ((canPrint = printLabel()) != string.Empty)
+                        if ((labelError = printLabel()) != string.Empty)
+                        {
+                            canPrint = canPrint == string.Empty ? labelError : canPrint + Environment.NewLine + labelError;
                             break;
+                        }
                     }
                 }
             }
@@ -526,7 +530,8 @@ ORDER BY cn.cont_id", fThisSample.s_id.Get(), tco.cont_id);
                 lp.oInstrument = null;
                 lp.oLabelScript = fthisScript;
                 listOfLabels.Add(lp);
-                canPrint = canPrint + Environment.NewLine + printLabel();
+                if ((labelError = printLabel()) != string.Empty)
+                    canPrint = canPrint == string.Empty ? labelError : canPrint + Environment.NewLine + labelError;
             }
 
             return canPrint;
@@ -535,7 +540,8 @@ ORDER BY cn.cont_id", fThisSample.s_id.Get(), tco.cont_id);
         /// <summary>
         /// Prints one cup with a script given by the caller, using printer model "2824". The
         /// container query must return at least one row; only the first row is used. The patient's
-        /// first sample becomes fThisSample. Unlike printLabel, send errors are not caught here.
+        /// first sample becomes fThisSample. A script error is thrown as an ArgumentException
+        /// before anything is sent. Unlike printLabel, send errors are not caught here.
         /// </summary>
         public void PrintLabel(Cup cup, xLabelPrinter printer, string script)
         {
@@ -588,6 +594,8 @@ WHERE ct.ct_cup = {0}
             fThisSample = fThisPatient.samplist[0];
             vFunctionArgs functionArgs = new vFunctionArgs();
             string l = returnLabel(script, "2824", out functionArgs);
+            if (functionArgs.ErrorTxt != null)
+                throw new ArgumentException(functionArgs.ErrorTxt.ToString());
             if (printer.device.dev_location == DeviceLocation.Local)
             {
                 RawPrinterHelper.SendStringToPrinter(printer.device.dev_name.Get(), l);

@@ -153,22 +153,25 @@ namespace peldaBex
                             return;
                         DataRow row = dt.Rows[0];
                         // When several rows remain, rows for the patient's exact sex win. 'U' rows
-                        // are used only if none match the exact sex. Blank-sex rows from the query
-                        // are never picked by this filter.
+                        // are used only if none match the exact sex, and blank-sex rows only if
+                        // neither does.
                         if (dt.Rows.Count > 1)
                         {
                             DataRow[] filter = dt.Select(string.Format("refrng_sex = '{0}'", sex));
                             if (filter.Length == 0)
                                 filter = dt.Select("refrng_sex = 'U'");
+                            if (filter.Length == 0)
+                                filter = dt.Select("refrng_sex = ''");
                             if (filter.Length > 1)
                             {
                                 bool good = false;
                                 foreach (DataRow xrow in filter)
                                 {
                                     // Column 3 is refrng_agehigh. The first band, by lower limit,
-                                    // whose upper limit reaches the age is taken. Example: age
-                                    // 8760 h with bands 0-720 and 720-9000 picks the second.
-                                    if (Convert.ToInt32(xrow.ItemArray[3]) >= agediff)
+                                    // whose upper limit reaches the age is taken; a band with no
+                                    // upper limit reaches any age. Example: age 8760 h with bands
+                                    // 0-720 and 720-9000 picks the second.
+                                    if (xrow.ItemArray[3] == DBNull.Value || Convert.ToInt32(xrow.ItemArray[3]) >= agediff)
                                     {
                                         row = xrow;
                                         good = true;

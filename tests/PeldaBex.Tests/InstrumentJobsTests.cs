@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Enterprise.Tests;
+using peldaBex;
 using Xunit;
 
 namespace PeldaBex.Tests
@@ -111,6 +112,68 @@ namespace PeldaBex.Tests
             Assert.True(r.ExitCode == 2, r.ToString());
             Assert.Contains("FULL Parameter two is not a valid Keyword", r.Output);
             Assert.False(Directory.Exists(Path.Combine(spool, "Zebra1")));
+        }
+
+        [Fact]
+        public void LabelsJobReportsAFailedContainerThatALaterOneDoesNotHide()
+        {
+            string spool = TestUtil.NewTempDir();
+            // An EDTA tube, listed before the serum tube, on an instrument whose script is bad.
+            m_db.Exec(
+                "INSERT INTO containerstatic (cs_id, cs_code, cs_name, cs_type, cs_labels) VALUES (2, 'EDTA', 'EDTA tube', 1, 1);" +
+                "INSERT INTO container (cont_id, cont_sid, cont_contid) VALUES ('100013', 1, 2);" +
+                "INSERT INTO instruments (inst_id, inst_devid, inst_type, inst_wstype, inst_referenceby) VALUES (2, 20, 2, 0, 2);" +
+                "INSERT INTO cups (cup_idx, cup_sid, cup_container, cup_id, cup_wid, cup_instrument, cup_referenceby, cup_status) VALUES (2, 1, 2, '100013', 1, 2, 2, 'C');" +
+                "INSERT INTO lblscript (lbl_name, lbl_model, lbl_inst, lbl_script) VALUES ('Haematology', 'ZPL', 2, 'PatName(20,''FULL'')')");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "labels", "A100", "LP1", m_db.Connection }, new Dictionary<string, string> { { "PRINTER_SPOOL", spool } });
+
+            Assert.True(r.ExitCode == 2, r.ToString());
+            Assert.Contains("FULL Parameter two is not a valid Keyword", r.Output);
+            Assert.Contains("^FD100012^FS", File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(spool, "Zebra1")))));
+        }
+
+        [Fact]
+        public void SampleLabelsWithTheScriptAfterAllContainersReportNoError()
+        {
+            m_db.Exec("UPDATE devices SET dev_location = 2 WHERE dev_id = 21;" +
+                "INSERT INTO lblscript (lbl_name, lbl_model, lbl_inst, lbl_script) VALUES ('Sample', 'ZPL', -1, 'LabNo(10,''LJ'')')");
+            List<LabelsToPrint> scripts;
+
+            Assert.Equal(string.Empty, Labels().printSampleLabels(out scripts));
+            Assert.Equal(2L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM dsqueue")));
+        }
+
+        [Fact]
+        public void PrintLabelWithABadScriptThrowsAndQueuesNothing()
+        {
+            m_db.Exec("UPDATE devices SET dev_location = 2 WHERE dev_id = 21");
+            LabelHelper labels = Labels();
+            Cup cup = new Cup();
+            cup.cup_idx.Set(1);
+            cup.cup_sid.Set(1);
+            cup.cup_id.Set("100012");
+            cup.cup_instrument.Set(1);
+
+            ArgumentException e = Assert.Throws<ArgumentException>(() => labels.PrintLabel(cup, labels.getLabelPrinter(), "PatName(20,'FULL')"));
+            Assert.Contains("FULL Parameter two is not a valid Keyword", e.Message);
+            Assert.Equal(0L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM dsqueue")));
+        }
+
+        /// <summary>
+        /// The label helper of a workstation whose label printer is LP1, on sample A100 of this
+        /// database, as the examples' labels job sets it up.
+        /// </summary>
+        private LabelHelper Labels()
+        {
+            readXML.Instance.connstr = m_db.Connection;
+            GlobalData.Instance.xClientFlags = GlobalData.Instance.XLABELS;
+            GlobalData.Instance.xClientLabelPrinter = "LP1";
+            GlobalData.Instance.xLabGUID = Guid.NewGuid().ToString();
+            LabelHelper labels = new LabelHelper(LabelHelper.LabelState.Print);
+            labels.fThisPatient = new PatientHelper().readBySample("A100");
+            labels.fThisSample = labels.fThisPatient.samplist[0];
+            return labels;
         }
 
         [Fact]
