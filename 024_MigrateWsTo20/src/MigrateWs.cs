@@ -240,6 +240,7 @@ namespace MigrateWsTo20
         {
             rtb_Progress.Visible = true;
             btn_Step1Cancel.Visible = true;
+            btn_ConfirmationNext.Enabled = false;
             //check if xlab is running.
             //if it is wait.
             //once it is done proceeed.
@@ -280,6 +281,7 @@ namespace MigrateWsTo20
             {
                 rtbConfirmationAdd("We will be updateing the xEngine to Version 20");
             }
+            btn_ConfirmationNext.Enabled = true;
         }
         private async void btn_ConfirmationNext_Click(object sender, EventArgs e)
         {

@@ -153,6 +153,30 @@ exit $rc
             TestUtil.Sh("rm -rf \"$0\"", t);
         }
 
+        [Fact]
+        public void ConfirmDoesNothingWithoutTheWorkstation()
+        {
+            string t = TestUtil.NewTempDir();
+            foreach (string d in new[] { "u", "w", "ws", "svc" })
+                Directory.CreateDirectory(Path.Combine(t, d));
+            File.WriteAllText(Path.Combine(t, "run.sh"), Script.Replace("echo old > 'C:\\/Program Files/BrameNias/xLab/bin/xLab.exe'\n", ""));
+            var app = Start(t, "");
+            try
+            {
+                string display = app.StandardOutput.ReadLine();
+                WaitFor(() => Log(t).Contains("xLab Workstation does not exist"), "the missing workstation");
+                Xdo(display, "search --sync --name Form1 key --window %1 Tab space");
+                Thread.Sleep(3000);
+                Assert.DoesNotContain("Copying", Log(t));
+            }
+            finally
+            {
+                if (!app.HasExited)
+                    Process.Start("kill", "-- -" + app.Id).WaitForExit();
+            }
+            TestUtil.Sh("rm -rf \"$0\"", t);
+        }
+
         /// <summary>
         /// Runs t_/run.sh in its own mount namespace on a display of its own, from t_/ws.
         /// </summary>
