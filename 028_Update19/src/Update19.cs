@@ -287,6 +287,7 @@ namespace Update19
             catch (Exception e_)
             {
                 MessageBox.Show("Failed to import: " + e_.Message);
+                fErrors = true;
             }
             finally
             {

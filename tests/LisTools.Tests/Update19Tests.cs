@@ -24,10 +24,10 @@ at 798 55; at 943 162
 wait $pid
 ";
 
-        static int RunForm(string csv_, string database_)
+        static int RunForm(string csv_, string database_, string driver_ = Driver)
         {
             string script = Path.Combine(Path.GetDirectoryName(csv_), "drive.sh");
-            File.WriteAllText(script, Driver);
+            File.WriteAllText(script, driver_);
             var psi = new ProcessStartInfo("xvfb-run", "-a bash \"" + script + "\" \"" + csv_ + "\" " + database_) { UseShellExecute = false };
             psi.EnvironmentVariables["BIN"] = TestUtil.Bin;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -88,6 +88,27 @@ wait $pid
             }
             string logs = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "logs");
             Assert.Contains(Directory.GetFiles(logs, "FkErrorLog-*.txt"), f => File.ReadAllText(f).Contains(csv + " does not exist"));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void AShortRowIsLoggedAsAnError()
+        {
+            string dir = TestUtil.NewTempDir();
+            string name;
+            using (var tdb = new TestDb("t028mig"))
+            using (new SettingsFile("TorsaLor", "xLab", "xLab.xml", SettingsFile.DbXml("xLab", "xLab")))
+            {
+                name = tdb.Name;
+                tdb.Exec("CREATE TABLE t (v int)");
+                string csv = Path.Combine(dir, "update.csv");
+                File.WriteAllLines(csv, new[] { "Command,sql", "UPDATE,UPDATE " + name + ".t SET v = 1", "UPDATE,x" });
+                // Return answers the "Failed to import" box.
+                Assert.Equal(0, RunForm(csv, name, Driver.Replace("at 798 55;", "at 798 55; sleep 3; xdotool key Return;")));
+            }
+            string logs = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "logs");
+            string log = Directory.GetFiles(logs, "FKLog-*.txt").Select(File.ReadAllText).Single(l => l.Contains(name + ".t Updated"));
+            Assert.Contains("There were errors updating", log);
             Directory.Delete(dir, true);
         }
     }
