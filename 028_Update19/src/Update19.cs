@@ -181,8 +181,8 @@ namespace Update19
         }
 
         /// <summary>
-        /// Returns true when at least one command failed. The connection string is pointed at the
-        /// chosen database for the run and pointed back at the end.
+        /// Returns true when the CSV file is missing or at least one command failed. The connection
+        /// string is pointed at the chosen database for the run and pointed back at the end.
         /// </summary>
         private bool Process()
         {
@@ -200,7 +200,8 @@ namespace Update19
                 if (!File.Exists(tb_CSVPath.Text))
                 {
                     rtbAdd(tb_CSVPath.Text + " does not exist", true);
-                    return false;
+                    readxml.connstr = readxml.connstr.Replace("database=" + _DataBaseName, "database=xLab");
+                    return true;
                 }
 
                 dbSQL = new MySQLHelper();

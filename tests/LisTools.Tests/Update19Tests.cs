@@ -111,5 +111,26 @@ wait $pid
             Assert.Contains("There were errors updating", log);
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void ProcessAfterAMissingCsvRunsOnTheDatabaseTypedThen()
+        {
+            string dir = TestUtil.NewTempDir();
+            using (var first = new TestDb("t028mig"))
+            using (var second = new TestDb("t028mig"))
+            using (new SettingsFile("TorsaLor", "xLab", "xLab.xml", SettingsFile.DbXml("xLab", "xLab")))
+            {
+                first.Exec("CREATE TABLE t (v int)");
+                second.Exec("CREATE TABLE t (v int)");
+                string csv = Path.Combine(dir, "update.csv");
+                File.WriteAllLines(csv, new[] { "Command,sql", "INSERT,\"INSERT INTO t (v) VALUES (1)\"" });
+                // Process on update.csvx, which does not exist, with the first database; then on
+                // update.csv with the second.
+                Assert.Equal(0, RunForm(csv + "x", first.Name, Driver.Replace("at 798 55;", "at 798 55; at 407 56; xdotool key End BackSpace;" +
+                    " at 270 82; xdotool key End $(printf 'BackSpace %.0s' $(seq 20)); xdotool type --delay 5 " + second.Name + "; at 798 55;")));
+                Assert.Equal("1", second.Scalar("SELECT GROUP_CONCAT(v) FROM t"));
+            }
+            Directory.Delete(dir, true);
+        }
     }
 }
