@@ -24,10 +24,10 @@ at 798 55; at 943 162
 wait $pid
 ";
 
-        static int RunForm(string csv_, string database_)
+        static int RunForm(string csv_, string database_, string driver_ = Driver)
         {
             string script = Path.Combine(Path.GetDirectoryName(csv_), "drive.sh");
-            File.WriteAllText(script, Driver);
+            File.WriteAllText(script, driver_);
             var psi = new ProcessStartInfo("xvfb-run", "-a bash \"" + script + "\" \"" + csv_ + "\" " + database_) { UseShellExecute = false };
             psi.EnvironmentVariables["BIN"] = TestUtil.Bin;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -88,6 +88,48 @@ wait $pid
             }
             string logs = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "logs");
             Assert.Contains(Directory.GetFiles(logs, "FkErrorLog-*.txt"), f => File.ReadAllText(f).Contains(csv + " does not exist"));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void AShortRowIsLoggedAsAnError()
+        {
+            string dir = TestUtil.NewTempDir();
+            string name;
+            using (var tdb = new TestDb("t028mig"))
+            using (new SettingsFile("TorsaLor", "xLab", "xLab.xml", SettingsFile.DbXml("xLab", "xLab")))
+            {
+                name = tdb.Name;
+                tdb.Exec("CREATE TABLE t (v int)");
+                string csv = Path.Combine(dir, "update.csv");
+                File.WriteAllLines(csv, new[] { "Command,sql", "UPDATE,UPDATE " + name + ".t SET v = 1", "UPDATE,x" });
+                // Return answers the "Failed to import" box.
+                Assert.Equal(0, RunForm(csv, name, Driver.Replace("at 798 55;", "at 798 55; sleep 3; xdotool key Return;")));
+            }
+            string logs = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "logs");
+            string log = Directory.GetFiles(logs, "FKLog-*.txt").Select(File.ReadAllText).Single(l => l.Contains(name + ".t Updated"));
+            Assert.Contains("There were errors updating", log);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void ProcessAfterAMissingCsvRunsOnTheDatabaseTypedThen()
+        {
+            string dir = TestUtil.NewTempDir();
+            using (var first = new TestDb("t028mig"))
+            using (var second = new TestDb("t028mig"))
+            using (new SettingsFile("TorsaLor", "xLab", "xLab.xml", SettingsFile.DbXml("xLab", "xLab")))
+            {
+                first.Exec("CREATE TABLE t (v int)");
+                second.Exec("CREATE TABLE t (v int)");
+                string csv = Path.Combine(dir, "update.csv");
+                File.WriteAllLines(csv, new[] { "Command,sql", "INSERT,\"INSERT INTO t (v) VALUES (1)\"" });
+                // Process on update.csvx, which does not exist, with the first database; then on
+                // update.csv with the second.
+                Assert.Equal(0, RunForm(csv + "x", first.Name, Driver.Replace("at 798 55;", "at 798 55; at 407 56; xdotool key End BackSpace;" +
+                    " at 270 82; xdotool key End $(printf 'BackSpace %.0s' $(seq 20)); xdotool type --delay 5 " + second.Name + "; at 798 55;")));
+                Assert.Equal("1", second.Scalar("SELECT GROUP_CONCAT(v) FROM t"));
+            }
             Directory.Delete(dir, true);
         }
     }
