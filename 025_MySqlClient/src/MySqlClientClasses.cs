@@ -44,6 +44,8 @@ namespace MySqlClient
 
             string m_lastError;  
 
+            const int ResponseWaitMs = 60000;
+
             public bool Disconnected { get { return m_events[(int)eEvent.Disconnect].WaitOne(0); } }
 
             TimeWatcher m_watcher = new TimeWatcher("Pooled Socket");
@@ -121,7 +123,10 @@ namespace MySqlClient
 
                 WaitHandle[] waitEvents = m_events;
 
-                evnt = (eEvent)WaitHandle.WaitAny(waitEvents);
+                evnt = (eEvent)WaitHandle.WaitAny(waitEvents, ResponseWaitMs);
+
+                if ((int)evnt == WaitHandle.WaitTimeout)
+                    throw new Exception("No response from the query server within " + ResponseWaitMs / 1000 + " seconds");
 
                 switch (evnt)
                 {

@@ -58,6 +58,7 @@ namespace peldaBex
             ClientSocket           m_sock;
             TimeWatcher            m_watcher       = new TimeWatcher( "Pooled Socket" );
             string                 m_lastError;
+            const int              ResponseWaitMs  = 60000;
 
             /// <summary>
             /// WaitOne(0) on an AutoResetEvent consumes the signal, so a true result is seen only
@@ -108,7 +109,11 @@ namespace peldaBex
                 m_sock.AsyncWrite( Guid.NewGuid(),
                     xwm_.Serialize() );
 
-                eEvent res = (eEvent)WaitHandle.WaitAny( m_events );
+                eEvent res = (eEvent)WaitHandle.WaitAny( m_events, ResponseWaitMs );
+                if ( (int)res == WaitHandle.WaitTimeout )
+                {
+                    throw new Exception( "No response from the query server within " + ResponseWaitMs / 1000 + " seconds" );
+                }
                 if ( res == eEvent.Error || res == eEvent.Timeout || res == eEvent.Disconnect )
                 {
                     throw new Exception( m_lastError );
@@ -168,7 +173,7 @@ namespace peldaBex
                 xwmQueryServerResponse xw = xWireMessageBase.Deserialize( m_ps ) as xwmQueryServerResponse;
                 m_watcher.ElapsedTime( "Packet Deserialized" );
                 // Messages of other types are dropped without signalling, so the sender keeps
-                // waiting.
+                // waiting until ResponseWaitMs runs out.
                 if ( xw == null )
                 {
                     return;

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Data;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -104,6 +106,29 @@ namespace QueryPath.Tests
             MethodInfo handleMessage = typeof(QueryClient).GetMethod("handleMessage", BindingFlags.Instance | BindingFlags.NonPublic);
             var ex = Assert.Throws<TargetInvocationException>(() => handleMessage.Invoke(new QueryClient(), new object[] { response }));
             Assert.IsType<SerializationException>(ex.InnerException);
+        }
+
+        [Fact]
+        public void RequestThatIsNeverAnsweredFailsInsteadOfWaitingForever()
+        {
+            // A server that accepts the connection but never answers.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var socket = new PooledSocket().Connect(new xParamDictionary
+                {
+                    { "host_name", "127.0.0.1" }, { "port_number", ((IPEndPoint)listener.LocalEndpoint).Port.ToString() },
+                    { "connect_try_count", "1" }, { "connect_try_wait", "1000" }, { "connect_timeout", "1000" }, { "dns_timeout", "1000" }
+                });
+                Task send = Task.Run(() => socket.SendRequest(new xwmQueryServerRequest { QueryType = kvQueryType.ScalarInt, QueryString = "SELECT 5" }));
+                var ex = Assert.Throws<AggregateException>(() => send.Wait(90000));
+                Assert.Contains("No response", ex.InnerException.Message);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         /// <summary>
