@@ -223,6 +223,7 @@ namespace peldaBex
             catch (System.Exception e)
             {
                 logger.logEvnt(xLogger.ErrorType.Database, "ContainerHelper", e.Message.ToString());
+                result = false;
             }
             finally
             {

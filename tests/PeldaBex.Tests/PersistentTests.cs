@@ -115,6 +115,23 @@ namespace PeldaBex.Tests
             Assert.True(grown.Count == 0, string.Join("; ", grown));
         }
 
+        [Fact]
+        public void ContainerWriteWithoutADatabaseFails()
+        {
+            string connstr = readXML.Instance.connstr;
+            readXML.Instance.connstr = "server=" + TestDb.Host + ";port=" + TestUtil.FreePort() + ";user=" + TestDb.User + ";password=" + TestDb.Password;
+            try
+            {
+                var container = new CONTAINERS { status = eStatus.New };
+                container.cs_code.Set("RT");
+                Assert.False(new ContainerHelper().writeContainer(container));
+            }
+            finally
+            {
+                readXML.Instance.connstr = connstr;
+            }
+        }
+
         private static void ReadAgain(List<string> grown_, Type model_, Action read_)
         {
             int before = ((ICollection)model_.GetField("Persistent").GetValue(null)).Count;
