@@ -150,7 +150,7 @@ lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + "'";
 		{
 			return Persistent.Find(o => o.xoe_tscode == test_) != null;
 		}
-		public static void InsertOrUpdate(List<OETestDto> lDto_)
+		public static bool InsertOrUpdate(List<OETestDto> lDto_)
 		{
 			try
 			{
@@ -191,11 +191,13 @@ lastModified >= '" + DbLastModified.ToMySqlDateTimeString() + "'";
 								break;
 						}
 					}
+					return true;
 				}
 			}
 			catch (Exception ex)
 			{
 				QSEnv.xLog.logEvnt(xLogger.ErrorType.Database, "FacilityModel-Persistent", ex.Message);
+				return false;
 			}
 		}
 

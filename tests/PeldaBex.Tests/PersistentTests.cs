@@ -116,6 +116,18 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void OrderEntryBatchStoppedByAFailedInsertReportsIt()
+        {
+            var batch = new List<OETestDto>
+            {
+                new OETestDto { xoe_tscode = "A CODE LONGER THAN THE COLUMN", xoe_facility = 1, Status = eStatus.New },
+                new OETestDto { xoe_tscode = "NA", xoe_facility = 1, Status = eStatus.New }
+            };
+            Assert.False(OETestModel.InsertOrUpdate(batch));
+            Assert.Equal(eStatus.New, batch[1].Status);
+        }
+
+        [Fact]
         public void ContainerWriteWithoutADatabaseFails()
         {
             string connstr = readXML.Instance.connstr;
