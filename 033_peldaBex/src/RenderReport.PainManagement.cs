@@ -656,7 +656,7 @@ namespace peldaBex
                 {
                     dr["Comment"] = string.Empty;
                 }
-                dr["HeaderText"] = paramNotConsistent.ParamString("notconsistent_text", "POSITIVE CONSISTENT - RESULTS CORRELATE WITH REPORTED CLINICAL HISTORY");
+                dr["HeaderText"] = paramNotConsistent.ParamString("notconsistent_text", "POSITIVE INCONSISTENT - RESULTS DO NOT CORRELATE WITH REPORTED CLINICAL HISTORY");
                 dr["HeaderColors"] = paramHeader.ParamString("notconsistent_Colors", "145,217,255|0,0,0");
 
 
@@ -699,7 +699,7 @@ namespace peldaBex
                 dr["DataLink"] = ++count;
                 dr["Rcount"] = 0;
                 dr["Comment"] = string.Empty;
-                dr["HeaderText"] = paramNotConsistent.ParamString("notconsistent_text", "POSITIVE CONSISTENT - RESULTS CORRELATE WITH REPORTED CLINICAL HISTORY");
+                dr["HeaderText"] = paramNotConsistent.ParamString("notconsistent_text", "POSITIVE INCONSISTENT - RESULTS DO NOT CORRELATE WITH REPORTED CLINICAL HISTORY");
                 dr["HeaderColors"] = paramHeader.ParamString("notconsistent_Colors", "145,217,255|0,0,0");
                 rpt.Tables["NotConsistent"].Rows.Add(dr);
                 DataRow drRes = rpt.Tables["InConsistentResults"].NewRow();

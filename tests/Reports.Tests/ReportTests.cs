@@ -125,6 +125,30 @@ namespace Reports.Tests
         }
 
         [Fact]
+        public void ReportJobHeadsTheInconsistentSectionOfThePainSummaryAsInconsistent()
+        {
+            // The pain management summary, with no section headings set in paramsys.
+            string summary = "pm_summary_" + Guid.NewGuid().ToString("N") + ".rpt";
+            string summaryPath = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache", summary);
+            File.WriteAllText(summaryPath, "subreport S-CresultsInConsistent.rpt\n");
+            try
+            {
+                m_db.Exec("INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('Pain_Management', 'Pain_Management', 'True', NULL), ('report_type', 'pm_summary', 'True', '" + summary + "'), ('report_order', 'pm_summary', '2', NULL);");
+                string pdf = Path.Combine(TestUtil.NewTempDir(), "A100.pdf");
+
+                RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", pdf, m_db.Connection });
+
+                Assert.True(r.ExitCode == 0, r.ToString());
+                // The NotConsistent row follows the InConsistentResults row, whose last column is DetectionWindow.
+                Assert.Matches(@"DetectionWindow DataLink \d+ Rcount 0 Medication None .*?HeaderText POSITIVE INCONSISTENT - ", PdfText(File.ReadAllBytes(pdf)));
+            }
+            finally
+            {
+                File.Delete(summaryPath);
+            }
+        }
+
+        [Fact]
         public void NoReportWhileTheResultIsNotVerified()
         {
             m_db.Exec("UPDATE results SET r_status = 'P'");
