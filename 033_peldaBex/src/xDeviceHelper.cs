@@ -1780,7 +1780,8 @@ WHERE idx = @IDX
                 dbSQL.NonQuery(queryString);
                 queryString = string.Format("Delete From faxes where fax_id={0}", fp.fax_id.Get());
                 dbSQL.NonQuery(queryString);
-                queryString = "Delete From faxque";
+                queryString = "Delete From faxque Where fax_destdevice=@DestDev";
+                dbSQL.command.Parameters.AddWithValue("@DestDev", fp.device.dev_guid.Get());
                 dbSQL.NonQuery(queryString);
                 queryString = string.Format("Delete From devices Where dev_id={0}", fp.device.dev_id.Get());
                 dbSQL.NonQuery(queryString);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Enterprise.Tests;
+using peldaBex;
 using QueryPath.Tests;
 using Xunit;
 
@@ -76,6 +77,23 @@ namespace Reports.Tests
 
             Assert.True(r.ExitCode == 2, r.ToString());
             Assert.Matches(@"(?m)^fax \d+ Failed to '': \d+ bytes PDF No Validated Fax Numbers for sample$", r.Output);
+        }
+
+        [Fact]
+        public void DeletingAFaxPrinterKeepsTheQueuedFaxesOfAnotherFax()
+        {
+            // A second fax device; each fax has a fax waiting in the queue.
+            m_fx.Db.Exec(
+                "INSERT INTO devices (dev_id, dev_guid, dev_name, dev_type, dev_location) VALUES (10, '{aaaaaaaa-0000-4000-8000-00000000000a}', 'SpareFax', 4, 1); INSERT INTO faxes (fax_devid, fax_auto, fax_flags, fax_dt) VALUES (10, 1, 0, NOW());" +
+                "INSERT INTO faxque (fax_status, fax_dt, fax_phone, fax_sid, fax_destdevice) VALUES ('new', NOW(), '555-0808', 0, '{88888888-0000-4000-8000-000000000008}'), ('new', NOW(), '555-1010', 0, '{aaaaaaaa-0000-4000-8000-00000000000a}');");
+            readXML.Instance.connstr = m_fx.Db.Connection;
+            xDeviceHelper dh = new xDeviceHelper();
+
+            dh.deleteFaxPrinter(dh.readFaxPrinterAll().Find(f => f.fax_devid.Get() == 10));
+
+            Assert.Null(m_fx.Db.Scalar("SELECT dev_id FROM devices WHERE dev_id = 10"));
+            Assert.Equal("555-0808", m_fx.Db.Scalar("SELECT GROUP_CONCAT(fax_phone) FROM faxque WHERE fax_sid = 0"));
+            m_fx.Db.Exec("DELETE FROM faxque WHERE fax_sid = 0");
         }
 
         [Fact]
