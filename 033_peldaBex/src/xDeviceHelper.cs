@@ -1915,12 +1915,12 @@ WHERE idx = @IDX
                     }
                     break;
                 case kvDeviceType.Fax:
-                    query = String.Format("{0} Set xdlf_rpid = @Rpid,", query);
+                    query = String.Format("{0} Set xdlf_fpid = @Rpid,", query);
                     query = String.Format("{0} xdlf_type = @Type,", query);
                     query = String.Format("{0} xdlf_dlid = @ID", query);
                     if (!newflag)
                     {
-                        query = string.Format("{0} Where xdlf_rpid=@Rpid AND xdlf_type = @Type AND xdlf_dlid = @ID", query);
+                        query = string.Format("{0} Where xdlf_fpid=@Rpid AND xdlf_type = @Type AND xdlf_dlid = @ID", query);
                     }
                     break;
             }
@@ -1961,7 +1961,7 @@ WHERE idx = @IDX
                     }
                     else
                     {
-                        dbString = "Delete From xfptodocloc Where xdlf_rpid=@Rpid AND xdlf_type = @Type AND xdlf_dlid = @ID ";
+                        dbString = "Delete From xfptodocloc Where xdlf_fpid=@Rpid AND xdlf_type = @Type AND xdlf_dlid = @ID ";
                     }
                     clearParameters(dbSQL);
                     dbSQL.command.Parameters.AddWithValue("@Rpid", thisLoc.xdl_rpid.Get());
@@ -2005,7 +2005,7 @@ WHERE idx = @IDX
                     }
                     else
                     {
-                        dbString = "Delete From xfptodocloc Where xdlf_rpid=@Rpid AND xdlf_type = @Type AND xdlf_dlid = @ID ";
+                        dbString = "Delete From xfptodocloc Where xdlf_fpid=@Rpid AND xdlf_type = @Type AND xdlf_dlid = @ID ";
                     }
                     clearParameters(dbSQL);
                     dbSQL.command.Parameters.AddWithValue("@Rpid", thisDoc.xdl_rpid.Get());
