@@ -270,30 +270,30 @@ public static class SampleFix
                     $"And o_status != 'D' GROUP BY o_id";
         orderList = ph.genericDtQuery(query);
 
-        // With no live orders, both counts are 0, so the sample becomes V.
-        if (orderList.Select("o_status = 'V'").Length == orderList.Rows.Count)
+        // With no live orders the sample is not V; it falls through to D below.
+        if (orderList.Rows.Count > 0 && orderList.Select("o_status = 'V'").Length == orderList.Rows.Count)
         {
-            query = $"Update Samples Set s_status = 'V' where s_id ={sample.s_id.Get()}";
+            query = $"Update samples Set s_status = 'V' where s_id ={sample.s_id.Get()}";
             ph.genericNonQuery(query);
         }
         else if (orderList.Select("o_status = 'S'").Length != 0)
         {
-            query = $"Update Samples Set s_status = 'S' where s_id ={sample.s_id.Get()}";
+            query = $"Update samples Set s_status = 'S' where s_id ={sample.s_id.Get()}";
             ph.genericNonQuery(query);
         }
         else if (orderList.Select("o_status = 'C'").Length != 0 && orderList.Select("o_status = 'V'").Length == 0)
         {
-            query = $"Update Samples Set s_status = 'C' where s_id ={sample.s_id.Get()}";
+            query = $"Update samples Set s_status = 'C' where s_id ={sample.s_id.Get()}";
             ph.genericNonQuery(query);
         }
         else if (orderList.Select("o_status = 'O'").Length != 0 && orderList.Select("o_status = 'V'").Length == 0)
         {
-            query = $"Update Samples Set s_status = 'O' where s_id ={sample.s_id.Get()}";
+            query = $"Update samples Set s_status = 'O' where s_id ={sample.s_id.Get()}";
             ph.genericNonQuery(query);
         }
         else if (orderList.Select("o_status = 'O'").Length == 0 && orderList.Select("o_status = 'C'").Length == 0 && orderList.Select("o_status = 'V'").Length == 0)
         {
-            query = $"Update Samples Set s_status = 'D' where s_id ={sample.s_id.Get()}";
+            query = $"Update samples Set s_status = 'D' where s_id ={sample.s_id.Get()}";
             ph.genericNonQuery(query);
         }
 

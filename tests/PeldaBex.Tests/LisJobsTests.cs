@@ -1,6 +1,7 @@
 using System;
 using Enterprise.Tests;
 using LisTools.Tests;
+using peldaBex;
 using Xunit;
 
 namespace PeldaBex.Tests
@@ -84,6 +85,23 @@ namespace PeldaBex.Tests
 
             Assert.True(r.ExitCode == 0, r.ToString());
             Assert.Contains("calculation 2 needs 1: result '300' error ''", r.Output);
+        }
+
+        [Fact]
+        public void FixSampleMarksASampleWithoutALiveOrderD()
+        {
+            // The order's only result was deleted, so the order and then the sample have nothing
+            // live left.
+            m_db.Exec(
+                "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 1);" +
+                "INSERT INTO samples (s_id, s_accno, s_visit, s_dtcollected, s_status) VALUES (7, 'F1', 'V1', NOW(), 'S');" +
+                "INSERT INTO orders (o_id, o_sid, o_vid, o_testid, o_status) VALUES (10, 7, 'V1', 1, 'S');" +
+                "INSERT INTO results (r_sid, r_rsid, r_type, r_raw, r_status, r_dtresultin) VALUES (7, 1, 1, '', 'D', NOW());");
+            readXML.Instance.readDBxml("TorsaLor", "xLab", "xLab.xml");
+
+            SampleFix.FixSample(7);
+
+            Assert.Equal("D D", m_db.Scalar("SELECT CONCAT(s_status, ' ', o_status) FROM samples JOIN orders ON o_sid = s_id WHERE s_id = 7"));
         }
 
         public void Dispose()
