@@ -163,9 +163,9 @@ namespace peldaBex
                                     where s.Field<int?>("o_id") != null && s.Field<int?>("s_id") == sample.sid
                                     select s;
 
-                    // Order rows are deduplicated on r_id rather than o_id, which collapses orders
-                    // sharing a result id and keeps one row per result.
-                    var verOrders = orderData.Distinct(new DataRowComparer("r_id"));
+                    // One row per order, result and out-list entry, so every order keeps its own
+                    // results and out-list when two orders share a result.
+                    var verOrders = orderData.Distinct(new DataRowComparer(new[] { "o_id", "r_id", "oo_idx" }));
                     if (verOrders.Any())
                     {
                         dtOrders = verOrders.CopyToDataTable();

@@ -268,5 +268,41 @@ namespace PeldaBex.Tests
             Assert.False(LockingModel.IsLocked("A1", LockType.LSample));
             Assert.True(LockingModel.LockAndReadSample("A1", new UserDto { UID = 8 }, out patient, out sample, out held));
         }
+
+        /// <summary>
+        /// A test of one result, in the default print order, taken into the caches.
+        /// </summary>
+        private void AddTest(int tsid_, string code_, int rsid_)
+        {
+            m_fx.Db.Exec($"INSERT INTO teststatic (ts_id,ts_code,ts_name,ts_type,ts_primarycontainer,ts_lastmodified) VALUES ({tsid_},'{code_}','{code_}',1,1,NOW());"
+                + $"INSERT INTO xtsrs (x_ts,x_rs) VALUES ({tsid_},{rsid_});"
+                + $"INSERT INTO xtspo (x_pid,x_pts,x_ptsorder) VALUES (1,{tsid_},{tsid_});"
+                + $"INSERT INTO xrspr (x_poid,x_tspid,x_rs,x_rsord) VALUES (1,{tsid_},{rsid_},1);");
+            TestModel.ReadPersistent();
+            PrintOrderModel.ReadPersistent();
+        }
+
+        /// <summary>
+        /// Stores patient M&lt;sid_&gt; with visit V&lt;sid_&gt;, sample sid_ (status C) and rows_, and
+        /// reads the patient back as the sample screens do.
+        /// </summary>
+        private PatientDto ReadPatient(int sid_, string rows_)
+        {
+            m_fx.Db.Exec($"INSERT INTO patient (pt_mrn,pt_lname,pt_fname,pt_facility) VALUES ('M{sid_}','Doe','Jo',1);"
+                + $"INSERT INTO visit (v_id,v_ptmrn) VALUES ('V{sid_}','M{sid_}');"
+                + $"INSERT INTO samples (s_id,s_accno,s_visit,s_status) VALUES ({sid_},'A{sid_}','V{sid_}','C');" + rows_);
+            SysParamsModel.BuildFacilityPersistent(1);
+            return PatientModel.Read("M" + sid_, ePatientRead.Mrn);
+        }
+
+        [Fact]
+        public void TwoOrdersSharingAResultAreBothRead()
+        {
+            AddTest(8, "GLF", 1);
+            SampleDto sample = ReadPatient(71, "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES (72,71,'V71',1,'C'),(73,71,'V71',8,'C');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_raw) VALUES (74,71,1,1,'95'),(75,71,3,3,'190');").Visits[0].Samples[0];
+
+            Assert.Equal(new[] { "GLF", "GLU" }, sample.orders.Select(o => o.TestCode).OrderBy(c => c));
+        }
     }
 }
