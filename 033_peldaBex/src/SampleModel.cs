@@ -121,8 +121,7 @@ namespace peldaBex
                 // IV. Soutlist logic
                 if (flags.HasFlag(eModelFlags.SoList))
                 {
-                    // The output list uses every row in dtSamples, not just this sample's rows.
-                    var soData = dtSamples.AsEnumerable().Where(s => s.Field<int?>("so_idx") != null).Distinct(new DataRowComparer("so_idx"));
+                    var soData = dtSamples.AsEnumerable().Where(s => s.Field<int?>("so_idx") != null && s.Field<int?>("s_id") == sample.sid).Distinct(new DataRowComparer("so_idx"));
                     if (soData.Any())
                         l.soutList.AddRange(SoutListModel.FromDt(soData.CopyToDataTable()));
                 }
@@ -130,10 +129,8 @@ namespace peldaBex
                 // V. Logic for processing results
                 if (flags.HasFlag(eModelFlags.Results))
                 {
-                    // Results are not filtered by sample id, so with several samples in the table
-                    // each sample receives every sample's results.
                     var resData = from s in dtSamples.AsEnumerable()
-                                  where s.Field<int?>("r_id") != null
+                                  where s.Field<int?>("r_id") != null && s.Field<int?>("s_id") == sample.sid
                                   select s;
 
                     DataTable dtResults = new DataTable();

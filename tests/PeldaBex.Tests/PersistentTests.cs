@@ -304,5 +304,17 @@ namespace PeldaBex.Tests
 
             Assert.Equal(new[] { "GLF", "GLU" }, sample.orders.Select(o => o.TestCode).OrderBy(c => c));
         }
+
+        [Fact]
+        public void EachSampleOfAVisitIsReadWithItsOwnResultsAndOutputs()
+        {
+            PatientDto patient = ReadPatient(121, "INSERT INTO samples (s_id,s_accno,s_visit,s_status) VALUES (122,'A122','V121','C');"
+                + "INSERT INTO soutlist (so_sid,so_devid,so_outtype,so_rpttype) VALUES (121,1,0,0),(122,1,0,0);"
+                + "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES (123,121,'V121',1,'C'),(124,122,'V121',1,'C');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_raw) VALUES (125,121,1,1,'95'),(126,121,3,3,'190'),(127,122,1,1,'80'),(128,122,3,3,'160');");
+
+            Assert.Equal(new[] { "1: 190 95", "1: 160 80" }, patient.Visits[0].Samples.Select(
+                s => s.soutList.Count + ": " + string.Join(" ", s.resultList.Select(r => r.r_raw).OrderBy(r => r))));
+        }
     }
 }
