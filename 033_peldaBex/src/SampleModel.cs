@@ -266,9 +266,8 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// Returns the most recent other sample for the patient that has verified results. Results
-        /// come from the whole result set, which may span several samples. An empty SampleDto means
-        /// there are none.
+        /// Returns the most recent other sample for the patient that has verified results, with
+        /// those results. An empty SampleDto means there are none.
         /// </summary>
         public static SampleDto PreviousResults(string mrn_, string excludeSample_)
         {
@@ -305,9 +304,8 @@ namespace peldaBex
                     SampleDto s = m.Init(ds.Rows[0]);
 
 
-                    // Results are built from the deduplicated table, so only the first result row
-                    // of each sample is kept.
-                    s.resultList.AddRange(DResultsModel.InitializeNoTest(ds));
+                    // Results are built from every result row of that sample.
+                    s.resultList.AddRange(DResultsModel.InitializeNoTest(dt.AsEnumerable().Where(r => r.Field<int?>("s_id") == s.s_id).CopyToDataTable()));
                 
                     return s;  
                 }

@@ -316,5 +316,16 @@ namespace PeldaBex.Tests
             Assert.Equal(new[] { "1: 190 95", "1: 160 80" }, patient.Visits[0].Samples.Select(
                 s => s.soutList.Count + ": " + string.Join(" ", s.resultList.Select(r => r.r_raw).OrderBy(r => r))));
         }
+
+        [Fact]
+        public void PreviousResultsAreAllTheResultsOfTheNewestOtherSample()
+        {
+            ReadPatient(131, "INSERT INTO samples (s_id,s_accno,s_visit,s_status,s_dtordered) VALUES (132,'A132','V131','V','2024-01-02'),(133,'A133','V131','V','2024-01-01');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_raw,r_status) VALUES (134,132,1,1,'95','V'),(135,132,3,3,'190','V'),(136,133,1,1,'80','V');");
+
+            SampleDto previous = SampleModel.PreviousResults("M131", "A131");
+
+            Assert.Equal("A132: 190 95", previous.s_accno + ": " + string.Join(" ", previous.resultList.Select(r => r.r_raw).OrderBy(r => r)));
+        }
     }
 }
