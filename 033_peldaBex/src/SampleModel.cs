@@ -1363,14 +1363,13 @@ namespace peldaBex
                 sampStatus = "O";
                     
                 List<string> cupComposit = new List<string>();
-                // testList is created once per cup, not once per test, so each test's status also
-                // includes result statuses from the tests before it in the same cup.
-                List<string> testList = new List<string>();
 
                 foreach (CtestsDto thisTest in thisCup.ctlist)
                 {
                     // Test composite status
                     sampStatus = "O";
+                    // Each test's status comes from its own results only.
+                    List<string> testList = new List<string>();
 
                     // Result definitions are read from the database once per cup test, so this
                     // loop makes one query per test on every save.

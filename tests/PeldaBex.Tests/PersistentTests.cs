@@ -327,5 +327,25 @@ namespace PeldaBex.Tests
 
             Assert.Equal("A132: 190 95", previous.s_accno + ": " + string.Join(" ", previous.resultList.Select(r => r.r_raw).OrderBy(r => r)));
         }
+
+        [Fact]
+        public void SaveGivesEachTestOfACupTheStatusOfItsOwnResults()
+        {
+            AddTest(9, "CLR", 2);
+            SampleDto sample = ReadPatient(81, "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES (82,81,'V81',1,'C'),(83,81,'V81',9,'C');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_status) VALUES (84,81,1,1,'V'),(85,81,3,3,'V'),(86,81,2,2,'C');").Visits[0].Samples[0];
+            // One cup holds the verified glucose and the colour, only collected.
+            var cup = new CupDto { cup_idx = 87, cup_sid = 81, cup_wid = 1, cup_status = "C", Status = eStatus.Existing };
+            cup.ctlist.Add(new CtestsDto { ct_tsid = 1, ct_oid = 82, ct_wid = 1 });
+            cup.ctlist.Add(new CtestsDto { ct_tsid = 9, ct_oid = 83, ct_wid = 1 });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 1, cr_rid = 84, cr_ctest = 1, cr_wid = 1, cr_rstatus = "V" });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 3, cr_rid = 85, cr_ctest = 1, cr_wid = 1, cr_rstatus = "V" });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 2, cr_rid = 86, cr_ctest = 9, cr_wid = 1, cr_rstatus = "C" });
+            sample.cuplist.Add(cup);
+
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("V C", m_fx.Db.Scalar("SELECT GROUP_CONCAT(o_status ORDER BY o_id SEPARATOR ' ') FROM orders WHERE o_sid = 81"));
+        }
     }
 }
