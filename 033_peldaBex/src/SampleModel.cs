@@ -1555,9 +1555,8 @@ namespace peldaBex
             return true;
         }
         /// <summary>
-        /// resComposit and sampleComposit are never reset inside the loops, so flags carry over
-        /// from earlier tests and earlier cups into later ones. CupCompositStatus resets both per
-        /// cup.
+        /// Both running values restart at "N" for every cup, so each cup's res_composit reflects
+        /// only its own results.
         /// </summary>
         private static void propagateResultFlags(SampleDto thisSample)
         {
@@ -1566,6 +1565,9 @@ namespace peldaBex
 
             foreach (CupDto thisCup in thisSample.cuplist)
             {
+                sampleComposit = "N";
+                resComposit = "N";
+
                 foreach (CtestsDto thisTest in thisCup.ctlist)
                 {
                     // Only cup results tied to this test and to the cup's own workstation count
@@ -1592,8 +1594,8 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// Same per-cup flag roll-up as propagateResultFlags, but both running values restart at
-        /// "N" for every cup, so each cup's res_composit reflects only its own results.
+        /// Same per-cup flag roll-up as propagateResultFlags: both running values restart at "N"
+        /// for every cup, so each cup's res_composit reflects only its own results.
         /// </summary>
         public static void CupCompositStatus(List<CupDto> cupList)
         {

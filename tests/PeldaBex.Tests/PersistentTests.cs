@@ -347,5 +347,24 @@ namespace PeldaBex.Tests
 
             Assert.Equal("V C", m_fx.Db.Scalar("SELECT GROUP_CONCAT(o_status ORDER BY o_id SEPARATOR ' ') FROM orders WHERE o_sid = 81"));
         }
+
+        [Fact]
+        public void SaveFlagsEachCupByItsOwnResults()
+        {
+            SampleDto sample = ReadPatient(91, "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES (92,91,'V91',1,'C');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_status) VALUES (93,91,1,1,'R'),(94,91,3,3,'R');").Visits[0].Samples[0];
+            // Glucose on two workstations: high in the first cup, normal in the second.
+            for (int wid = 1; wid <= 2; wid++)
+            {
+                var cup = new CupDto { cup_idx = 94 + wid, cup_sid = 91, cup_wid = wid, cup_status = "C", Status = eStatus.Existing };
+                cup.ctlist.Add(new CtestsDto { ct_tsid = 1, ct_oid = 92, ct_wid = wid });
+                cup.crlist.Add(new CresultsDto { cr_rsid = 1, cr_rid = 93, cr_ctest = 1, cr_wid = wid, cr_rstatus = "R", cr_resflag = wid == 1 ? "H" : "" });
+                sample.cuplist.Add(cup);
+            }
+
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("A N", sample.cuplist[0].res_composit + " " + sample.cuplist[1].res_composit);
+        }
     }
 }
