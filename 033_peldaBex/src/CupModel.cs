@@ -520,7 +520,7 @@ ct.*
                     if (!otherCupsContainTest(dtoSample, test.ct_tsid, dto_.cup_idx) || fRemoveAll)
                     {
                         order.o_status = "D";
-                        test.Status = eStatus.Delete;
+                        test.Status = eStatus.Dirty;
                         test.ct_status = "D";
                         if (fPending)
                             order.Status = eStatus.Delete;

@@ -1385,6 +1385,11 @@ namespace peldaBex
                     sampStatus = SampleModel.compositStatus(testList);
 
                     cupComposit.Add(sampStatus);
+                    // A cancelled test keeps its "D", and so does its order.
+                    if (thisTest.ct_status == "D")
+                    {
+                        continue;
+                    }
                     thisTest.ct_status = sampStatus;
 
                     if (thisTest.Status == eStatus.Existing)

@@ -366,5 +366,33 @@ namespace PeldaBex.Tests
 
             Assert.Equal("A N", sample.cuplist[0].res_composit + " " + sample.cuplist[1].res_composit);
         }
+
+        /// <summary>
+        /// Sample sid_ with its glucose order (sid_ + 1), the order's results and the stored test
+        /// (sid_ + 4) of cup sid_ + 5, the cup as the sample screens hold it.
+        /// </summary>
+        private PatientDto ReadPatientWithCup(int sid_)
+        {
+            PatientDto patient = ReadPatient(sid_, $"INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES ({sid_ + 1},{sid_},'V{sid_}',1,'C');"
+                + $"INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_status) VALUES ({sid_ + 2},{sid_},1,1,'C'),({sid_ + 3},{sid_},3,3,'C');"
+                + $"INSERT INTO ctests (ct_idx,ct_cup,ct_oid,ct_tsid,ct_wid,ct_status) VALUES ({sid_ + 4},{sid_ + 5},{sid_ + 1},1,1,'C');");
+            var cup = new CupDto { cup_idx = sid_ + 5, cup_sid = sid_, cup_wid = 1, cup_status = "C", Status = eStatus.Existing };
+            cup.ctlist.Add(new CtestsDto { ct_idx = sid_ + 4, ct_tsid = 1, ct_oid = sid_ + 1, ct_wid = 1, ct_status = "C", Status = eStatus.Existing });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 1, cr_rid = sid_ + 2, cr_ctest = 1, cr_wid = 1, cr_rstatus = "C", Status = eStatus.Existing });
+            patient.Visits[0].Samples[0].cuplist.Add(cup);
+            return patient;
+        }
+
+        [Fact]
+        public void DeletedCupsTestAndOrderAreSavedCancelled()
+        {
+            PatientDto patient = ReadPatientWithCup(101);
+            SampleDto sample = patient.Visits[0].Samples[0];
+
+            CupModel.DeleteCup(sample.cuplist[0], patient);
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("D D", m_fx.Db.Scalar("SELECT CONCAT(ct_status, ' ', o_status) FROM ctests JOIN orders ON o_id = ct_oid WHERE ct_idx = 105"));
+        }
     }
 }
