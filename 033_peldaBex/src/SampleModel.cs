@@ -1025,7 +1025,8 @@ namespace peldaBex
                     }
                     else
                     {
-                        t.Status = eStatus.Delete;
+                        t.Status = eStatus.Dirty;
+                        t.ct_status = "D";
                     }
 
                     // Remove cup results associated with the test

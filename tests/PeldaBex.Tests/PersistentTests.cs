@@ -394,5 +394,16 @@ namespace PeldaBex.Tests
 
             Assert.Equal("D D", m_fx.Db.Scalar("SELECT CONCAT(ct_status, ' ', o_status) FROM ctests JOIN orders ON o_id = ct_oid WHERE ct_idx = 105"));
         }
+
+        [Fact]
+        public void RemovedOrderAndItsCupTestAreSavedCancelled()
+        {
+            SampleDto sample = ReadPatientWithCup(111).Visits[0].Samples[0];
+
+            SampleModel.RemoveOrderFromSample(sample, 1);
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("D D", m_fx.Db.Scalar("SELECT CONCAT(ct_status, ' ', o_status) FROM ctests JOIN orders ON o_id = ct_oid WHERE ct_idx = 115"));
+        }
     }
 }
