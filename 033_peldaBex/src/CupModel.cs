@@ -835,8 +835,13 @@ ct.*
                         //
                         case eStatus.Delete:
                             {
-                                // A deleted cup ends the method with the delete's result.
-                                return dbSQL.Delete(string.Format("Delete From cups Where cup_idx={0}", dto.cup_idx));
+                                // A failed delete ends the save with false; otherwise the cups
+                                // after it are saved too.
+                                if (!dbSQL.Delete(string.Format("Delete From cups Where cup_idx={0}", dto.cup_idx)))
+                                {
+                                    return false;
+                                }
+                                break;
                             }
                     }
                 }

@@ -405,5 +405,22 @@ namespace PeldaBex.Tests
 
             Assert.Equal("D D", m_fx.Db.Scalar("SELECT CONCAT(ct_status, ' ', o_status) FROM ctests JOIN orders ON o_id = ct_oid WHERE ct_idx = 115"));
         }
+
+        [Fact]
+        public void NewCupAfterAVerifiedOneIsSavedLinkedToItsResult()
+        {
+            SampleDto sample = ReadPatientWithCup(141).Visits[0].Samples[0];
+            // The stored cup is verified, and a new cup takes the same test on another workstation.
+            sample.cuplist[0].crlist[0].cr_rstatus = "V";
+            var cup = new CupDto { cup_wid = 2, cup_status = "C", cup_referenceby = (int)WorkstationRefBy.Accession };
+            cup.ctlist.Add(new CtestsDto { ct_tsid = 1, ct_wid = 2 });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 3, cr_ctest = 1, cr_wid = 2, cr_rstatus = "C" });
+            sample.cuplist.Add(cup);
+            sample.Status = eStatus.Dirty;
+
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("A141 144", m_fx.Db.Scalar("SELECT CONCAT(cup_id, ' ', cr_rid) FROM cups JOIN cresults ON cr_cup = cup_idx WHERE cup_sid = 141"));
+        }
     }
 }
