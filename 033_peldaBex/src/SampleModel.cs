@@ -121,8 +121,7 @@ namespace peldaBex
                 // IV. Soutlist logic
                 if (flags.HasFlag(eModelFlags.SoList))
                 {
-                    // The output list uses every row in dtSamples, not just this sample's rows.
-                    var soData = dtSamples.AsEnumerable().Where(s => s.Field<int?>("so_idx") != null).Distinct(new DataRowComparer("so_idx"));
+                    var soData = dtSamples.AsEnumerable().Where(s => s.Field<int?>("so_idx") != null && s.Field<int?>("s_id") == sample.sid).Distinct(new DataRowComparer("so_idx"));
                     if (soData.Any())
                         l.soutList.AddRange(SoutListModel.FromDt(soData.CopyToDataTable()));
                 }
@@ -130,10 +129,8 @@ namespace peldaBex
                 // V. Logic for processing results
                 if (flags.HasFlag(eModelFlags.Results))
                 {
-                    // Results are not filtered by sample id, so with several samples in the table
-                    // each sample receives every sample's results.
                     var resData = from s in dtSamples.AsEnumerable()
-                                  where s.Field<int?>("r_id") != null
+                                  where s.Field<int?>("r_id") != null && s.Field<int?>("s_id") == sample.sid
                                   select s;
 
                     DataTable dtResults = new DataTable();
@@ -163,9 +160,9 @@ namespace peldaBex
                                     where s.Field<int?>("o_id") != null && s.Field<int?>("s_id") == sample.sid
                                     select s;
 
-                    // Order rows are deduplicated on r_id rather than o_id, which collapses orders
-                    // sharing a result id and keeps one row per result.
-                    var verOrders = orderData.Distinct(new DataRowComparer("r_id"));
+                    // One row per order, result and out-list entry, so every order keeps its own
+                    // results and out-list when two orders share a result.
+                    var verOrders = orderData.Distinct(new DataRowComparer(new[] { "o_id", "r_id", "oo_idx" }));
                     if (verOrders.Any())
                     {
                         dtOrders = verOrders.CopyToDataTable();
@@ -269,9 +266,8 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// Returns the most recent other sample for the patient that has verified results. Results
-        /// come from the whole result set, which may span several samples. An empty SampleDto means
-        /// there are none.
+        /// Returns the most recent other sample for the patient that has verified results, with
+        /// those results. An empty SampleDto means there are none.
         /// </summary>
         public static SampleDto PreviousResults(string mrn_, string excludeSample_)
         {
@@ -308,9 +304,8 @@ namespace peldaBex
                     SampleDto s = m.Init(ds.Rows[0]);
 
 
-                    // Results are built from the deduplicated table, so only the first result row
-                    // of each sample is kept.
-                    s.resultList.AddRange(DResultsModel.InitializeNoTest(ds));
+                    // Results are built from every result row of that sample.
+                    s.resultList.AddRange(DResultsModel.InitializeNoTest(dt.AsEnumerable().Where(r => r.Field<int?>("s_id") == s.s_id).CopyToDataTable()));
                 
                     return s;  
                 }
@@ -1030,7 +1025,8 @@ namespace peldaBex
                     }
                     else
                     {
-                        t.Status = eStatus.Delete;
+                        t.Status = eStatus.Dirty;
+                        t.ct_status = "D";
                     }
 
                     // Remove cup results associated with the test
@@ -1368,14 +1364,13 @@ namespace peldaBex
                 sampStatus = "O";
                     
                 List<string> cupComposit = new List<string>();
-                // testList is created once per cup, not once per test, so each test's status also
-                // includes result statuses from the tests before it in the same cup.
-                List<string> testList = new List<string>();
 
                 foreach (CtestsDto thisTest in thisCup.ctlist)
                 {
                     // Test composite status
                     sampStatus = "O";
+                    // Each test's status comes from its own results only.
+                    List<string> testList = new List<string>();
 
                     // Result definitions are read from the database once per cup test, so this
                     // loop makes one query per test on every save.
@@ -1391,6 +1386,11 @@ namespace peldaBex
                     sampStatus = SampleModel.compositStatus(testList);
 
                     cupComposit.Add(sampStatus);
+                    // A cancelled test keeps its "D", and so does its order.
+                    if (thisTest.ct_status == "D")
+                    {
+                        continue;
+                    }
                     thisTest.ct_status = sampStatus;
 
                     if (thisTest.Status == eStatus.Existing)
@@ -1561,9 +1561,8 @@ namespace peldaBex
             return true;
         }
         /// <summary>
-        /// resComposit and sampleComposit are never reset inside the loops, so flags carry over
-        /// from earlier tests and earlier cups into later ones. CupCompositStatus resets both per
-        /// cup.
+        /// Both running values restart at "N" for every cup, so each cup's res_composit reflects
+        /// only its own results.
         /// </summary>
         private static void propagateResultFlags(SampleDto thisSample)
         {
@@ -1572,6 +1571,9 @@ namespace peldaBex
 
             foreach (CupDto thisCup in thisSample.cuplist)
             {
+                sampleComposit = "N";
+                resComposit = "N";
+
                 foreach (CtestsDto thisTest in thisCup.ctlist)
                 {
                     // Only cup results tied to this test and to the cup's own workstation count
@@ -1598,8 +1600,8 @@ namespace peldaBex
         }
 
         /// <summary>
-        /// Same per-cup flag roll-up as propagateResultFlags, but both running values restart at
-        /// "N" for every cup, so each cup's res_composit reflects only its own results.
+        /// Same per-cup flag roll-up as propagateResultFlags: both running values restart at "N"
+        /// for every cup, so each cup's res_composit reflects only its own results.
         /// </summary>
         public static void CupCompositStatus(List<CupDto> cupList)
         {

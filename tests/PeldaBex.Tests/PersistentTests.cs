@@ -297,5 +297,159 @@ namespace PeldaBex.Tests
             Assert.False(LockingModel.IsLocked("A1", LockType.LSample));
             Assert.True(LockingModel.LockAndReadSample("A1", new UserDto { UID = 8 }, out patient, out sample, out held));
         }
+
+        /// <summary>
+        /// A test of one result, in the default print order, taken into the caches.
+        /// </summary>
+        private void AddTest(int tsid_, string code_, int rsid_)
+        {
+            m_fx.Db.Exec($"INSERT INTO teststatic (ts_id,ts_code,ts_name,ts_type,ts_primarycontainer,ts_lastmodified) VALUES ({tsid_},'{code_}','{code_}',1,1,NOW());"
+                + $"INSERT INTO xtsrs (x_ts,x_rs) VALUES ({tsid_},{rsid_});"
+                + $"INSERT INTO xtspo (x_pid,x_pts,x_ptsorder) VALUES (1,{tsid_},{tsid_});"
+                + $"INSERT INTO xrspr (x_poid,x_tspid,x_rs,x_rsord) VALUES (1,{tsid_},{rsid_},1);");
+            TestModel.ReadPersistent();
+            PrintOrderModel.ReadPersistent();
+        }
+
+        /// <summary>
+        /// Stores patient M&lt;sid_&gt; with visit V&lt;sid_&gt;, sample sid_ (status C) and rows_, and
+        /// reads the patient back as the sample screens do.
+        /// </summary>
+        private PatientDto ReadPatient(int sid_, string rows_)
+        {
+            m_fx.Db.Exec($"INSERT INTO patient (pt_mrn,pt_lname,pt_fname,pt_facility) VALUES ('M{sid_}','Doe','Jo',1);"
+                + $"INSERT INTO visit (v_id,v_ptmrn) VALUES ('V{sid_}','M{sid_}');"
+                + $"INSERT INTO samples (s_id,s_accno,s_visit,s_status) VALUES ({sid_},'A{sid_}','V{sid_}','C');" + rows_);
+            SysParamsModel.BuildFacilityPersistent(1);
+            return PatientModel.Read("M" + sid_, ePatientRead.Mrn);
+        }
+
+        [Fact]
+        public void TwoOrdersSharingAResultAreBothRead()
+        {
+            AddTest(8, "GLF", 1);
+            SampleDto sample = ReadPatient(71, "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES (72,71,'V71',1,'C'),(73,71,'V71',8,'C');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_raw) VALUES (74,71,1,1,'95'),(75,71,3,3,'190');").Visits[0].Samples[0];
+
+            Assert.Equal(new[] { "GLF", "GLU" }, sample.orders.Select(o => o.TestCode).OrderBy(c => c));
+        }
+
+        [Fact]
+        public void EachSampleOfAVisitIsReadWithItsOwnResultsAndOutputs()
+        {
+            PatientDto patient = ReadPatient(121, "INSERT INTO samples (s_id,s_accno,s_visit,s_status) VALUES (122,'A122','V121','C');"
+                + "INSERT INTO soutlist (so_sid,so_devid,so_outtype,so_rpttype) VALUES (121,1,0,0),(122,1,0,0);"
+                + "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES (123,121,'V121',1,'C'),(124,122,'V121',1,'C');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_raw) VALUES (125,121,1,1,'95'),(126,121,3,3,'190'),(127,122,1,1,'80'),(128,122,3,3,'160');");
+
+            Assert.Equal(new[] { "1: 190 95", "1: 160 80" }, patient.Visits[0].Samples.Select(
+                s => s.soutList.Count + ": " + string.Join(" ", s.resultList.Select(r => r.r_raw).OrderBy(r => r))));
+        }
+
+        [Fact]
+        public void PreviousResultsAreAllTheResultsOfTheNewestOtherSample()
+        {
+            ReadPatient(131, "INSERT INTO samples (s_id,s_accno,s_visit,s_status,s_dtordered) VALUES (132,'A132','V131','V','2024-01-02'),(133,'A133','V131','V','2024-01-01');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_raw,r_status) VALUES (134,132,1,1,'95','V'),(135,132,3,3,'190','V'),(136,133,1,1,'80','V');");
+
+            SampleDto previous = SampleModel.PreviousResults("M131", "A131");
+
+            Assert.Equal("A132: 190 95", previous.s_accno + ": " + string.Join(" ", previous.resultList.Select(r => r.r_raw).OrderBy(r => r)));
+        }
+
+        [Fact]
+        public void SaveGivesEachTestOfACupTheStatusOfItsOwnResults()
+        {
+            AddTest(9, "CLR", 2);
+            SampleDto sample = ReadPatient(81, "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES (82,81,'V81',1,'C'),(83,81,'V81',9,'C');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_status) VALUES (84,81,1,1,'V'),(85,81,3,3,'V'),(86,81,2,2,'C');").Visits[0].Samples[0];
+            // One cup holds the verified glucose and the colour, only collected.
+            var cup = new CupDto { cup_idx = 87, cup_sid = 81, cup_wid = 1, cup_status = "C", Status = eStatus.Existing };
+            cup.ctlist.Add(new CtestsDto { ct_tsid = 1, ct_oid = 82, ct_wid = 1 });
+            cup.ctlist.Add(new CtestsDto { ct_tsid = 9, ct_oid = 83, ct_wid = 1 });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 1, cr_rid = 84, cr_ctest = 1, cr_wid = 1, cr_rstatus = "V" });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 3, cr_rid = 85, cr_ctest = 1, cr_wid = 1, cr_rstatus = "V" });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 2, cr_rid = 86, cr_ctest = 9, cr_wid = 1, cr_rstatus = "C" });
+            sample.cuplist.Add(cup);
+
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("V C", m_fx.Db.Scalar("SELECT GROUP_CONCAT(o_status ORDER BY o_id SEPARATOR ' ') FROM orders WHERE o_sid = 81"));
+        }
+
+        [Fact]
+        public void SaveFlagsEachCupByItsOwnResults()
+        {
+            SampleDto sample = ReadPatient(91, "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES (92,91,'V91',1,'C');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_status) VALUES (93,91,1,1,'R'),(94,91,3,3,'R');").Visits[0].Samples[0];
+            // Glucose on two workstations: high in the first cup, normal in the second.
+            for (int wid = 1; wid <= 2; wid++)
+            {
+                var cup = new CupDto { cup_idx = 94 + wid, cup_sid = 91, cup_wid = wid, cup_status = "C", Status = eStatus.Existing };
+                cup.ctlist.Add(new CtestsDto { ct_tsid = 1, ct_oid = 92, ct_wid = wid });
+                cup.crlist.Add(new CresultsDto { cr_rsid = 1, cr_rid = 93, cr_ctest = 1, cr_wid = wid, cr_rstatus = "R", cr_resflag = wid == 1 ? "H" : "" });
+                sample.cuplist.Add(cup);
+            }
+
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("A N", sample.cuplist[0].res_composit + " " + sample.cuplist[1].res_composit);
+        }
+
+        /// <summary>
+        /// Sample sid_ with its glucose order (sid_ + 1), the order's results and the stored test
+        /// (sid_ + 4) of cup sid_ + 5, the cup as the sample screens hold it.
+        /// </summary>
+        private PatientDto ReadPatientWithCup(int sid_)
+        {
+            PatientDto patient = ReadPatient(sid_, $"INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES ({sid_ + 1},{sid_},'V{sid_}',1,'C');"
+                + $"INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_status) VALUES ({sid_ + 2},{sid_},1,1,'C'),({sid_ + 3},{sid_},3,3,'C');"
+                + $"INSERT INTO ctests (ct_idx,ct_cup,ct_oid,ct_tsid,ct_wid,ct_status) VALUES ({sid_ + 4},{sid_ + 5},{sid_ + 1},1,1,'C');");
+            var cup = new CupDto { cup_idx = sid_ + 5, cup_sid = sid_, cup_wid = 1, cup_status = "C", Status = eStatus.Existing };
+            cup.ctlist.Add(new CtestsDto { ct_idx = sid_ + 4, ct_tsid = 1, ct_oid = sid_ + 1, ct_wid = 1, ct_status = "C", Status = eStatus.Existing });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 1, cr_rid = sid_ + 2, cr_ctest = 1, cr_wid = 1, cr_rstatus = "C", Status = eStatus.Existing });
+            patient.Visits[0].Samples[0].cuplist.Add(cup);
+            return patient;
+        }
+
+        [Fact]
+        public void DeletedCupsTestAndOrderAreSavedCancelled()
+        {
+            PatientDto patient = ReadPatientWithCup(101);
+            SampleDto sample = patient.Visits[0].Samples[0];
+
+            CupModel.DeleteCup(sample.cuplist[0], patient);
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("D D", m_fx.Db.Scalar("SELECT CONCAT(ct_status, ' ', o_status) FROM ctests JOIN orders ON o_id = ct_oid WHERE ct_idx = 105"));
+        }
+
+        [Fact]
+        public void RemovedOrderAndItsCupTestAreSavedCancelled()
+        {
+            SampleDto sample = ReadPatientWithCup(111).Visits[0].Samples[0];
+
+            SampleModel.RemoveOrderFromSample(sample, 1);
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("D D", m_fx.Db.Scalar("SELECT CONCAT(ct_status, ' ', o_status) FROM ctests JOIN orders ON o_id = ct_oid WHERE ct_idx = 115"));
+        }
+
+        [Fact]
+        public void NewCupAfterAVerifiedOneIsSavedLinkedToItsResult()
+        {
+            SampleDto sample = ReadPatientWithCup(141).Visits[0].Samples[0];
+            // The stored cup is verified, and a new cup takes the same test on another workstation.
+            sample.cuplist[0].crlist[0].cr_rstatus = "V";
+            var cup = new CupDto { cup_wid = 2, cup_status = "C", cup_referenceby = (int)WorkstationRefBy.Accession };
+            cup.ctlist.Add(new CtestsDto { ct_tsid = 1, ct_wid = 2 });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 3, cr_ctest = 1, cr_wid = 2, cr_rstatus = "C" });
+            sample.cuplist.Add(cup);
+            sample.Status = eStatus.Dirty;
+
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("A141 144", m_fx.Db.Scalar("SELECT CONCAT(cup_id, ' ', cr_rid) FROM cups JOIN cresults ON cr_cup = cup_idx WHERE cup_sid = 141"));
+        }
     }
 }
