@@ -159,8 +159,8 @@ namespace peldaBex
             {
                 DataTable dtOrd = dtOrders.AsEnumerable().Distinct(new DataRowComparer("o_id")).CopyToDataTable();
 
-                //encase there are no masters
-                if (dr.ToInt("r_id", true) != null)
+                //encase there are no masters: an order is kept when any of its rows has a result
+                if (dtOrders.AsEnumerable().Any(o => o.Field<int?>("r_id") != null && o.Field<int?>("o_id") == dr.ToInt("o_id", true)))
                 {
                     //at this point, even if we are running eModelFlags.Master
                     //there are no results, the order row is empty 

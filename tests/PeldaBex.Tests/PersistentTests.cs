@@ -335,6 +335,15 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void OrderMissingOneOfItsResultsIsRead()
+        {
+            SampleDto sample = ReadPatient(151, "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status) VALUES (152,151,'V151',1,'C');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_raw) VALUES (153,151,3,3,'190');").Visits[0].Samples[0];
+
+            Assert.Equal("GLU: 190", string.Join(";", sample.orders.Select(o => o.TestCode + ": " + string.Join(" ", o.Results.Select(r => r.r_raw)))));
+        }
+
+        [Fact]
         public void EachSampleOfAVisitIsReadWithItsOwnResultsAndOutputs()
         {
             PatientDto patient = ReadPatient(121, "INSERT INTO samples (s_id,s_accno,s_visit,s_status) VALUES (122,'A122','V121','C');"
