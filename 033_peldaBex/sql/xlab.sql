@@ -1121,7 +1121,8 @@ CREATE TABLE cups (
     cup_stype int,
     cup_status varchar(8),
     cup_collected tinyint(1),
-    cup_dtcollected datetime
+    cup_dtcollected datetime,
+    res_composit varchar(8)
 );
 
 CREATE TABLE ctests (
