@@ -49,26 +49,17 @@ namespace PeldaBex.Tests
             Assert.Equal(0L, Convert.ToInt64(m_db.Scalar("SELECT COUNT(*) FROM locking")));
         }
 
-        [Fact]
-        public void ReflagPicksTheAgeBandAmongBlankSexRanges()
+        /// <summary>
+        /// Blank-sex ranges, used when no range has the patient's sex or U; and a U band with no
+        /// upper age limit, which covers an adult.
+        /// </summary>
+        [Theory]
+        [InlineData("''", "2000000")]
+        [InlineData("'U'", "NULL")]
+        public void ReflagPicksTheAgeBandThatCoversAnAdult(string sex_, string agehigh_)
         {
             m_db.Exec(
-                "INSERT INTO refrngnum (refrng_id, refrng_rsid, refrng_sex, refrng_agelow, refrng_agehigh, refrng_low, refrng_high) VALUES (8, 1, '', 0, 8760, 40, 60), (9, 1, '', 8760, 2000000, 70, 110);" +
-                "INSERT INTO xrsref (x_rs, x_refrng) VALUES (1, 8), (1, 9);" +
-                "INSERT INTO samples (s_id, s_accno, s_visit, s_dtcollected, s_status) VALUES (1, 'R1', 'V1', NOW(), 'R');" +
-                "INSERT INTO results (r_sid, r_rsid, r_type, r_raw, r_status) VALUES (1, 1, 1, '85', 'R');");
-
-            RunResult r = TestUtil.Run("Examples.exe", new[] { "reflag", "M1" });
-
-            Assert.True(r.ExitCode == 0, r.ToString());
-            Assert.Equal("70 to 110", m_db.Scalar("SELECT r_range FROM results WHERE r_sid = 1"));
-        }
-
-        [Fact]
-        public void ReflagPicksTheAgeBandWithNoUpperLimitForAnAdult()
-        {
-            m_db.Exec(
-                "INSERT INTO refrngnum (refrng_id, refrng_rsid, refrng_sex, refrng_agelow, refrng_agehigh, refrng_low, refrng_high) VALUES (8, 1, 'U', 0, 8760, 40, 60), (9, 1, 'U', 8760, NULL, 70, 110);" +
+                $"INSERT INTO refrngnum (refrng_id, refrng_rsid, refrng_sex, refrng_agelow, refrng_agehigh, refrng_low, refrng_high) VALUES (8, 1, {sex_}, 0, 8760, 40, 60), (9, 1, {sex_}, 8760, {agehigh_}, 70, 110);" +
                 "INSERT INTO xrsref (x_rs, x_refrng) VALUES (1, 8), (1, 9);" +
                 "INSERT INTO samples (s_id, s_accno, s_visit, s_dtcollected, s_status) VALUES (1, 'R1', 'V1', NOW(), 'R');" +
                 "INSERT INTO results (r_sid, r_rsid, r_type, r_raw, r_status) VALUES (1, 1, 1, '85', 'R');");

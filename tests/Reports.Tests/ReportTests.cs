@@ -64,32 +64,17 @@ namespace Reports.Tests
         {
             // The patient cumulative report beside the sample report, for a sample that also has a
             // verified text result.
-            string cum = "patient_cum5_" + Guid.NewGuid().ToString("N") + ".rpt";
-            string cumPath = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache", cum);
-            File.WriteAllText(cumPath, "subreport CumReportDetail5.rpt\n");
-            try
-            {
-                m_db.Exec(
-                    "INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('report_type', 'patient_cum5', 'True', '" + cum + "'), ('report_order', 'patient_cum5', '2', NULL);" +
-                    "INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (2, 'T');" +
-                    "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_type, rs_dp) VALUES (2, 'NOTE', 'Specimen note', 2, 0);" +
-                    "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 2); INSERT INTO xrspr (x_poid, x_tspid, x_rs, x_rsord) VALUES (1, 1, 2, 2);" +
-                    "INSERT INTO results (r_id, r_sid, r_rsid, r_status, r_type, r_raw, r_dtverified) VALUES (2, 1, 2, 'V', 0, 'Hemolyzed', NOW());");
-                string pdf = Path.Combine(TestUtil.NewTempDir(), "A100.pdf");
+            string cum;
+            string text = RenderBeside("patient_cum5", "CumReportDetail5.rpt",
+                "INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (2, 'T');" +
+                "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_type, rs_dp) VALUES (2, 'NOTE', 'Specimen note', 2, 0);" +
+                "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 2); INSERT INTO xrspr (x_poid, x_tspid, x_rs, x_rsord) VALUES (1, 1, 2, 2);" +
+                "INSERT INTO results (r_id, r_sid, r_rsid, r_status, r_type, r_raw, r_dtverified) VALUES (2, 1, 2, 'V', 0, 'Hemolyzed', NOW());", out cum);
 
-                RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", pdf, m_db.Connection });
-
-                Assert.True(r.ExitCode == 0, r.ToString());
-                string text = PdfText(File.ReadAllBytes(pdf));
-                Assert.Contains(cum, text);
-                Assert.Contains("acc1 A100", text);
-                Assert.Matches("rs_name Glucose .*Value1 105", text);
-                Assert.Contains("rs_name Specimen note", text);
-            }
-            finally
-            {
-                File.Delete(cumPath);
-            }
+            Assert.Contains(cum, text);
+            Assert.Contains("acc1 A100", text);
+            Assert.Matches("rs_name Glucose .*Value1 105", text);
+            Assert.Contains("rs_name Specimen note", text);
         }
 
         [Fact]
@@ -97,54 +82,53 @@ namespace Reports.Tests
         {
             // The drug screen report beside the sample report; the screen result has an
             // interpretive comment of its own.
-            string screen = "ds_screen_" + Guid.NewGuid().ToString("N") + ".rpt";
-            string screenPath = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache", screen);
-            File.WriteAllText(screenPath, "subreport SR_pm_drugs_body.rpt\n");
-            try
-            {
-                m_db.Exec(
-                    "INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('report_type', 'ds_screen', 'True', '" + screen + "'), ('report_order', 'ds_screen', '2', NULL);" +
-                    "INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (11, 'TH');" +
-                    "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_units, rs_type, rs_dp, rs_techrnglow) VALUES (5, 'THC', 'Cannabinoids', 'ng/mL', 11, 0, 50);" +
-                    "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 5); INSERT INTO xrspr (x_poid, x_tspid, x_rs, x_rsord) VALUES (1, 1, 5, 2);" +
-                    "INSERT INTO results (r_id, r_sid, r_rsid, r_status, r_type, r_raw, r_dtverified) VALUES (5, 1, 5, 'V', 0, '80', NOW());" +
-                    "INSERT INTO interpcomments (ic_script, ic_text, ic_rsid) VALUES ('Result(''GLU'') > 100', 'Confirm by LC-MS', 5);");
-                string pdf = Path.Combine(TestUtil.NewTempDir(), "A100.pdf");
+            string screen;
+            string text = RenderBeside("ds_screen", "SR_pm_drugs_body.rpt",
+                "INSERT INTO resulttypesstatic (rts_id, rts_code) VALUES (11, 'TH');" +
+                "INSERT INTO resultstatic (rs_id, rs_code, rs_name, rs_units, rs_type, rs_dp, rs_techrnglow) VALUES (5, 'THC', 'Cannabinoids', 'ng/mL', 11, 0, 50);" +
+                "INSERT INTO xtsrs (x_ts, x_rs) VALUES (1, 5); INSERT INTO xrspr (x_poid, x_tspid, x_rs, x_rsord) VALUES (1, 1, 5, 2);" +
+                "INSERT INTO results (r_id, r_sid, r_rsid, r_status, r_type, r_raw, r_dtverified) VALUES (5, 1, 5, 'V', 0, '80', NOW());" +
+                "INSERT INTO interpcomments (ic_script, ic_text, ic_rsid) VALUES ('Result(''GLU'') > 100', 'Confirm by LC-MS', 5);", out screen);
 
-                RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", pdf, m_db.Connection });
-
-                Assert.True(r.ExitCode == 0, r.ToString());
-                string text = PdfText(File.ReadAllBytes(pdf));
-                Assert.Contains(screen, text);
-                Assert.Matches("rs_name Cannabinoids .*rs_comment[^:]*Confirm by LC-MS", text);
-            }
-            finally
-            {
-                File.Delete(screenPath);
-            }
+            Assert.Contains(screen, text);
+            Assert.Matches("rs_name Cannabinoids .*rs_comment[^:]*Confirm by LC-MS", text);
         }
 
         [Fact]
         public void ReportJobHeadsTheInconsistentSectionOfThePainSummaryAsInconsistent()
         {
             // The pain management summary, with no section headings set in paramsys.
-            string summary = "pm_summary_" + Guid.NewGuid().ToString("N") + ".rpt";
-            string summaryPath = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache", summary);
-            File.WriteAllText(summaryPath, "subreport S-CresultsInConsistent.rpt\n");
+            string summary;
+            string text = RenderBeside("pm_summary", "S-CresultsInConsistent.rpt",
+                "INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('Pain_Management', 'Pain_Management', 'True', NULL);", out summary);
+
+            // The NotConsistent row follows the InConsistentResults row, whose last column is DetectionWindow.
+            Assert.Matches(@"DetectionWindow DataLink \d+ Rcount 0 Medication None .*?HeaderText POSITIVE INCONSISTENT - ", text);
+        }
+
+        /// <summary>
+        /// Renders sample A100 with report key_ second beside the sample report: a cached report
+        /// file named after key_ holding subreport_, and rows_. Returns the PDF's text, and the
+        /// file's name in report_.
+        /// </summary>
+        private string RenderBeside(string key_, string subreport_, string rows_, out string report_)
+        {
+            report_ = key_ + "_" + Guid.NewGuid().ToString("N") + ".rpt";
+            string path = Path.Combine(TestUtil.CommonAppData, "TorsaLor", "ReportCache", report_);
+            File.WriteAllText(path, "subreport " + subreport_ + "\n");
             try
             {
-                m_db.Exec("INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('Pain_Management', 'Pain_Management', 'True', NULL), ('report_type', 'pm_summary', 'True', '" + summary + "'), ('report_order', 'pm_summary', '2', NULL);");
+                m_db.Exec("INSERT INTO paramsys (`type`, `key`, `value`, report) VALUES ('report_type', '" + key_ + "', 'True', '" + report_ + "'), ('report_order', '" + key_ + "', '2', NULL);" + rows_);
                 string pdf = Path.Combine(TestUtil.NewTempDir(), "A100.pdf");
 
                 RunResult r = TestUtil.Run("Examples.exe", new[] { "report", "A100", pdf, m_db.Connection });
 
                 Assert.True(r.ExitCode == 0, r.ToString());
-                // The NotConsistent row follows the InConsistentResults row, whose last column is DetectionWindow.
-                Assert.Matches(@"DetectionWindow DataLink \d+ Rcount 0 Medication None .*?HeaderText POSITIVE INCONSISTENT - ", PdfText(File.ReadAllBytes(pdf)));
+                return PdfText(File.ReadAllBytes(pdf));
             }
             finally
             {
-                File.Delete(summaryPath);
+                File.Delete(path);
             }
         }
 
