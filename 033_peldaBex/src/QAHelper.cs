@@ -56,6 +56,7 @@ namespace peldaBex {
             }
           } catch (Exception excp) {
             logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
+            retVal = false;
           } finally {
             if (dbSQL != null) {
               dbSQL.Disconnect();
@@ -78,6 +79,7 @@ namespace peldaBex {
             }
           } catch (Exception excp) {
             logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
+            retVal = false;
           } finally {
             if (dbSQL != null) {
               dbSQL.Disconnect();
@@ -296,6 +298,7 @@ namespace peldaBex {
             }
           } catch (Exception excp) {
             logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
+            retVal = false;
           } finally {
             if (dbSQL != null) {
               dbSQL.Disconnect();
@@ -317,6 +320,7 @@ namespace peldaBex {
             }
           } catch (Exception excp) {
             logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
+            retVal = false;
           } finally {
             if (dbSQL != null) {
               dbSQL.Disconnect();
@@ -478,6 +482,7 @@ namespace peldaBex {
             }
           } catch (Exception excp) {
             logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
+            retVal = false;
           } finally {
             if (dbSQL != null) {
               dbSQL.Disconnect();
@@ -498,6 +503,7 @@ namespace peldaBex {
             }
           } catch (Exception excp) {
             logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
+            retVal = false;
           } finally {
             if (dbSQL != null) {
               dbSQL.Disconnect();
@@ -559,6 +565,7 @@ namespace peldaBex {
             }
           } catch (Exception excp) {
             logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
+            retVal = false;
           } finally {
             if (dbSQL != null) {
               dbSQL.Disconnect();
@@ -579,6 +586,7 @@ namespace peldaBex {
             }
           } catch (Exception excp) {
             logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
+            retVal = false;
           } finally {
             if (dbSQL != null) {
               dbSQL.Disconnect();
@@ -790,6 +798,7 @@ namespace peldaBex {
         retVal = dbSQL.NonQuery(query);
       } catch (Exception excp) {
         logger.logEvnt(xLogger.ErrorType.Database, "deleteQCCup", excp.Message.ToString());
+        retVal = false;
       } finally {
         if (dbSQL != null) {
           dbSQL.Disconnect();
@@ -842,6 +851,7 @@ namespace peldaBex {
         }
       } catch (Exception excp) {
         logger.logEvnt(xLogger.ErrorType.Database, "QCMaterial", excp.Message.ToString());
+        retVal = false;
       } finally {
         if (dbSQL != null) {
           dbSQL.Disconnect();
@@ -975,6 +985,7 @@ namespace peldaBex {
         }
       } catch (Exception excp) {
         logger.logEvnt(xLogger.ErrorType.Database, "QSAHelper-saveQCR", excp.Message.ToString());
+        retVal = false;
       } finally {
         if (dbSQL != null) {
           dbSQL.Disconnect();

@@ -952,7 +952,7 @@ namespace peldaBex
             // I. [Cont] Read the facility for this instrument to determine if we have to receive the samples
             if (ws.Instrument.dev_facility == facility_)
             {
-                localSampleCont.cont_dtordered = sampleDto_.s_dtreceived;
+                localSampleCont.cont_dtordered = sampleDto_.s_dtordered;
                 localSampleCont.cont_orderedby = sampleDto_.s_byordered;
                 localSampleCont.cont_dtreceived = sampleDto_.s_dtreceived;
                 localSampleCont.cont_receivedby = sampleDto_.s_byreceived;
@@ -1169,8 +1169,11 @@ namespace peldaBex
                 }
             }
 
-            // Update the sample record
-            SampleModel.InsertOrUpdate(sample_);
+            // Update the sample record. Nothing more is written when it fails.
+            if (SampleModel.InsertOrUpdate(sample_) == -1)
+            {
+                return;
+            }
 
             // Containers are saved here and again in UpdateChildren when the sample insert or
             // update succeeds.
@@ -1404,12 +1407,13 @@ namespace peldaBex
                     {
                         // The order takes the composite of its cup test. If the test appears in
                         // several cups, the last cup visited wins.
+                        string orderStatus = localOrder.o_status;
                         localOrder.o_status = sampStatus;
 
-                        if(sampStatus == "V")
+                        if(sampStatus == "V" && orderStatus != "V")
                         {
-                            // Verification stamps the current user and time on each pass that sees
-                            // "V", not only on the first transition.
+                            // Verification stamps the current user and time on the transition
+                            // to "V" only, so a later save keeps the real verifier.
                             localOrder.o_verifyedby = QSEnv.mUID ;
                             localOrder.o_dtverified = DateTime.Now;
                         }

@@ -128,7 +128,7 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
-        public void ContainerWriteWithoutADatabaseFails()
+        public void WritesWithoutADatabaseFail()
         {
             string connstr = readXML.Instance.connstr;
             readXML.Instance.connstr = "server=" + TestDb.Host + ";port=" + TestUtil.FreePort() + ";user=" + TestDb.User + ";password=" + TestDb.Password;
@@ -137,6 +137,8 @@ namespace PeldaBex.Tests
                 var container = new CONTAINERS { status = eStatus.New };
                 container.cs_code.Set("RT");
                 Assert.False(new ContainerHelper().writeContainer(container));
+                Assert.False(new QAHelper().saveQCM(new QCM { status = eStatus.New }));
+                Assert.False(new QAHelper().saveQCCup(new QCCUP { status = eStatus.New }));
             }
             finally
             {
@@ -384,6 +386,46 @@ namespace PeldaBex.Tests
             SampleModel.UpdateSample(sample);
 
             Assert.Equal("V C", m_fx.Db.Scalar("SELECT GROUP_CONCAT(o_status ORDER BY o_id SEPARATOR ' ') FROM orders WHERE o_sid = 81"));
+        }
+
+        [Fact]
+        public void SaveKeepsTheVerifierOfAnOrderVerifiedBefore()
+        {
+            SampleDto sample = ReadPatient(161, "INSERT INTO orders (o_id,o_sid,o_vid,o_testid,o_status,o_verifiedby,o_dtverified) VALUES (162,161,'V161',1,'V',5,'2024-01-02 03:04:05');"
+                + "INSERT INTO results (r_id,r_sid,r_rsid,r_type,r_status) VALUES (163,161,1,1,'V'),(164,161,3,3,'V');").Visits[0].Samples[0];
+            var cup = new CupDto { cup_idx = 165, cup_sid = 161, cup_wid = 1, cup_status = "V", Status = eStatus.Existing };
+            cup.ctlist.Add(new CtestsDto { ct_tsid = 1, ct_oid = 162, ct_wid = 1 });
+            cup.crlist.Add(new CresultsDto { cr_rsid = 1, cr_rid = 163, cr_ctest = 1, cr_wid = 1, cr_rstatus = "V" });
+            sample.cuplist.Add(cup);
+
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal("5 2024-01-02 03:04:05", m_fx.Db.Scalar("SELECT CONCAT(o_verifiedby, ' ', o_dtverified) FROM orders WHERE o_id = 162"));
+        }
+
+        [Fact]
+        public void SampleThatCannotBeStoredWritesNoContainers()
+        {
+            m_fx.Db.Exec("INSERT IGNORE INTO autonum (an_id,an_num,an_max,an_start,an_wrap) VALUES ('CONTAINER','300','99999','300',0)");
+            // The accession is longer than its column.
+            var sample = new SampleDto { s_accno = new string('1', 40), s_status = "C", Status = eStatus.New };
+            sample.containerList.Add(new SampleContainerDto { cont_contid = 7, Status = eStatus.New });
+
+            SampleModel.UpdateSample(sample);
+
+            Assert.Equal(eDbStatus.Error, SampleModel.Status.Status);
+            Assert.Equal(0L, Convert.ToInt64(m_fx.Db.Scalar("SELECT COUNT(*) FROM container WHERE cont_contid = 7")));
+        }
+
+        [Fact]
+        public void NewContainerIsOrderedWhenTheSampleWas()
+        {
+            var sample = new SampleDto { s_dtordered = new DateTime(2024, 1, 1, 8, 0, 0), s_dtreceived = new DateTime(2024, 1, 2, 9, 0, 0), Status = eStatus.New };
+            WorkstationDto ws = WorkstationModel.Persistent.Find(w => w.Code == "W1");
+
+            SampleContainerDto container = SampleModel.CreateContainer(TestModel.FromTcode("GLU"), sample, ws, ws.Instrument.dev_facility);
+
+            Assert.Equal(sample.s_dtordered, container.cont_dtordered);
         }
 
         [Fact]
