@@ -459,7 +459,7 @@ ORDER BY cs_code", fThisSample.s_id.Get());
                     cLabel.cs_code = cid["cs_code"].ToString();
                     cLabel.cup_id = cid["cup_id"].ToString();
                     cLabel.cup_idx = Convert.ToInt32(cid["cup_idx"]);
-                    cLabel.cup_instrument = Convert.ToInt32(cid["inst_id"]);
+                    cLabel.cup_instrument = cid.ToInt("inst_id", false).Value;
                     cLabel.w_name = cid["w_name"].ToString();
                     cLabel.num = Convert.ToInt32(cid["cs_labels"]);
                     cLabel.cup_seq = cid["cont_id"].ToString(); ;
@@ -492,7 +492,7 @@ ORDER BY cn.cont_id", fThisSample.s_id.Get(), tco.cont_id);
 
                 // The instrument's own script is tried first; a null instrument selects the
                 // default script. A container with neither script prints nothing and is not
-                // listed.
+                // listed. A cup with no instrument gets an empty one, which refers to nothing.
                 fthisScript = scriptHelper.readLableScriptByInst(tco.cup_instrument);
                 if (fthisScript == null)
                 {
@@ -500,7 +500,7 @@ ORDER BY cn.cont_id", fThisSample.s_id.Get(), tco.cont_id);
                 }
                 if (fthisScript != null)
                 {
-                    fthisInstrument = workstationHelper.readInstrument(tco.cup_instrument);
+                    fthisInstrument = workstationHelper.readInstrument(tco.cup_instrument) ?? new Instrument();
                     fcurrentContainer = tco;
 
                     LabelsToPrint lp = new LabelsToPrint();
@@ -573,7 +573,7 @@ WHERE
 
 
             WorkstationHelper workstationHelper = new WorkstationHelper();
-            fthisInstrument = workstationHelper.readInstrument(cup.cup_instrument.Get());
+            fthisInstrument = workstationHelper.readInstrument(cup.cup_instrument.Get()) ?? new Instrument();
             ftestlist = new List<string>();
             query = string.Format(@"
 SELECT

@@ -134,6 +134,18 @@ namespace PeldaBex.Tests
         }
 
         [Fact]
+        public void LabelsJobPrintsTheDefaultScriptForACupWithNoInstrument()
+        {
+            string spool = TestUtil.NewTempDir();
+            m_db.Exec("UPDATE cups SET cup_instrument = NULL; UPDATE lblscript SET lbl_inst = NULL");
+
+            RunResult r = TestUtil.Run("Examples.exe", new[] { "labels", "A100", "LP1", m_db.Connection }, new Dictionary<string, string> { { "PRINTER_SPOOL", spool } });
+
+            Assert.True(r.ExitCode == 0, r.ToString());
+            Assert.Contains("^FDDoe,Jo^FS", File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(spool, "Zebra1")))));
+        }
+
+        [Fact]
         public void SampleLabelsWithTheScriptAfterAllContainersReportNoError()
         {
             m_db.Exec("UPDATE devices SET dev_location = 2 WHERE dev_id = 21;" +
