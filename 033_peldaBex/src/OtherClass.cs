@@ -877,8 +877,9 @@ namespace peldaBex
     }
 
     /// <summary>
-    /// Guid.Parse throws on a null or malformed uid. The exception then reaches Read's catch, and
-    /// Read returns whatever was mapped before.
+    /// A null or empty parent uid, as a top-level device has, becomes Guid.Empty. Guid.Parse throws
+    /// on a malformed uid. The exception then reaches Read's catch, and Read returns whatever was
+    /// mapped before.
     /// </summary>
     private Devices SetClass(DataRow row_)
     {
@@ -890,7 +891,7 @@ namespace peldaBex
         device_name = row_.ToDbString("device_name"),
         device_description = row_.ToDbString("device_description"),
         device_type = row_.ToInt("device_type", true).Value,
-        device_parent_UID = Guid.Parse(row_.ToDbString("device_parent_uid")),
+        device_parent_UID = string.IsNullOrEmpty(row_.ToDbString("device_parent_uid")) ? Guid.Empty : Guid.Parse(row_.ToDbString("device_parent_uid")),
         device_UID = Guid.Parse(row_.ToDbString("device_uid"))     
       };
 
