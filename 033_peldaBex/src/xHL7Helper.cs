@@ -933,7 +933,7 @@ namespace peldaBex
                         int diagSeq = 1;
                         // This finds the sample order for the current test so its ICD codes can be
                         // emitted as DG1 segments under the OBR. If the first sample has no order
-                        // for this test, order is null and the outer catch logs the error.
+                        // for this test, order is null and the outer catch logs and rethrows the error.
                         Order order = thisPatient.samplist[0].orders.Find(o => { return o.o_testid.Get() == thisTest.ts_id; });
 
                         foreach (ICD dg1 in order.ICDlist)
@@ -1195,13 +1195,14 @@ namespace peldaBex
             }
             catch (Exception e)
             {
+                // The error is passed on, so no message is sent with missing results.
                 logger.logEvnt(xLogger.ErrorType.Database, "HL7Helper-Results", e.Message.ToString());
-                return;
+                throw;
             }
             finally
             {
                 // The connection is closed on every path, including the early returns in the try
-                // and catch blocks. The null check covers the case where the MySQLHelper
+                // and the rethrow in the catch. The null check covers the case where the MySQLHelper
                 // constructor itself threw.
                 sqlProvider?.Disconnect();
             }
